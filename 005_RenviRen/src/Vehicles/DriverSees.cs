@@ -1,0 +1,19 @@
+using RenviRen.DAL;
+using RenviRen.Infrastructure;
+using RenviRen.Infrastructure.Modules;
+using RenviRen.Infrastructure.Scenario;
+using RenviRen.Vehicles.Automatics;
+using System;
+using static System.Math;
+
+namespace RenviRen.Vehicles;
+
+/// <summary>
+/// Pairs an object the driver can see with its distance; the object is untyped, so handlers must
+/// cast it.
+/// </summary>
+public struct DriverSees
+{
+	public double distance;
+	public Object obj;
+}

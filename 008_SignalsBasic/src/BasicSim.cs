@@ -1,0 +1,14 @@
+using Common.Logging;
+
+using Signals.panels.BR;
+using SimulationTumbril;
+
+namespace Signals_Basic
+{
+	/// <summary>
+	/// These carry no arguments, so subscribers receive only the notification itself.
+	/// </summary>
+	public delegate void CreateNewSim();
+	public delegate void CreateScenarioSim();
+	public delegate void UpdateAvailable();
+}

@@ -1,0 +1,10 @@
+using Common;
+using Common.Logging;
+
+namespace Signals_Basic.update
+{
+    /// <summary>
+    /// This carries no arguments, so handlers must read the current selection themselves.
+    /// </summary>
+    public delegate void UpdateSelectionChanged();
+}
