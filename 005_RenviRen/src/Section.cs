@@ -6,7 +6,6 @@ using RenviRen.Vehicles;
 using System.Windows.Forms;
 using RenviRen.UI.Buttons;
 using RenviRen.UI;
-using RenviRen.Signals;
 using RenviRen.Comm;
 using RenviRen.Simulation;
 using RenviRen.Serialization;

@@ -1,7 +1,5 @@
 using Common.Logging;
 
-using Signals.panels.BR;
-using SimulationTumbril;
 
 namespace Signals_Basic
 {

@@ -2,7 +2,6 @@ using Common.Helpers;
 using Signals_Basic.Properties;
 using RenviRen.Infrastructure.Catenary;
 using RenviRen.Simulation;
-using RenviRen.Utilities;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

@@ -14,38 +14,23 @@ using System.ComponentModel;
 using System.Globalization;
 
 using RenviRen.Simulation;
-using RenviRen.Simulation.Data;
 
-using RenviRen.UI.TileDrawing.Definitions;
 using RenviRen.UI.TileDrawing.Controls;
-using RenviRen.UI.Preset;
 
 using RenviRen.VectorUI;
-using RenviRen.VectorUI.Graphic;
 
-using RenviRen.Helpers;
 
 using Common;
 using Common.Helpers;
-using Common.Net;
 using Common.Widgets;
-using Common.RssFeedList;
 using Common.Debug;
 using Common.Wrappers;
-using Common.Zip;
-using Common.Geometry;
 
-using Microsoft.DirectX;
-using Microsoft.DirectX.Direct3D;
-using Microsoft.DirectX.DirectSound;
 
 using Signals_Basic.Forms;
-using Signals_Basic.Code;
 using Signals_Basic.Properties;
 
-using Process_Plan;
 
-using Braunschweig;
 
 namespace Signals_Basic
 {

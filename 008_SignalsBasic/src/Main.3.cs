@@ -8,34 +8,23 @@ using Common.Helpers;
 using RenviRen;
 using RenviRen.Simulation;
 using RenviRen.Simulation.Scenarios;
-using SignallingFormula;
 using RenviRen.UI;
 using RenviRen.Serialization;
 using Common;
-using Integrity.Helpers;
 using RenviRen.GamePlay;
 using RenviRen.GamePlay.WrittenOrders;
 using RenviRen.TimeTable;
 using RenviRen.UI.TileDrawing.Controls;
 using RenviRen.Interlocking;
-using RenviRen.SaveLoad;
 using RenviRen.Vehicles;
 using RenviRen.Comm;
-using RenviRen.Indications;
 using Common.Wrappers;
-using Common.Zip;
-using Common.Serialization;
-using RenviRen.Scoring;
 using System.Diagnostics;
 using Microsoft.Win32;
 using Signals_Basic.Forms;
 using Signals_Basic.Properties;
-using Signals_Basic.Internet;
 using System.IO;
 using System.Reflection;
-using RenviRen.Vehicles.Tracking_and_Identification_Systems;
-using braunschweig_data;
-using system_de;
 
 namespace Signals_Basic
 {

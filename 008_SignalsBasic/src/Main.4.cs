@@ -15,12 +15,9 @@ using Signals_Basic.Properties;
 using RenviRen.UI;
 using RenviRen.UI.TileDrawing.Controls;
 using RenviRen.GamePlay;
-using RenviRen.CoreTypes;
 using RenviRen.VectorUI;
-using RenviRen.GameManagement;
 using RenviRen.Simulation;
 using RenviRen.TimeTable;
-using RenviRen.UI.InputHandling.KeyboardCommands;
 
 using Common.Widgets;
 using Common.Helpers;

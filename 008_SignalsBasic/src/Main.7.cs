@@ -1,5 +1,4 @@
 using System;
-using Common.Core;
 using System.IO;
 using System.Windows.Forms;
 using System.Drawing;
@@ -8,22 +7,10 @@ using System.Diagnostics;
 using System.Reflection;
 
 using RenviRen;
-using RenviRen.Aspects;
-using RenviRen.Routes;
-using RenviRen.Knowledge;
-using RenviRen.ApproachData;
-using RenviRen.DispatchBase;
 using RenviRen.Vehicles;
-using RenviRen.VehicleTypes;
-using RenviRen.TrainDescriptors;
-using RenviRen.Signals;
-using RenviRen.Signals.ControlArea;
 
-using Signals_Basic.Timetable;
 using Signals_Basic.Properties;
 using System.DirectoryServices;
-using Common.Network.Plugin;
-using Common.Network.Interface;
 
 namespace Signals_Basic
 {
@@ -465,7 +452,6 @@ namespace Signals_Basic
 			}
 		}
 
-		Dictionary<Consist, Speedometer> activeSpeedometers = null;
 
 		/// <summary>
 		/// The dictionary is created on first use, so callers never see null. It is keyed by

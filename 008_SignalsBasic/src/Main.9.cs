@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using Common.Debug;
 using Common.Helpers;
 using Common.Network.EventArgs;
-using Common.RssFeedList;
 
 
 namespace Signals_Basic

@@ -10,7 +10,6 @@ using System.Windows.Forms;
 using Common.Helpers;
 
 using Common.Wrappers;
-using Common.OperatingSystem;
 
 using Signals_Basic.Forms;
 
@@ -20,15 +19,10 @@ using RenviRen.Simulation;
 using RenviRen.Interlocking.RouteSearching;
 using System.Diagnostics;
 using Common.Multiplayer;
-using Signals_Basic.SoundSystem;
 using Common.Multiplayer.MPTypes;
 using Common.Network;
-using Common.Multiplayer._Misc;
 using Common.Multiplayer.Forms;
-using Common.Developer;
 using Common.Crypto;
-using RenviRen.Interface;
-using Common.NewSound;
 using RenviRen.VectorUI;
 
 #endregion

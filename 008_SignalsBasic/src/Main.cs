@@ -8,38 +8,24 @@ using System.Windows.Forms;
 using Common;
 using Common.Helpers;
 using Common.Widgets;
-using Common.Zip;
-using ProcessPlan;
 using RenviRen;
 using Signals_Basic.Forms;
-using Signals_Basic.MultiPlayer;
 using RenviRen.Serialization;
-using RenviRen.UI.Focusing.Connections;
 
 namespace Signals_Basic
 {
 	using System.Collections.Generic;
-	using CallOnMessageBoards;
 	using Common.Comms;
 	using Common.Debug;
 	using Common.DotNetFixes;
 	using Common.Locale;
-	using Common.Locale.Clipboard;
 	using Common.Multiplayer;
 	using Common.Multiplayer.Forms;
 	using Common.Network;
-	using CTA;
-	using Forms.MDIMenus;
-	using PluginInterface;
-	using PlungerLib;
-	using RenviRen.Components;
-	using RenviRen.Deserialization;
 	using RenviRen.Simulation;
-	using RenviRen.UI.Bridging;
 	using RenviRen.UI.TileDrawing.Controls;
 	using RenviRen.Vehicles;
 	using RenviRen.VectorUI;
-	using Switchkeys;
 
 	public partial class Main : Form
 	{

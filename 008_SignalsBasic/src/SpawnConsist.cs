@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 using RenviRen.Simulation;
 using RenviRen.Infrastructure;
-using RenviRen.Algorithm.Utilities;
 
 namespace Signals_Basic
 {

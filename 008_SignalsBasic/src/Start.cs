@@ -7,7 +7,6 @@ using RssFeedList;
 using Signals_Basic;
 using Signals_Basic.Properties;
 using Common.Widgets;
-using Signals;
 
 namespace Signals_Basic
 {

@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 using System.Collections.Generic;
 using RenviRen.Interlocking;
-using RenviRen.TrackPlan;
 using RenviRen.UI;
 using RenviRen.UI.Buttons;
 using RenviRen.Simulation;

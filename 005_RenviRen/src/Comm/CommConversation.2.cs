@@ -1,13 +1,7 @@
 using RenviRen.Simulation;
 using RenviRen.Vehicles;
-using RenviRen.VehicleTypes;
 using RenviRen.Drivers;
-using RenviRen.Timetable;
-using RenviRen.SignalObjects;
-using RenviRen.Track;
-using RenviRen.Signals;
 using RenviRen.Protection;
-using RenviRen.Text;
 
 namespace RenviRen.Comm {
 	public partial class CommConversation {

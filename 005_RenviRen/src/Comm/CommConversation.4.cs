@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using Common.Helpers;
 using RenviRen;
-using RenviRen.Logic;
 using RenviRen.Infrastructure;
 using RenviRen.Vehicles;
 using RenviRen.Simulation;
-using RenviRen.Timetables;
 using RenviRen.Interlocking;
 using RenviRen.MovementOrders;
 

@@ -6,7 +6,7 @@ using RenviRen.Infrastructure;
 using Common.Helpers;
 using RenviRen.Simulation;
 using RenviRen.GamePlay.WrittenOrders;
-using RenviRen.Serialization.SimLoadSave;
+using static RenviRen.Serialization.SimLoadSave;
 using RenviRen.Infrastructure.Bridges;
 using RenviRen.GamePlay;
 using RenviRen.Infrastructure.Crossings;

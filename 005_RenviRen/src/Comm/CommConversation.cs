@@ -1,14 +1,9 @@
 using System;
 using System.Collections.Generic;
 using RenviRen;
-using RenviRen.Common;
 using RenviRen.Comm;
 using RenviRen.Simulation;
-using RenviRen.Localise;
-using RenviRen.Localise.Conversation;
-using RenviRen.Signalling;
 using System.Drawing;
-using RenviRen.GamePlay.NotifyForms;
 using RenviRen.Drivers;
 using Common.Helpers;
 using RenviRen.Vehicles;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using RenviRen.Infrastructure;
-using RenviRen.Simulation.VisibilityGroup;
+using static RenviRen.Simulation.VisibilityGroup;
 
 namespace RenviRen.Comm
 {

@@ -1,7 +1,6 @@
 using System;
 using RenviRen.Simulation;
 using RenviRen.Vehicles;
-using RenviRen.Simulation.VisibilityGroup;
 using RenviRen.Comm;
 
 namespace RenviRen.Comm

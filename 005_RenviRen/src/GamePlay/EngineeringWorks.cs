@@ -5,7 +5,6 @@ using RenviRen.Infrastructure;
 using RenviRen.Serialization;
 using RenviRen.Simulation;
 using RenviRen.Simulation.Scenarios;
-using RenviRen.Simulation.TrainSimulation;
 using System;
 using System.Collections.Generic;
 using System.Linq;

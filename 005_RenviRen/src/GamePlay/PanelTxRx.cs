@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Timers;
 using Common.Helpers;
 using RenviRen.Infrastructure;
-using RenviRen.Serialization.SimLoadSave;
 using RenviRen.Simulation;
 using RenviRen.Vehicles;
 using RenviRen.Interlocking;

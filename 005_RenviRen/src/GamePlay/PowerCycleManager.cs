@@ -5,7 +5,7 @@ using RenviRen.Simulation;
 using System.Timers;
 using RenviRen.Infrastructure;
 using RenviRen.UI.Buttons;
-using RenviRen.Serialization.SimLoadSave;
+using static RenviRen.Serialization.SimLoadSave;
 using Common.Helpers;
 using System.Runtime.CompilerServices;
 using System.Diagnostics;

@@ -2,8 +2,6 @@ using System;
 using RenviRen;
 using RenviRen.Infrastructure;
 using RenviRen.Vehicles;
-using RenviRen.Vehicles.Interlocking;
-using RenviRen.Vehicles.Signals;
 
 namespace RenviRen.Infrastructure
 {

@@ -1,14 +1,10 @@
 using System.Drawing;
 using RenviRen.UI;
-using RenviRen.Utility;
 using RenviRen.Vehicles;
 using Common.Helpers;
-using RenviRen.ContolSystems;
-using Network;
 using RenviRen.Serialization;
 using System.Resources;
 using System.Windows.Forms;
-using RenviRen.Ci;
 
 namespace RenviRen.Infrastructure
 {

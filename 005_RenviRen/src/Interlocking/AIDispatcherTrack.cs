@@ -1,6 +1,6 @@
 using System.Diagnostics;
 using RenviRen.Infrastructure;
-using RenviRen.Serialization.SimLoadSave;
+using static RenviRen.Serialization.SimLoadSave;
 using RenviRen.Simulation;
 
 namespace RenviRen.Interlocking

@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using RenviRen.Infrastructure;
 using RenviRen.Interlocking;
-using RenviRen.Serialization.SimLoadSave;
+using static RenviRen.Serialization.SimLoadSave;
 using RenviRen.Simulation;
 using RenviRen.UI.Buttons;
 using RenviRen.Vehicles;

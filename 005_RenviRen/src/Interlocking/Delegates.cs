@@ -1,4 +1,3 @@
-using RenviRen.Vehicles.Interlocking;
 
 namespace RenviRen.Interlocking
 {

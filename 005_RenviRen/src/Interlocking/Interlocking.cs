@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using RenviRen.GamePlay.Salary;
+using static RenviRen.GamePlay.Salary;
 using RenviRen.GamePlay;
 using RenviRen.Infrastructure;
 using System.Windows.Forms;

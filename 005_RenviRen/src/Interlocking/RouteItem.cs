@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Text;
 using RenviRen;
 using RenviRen.Serialization;
-using RenviRen.Serialization.SimLoadSave;
+using static RenviRen.Serialization.SimLoadSave;
 using RenviRen.Infrastructure;
 
 namespace RenviRen.Interlocking

@@ -7,16 +7,11 @@ using RenviRen.Serialization;
 using RenviRen.Simulation;
 using RenviRen.Infrastructure;
 using RenviRen.Vehicles;
-using RenviRen.Infrastructure.TrackCircuit;
-using RenviRen.Manipulator;
-using RenviRen.Simulation.Windows;
-using RenviRen.Simulation.PlayModes;
 using RenviRen.UI.Buttons;
 using RenviRen.GamePlay;
 using RenviRen.Prespawning;
 using RenviRen.Comm;
 using RenviRen.TimeTable;
-using RenviRen.Serialization.SimLoadSave;
 using RenviRen.Interlocking;
 
 namespace RenviRen.Plugins

@@ -1,8 +1,7 @@
 using RenviRen.Infrastructure;
-using RenviRen.Infrastructure.TrackCircuit;
 using RenviRen.Simulation;
 using RenviRen.Serialization;
-using RenviRen.Serialization.SimLoadSave;
+using static RenviRen.Serialization.SimLoadSave;
 using RenviRen.Vehicles;
 
 namespace RenviRen.Prespawning

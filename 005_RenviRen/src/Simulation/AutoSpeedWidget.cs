@@ -1,8 +1,6 @@
 using System;
 using RenviRen.Comm;
-using RenviRen.Comm.Packages;
 using RenviRen.TimeTable;
-using RenviRen.TimeTable.TimeTableWidgets;
 using RenviRen.Vehicles;
 using Common.Helpers;
 

@@ -5,7 +5,6 @@ using System.Threading;
 using System.Drawing;
 using RenviRen;
 using RenviRen.Infrastructure;
-using RenviRen.UI.Interface;
 using RenviRen.UI.Buttons;
 using RenviRen.UI.Enhancements;
 using System.Xml;
@@ -16,18 +15,11 @@ using System.Windows.Forms;
 using RenviRen.Infrastructure.Crossings;
 using System.Diagnostics;
 using RenviRen.Interlocking;
-using RenviRen.Infrastructure.Poles;
 using RenviRen.Infrastructure.Bridges;
-using DraderixLogicLinker;
-using WinFormsUserInterface.Tweaks;
-using RenviRen.Infrastructure.Multimode;
-using RenviRen.Infrastructure.Mechanisms;
 using RenviRen.Infrastructure.Locks;
-using RenviRen.UI.CrossingZoom;
 using Common;
 using RenviRen.Simulation.Scenarios;
 using RenviRen.GamePlay.Humans;
-using Common.Wrappers;
 using System.Xml.Linq;
 
 namespace RenviRen.Simulation

@@ -5,25 +5,19 @@ using System.Text;
 using System.Windows.Forms;
 using System.Data.OleDb;
 using System.Runtime.CompilerServices;
-using Common.Physics;
 using Common.Parsing;
 
 
 using RenviRen.Simulation.Scenarios;
-using RenviRen.Physics;
-using RenviRen.Messages;
 using RenviRen.TimeTable;
 using RenviRen.Plugins;
 using RenviRen.Infrastructure;
 using RenviRen.Infrastructure.Routes;
-using RenviRen.Infrastructure.Signals;
 using RenviRen.Vehicles;
 using RenviRen.Prespawning;
-using RenviRen.Infrastructure.Interlocking;
 using RenviRen.UI;
 using RenviRen.Infrastructure.Platforms;
 using RenviRen.Infrastructure.Bridges;
-using RenviRen.Infrastructure.Strings;
 
 namespace RenviRen.Simulation {
    public partial class Sim {

@@ -5,11 +5,9 @@ using RenviRen.Vehicles;
 using RenviRen.TimeTable;
 using System.Windows.Forms;
 
-using RenviRen.Signals;
 using Common.Helpers;
 using System.Text;
 using RenviRen.Infrastructure;
-using RenviRen.Actions;
 using RenviRen.MovementOrders;
 using System.Data.OleDb;
 using Common.Parsing;

@@ -5,33 +5,21 @@ using Common.Debug;
 using Common.Helpers;
 using System.Resources;
 using System.Drawing;
-using RenviRen.Externalization;
 using Common.Parsing;
 using RenviRen.Infrastructure;
 using System.Xml;
-using Common.Audio;
 using RenviRen.UI.Buttons;
 using System.Windows.Forms;
 using RenviRen.UI;
 using Common;
-using Common.Wrappers;
 using System.Drawing.Imaging;
 using RenviRen.Interlocking.RouteSearching;
 using RenviRen.Interlocking;
-using RenviRen.Interlocking.Fleeting;
 using System.Diagnostics;
-using RenviRen.Infrastructure.Coupleables;
 using RenviRen.UI.Enhancements;
-using MDIEditor.Simulation;
-using Common.Graphics;
-using MDIEditor.Generators.AutomatedGeneratorData.Beats;
 using System.Linq;
-using RenviRen.Network.Trains;
-using RenviRen.Playback;
 using RenviRen.Serialization;
 using RenviRen.GamePlay;
-using RenviRen.Debugging;
-using RenviRen.UI.Enhancements.HTML;
 
 namespace RenviRen.Simulation
 {

@@ -14,7 +14,6 @@ using System.Xml;
 using Common.Debug;
 using Common.Helpers;
 using Common.Parsing;
-using Common.Wrappers;
 
 using RenviRen.GamePlay;
 using RenviRen.Infrastructure;

@@ -15,18 +15,9 @@ using RenviRen.Vehicles;
 using RenviRen.Simulation;
 using System.Runtime.InteropServices;
 using System.Drawing.Imaging;
-using Compositing;
 using Common.Helpers;
-using Common.Scripting;
-using Common.Translation;
-using RenviRen.Maths;
-using Common.Debugging;
-using Common.Rendering;
-using Common.Multiplayer;
-using Common.Firewall;
 using Common.Multiplayer.MPTypes;
 using RenviRen.GamePlay.FreeShunting;
-using OutOfProcessing;
 
 namespace RenviRen.Simulation
 {

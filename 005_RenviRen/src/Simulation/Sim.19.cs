@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using RenviRen.CTAPublicScreens;
 using RenviRen.Infrastructure;
 using RenviRen.Infrastructure.Crossings;
 using RenviRen.TimeTable;
@@ -12,16 +11,12 @@ using RenviRen.Vehicles;
 using RenviRen.MovementOrders;
 using RenviRen.UI.Buttons;
 using RenviRen.UI;
-using RenviRen.ATC;
-using RenviRen.GamePlay.Passengers;
 using RenviRen.Comm;
 using Common;
 using Common.Helpers;
 using RenviRen.GamePlay.FreeShunting;
-using RenviRen.UI.Panels;
 using RenviRen.Simulation.Scenarios;
 using RenviRen.GamePlay;
-using RenviRen.GamePlay.Skipper;
 using RenviRen.UI.Enhancements;
 
 namespace RenviRen.Simulation

@@ -981,7 +981,6 @@ namespace RenviRen.Simulation
             set { timeSwitchesStartedRunning = value; }
         }
 
-        int switchesRunningCounter;
         public int SwitchesRunningCounter
         {
             get

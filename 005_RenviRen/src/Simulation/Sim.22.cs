@@ -12,28 +12,14 @@ using RenviRen.GamePlay;
 using RenviRen.GamePlay.AnnounceSystems;
 using RenviRen.GamePlay.WrittenOrders;
 using RenviRen.Comm;
-using RenviRen.GamePlay.CustomEvents;
-using RenviRen.SAVRanking;
-using InfiniteRouteBuilding;
 using RenviRen.Infrastructure.Catenary;
 using RenviRen.Infrastructure.Crossings;
 using RenviRen.Infrastructure.Bridges;
-using RenviRen.Infrastructure.Paint;
 using RenviRen.UI.Buttons;
-using RenviRen.GamePlay.BridgeScheduling;
-using RenviRen.GamePlay.BridgeFailures;
 using RenviRen.Serialization;
-using RenviRen.Graphics;
 using RenviRen.GamePlay.FreeShunting;
-using RenviRen.GamePlay.NewSpawning;
-using RenviRen.GamePlay.SpawnConditions;
-using OpenTK;
 using Common.Helpers;
 using System.Reflection.Emit;
-using OpenTK.Graphics.OpenGL;
-using RenviRen.UI.Infobox;
-using Infrastructure.PointManagement;
-using ProtoBuf;
 
 
 

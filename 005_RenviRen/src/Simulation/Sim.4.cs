@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Drawing;
-using Common.Wrappers;
 
 using RenviRen.UI;
 using RenviRen.Infrastructure;
@@ -14,14 +13,11 @@ using RenviRen.GamePlay;
 using RenviRen.GamePlay.WrittenOrders;
 
 using RenviRen.UI.TileDrawing.Controls;
-using Common.Helpers.Splash;
-using RenviRen.UI.Help;
 
 using RenviRen.Interlocking;
 using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
 
-using RenviRen.UI.ScoreListing;
 using RenviRen.Infrastructure.Platforms;
 using RenviRen.TimeTable;
 using RenviRen.GamePlay.AnnounceSystems;
@@ -31,25 +27,13 @@ using RenviRen.Gameplay.PunchCards;
 using Common.Helpers;
 using RenviRen.Infrastructure.Crossings;
 using RenviRen.GamePlay.FreeShunting;
-using Common.Interfaces;
 using RenviRen.UI.HengeloComm;
-using Common.Multiplayer;
 
-using RenviRen.GamePlay.HandTools;
-using RenviRen.UI.Introduction;
 using RenviRen.UI.HengeloComm_Gray;
-using Common.Network.Packets;
 using Common.Network.Packets.FromClient;
-using Common.Network.Packets.ToClient;
 using Common.Multiplayer.MPTypes;
 using RenviRen.MovementOrders;
-using Common.Multiplayer.NameResolution;
-using RenviRen.GamePlay.FreeShunting.VehicleMovement;
-using RenviRen.Intro;
-using RenviRen.SimulationRenderer;
 using System.Drawing.Printing;
-using Common.Sound.SoundBoss;
-using Common.Sound;
 using SDImage = System.Drawing.Image;
 
 

@@ -25,7 +25,6 @@ using System.Windows.Forms;
 using System.IO;
 using Common.Helpers;
 using DateUtil = Common.Helpers.DateHelper;
-using Common.Multiplayer;
 using Common.Multiplayer.MPTypes;
 using RenviRen.GamePlay.FreeShunting;
 

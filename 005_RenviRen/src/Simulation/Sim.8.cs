@@ -8,30 +8,15 @@ using System.Text.RegularExpressions;
 using Common;
 using Common.Debug;
 using Common.Helpers;
-using Common.Multiplayer;
 
-using RenviRen.Signals;
-using RenviRen.Haulage;
 using RenviRen.Infrastructure;
-using RenviRen.Identification;
-using RenviRen.Infrastructure.TempSpeedLimits;
-using RenviRen.Infrastructure.Steering;
 using RenviRen.Interlocking;
 using RenviRen.Interlocking.RouteSearching;
-using RenviRen.Infrastructure.Switches;
 using RenviRen.Infrastructure.Switches.Keys;
-using RenviRen.Infrastructure.ForestFire;
-using RenviRen.Infrastructure.Tram;
-using RenviRen.Infrastructure.Heavy;
 using RenviRen.Plugins;
 using RenviRen.Simulation.Scenarios;
-using RenviRen.Simulation.Weather;
-using RenviRen.Services;
-using RenviRen.Setup;
 using RenviRen.TimeTable;
 using RenviRen.UI.Enhancements;
-using RenviRen.UI.Panel;
-using RenviRen.UI.Panel.Hotspots;
 using RenviRen.UI.TileDrawing;
 
 namespace RenviRen.Simulation

@@ -10,15 +10,7 @@ using System.Security.Cryptography;
 
 #region using of Signalling
 using Common.Debug;
-using Common.UI;
-using Common.Meteorology;
 using Common.Network;
-using Common.Wrappers;
-using Common.Languages;
-using Common.Scenarios;
-using Common.Hardware;
-using Common.Compression;
-using Common.Education;
 using Common.Helpers;
 using RenviRen.Vehicles;
 using RenviRen.Interlocking;
@@ -31,7 +23,6 @@ using RenviRen.Infrastructure.Platforms;
 using RenviRen.Infrastructure.Crossings;
 using RenviRen.Infrastructure.Catenary;
 using RenviRen.Infrastructure.Bridges;
-using RenviRen.Infrastructure.Misc;
 using RenviRen.GamePlay;
 using RenviRen.GamePlay.AnnounceSystems;
 using RenviRen.GamePlay.DispatcherSystem;
@@ -398,32 +389,11 @@ namespace RenviRen.Simulation
         #endregion
 
         #region local variables
-        private bool placingDangerHook;
-        private bool removingDangerHook;
 
-        // The curosr when placing a flashing danger hook:
-        private Cursor catenaryDangerDE;
-        // The curosr when removing a flashing danger hook:
-        private Cursor catenaryDangerRemoveDE;
-
-        private bool placingDangerLabel;
-        private bool removingDangerLabel;
-
-        // The cursor when placing labels;
-        private Cursor dangerLabelCursor;
-        // The cursor when removing labels;
-        private Cursor dangerLabelCancelCursor;
-
-        // The cursor for placing catenary danger hook:
-        private Cursor dangerHookCursor;
-        // The cursor for removing a catenary danger hook:
-        private Cursor dangerHookCancelCursor;
-      
         private NetworkEndPointManager networkEndPoints;
 
         public Dictionary<int, StaffName> staffNames;
 
-        private Random randomProvider;
 
         // Resource Manager hooks to the main resouce file;
         public static ResourceManager rmSystem_static;
@@ -450,12 +420,9 @@ namespace RenviRen.Simulation
         public Dictionary<int, RollingStockList> consistTemplates;
         public List<MovementOrder> MovementOrders;
         
-        private Dictionary<string, MovementOrderList> softOrders;
-        private Permissions moPermissions;
 
     
 
-        private List<FreeShuntingRegion> freeShuntRegions;
         Dictionary<Signal, string> heavySignalData;
         Dictionary<Signal, string[]> permissiveTrackData;
 
@@ -501,18 +468,6 @@ namespace RenviRen.Simulation
         #endregion
 
         #region local variables
-        #region token information for SPAD
-        private string thisBox;
-        private string radioOperator;
-        private string emergencyServices;
-        #endregion
-
-        private int revokationCount;
-        #region lists for cold movement reporting
-        private Track spawnTrackForCallingOut;
-        #endregion
-
-        private Boolean buzzingIsActive;
         #endregion
 
         #region Simulation interface Lists 
@@ -527,7 +482,6 @@ namespace RenviRen.Simulation
         /// <summary>
         /// General dictionary with routemap settings
         /// </summary>
-        private Dictionary<string, object> settings;
 
         // Since PanelForm's strings are in the parent namespace, this property needs to be here to allow linking to them
         public ResourceManager rmPanel;
@@ -597,13 +551,11 @@ namespace RenviRen.Simulation
 
         private Temperature temperature;
 
-        private PlatformMonitorManager platformMonitorManager;
 
         // Tile and station stuff
         public List<RRCrossing> crossings;
         public List<RRCrossingSubPanel> CrossingSubPanels;
         public List<RRCrossingGroup> crossingGroups;
-        private List<BridgeGroup> bridges;
         // collect crossing boxes in this list during the connect phase and send it to the dispatchers later.
         public List<RRCrossingBox> crossingBoxes;
 
@@ -634,49 +586,13 @@ namespace RenviRen.Simulation
         private bool debug;
 
         #region Various keys
-        private bool shift;
-        private bool alt;
-        private bool ctrl;
 
-        private bool f1;
-        private bool f2;
-        private bool f3;
-        private bool f4;
-        private bool f5;
-        private bool f6;
-        private bool f7;
-        private bool f8;
-        private bool f9;
-        private bool f10;
-        private bool f11;
-        private bool f12;
-        private bool escape;
-        private bool space;
-        private bool plus;
-        private bool minus;
-        private bool p;
-        private bool f;
 
         // Primarily for disabling the alt+T time table form when you are switching between panels to avoid the crash issues.
         private bool TemporarilyDisableTimeTableViewerShortcut;
 
         #endregion
-        /// <summary>
-        /// These hold the held-down state of the top-row digit keys. The num_ fields below hold the
-        /// same for the numeric keypad, tracked separately.
-        /// </summary>
-        private bool key_1, key_2, key_3, key_4, key_5, key_6, key_7, key_8, key_9, key_0;
-        private bool num_1, num_2, num_3, num_4, num_5, num_6, num_7, num_8, num_9, num_0;
-        private bool multiply, divide, decimal_, a;
 
-
-        // A place to store switches temporarily if we need to move the entire switch chain
-        private SwitchThrowChain switchThrowChain;
-        /// <summary>
-        /// This records when the current switch throw began. It is compared with
-        /// SWITCH_RUNNING_ALARM to detect a throw that is taking too long.
-        /// </summary>
-        private DateTime timeSwitchesStartedRunning;
         /// <summary>
         /// This counts switches currently moving. It must return to zero when every throw has
         /// finished, or the running alarm timing stays active.
@@ -704,7 +620,6 @@ namespace RenviRen.Simulation
         public bool designing;
         public bool flanking;
 
-        private List<string> stationLocations;
 
         #region Additions
         public Greasing greasing;
@@ -714,9 +629,7 @@ namespace RenviRen.Simulation
 
         #region delegates / events
         //this events are for networking the world state to other gamers
-       private LoadUpdate loadUpdate;
 
-       private GreasingAdded greasingAdded;
 
    
    
@@ -724,17 +637,13 @@ namespace RenviRen.Simulation
 
    
     
-       private FailureScheduled failureScheduled;
 
    
       private ConsistSpeedChange consistSpeedChange;
     
-       private VisibilityChange visibilityChange;
    
-       private SunTransitionChange sunTransitionChange;
   
     
-       private TemperatureChange temperatureChange;
 
         private LocalizationAgent loc;
 
@@ -828,31 +737,17 @@ namespace RenviRen.Simulation
         #region one use delegates
         private OnSimTimeChange onSimTimeChanged;
 
-        private OnHoverText onHoverText;
 
-        private OnDesignClick onDesignClick;
-        private OnDesignMove onDesignMove;
-        private OnDesignHover onDesignHover;
 
-        private OnFlankClick onFlankClick;
-        private OnViewDebug onViewDebug;
         private OnDespawn onDespawn;
        private MagnifyCenterChanged onMagnifyCenterChanged;
 
        private DrawOccurred drawOccurred;
-      private CoworkerReminder onCoworkerReminder;
 
     
        
          private OnUserRequestHelp onUserRequestHelp;
-        private OnCrossingAttentionRequired onCrossingAttentionRequired;
 
-        /// <summary>
-    /// For the scenarios where it is necessary to spawn a train, despawn it, spawn another (always in the same platform known to start at X time)
-    /// You can listen for this delegate to automatically switch the SelectedPlatformAnnouncementSystem
-    /// </summary>
-      
-        private PlatformAnnounceSystemSelected onPlatformAnnounceSystemSelected;
         #endregion
         // Multi Purpose Hover Text for all UI Objects
         private string hoverText;
@@ -863,7 +758,6 @@ namespace RenviRen.Simulation
 
         private ShowTimeTableViewer showTimeTableViewer;
         private TimetablePluginRestartRequested timetablePluginRestartRequested;
-        private OnMultiPlayerChat onMultiPlayerChat;
         private TilePanelDrawRequested tilePanelDrawRequested;
         private TileWatchAdded tileWatchAdded;
         private OnWaitText onWaitText;
@@ -998,7 +892,6 @@ namespace RenviRen.Simulation
 #endregion
 
 
-        private OnRequestNotepadData requestNotepadData;
 
         #region lessons/loading
         //Since we made the decision to make the simulation and tilepanel run concurrantly allowing the construction to be faster, this store is nessisary for creating subsequent panels other than the pulic one

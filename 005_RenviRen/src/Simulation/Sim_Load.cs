@@ -13,32 +13,24 @@ using System.Resources;
 
 using OleDb = System.Data.OleDb;
 
-using Common.Delegates;
 using Common.Helpers;
 using Common.Parsing;
 
 using RenviRen;
-using RenviRen.Characters;
 using RenviRen.Drivers;
 using RenviRen.GamePlay;
 using RenviRen.GamePlay.FreeShunting;
 using RenviRen.Interlocking.RouteSearching;
 using RenviRen.Simulation.Scenarios;
-using RenviRen.Infrastructure.Signals;
 using RenviRen.TimeTable;
 using RenviRen.Interlocking;
 using RenviRen.Infrastructure;
 
 using RenviRen.Plugins;
-using RenviRen.Plugins.Script;
 using RenviRen.Infrastructure.Evaluate;
-using RenviRen.Simulation.Diagrams;
-using RenviRen.Infrastructure.Trains;
 using RenviRen.MovementOrders;
 using RenviRen.Vehicles;
-using RenviRen.Infrastructure.Signs;
 using RenviRen.Infrastructure.Catenary;
-using RenviRen.Plugins.Python;
 
 namespace RenviRen.Simulation {
 	using Platforms = RenviRen.Infrastructure.Platforms;

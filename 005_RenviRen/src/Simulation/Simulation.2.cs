@@ -5,10 +5,7 @@ using System.Linq;
 using RenviRen.GamePlay;
 using System.Windows.Forms;
 using RenviRen.GamePlay.AnnounceSystems;
-using Common.Strings;
 using Common.Helpers;
-using RenviRen.Actions;
-using MapEditor;
 using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
@@ -28,11 +25,9 @@ using RenviRen.Serialization;
 using RenviRen.GamePlay.FreeShunting;
 using RenviRen.GamePlay.WrittenOrders;
 using RenviRen.UI.TileDrawing;
-using RenviRen.UI.TileDrawing.Grids;
 using RenviRen.UI.HengeloComm;
 using RenviRen.UI.TileDrawing.TileItems;
 using RenviRen.UI.TileDrawing.GroupButtons;
-using RenviRen.UI.TileDrawing.PickerForms;
 
 namespace RenviRen.Simulation {
     public partial class Sim {

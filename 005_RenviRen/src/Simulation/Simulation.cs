@@ -13,8 +13,6 @@ using RenviRen.GamePlay;
 using RenviRen.Plugins;
 using RenviRen.Comm;
 using Common.Wrappers;
-using Common.UI;
-using Common.Meteorology;
 using Common.Debug;
 using Common.Parsing;
 using Common.Helpers;

@@ -1,6 +1,5 @@
 namespace RenviRen.Simulation {
     using  RenviRen.Infrastructure;
-    using  RenviRen.Trains;
     using System.Collections.Generic;
 
     public class VisibilityGroup : Group {

@@ -8,8 +8,6 @@ using System.Windows.Forms;
 using System.Data.OleDb;
 
 using RenviRen.UI.Buttons;
-using RenviRen.DriverControls;
-using RenviRen.Signals;
 using RenviRen.MovementOrders;
 using RenviRen.Drivers;
 using RenviRen.Interlocking;
@@ -25,12 +23,9 @@ using Scenarios = RenviRen.Simulation.Scenarios;
 using Gameplay = RenviRen.Gameplay;
 using Serialization = RenviRen.Serialization;
 using PunchCards = RenviRen.Gameplay.PunchCards;
-using RenviRen.Parameters;
 using Common.Helpers;
 using System.Runtime.CompilerServices;
 using Common.Parsing;
-using Common.Distributions;
-using RenviRen.Messaging;
 using RenviRen.GamePlay.AnnounceSystems;
 using RenviRen.UI.StationStaff;
 

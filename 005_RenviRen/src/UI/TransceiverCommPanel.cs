@@ -7,18 +7,11 @@ using RenviRen.Comm;
 using RenviRen.Simulation;
 using RenviRen.Infrastructure;
 using RenviRen.Vehicles;
-using RenviRen.Conditions;
 using RenviRen.TimeTable;
 using RenviRen.UI;
 using System.Xml;
-using Common.Widgets;
-using Common.Narrator;
 using Common.Helpers;
-using Common.Logging;
-using Common.Multiplayer;
-using Common.Multiplayer.MPTypes;
 using Compositing;
-using Narrator; 
 
 
 namespace RenviRen.UI

@@ -1,8 +1,6 @@
-using Common.VectorUI.Elements;
 using System;
 using System.Collections.Generic;
 using RenviRen.Infrastructure;
-using Common.VectorUI;
 
 namespace RenviRen.VectorUI
 {

@@ -1,20 +1,12 @@
 using Common.Helpers;
-using Common.Messaging;
-using Common.Messaging.Payloads;
-using Common.Runtime_Common;
-using RenviRen.Codes.Section26A;
 using RenviRen.Drivers;
 using RenviRen.Infrastructure;
 using RenviRen.Infrastructure.Platforms;
-using RenviRen.Interlockings;
-using RenviRen.Leitertafel;
 using RenviRen.MovementOrders;
 using RenviRen.MovementOrders.FreeShunting;
-using RenviRen.Passengers;
 using RenviRen.Pathing;
 using RenviRen.Prespawning;
 using RenviRen.TimeTable;
-using RenviRen.VirtualCabSignalling;
 using System;
 using System.Collections.Generic;
 

@@ -8,16 +8,9 @@ using RenviRen.GamePlay;
 using RenviRen.Interlocking;
 using RenviRen.Infrastructure.Platforms;
 using Common.Helpers;
-using RenviRen.Infrastructure.Signalling;
-using RenviRen.GamePlay.Menu;
 using RenviRen.MovementOrders;
 using RenviRen.Drivers;
-using RenviRen.Entities;
-using RenviRen.LogSystem;
-using RenviRen.OpsTickets;
 using RenviRen.GamePlay.FreeShunting;
-using Common.Settings;
-using RenviRen.Speeches;
 using RenviRen.MovementOrders.FreeShunting;
 namespace RenviRen.Vehicles
 {

@@ -13,7 +13,6 @@ using RenviRen.Infrastructure.Crossings;
 using RenviRen.Infrastructure.Platforms;
 using RenviRen.Prespawning;
 using RenviRen.Simulation;
-using RenviRen.UI.MainListPositionHelper;
 using RenviRen.UI.Buttons;
 
 #endregion

@@ -1,18 +1,13 @@
 using System;
 using System.Linq;
-using GameManager;
 using RenviRen.GamePlay;
 using RenviRen.GamePlay.FreeShunting;
 using RenviRen.Infrastructure;
 using RenviRen.Infrastructure.Platforms;
-using RenviRen.Infrastructure.Spur;
-using RenviRen.Infrastructure.Spur.NonPlayerSpur;
 using RenviRen.Interlocking;
 using RenviRen.MovementOrders;
 using RenviRen.MovementOrders.FreeShunting;
-using RenviRen.Networking;
 using RenviRen.Simulation;
-using RenviRen.Utility.Pointers;
 using System.Diagnostics;
 
 namespace RenviRen.Vehicles {

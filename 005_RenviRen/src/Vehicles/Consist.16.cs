@@ -1,18 +1,10 @@
-using RenviRen.DAL;
 using RenviRen.Infrastructure;
-using RenviRen.Infrastructure.IVLS;
-using RenviRen.Infrastructure.Modules;
 using RenviRen.Infrastructure.Platforms;
-using RenviRen.Infrastructure.Routing;
-using RenviRen.Infrastructure.Scenario;
-using RenviRen.Infrastructure.Schedule;
 using RenviRen.MovementOrders;
 using RenviRen.MovementOrders.FreeShunting;
 using RenviRen.UI.HengeloComm;
 using RenviRen.UI.TrackVisualisation;
-using RenviRen.Vehicles.Automatics;
 using RenviRen.Vehicles.SignalProfiles;
-using System.Data.Linq;
 
 namespace RenviRen.Vehicles;
 

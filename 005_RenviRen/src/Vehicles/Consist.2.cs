@@ -2,16 +2,12 @@ using System;
 
 using Common.Helpers;
 using RenviRen.Drivers;
-using RenviRen.Express;
-using RenviRen.Facilities.Spur_Light;
 using RenviRen.Infrastructure;
 using RenviRen.Infrastructure.Platforms;
 using RenviRen.MovementOrders;
 using RenviRen.Serialization;
-using RenviRen.GamePlay.Salary;
+using static RenviRen.GamePlay.Salary;
 using System.Windows.Forms;
-using RenviRen.Settings;
-using RenviRen.Environment;
 
 namespace RenviRen.Vehicles
 {

@@ -4,21 +4,17 @@ using System.Linq;
 using System.Text;
 using RenviRen.Infrastructure;
 using Common.Helpers;
-using Signalling;
 using RenviRen.UI;
 using RenviRen.Drivers;
 using RenviRen.MovementOrders;
 using RenviRen.GamePlay;
 using RenviRen.GamePlay.FreeShunting;
-using RenviRen.Weather;
 using RenviRen.TimeTable;
 using System.Runtime.CompilerServices;
-using RenviRen.Infrastructure.Interlocking;
 using RenviRen.Infrastructure.Platforms;
-using RenviRen.Infrastructure.Speuren;
 using RenviRen.Pathing;
 using RenviRen.Prespawning;
-using RenviRen.UI.Buttons.StopThru;
+using static RenviRen.UI.Buttons.StopThru;
 using System.Windows.Forms;
 namespace RenviRen.Vehicles
 {

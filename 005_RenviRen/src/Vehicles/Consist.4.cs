@@ -1,16 +1,7 @@
 using System;
 using System.Collections.Generic;
-using Common.Technology.Serialization;
-using Common.Technology.Planning;
 using System.ComponentModel;
-using Common.SimpleFunctions.Conversions;
-using Common.Technology.IO;
-using Common.SimpleFunctions.Base;
-using Common.Technology.Assets;
-using Common.RenderingEngine;
 using RenviRen.Infrastructure;
-using Common.MathFunctions.Compute;
-using Common.Architecture.Interfaces;
 using System.Windows.Forms;
 using System.Collections;
 using System.ComponentModel.Design.Serialization;
@@ -22,7 +13,6 @@ using RenviRen.Interlocking;
 
 using System.Linq;
 
-using Common.Technology.DataAccess;
 
 namespace RenviRen.Vehicles
 {

@@ -4,16 +4,11 @@ using System.Linq;
 using RenviRen.Interlocking;
 using RenviRen.Infrastructure;
 using RenviRen.Infrastructure.Platforms;
-using Common.Enums;
-using Common.Extensions;
-using RenviRen.Simulation.SimulatorFunctions;
 using Common.Helpers;
 using RenviRen.Prespawning;
-using RenviRen.Variables;
 using RenviRen.UI.Buttons;
 using RenviRen.Comm;
-using RenviRen.Comm.CommConversation;
-using RenviRen.RollingStock;
+using static RenviRen.Comm.CommConversation;
 using RenviRen.GamePlay.FreeShunting;
 #if DEBUG
 #endif

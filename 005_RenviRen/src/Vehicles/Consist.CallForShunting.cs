@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using RenviRen.Signaling;
-using RenviRen.Common;
 using RenviRen.Comm;
 using RenviRen.Infrastructure;
-using SimpleMath;
 using RenviRen.Drivers;
 
 namespace RenviRen.Vehicles
@@ -877,14 +875,12 @@ namespace RenviRen.Vehicles
 
         #region spur calls
 
-        private DateTime timeToRequestSpurExit;
         public DateTime TimeToRequestSpurExit
         {
             get { return timeToRequestSpurExit; }
             set { timeToRequestSpurExit = value; }
         }
 
-        private DateTime timeToTryExitSpur;
         public DateTime TimeToTryExitSpur
         {
             get { return timeToTryExitSpur; }
@@ -936,7 +932,6 @@ namespace RenviRen.Vehicles
         /// <summary>
         /// The time that this consist asked for permission to shunt onto the free shunt region
         /// </summary>
-        private DateTime timeToCallRequestFreeShunt;
         public DateTime TimeToCallRequestFreeShunt
         {
             get { return timeToCallRequestFreeShunt; }
@@ -946,7 +941,6 @@ namespace RenviRen.Vehicles
         /// <summary>
         /// The time that we will next try to take a free shunt switch
         /// </summary>
-        private DateTime timeToTryTakeFreeShunt;
         public DateTime TimeToTryTakeFreeShunt
         {
             get { return timeToTryTakeFreeShunt; }
@@ -956,7 +950,6 @@ namespace RenviRen.Vehicles
         /// <summary>
         /// Time that free shunting activities were first allowed
         /// </summary>
-        private DateTime timeFreeShuntingWasAllowed;
         public DateTime TimeFreeShuntingWasAllowed
         {
             get { return timeFreeShuntingWasAllowed; }

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using RenviRen.UI.Buttons.StopThru;
+using static RenviRen.UI.Buttons.StopThru;
 using RenviRen.Interlocking;
 using RenviRen.Pathing;
 using RenviRen.MovementOrders;
@@ -98,7 +98,6 @@ namespace RenviRen.Vehicles
         public Mode ConsistModeSetting { get => consistModeSetting; set => consistModeSetting = value; }
         public bool ISeeATrainAheadBeforeFirstSignal { get => iSeeATrainAheadBeforeFirstSignal; set => iSeeATrainAheadBeforeFirstSignal = value; }
         private bool isAtPlatformStop;
-        private bool coupledPlatformStop;
         private Dictionary<Platform, ConsistQueue> platformCache;
         private bool terminated;
         private DateTime spawnTime;
@@ -107,8 +106,6 @@ namespace RenviRen.Vehicles
         /// from each other.
         /// </summary>
         private int minutesDelayed;
-        private bool commCycle;
-        private Track wrongLineTargetTrack;
         private Driver.Type driverType;
         public bool didRunInToPossession;
         public bool didRunAwayFromCatenary;
@@ -117,9 +114,6 @@ namespace RenviRen.Vehicles
         public bool wasInOverspeedSituation;
         private bool mayProceedOutOfPossession;
         private bool isTrainMovement;
-        private bool trainIsSendInWrongDirection;
-        private bool trainContinuesInWrongDirection;
-        private bool callingAboutSignalWrongExit;
         private bool isBackingUp;
         private bool turnAroundWhenStopped;
         private bool isRequestedToStopASAP;
@@ -143,7 +137,6 @@ namespace RenviRen.Vehicles
         /// </summary>
         public TrackProfile profile;
 
-        private bool runningOnSight;
 
         private int unit;
         private Signal callingOnFromSignal;     
@@ -260,7 +253,6 @@ namespace RenviRen.Vehicles
         private DateTime timeToCallAboutBeingStopped;
         private DateTime timeAtWhichTrainStopped;
         private bool computedShuntRadioType;
-        private FreeShuntOrder currentFreeShuntOrder;
 
         /// <summary>
         /// The five notification fields na to ne each hold a callback for one kind of event, as

@@ -2,8 +2,6 @@ using RenviRen.UI.HengeloComm;
 using RenviRen.Infrastructure;
 using System;
 using System.Collections.Generic;
-using System.Data.Linq;
-using RenviRen.DAL;
 using RenviRen.UI.TrackVisualisation;
 
 namespace RenviRen.Vehicles;

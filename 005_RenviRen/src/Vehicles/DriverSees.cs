@@ -1,8 +1,4 @@
-using RenviRen.DAL;
 using RenviRen.Infrastructure;
-using RenviRen.Infrastructure.Modules;
-using RenviRen.Infrastructure.Scenario;
-using RenviRen.Vehicles.Automatics;
 using System;
 using static System.Math;
 

@@ -16,12 +16,3 @@ public struct MovementMarker		// 1D
 	public Platform platform;
 	public TurnaroundOrder order;
 }
-
-/// <summary>
-/// Reversal markers use the order field and Platform markers use the platform field.
-/// </summary>
-public enum MovementMarkerReason
-{
-	Reversal,
-	Platform
-}

@@ -2,38 +2,26 @@ namespace RenviRen.Vehicles {
     using System;
     using System.Collections.Generic;
     using System.Diagnostics;
-    using RenviRen.Extensions;
     using RenviRen.Interlocking;
-    using RenviRen.Control;
     using RenviRen.Infrastructure;
     using RenviRen.Infrastructure.Platforms;
     using RenviRen.Interlocking.RouteSearching;
     using RenviRen.Drivers;
-    using RenviRen.Movements;
-    using RenviRen.Movements.States;
     using RenviRen.MovementOrders;
     using RenviRen.Pathing;
-    using RenviRen.Parsing;
     using RenviRen.Prespawning;
-    using RenviRen.Serialization.SimLoadSave;
+    using static RenviRen.Serialization.SimLoadSave;
     using RenviRen.Simulation;
     using RenviRen.UI;
     using RenviRen.UI.Buttons;
-    using RenviRen.UI.Buttons.SimpleButtons;
     using RenviRen.Vehicles.SignalProfiles;
-    using RenviRen.Weather;
 
+    /// <summary>
+    /// Reversal markers use the order field and Platform markers use the platform field.
+    /// </summary>
     public enum MovementMarkerReason {
         Platform = 0,
         Reversal,
-    }
-
-    public struct MovementMarker {
-        public double distance;
-        public TurnaroundOrder order;
-        public Platform platform;
-        public MovementMarkerReason reason;
-        public Track track;
     }
 
     public partial class Consist {

@@ -1,28 +1,13 @@
-using RenviRen.Automatics;
-using RenviRen.DAL;
 using RenviRen.Infrastructure;
-using RenviRen.Infrastructure.DetectorGroup;
-using RenviRen.Infrastructure.IVLS;
-using RenviRen.Infrastructure.Modules;
-using RenviRen.Infrastructure.Modules.InterModule;
 using RenviRen.Infrastructure.Platforms;
-using RenviRen.Infrastructure.Routing;
-using RenviRen.Infrastructure.Scenario;
-using RenviRen.Infrastructure.Schedule;
 using RenviRen.MovementOrders;
 using RenviRen.UI.HengeloComm;
-using RenviRen.Vehicles.Automatics;
 using RenviRen.Vehicles.SignalProfiles;
 using System;
-using System.Data.Linq;
 using System.Windows.Forms;
 using static RenviRen.Vehicles.WaitState;
 using static System.Math;
 using static System.String;
-using SignalList = RenviRen.Infrastructure.SignalList;
 using Track = RenviRen.Infrastructure.Track;
-using TrainHandling = RenviRen.Automatics.Handling;
-using VNoteList = RenviRen.Infrastructure.VNoteList;
-using RenviRen.Vehicles.Wheels;
 
 namespace RenviRen.Vehicles;

@@ -9,7 +9,6 @@ using RenviRen.Infrastructure;
 using RenviRen.Simulation;
 using RenviRen.TimeTable;
 using RenviRen.Vehicles;
-using RenviRen.ConfigTypes;
 using RenviRen.Drivers;
 using Compositing;
 using System.Text;

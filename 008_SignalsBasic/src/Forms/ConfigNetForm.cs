@@ -1,5 +1,3 @@
-using RenviRen.Infrastructure.NetConfig;
-using RenviRen.Util;
 using System.Windows.Forms;
 
 namespace Signals_Basic.Forms

@@ -8,12 +8,8 @@ using RenviRen;
 using RenviRen.Simulation;
 using RenviRen.Infrastructure.Crossings;
 using RenviRen.Serialization;
-using RenviRen.Events;
 using Common;
-using Common.WindowsForms;
-using Common.Balises;
 using Common.Widgets;
-using Common.Mathematics;
 using Common.Helpers;
 using Compositing;
 

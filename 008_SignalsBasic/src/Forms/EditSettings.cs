@@ -7,9 +7,6 @@ using Common.Helpers;
 using Common.UI;
 using Common.Widgets;
 using Common.Wrappers;
-using Common.Zip;
-using Signals_Basic.Helpers;
-using Signals_Basic.Simulator;
 
 
 namespace Signals_Basic.Forms

@@ -12,8 +12,6 @@ using Common;
 using Common.Helpers;
 using Common.Multiplayer;
 using Common.Multiplayer.Forms;
-using Common.Network.Query;
-using Common.Network.Simplification;
 
 using Signals_Basic.Properties;
 

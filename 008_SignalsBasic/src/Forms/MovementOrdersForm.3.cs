@@ -8,7 +8,6 @@ using Common.Widgets;
 using RenviRen.MovementOrders;
 using Common.Helpers;
 using RenviRen.Infrastructure;
-using RenviRen.Infrastructure.Switches;
 using RenviRen.Infrastructure.Platforms;
 
 namespace Signals_Basic.Forms

@@ -4,25 +4,15 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 
-using Common.Xml;
-using Common.UI;
-using Common.Widgets;
-using Common.Logging;
 
 using RenviRen;
 using RenviRen.GamePlay.FreeShunting;
-using RenviRen.GamePlay.Simulation;
 using RenviRen.Infrastructure;
 using RenviRen.Vehicles;
 using RenviRen.Simulation;
-using RenviRen.Helpers;
 using RenviRen.Drivers;
-using RenviRen.Brakes;
-using RenviRen.LocoControl;
-using RenviRen.Locations;
 using RenviRen.MovementOrders;
 using RenviRen.MovementOrders.FreeShunting;
-using RenviRen.MovementOrders.PrintPapers;
 using System.Collections.Generic;
 
 

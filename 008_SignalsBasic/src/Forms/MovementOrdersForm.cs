@@ -8,20 +8,14 @@ using System.Linq;
 using System.Windows.Forms;
 
 using RenviRen;
-using RenviRen.Signaling;
 using RenviRen.Infrastructure;
 using RenviRen.Vehicles;
 using DriversTimeTable = RenviRen.Drivers.DriversTimeTable;
 using DriversTimeTableSet = RenviRen.Drivers.DriversTimeTableSet;
-using ScenarioModule.TimeTable;
-using RenviRen.WorldControl;
-using ScenarioModule;
 using RenviRen.GamePlay;
 
-using Signals_Basic.UserInterface;
 using RenviRen.MovementOrders;
 
-using RenviRen.Messages;
 
 #endregion
 
@@ -72,68 +66,6 @@ namespace Signals_Basic.Forms
 		private bool requireUpdate;
 		private EditMode mode;
 
-		private IContainer components;
-		private ContextMenuStrip chooseOrderType;
-		private ToolStripMenuItem renumberToolStripMenuItem;
-		private ToolStripMenuItem turnaroundToolStripMenuItem;
-		private ToolStripMenuItem coupleToolStripMenuItem;
-		private ToolStripMenuItem uncoupleToolStripMenuItem;
-		private ToolStripSeparator toolStripMenuItem1;
-		private ToolStripMenuItem cancelToolStripMenuItem;
-		private ToolStripMenuItem callDispatcherToolStripMenuItem;
-		private Panel panel1;
-		private TabControl editOrderTabs;
-		private TabPage currentOrdersTab;
-		private ColumnHeader currentSelectedColumn;
-		private ColumnHeader phraseColumn;
-		private TabPage preparedOrdersTab;
-		private ColumnHeader preparedSelectedColumn;
-		private ColumnHeader preparedPhraseColumn;
-		private Button deleteButton;
-		private Button addButton;
-		private Button editButton;
-		private Panel panel2;
-		private Button cancelEditingButton;
-		private Button doneEditingButton;
-		private FlowLayoutPanel orderSentence;
-		private ColumnHeader editOrdersColumn;
-		private ColumnHeader trainColumn;
-		private ColumnHeader currentOrderColumn;
-		private ColumnHeader preparedOrderColumn;
-		private ContextMenuStrip viewConsistContextMenu;
-		private ToolStripMenuItem viewConsistToolStripMenuItem;
-		private Button supervisorButton;
-		private ToolStripMenuItem staffToolStripMenuItem;
-		private ToolStripMenuItem showhideUnstaffedTrainsToolStripMenuItem;
-		private Button reorder_up;
-		private Button reorder_down;
-		private ContextMenuStrip preparedListContext;
-		private ToolStripMenuItem deleteAllPreparedToolStripMenuItem;
-		private ToolStripMenuItem changeDriverToolStripMenuItem;
-		private ToolStripMenuItem signalsToolStripMenuItem;
-		private ToolStripMenuItem pullUpToolStripMenuItem;
-		private ToolStripMenuItem stopShortToolStripMenuItem;
-		private ToolStripMenuItem stopAheadToolStripMenuItem;
-		private ToolStripMenuItem freeShuntingToolStripMenuItem;
-		private ToolStripMenuItem takeSwitchLockToolStripMenuItem;
-		private ToolStripMenuItem takeSpurToolStripMenuItem;
-		private ToolStripMenuItem spotCarsToolStripMenuItem;
-		private ToolStripMenuItem spotCarsAtToolStripMenuItem;
-		private ToolStripMenuItem stableCarsToolStripMenuItem;
-		private ToolStripMenuItem plainRenumberToolStripMenuItem;
-		private ToolStripMenuItem renumberAssignToolStripMenuItem;
-		private ToolStripMenuItem viewTimeTableToolStripMenuItem;
-		private StatusStrip statusStrip;
-		private ToolStripStatusLabel textinfoLabel;
-		private ToolStripSeparator toolStripMenuItem3;
-		private ToolStripMenuItem showHideAdditionalInfo;
-		private ToolStripMenuItem changePassengersToolStripMenuItem;
-		private Common.Widgets.SuperSplitter splitContainer1;
-		private Common.Widgets.SuperListView currentList;
-		private Common.Widgets.SuperListView preparedList;
-		private Common.Widgets.SuperSplitter superSplitter1;
-		private Common.Widgets.SuperListView orderList;
-		private ToolStripMenuItem moveToToolStripMenuItem;
 
 		private void ShowOrder(MovementOrder order)
 		{

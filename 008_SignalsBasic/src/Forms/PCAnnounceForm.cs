@@ -9,7 +9,6 @@ using RenviRen.Gameplay.PunchCards;
 using Signals_Basic.PlatformAnnounce.PunchCards;
 
 using Common.Helpers;
-using Signals_Basic.Helpers;
 using Signals_Basic.Properties;
 
 

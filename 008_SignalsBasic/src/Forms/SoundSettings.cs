@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using DirectSound;
 
 namespace Signals_Basic.Forms
 {

@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using RenviRen.Simulation;
 using RenviRen.GamePlay;
 
-using Common.Strings;
 
 namespace Signals_Basic.Forms
 {

@@ -2,9 +2,7 @@ using System;
 using System.Drawing;
 using System.ComponentModel;
 using System.Windows.Forms;
-using NGTools;
 using Common.Helpers;
-using Common.NetData;
 using Common.UI;
 using System.Runtime.CompilerServices;
 

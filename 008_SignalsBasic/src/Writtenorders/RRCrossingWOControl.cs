@@ -4,12 +4,10 @@ using System.Drawing;
 using System.Windows.Forms;
 using RenviRen.GamePlay.WrittenOrders;
 using RenviRen;
-using RenviRen.Specials;
 using Common.Helpers;
 using RenviRen.Simulation;
 using System.Runtime.Serialization;
 using System.Drawing.Imaging;
-using RenviRen.Networking;
 using RenviRen.Infrastructure.Crossings;
 using RenviRen.Vehicles;
 

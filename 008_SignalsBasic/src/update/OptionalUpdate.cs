@@ -1,5 +1,4 @@
 using System;
-using Common.Transactions;
 
 namespace Signals_Basic.update
 {

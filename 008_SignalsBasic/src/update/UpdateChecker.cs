@@ -1,5 +1,4 @@
 using Common;
-using Common.Logging;
 
 namespace Signals_Basic.update
 {

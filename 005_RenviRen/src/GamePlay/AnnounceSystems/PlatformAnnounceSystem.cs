@@ -7,8 +7,6 @@ using System.Drawing;
 
 using RenviRen.Infrastructure;
 using RenviRen.Gameplay.PunchCards;
-using RenviRen.Infrastructure.Routes;
-using RenviRen.Infrastructure.Routes.Messaging;
 using RenviRen.Infrastructure.Platforms;
 using Common.Helpers;
 using Common.Parsing;

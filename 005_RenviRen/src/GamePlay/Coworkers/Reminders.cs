@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Xml;
-using Common.Collections;
-using Common.Graphics;
 using System.IO;
 using System.Media;
 using Common.Helpers;

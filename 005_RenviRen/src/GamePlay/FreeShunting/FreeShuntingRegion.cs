@@ -14,8 +14,7 @@ using RenviRen.MovementOrders;
 using RenviRen.MovementOrders.FreeShunting;
 using System.Xml;
 using System.Drawing;
-using RenviRen.Serialization.SimLoadSave;
-using Common.Scripting.GeneralIO;
+using static RenviRen.Serialization.SimLoadSave;
 
 namespace RenviRen.GamePlay.FreeShunting
 {

@@ -1,8 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Common.Helpers;
-using Common.XmlObjects;
-using RenviRen.Serialization.SimLoadSave;
+using static RenviRen.Serialization.SimLoadSave;
 
 namespace RenviRen.GamePlay.FreeShunting {
     /// <summary>

@@ -1,6 +1,5 @@
 using System;
 
-using RenviRen.Simulation.Logging;
 using RenviRen.Infrastructure;
 
 namespace RenviRen.GamePlay.FreeShunting

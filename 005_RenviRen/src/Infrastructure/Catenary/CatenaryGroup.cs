@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.Drawing;
 using Common.Helpers;
-using Common.Physics;
 
 namespace RenviRen.Infrastructure.Catenary
 {

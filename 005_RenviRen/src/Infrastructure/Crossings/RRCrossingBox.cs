@@ -1,7 +1,6 @@
 using System.Collections.Generic;
-using RenviRen.Signal;
 using RenviRen.Serialization;
-using RenviRen.Serialization.SimLoadSave;
+using static RenviRen.Serialization.SimLoadSave;
 
 namespace RenviRen.Infrastructure.Crossings
 {

@@ -5,7 +5,6 @@ using Common.Helpers;
 using RenviRen.Simulation;
 using System.ComponentModel;
 using RenviRen.Serialization;
-using RenviRen.Infrastructure.TrackCircuits;
 
 namespace RenviRen.Infrastructure.Platforms
 {

@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using RenviRen.Infrastructure;
-using RenviRen.Common.Parsing;
 using RenviRen.UI.Buttons;
 using RenviRen.Vehicles;
 using RenviRen.Simulation;
-using RenviRen.RollingStock;
 using RenviRen.Exceptions;
 
 namespace RenviRen.Interlocking.RouteSearching

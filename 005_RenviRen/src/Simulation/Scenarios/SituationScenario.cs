@@ -8,8 +8,6 @@ using System.Text;
 using RenviRen.Drivers;
 using RenviRen.Infrastructure;
 using RenviRen.Infrastructure.Catenary;
-using RenviRen.Infrastructure.Signal;
-using RenviRen.Infrastructure.Switch;
 using RenviRen.MovementOrders;
 using RenviRen.MovementOrders.FreeShunting;
 using RenviRen.UI;

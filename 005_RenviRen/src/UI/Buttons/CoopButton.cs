@@ -1,5 +1,4 @@
 using RenviRen.Simulation;
-using RenviRen.Simulation.Signalling.SharedStuff;
 using RenviRen.Infrastructure;
 using System.Drawing;
 

@@ -1,7 +1,4 @@
 using RenviRen.Infrastructure;
-using RenviRen.Infrastructure.IVLS;
-using RenviRen.Infrastructure.Modules;
-using RenviRen.Infrastructure.Routing;
 using RenviRen.UI.HengeloComm;
 
 namespace RenviRen.UI.Buttons;

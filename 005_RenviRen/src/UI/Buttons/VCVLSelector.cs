@@ -1,14 +1,10 @@
 using System.Timers;
 using System.Windows.Forms;
 using RenviRen.Simulation;
-using RenviRen.Trains;
-using RenviRen.Dispatchers;
 using RenviRen.Infrastructure;
 using Common;
 using System.Dynamic;
 using RenviRen;
-using RenviRen.SimData.InfrastructureConfig;
-using RenviRen.Simulation.Common;
 
 namespace RenviRen.UI.Buttons
 {

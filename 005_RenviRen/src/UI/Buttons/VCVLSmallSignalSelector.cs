@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using RenviRen.Infrastructure;
 using RenviRen.Simulation;
-using RenviRen.Sounds;
 using RenviRen.Serialization;
 
 

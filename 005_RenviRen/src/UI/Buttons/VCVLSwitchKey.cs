@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using RenviRen.Infrastructure;
-using RenviRen.Sounds;
 
 
 

@@ -1,4 +1,3 @@
-using RenviRen.Infrastructure.Routing;
 
 namespace RenviRen.UI.Buttons;
 

@@ -10,19 +10,13 @@ using System.Text;
 using System.Windows.Forms;
 
 using Common.svgops;
-using Common.svgops.Elements;
-using Common.svgops.Colors;
 using Common.svgops.CSS;
-using Common.svgops.Svg;
 
 using RenviRen.UI;
 using RenviRen.Infrastructure;
 using RenviRen.Simulation;
-using RenviRen.Signals;
-using RenviRen.Events;
 using RenviRen.Vehicles;
 
-using Compositing;
 
 namespace RenviRen.UI.DarkTerritory
 {

@@ -7,7 +7,6 @@ using RenviRen.UI.Buttons;
 
 namespace RenviRen.UI.Enhancements
 {
-    using Common.Messages;
     using GamePlay.FreeShunting;
     using Infrastructure;
     using Infrastructure.Bridges;

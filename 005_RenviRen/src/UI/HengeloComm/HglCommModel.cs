@@ -4,7 +4,7 @@ using RenviRen.Comm;
 using RenviRen.Vehicles;
 using RenviRen.Simulation;
 using Common.Helpers;
-using RenviRen.Serialization.SimLoadSave;
+using static RenviRen.Serialization.SimLoadSave;
 using Common.Multiplayer.MPTypes;
 
 namespace RenviRen.UI.HengeloComm

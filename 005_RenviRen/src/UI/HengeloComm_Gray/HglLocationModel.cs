@@ -10,14 +10,10 @@ using RenviRen.UI.HengeloComm.UI;
 using RenviRen.Comm;
 using RenviRen.Infrastructure;
 using RenviRen.Vehicles;
-using RenviRen.Infrastructure.Route;
 using RenviRen.Simulation;
 using RenviRen.Interlocking;
-using RenviRen.Utility.Parsing;
 using RenviRen.Properties;
 using Common.Multiplayer.MPTypes;
-using Common.Helpers.Forms;
-using Common.Parsing;
 using Common.Helpers;
 
 namespace RenviRen.UI.HengeloComm_Gray

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using RenviRen.Vehicles;
-using Common.Multiplayer;
 using Common.Helpers;
 
 namespace RenviRen.UI.HengeloComm_Gray

@@ -1,5 +1,4 @@
 using RenviRen.Infrastructure;
-using RenviRen.Infrastructure.UI;
 using RenviRen.Infrastructure.SignallingSystem;
 using Common;
 

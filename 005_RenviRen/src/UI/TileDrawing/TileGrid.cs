@@ -4,34 +4,15 @@ using System.Text;
 using System.Drawing;
 
 using RenviRen.Infrastructure;
-using Common.WebServices;
 
 using Common.Helpers;
 using RenviRen.Simulation;
-using RenviRen.UI.Work;
-using Common.VectorUI;
-using Common.VectorUI.Elements;
 using RenviRen.Infrastructure.Crossings;
-using Common.HolidayUI;
 using System.Windows.Forms;
-using Common.Languages;
 using RenviRen.UI.TileDrawing.TileItems;
 using Common.TileTypes;
-using Common.VectorUI.Containers;
-using Common.Multiplayer;
 using Common.Multiplayer.MPTypes;
-using RenviRen.Extensions.ACE;
-using Common.MsgWindow.Unmanaged;
-using Common.Authorities;
-using Common.Alerters;
 using System.Drawing.Drawing2D;
-using Common.Authentication;
-using Common.Signature;
-using Common.Assets.UI;
-using RenviRen.TrainInfo;
-using Common.TrainSimData;
-using Common.MsgWindow;
-using Common.Assets.UI.Assets;
 using Common.Assets.AssetTypes.Rolling;
 
 namespace RenviRen.UI.TileDrawing

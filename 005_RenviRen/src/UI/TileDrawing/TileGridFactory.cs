@@ -8,7 +8,6 @@ using System.Windows.Forms;
 using System.Linq;
 
 using Common;
-using Common.Utility;
 using Common.TileTypes;
 using Common.VectorUI;
 using Common.VectorUI.Elements;
@@ -20,8 +19,7 @@ using RenviRen.UI.TileDrawing.TileItems;
 using RenviRen.Simulation;
 using RenviRen.Simulation.Scenarios;
 using RenviRen.Interlocking.RouteSearching;
-using RenviRen.Serialization.SimLoadSave;
-using RenviRen.Controllers.StateChanges;
+using static RenviRen.Serialization.SimLoadSave;
 
 namespace RenviRen.UI.TileDrawing {
 	/// <summary>

@@ -5,7 +5,6 @@ using System.Drawing.Drawing2D;
 using System.Linq;
 using System.Windows.Forms;
 using RenviRen.Infrastructure;
-using RenviRen.Algorithm.Utilities;
 using RenviRen;
 using RenviRen.Simulation;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
-using Signals_Basic.Resources;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Drawing.Text;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
-using Signals;
 using Common.Helpers;
 using RenviRen.Gameplay.PunchCards;
 using System.Windows.Forms;

@@ -1,4 +1,3 @@
-using RenviRen.DAL;
 using System.Windows.Forms;
 
 namespace RenviRen.UI.TileDrawing.GroupButtons;

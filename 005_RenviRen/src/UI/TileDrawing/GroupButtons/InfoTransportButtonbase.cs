@@ -1,4 +1,3 @@
-using RenviRen.DAL;
 using RenviRen.Vehicles;
 
 namespace RenviRen.UI.TileDrawing.GroupButtons;

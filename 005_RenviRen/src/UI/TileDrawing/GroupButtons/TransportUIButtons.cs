@@ -1,4 +1,3 @@
-using RenviRen.DAL;
 using RenviRen.Infrastructure;
 using RenviRen.Vehicles;
 

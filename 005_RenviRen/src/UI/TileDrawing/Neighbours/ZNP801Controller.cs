@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.Xml;
 using Common.Helpers;
-using Common.UI;
 using Common.VectorUI;
 using Common;
 using Common.VectorUI.Elements;

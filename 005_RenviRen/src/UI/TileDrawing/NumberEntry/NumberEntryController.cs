@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Xml;
 using System.Drawing;
-using Common.VectorUI;
 using Common.Helpers;
 using RenviRen.UI.TileDrawing.GroupButtons;
 using RenviRen.Interlocking;

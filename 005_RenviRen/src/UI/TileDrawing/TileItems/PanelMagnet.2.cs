@@ -10,10 +10,8 @@ namespace RenviRen.UI.TileDrawing.TileItems
 	using System.Text;
 	using System.Xml;
 	
-	using Common.Multiplayer;
 	using Common.Multiplayer.MPTypes;
 	using Common.VectorUI;
-	using Common.VectorUI.Elements;
 	
 	using RenviRen.Serialization;
 	

@@ -5,7 +5,6 @@ namespace RenviRen.UI.TileDrawing.TileItems
 	using System.Security.Cryptography;
 	using System.Text;
 	
-	using Common.VectorUI.Elements;
 	using Common.TileTypes;
 	
 	using RenviRen.Infrastructure;

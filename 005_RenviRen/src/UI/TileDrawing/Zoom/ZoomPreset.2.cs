@@ -1,4 +1,3 @@
-using RenviRen.DAL;
 
 namespace RenviRen.UI.TileDrawing.Zoom;
 
