@@ -5,7 +5,7 @@ namespace RenviRen
     /// <summary>
     /// Raised with a signal and the visual aspect it has changed to.
     /// </summary>
-    public delegate void LogAspectChange(Vehicles.Signals.Signal signal, Vehicles.Signals.Signal.VisualAspect aspect);
+    public delegate void LogAspectChange(Signal signal, Signal.VisualAspect aspect);
     public delegate void OnActivated(object sender, EventArgs e);
     public delegate void OnDeserializeSignal(object sender, EventArgs e);
     public delegate void OnMasterButtonChange(object sender, EventArgs e);
@@ -23,7 +23,7 @@ namespace RenviRen
     /// <summary>
     /// Passes the section and the end track whose occupation changed, rather than sender/EventArgs.
     /// </summary>
-    public delegate void OnSectionEndTracksOccChange(Infrastructure.Section section, Infrastructure.Track track);
+    public delegate void OnSectionEndTracksOccChange(Section section, Infrastructure.Track track);
     public delegate void OnSectionOccupy(object sender, EventArgs e);
     /// <summary>
     /// Carries no arguments, so handlers must find out for themselves which section and train were
@@ -37,5 +37,5 @@ namespace RenviRen
     public delegate void OnTurnUp(object sender, EventArgs e);
     public delegate void OnTurnUpProceed(object sender, EventArgs e);
     public delegate void OnWarningChange(object sender, EventArgs e);
-    public delegate void TilePanelUpdateRequired(Vehicles.Signals.Signal signal);    
+    public delegate void TilePanelUpdateRequired(Signal signal);    
 }

@@ -12,17 +12,6 @@ using RenviRen.Serialization;
 
 namespace RenviRen
 {
-    public delegate void OnSectionDirectionLeftChange(object sender, EventArgs  e);
-    public delegate void OnSectionDirectionRightChange(object sender, EventArgs e);
-    public delegate void OnSectionOccupy(object sender, EventArgs e);
-    public delegate void OnSectionDeoccupy(object sender, EventArgs e);
-    public delegate void OnSectionEndTracksOccChange(object sender, Track e);
-    public delegate void OnSectionDirectionChange(object sender, EventArgs e);
-    public delegate void OnMasterButtonChange(object sender, EventArgs  e);
-    public delegate void OnMasterSound(object sender, EventArgs e);
-    public delegate void OnSectionTrainEnterExit();
-
-
     public class Section
     {       
         public enum CallForTrains
@@ -627,9 +616,9 @@ namespace RenviRen
         /// Returns the entry track for the travel direction. Rightward travel enters at index 0,
         /// and any other direction enters at the last inner track.
         /// </summary>
-        internal Track FirstTrack(Direction CurrentDirection)
+        internal Track FirstTrack(Vehicles.Direction CurrentDirection)
         {
-            if (CurrentDirection == Direction.Right)
+            if (CurrentDirection == Vehicles.Direction.Right)
             {
                 return ((Track)tracks[0]);
             }
@@ -641,17 +630,17 @@ namespace RenviRen
         }
 
         /// <summary>
-        /// Steps one track along the section. Neutral means moving towards the left end, and any
-        /// other value means moving towards the right end. Past the last inner track the boundary
+        /// Steps one track along the section. Left means moving towards the left end, and Right
+        /// means moving towards the right end. Past the last inner track the boundary
         /// track is returned. A track from outside this section gives IndexOf -1, so the
         /// right-moving branch returns index 0.
         /// </summary>
-        internal Track NextTrack(Track track, Direction direction)
+        internal Track NextTrack(Track track, Vehicles.Direction direction)
         {
             Track thisTrack = null;
-            if (direction == Direction.Neutral)
+            if (direction == Vehicles.Direction.Left)
             {
-                // For Neutral, coming in from the right boundary calls FirstTrack with Neutral,
+                // For Left, coming in from the right boundary calls FirstTrack with Left,
                 // which picks the last inner track.
                 if (track == Right)
                 {

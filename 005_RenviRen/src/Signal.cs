@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Text;
 
 using RenviRen.Infrastructure;
@@ -19,40 +18,6 @@ using Common.Multiplayer.MPTypes;
 
 namespace RenviRen
 {
-    public delegate void OnPress(Signal sender, EventArgs e);
-
-    public delegate void OnPull(Signal sender, EventArgs e);
-
-    public delegate void OnTurnUp(Signal sender, EventArgs e);
-
-    public delegate void OnTurnDown(Signal sender, EventArgs e);
-
-    public delegate void OnTurnNormal(Signal sender, EventArgs e);
-
-    public delegate void OnTurnDownProceed(Signal sender, EventArgs e);
-
-    public delegate void OnTurnUpProceed(Signal sender, EventArgs e);
-
-    public delegate void OnProceed(Signal sender, EventArgs e);
-
-    public delegate void OnNormalDown(Signal sender, EventArgs e);
-
-    public delegate void OnNormalUp(Signal sender, EventArgs e);
-
-    public delegate void OnNormal(Signal sender, EventArgs e);
-
-    public delegate void OnActivated(Signal sender, EventArgs e);
-
-    public delegate void OnStop(Signal sender, EventArgs e);
-
-    public delegate void OnWarningChange(Signal sender, EventArgs e);
-
-    public delegate void OnDeserializeSignal(Signal sender, EventArgs e);
-
-    public delegate void LogAspectChange(Signal sender, Signal.VisualAspect newAspect);
-
-    public delegate void TilePanelUpdateRequired(Signal sender);
-
     /// <summary>
     /// The available aspects for this signal.
     /// -1 & -2 Aspects are for a special "VCVL" signal only.
@@ -325,7 +290,7 @@ namespace RenviRen
             get
             {
                 bool val = false;
-                if ((StartTrack != null) && (IsAutomaticPermissive) && (StartTrack.CascadeDirection != Direction.NULL))
+                if ((StartTrack != null) && (IsAutomaticPermissive) && (StartTrack.CascadeDirection != Direction.Neutral))
                 {
                     val = true;
                 }
@@ -847,7 +812,7 @@ namespace RenviRen
                     bool occupationCheckOK = false;
                     foreach (Track track in PermissiveTracks)
                     {
-                        if ((track.CascadeDirection != Direction.NULL) && (track.CascadeDirection != SignalDirection))
+                        if ((track.CascadeDirection != Direction.Neutral) && (track.CascadeDirection != SignalDirection))
                         {
                             routeCheckOK = false;
                             break;
@@ -3201,7 +3166,7 @@ namespace RenviRen
                 {
                     // This needs both the start track and the first track whenever a partner is
                     // set.
-                    if (StartTrack.CascadeDirection != Direction.NULL || FirstTrack.CascadeDirection != Direction.NULL)
+                    if (StartTrack.CascadeDirection != Direction.Neutral || FirstTrack.CascadeDirection != Direction.Neutral)
                     {
                         if (StartTrack.RouteStatus == Track.RouteState.Train || FirstTrack.RouteStatus == Track.RouteState.Train)
                         {

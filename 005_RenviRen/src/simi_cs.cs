@@ -15,7 +15,6 @@ namespace RenviRen
 	{
 		#region signal rendering and updates
 
-		[Serializable()]
 		public partial class Sim
 		{
             #region other events
@@ -849,26 +848,26 @@ namespace RenviRen
             {
                 // Updates are dropped when no magnifier delegate is set or while
                 // PreventMagnifierUpdate is true.
-                if (dr != null && PreventMagnifierUpdate == false) dr.Invoke(rectangle);
+                if (it != null && PreventMagnifierUpdate == false) it.Invoke(rectangle);
             }
             #endregion
 
 
             protected virtual void OnSimTimeChange(TimeChangeEventArgs e)
             {
-                if (simTimeChanged != null)
+                if (ii != null)
                 {
                     // Invokes the delegates.
-                    simTimeChanged(this, e);
+                    ii(this, e);
                 }
             }
 
             protected virtual void OnDebugView(object sender, string text)
             {
-                if (onDebugViewEvent != null)
+                if (ip != null)
                 {
                     // Invokes the delegates.
-                    onDebugViewEvent(sender, text);
+                    ip(sender, text);
                 }
             }
             #endregion

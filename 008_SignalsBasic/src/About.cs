@@ -5,7 +5,6 @@ using System.Drawing;
 
 using System.Diagnostics;
 using Signals_Basic.Properties;
-using Common;
 using System.Drawing.Drawing2D;
 
 namespace Signals_Basic

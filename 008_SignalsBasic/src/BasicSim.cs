@@ -1,4 +1,3 @@
-using Common.Logging;
 
 
 namespace Signals_Basic

@@ -1,5 +1,4 @@
 using Common.Helpers;
-using Signals_Basic.Properties;
 using RenviRen.Infrastructure.Catenary;
 using RenviRen.Simulation;
 using System;

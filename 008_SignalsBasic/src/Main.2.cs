@@ -1,17 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.DirectoryServices.AccountManagement;
 
-using System.Net.Mail;
 
-using System.Security.Principal;
 using System.Windows.Forms;
 
 using System.Linq;
 using System.Drawing;
 using System.ComponentModel;
-using System.Globalization;
 
 using RenviRen.Simulation;
 
@@ -25,6 +21,7 @@ using Common.Helpers;
 using Common.Widgets;
 using Common.Debug;
 using Common.Wrappers;
+using Common.RssFeedList;
 
 
 using Signals_Basic.Forms;
@@ -420,7 +417,7 @@ namespace Signals_Basic
             {
                 if (null == genericPanel)
                 {
-                    genericPanel = new VectorPanel(sim);
+                    genericPanel = new VectorPanel(sim, true);
                     genericPanel.MdiParent = this;
                 }
                 return genericPanel;

@@ -1,6 +1,4 @@
 using System;
-using System.Collections.Generic;
-using System.ComponentModel;
 using System.Drawing;
 using System.Text;
 using System.Windows.Forms;
@@ -19,8 +17,6 @@ using RenviRen.Interlocking;
 using RenviRen.Vehicles;
 using RenviRen.Comm;
 using Common.Wrappers;
-using System.Diagnostics;
-using Microsoft.Win32;
 using Signals_Basic.Forms;
 using Signals_Basic.Properties;
 using System.IO;
@@ -280,7 +276,7 @@ namespace Signals_Basic
 
                     dt = new DateTime(1974, 11, 15, 8, 05, 24, 0);
 
-                    sim = new Sim(this, Braunschweig.ResourceManager, System_DE.ResourceManager, dt, this.localization);
+                    sim = new Sim(this, hengelo_data.Hengelo.ResourceManager, hengelo_data.NX_Hengelo.ResourceManager, dt, this.localization);
                     sim.AuxSystemData = SystemDataCache;
                     sim.ThisBox = "Braunschweig";
                     sim.RadioOperator = "Radio Operator";
@@ -857,7 +853,7 @@ namespace Signals_Basic
 
         }
 
-        void routeList_onRouteMessage(string message)
+        void routeList_onRouteMessage(string message, RenviRen.Interlocking.UIReportType type)
         {
             routeFeedbackLabel.Text = message;
             routeFeedbackLabel.ForeColor = SystemColors.ControlText;

@@ -21,7 +21,6 @@ using RenviRen.TimeTable;
 
 using Common.Widgets;
 using Common.Helpers;
-using Common.Exceptions;
 
 using Ionic.Zip;
 
@@ -622,7 +621,7 @@ namespace Signals_Basic
 			startForm.StartPosition = FormStartPosition.CenterScreen;
 			startForm.ShowDialog();
 			bool flag = false;
-			if (startForm.Result == Start.StartDialogResult.New)
+			if (startForm.Result == Start.StartDialogResult.StartNew)
 			{
 				string error = "";
 				// InitNew returns false on failure; the flag then brings the start screen back.

@@ -1,12 +1,8 @@
 using System;
-using System.Drawing;
 using System.Windows.Forms;
-using RenviRen;
 using RenviRen.Simulation;
-using RenviRen.Vehicles;
 using RenviRen.Serialization;
 using Signals_Basic.Forms;
-using Common.Network;
 
 namespace Signals_Basic
 {

@@ -1,10 +1,8 @@
 using System;
-using System.Drawing;
 using System.IO;
 using System.Text;
 using System.Windows.Forms;
 using System.Diagnostics;
-using System.Linq;
 using RenviRen.Serialization;
 using RenviRen.Simulation;
 using RenviRen.Comm;
@@ -983,7 +981,7 @@ namespace Signals_Basic
                     // The timer is stopped while the modal dialog is open, so later ticks cannot
                     // open a second dialog or end the session twice.
                     blinkTimer.Stop();
-                    var feedback = new Forms.FeedbackWindow(sim.SevereEnd.title, sim.SevereEnd.button, sim.SevereEnd.message, Forms.FeedbackType.Severe);
+                    var feedback = new Common.MajorFeedback.FeedbackWindow(sim.SevereEnd.title, sim.SevereEnd.button, sim.SevereEnd.message, Common.MajorFeedback.FeedbackType.Severe);
                     feedback.TopMost = true;
                     feedback.ShowInTaskbar = false;
                     feedback.StartPosition = FormStartPosition.Manual;

@@ -4,13 +4,9 @@ using System.Windows.Forms;
 using System.Drawing;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.Reflection;
 
-using RenviRen;
 using RenviRen.Vehicles;
 
-using Signals_Basic.Properties;
-using System.DirectoryServices;
 
 namespace Signals_Basic
 {

@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using Common.Debug;
 using Common.Helpers;
 using Common.Network.EventArgs;
+using Common.RssFeedList;
 
 
 namespace Signals_Basic

@@ -17,13 +17,11 @@ using Signals_Basic.Properties;
 using RenviRen.Vehicles;
 using RenviRen.Simulation;
 using RenviRen.Interlocking.RouteSearching;
-using System.Diagnostics;
 using Common.Multiplayer;
 using Common.Multiplayer.MPTypes;
 using Common.Network;
 using Common.Multiplayer.Forms;
 using Common.Crypto;
-using RenviRen.VectorUI;
 
 #endregion
 

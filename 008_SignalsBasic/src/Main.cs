@@ -11,14 +11,12 @@ using Common.Widgets;
 using RenviRen;
 using Signals_Basic.Forms;
 using RenviRen.Serialization;
+using Signals_Basic.MultiPlayer;
 
 namespace Signals_Basic
 {
 	using System.Collections.Generic;
-	using Common.Comms;
 	using Common.Debug;
-	using Common.DotNetFixes;
-	using Common.Locale;
 	using Common.Multiplayer;
 	using Common.Multiplayer.Forms;
 	using Common.Network;

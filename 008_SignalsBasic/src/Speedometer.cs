@@ -1,12 +1,9 @@
 using Compositing;
-using Common.Helpers;
 using System;
 using System.Drawing;
-using System.Drawing.Imaging;
 using System.Windows.Forms;
 using RenviRen.Simulation;
 using RenviRen.Vehicles;
-using Signals_Basic.Properties;
 
 namespace Signals_Basic
 {

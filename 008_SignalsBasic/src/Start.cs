@@ -3,10 +3,7 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 using System.IO;
-using RssFeedList;
-using Signals_Basic;
 using Signals_Basic.Properties;
-using Common.Widgets;
 
 namespace Signals_Basic
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using RenviRen.Infrastructure;
 using Common.svgops.Elements;
 
 namespace Signals_Basic

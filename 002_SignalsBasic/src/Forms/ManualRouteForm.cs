@@ -1,12 +1,10 @@
 using System;
 using System.Windows.Forms;
-using System.Collections.Generic;
 using RenviRen.Interlocking;
 using RenviRen.UI;
 using RenviRen.UI.Buttons;
 using RenviRen.Simulation;
 using RenviRen;
-using System.Drawing;
 
 namespace Signals_Basic.Forms
 {
@@ -82,7 +80,7 @@ namespace Signals_Basic.Forms
 				Interlocking.RouteCheck argResult = default(Interlocking.RouteCheck);
 				if(sig != null && endButton != null)
 				{
-					Route route = simulation.routeList.FindRouteInactiveSignal(sig, endButton, ref argResult);
+					Route route = simulation.routeList.FindRouteInactiveSignal(sig, endButton, out argResult);
 
 					if(route != null)
 					{

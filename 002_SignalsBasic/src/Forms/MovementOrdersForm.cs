@@ -1,9 +1,6 @@
 #pragma warning disable
 using System.Drawing;
 using System.Windows.Forms;
-using RenviRen;
-using RenviRen.Infrastructure;
-using static Signals_Basic.Utility;
 namespace Signals_Basic.Forms {
     public partial class MovementOrdersForm : Form {
         /// <summary>

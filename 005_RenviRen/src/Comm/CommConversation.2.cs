@@ -1,7 +1,6 @@
 using RenviRen.Simulation;
 using RenviRen.Vehicles;
 using RenviRen.Drivers;
-using RenviRen.Protection;
 
 namespace RenviRen.Comm {
 	public partial class CommConversation {
@@ -795,7 +794,7 @@ namespace RenviRen.Comm {
 						// Plain track and block sections share the at-track wording. Every other
 						// location uses the at-signal wording. SelectedTrain is read without a
 						// null check.
-						if(SelectedTrain.On.Last.TrackType == Train.Track.Track || SelectedTrain.On.Last.IsBlockSection) {
+						if(SelectedTrain.On.Last.TrackType == Infrastructure.Track.Type.Interior || SelectedTrain.On.Last.IsBlockSection) {
 							commSystem.FloatBit(thisName, "DriverNotifiesRepairedTrainAtTrack", this);
 							commSystem.RequestButton("DispatcherAcknowledgesRepairedTrainAtTrack", 3, this);
 						}
@@ -831,7 +830,7 @@ namespace RenviRen.Comm {
 					break;
 				case 2:
 					if(Delay(3000, 1000)) {
-						if(SelectedTrain.On.Last.TrackType == Train.Track.Track || SelectedTrain.On.Last.IsBlockSection) {
+						if(SelectedTrain.On.Last.TrackType == Infrastructure.Track.Type.Interior || SelectedTrain.On.Last.IsBlockSection) {
 							commSystem.FloatBit(thisName, "DriverNotifiesFailureAtTrack", this);
 							commSystem.RequestButton("DispatcherAcknowledgesFailureFixQuickAtTrack", 3, this);
 							commSystem.RequestButton("DispatcherAcknowledgesFailureFixSlowAtTrack", 4, this);

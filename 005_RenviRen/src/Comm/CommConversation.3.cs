@@ -630,7 +630,7 @@ namespace RenviRen.Comm
 				// towards the stack at a time.
 				if (this.Stack.Access.Reserved == null && acceptedTrain == null && !this.stack.ExpectingTrain)
 				{
-					this.AltTrains = this.simulation.consistList.GetOfferableTrainsGoing(this.OfferableTrainDirection, this.OfferableTrainHeadedTowards);
+					this.AltTrains = this.simulation.consistList.GetOfferableTrainsGoing(Consist.Sig2Veh(this.OfferableTrainDirection), this.OfferableTrainHeadedTowards);
 					foreach (RenviRen.Vehicles.Consist current in this.AltTrains)
 					{
 						// This skip never fires here, because the enclosing test already requires

@@ -50,7 +50,7 @@ namespace RenviRen.Comm
 
                     // Resume and independent stop exclude each other. While an alarm or
                     // independent stop is active, only resume is offered.
-                    if (CalledTrain.CurrentAlarmState != AlarmState.Clear || CalledTrain.IndependentAlarmStop)
+                    if (CalledTrain.CurrentAlarmState != AlarmState.Normal || CalledTrain.IndependentAlarmStop)
                         commSystem.RequestButton("DispatcherTriggersResumeNormal", 12, this);
                     else
                         commSystem.RequestButton("DispatcherTriggersIndependentStop", 13, this);

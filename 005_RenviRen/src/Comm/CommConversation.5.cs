@@ -7,7 +7,6 @@ using RenviRen.Infrastructure.Platforms;
 using RenviRen.TimeTable;
 using RenviRen.Vehicles;
 using Common.Helpers;
-using RenviRen.Signalling;
 using RenviRen.Simulation;
 
 
@@ -51,7 +50,7 @@ namespace RenviRen.Comm
                     if (!Success)
                     {
                         if (Answered)
-                            commSystem.FloatMsg("     ***** " + simulation.Loc.Get(GameText.Number.Time) + " *****", this);
+                            commSystem.FloatMsg("     ***** " + simulation.Loc.Get(64) + " *****", this);
                         commSystem.EndOutGoingConversation(this);
                         SendResult(CommResult.Indeterminate);
                     }
@@ -139,8 +138,8 @@ namespace RenviRen.Comm
                         if (SelectedTrack.SpawnDirection == Direction.Left)
                             direction = Direction.Left;
 
-                        Section section1 = SelectedTrack.Section(direction);
-                        List<Consist> trainsHeadedForDispatcher = simulation.TrainsHeadedForDispatcher(SelectedTrack, direction);
+                        Section section1 = SelectedTrack.Section(Consist.Sig2Veh(direction));
+                        List<Consist> trainsHeadedForDispatcher = simulation.TrainsHeadedForDispatcher(SelectedTrack, Consist.Sig2Veh(direction));
                         macros["TRACK"] = SelectedTrack.FriendlyName;
                         // Trains already heading toward the dispatcher on that line are named in
                         // the reply, for example "123 - 456", and the direction and spawning are
@@ -756,9 +755,9 @@ namespace RenviRen.Comm
                             // The neighbour's direction is the opposite of the track's spawn
                             // direction, converted into vehicle terms. It decides which
                             // destination field applies.
-                            Direction neighbourDir = Consist.Opposite(Consist.Sig2Veh(track.SpawnDirection));
+                            Vehicles.Direction neighbourDir = Consist.Opposite(Consist.Sig2Veh(track.SpawnDirection));
                             string headedDestination = "";
-                            if (neighbourDir == Direction.Left)
+                            if (neighbourDir == Vehicles.Direction.Left)
                                 headedDestination = track.HeadedTowardsLeft;
                             else
                                 headedDestination = track.HeadedTowardsRight;
@@ -820,7 +819,7 @@ namespace RenviRen.Comm
                     if (!Success)
                     {
                         if (Answered)
-                            commSystem.FloatMsg("     ***** " + simulation.Loc.Get(GameText.Number.Time) + " *****", this);
+                            commSystem.FloatMsg("     ***** " + simulation.Loc.Get(64) + " *****", this);
 
                         SendResult(CommResult.Indeterminate);
                         commSystem.EndConversation(this);
@@ -874,7 +873,7 @@ namespace RenviRen.Comm
                     if (!Success)
                     {
                         if (Answered)
-                            commSystem.FloatMsg("     ***** " + simulation.Loc.Get(GameText.Number.Time) + " *****", this);
+                            commSystem.FloatMsg("     ***** " + simulation.Loc.Get(64) + " *****", this);
 
                         SendResult(CommResult.Indeterminate);
                     }
@@ -911,7 +910,7 @@ namespace RenviRen.Comm
                     if (!Success)
                     {
                         if (Answered)
-                            commSystem.FloatMsg("     ***** " + simulation.Loc.Get(GameText.Number.Time) + " *****", this);
+                            commSystem.FloatMsg("     ***** " + simulation.Loc.Get(64) + " *****", this);
 
                         SendResult(CommResult.Indeterminate);
                     }

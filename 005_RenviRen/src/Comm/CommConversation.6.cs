@@ -274,7 +274,7 @@ namespace RenviRen.Comm
                     // If the frequency is not Clear, there is an alarm in force that can be
                     // lifted; otherwise the only option is to abort the common call (result
                     // Abort).
-                    if (Frequency.State != CommFrequency._State.Clear)
+                    if (Frequency.State != Simulation.VisibilityGroup.GroupState.Default)
                     {
                         commSystem.RequestButton("DispatcherTrainsResumeNormalOperation", 3, this);
                     }

@@ -12,12 +12,6 @@ using RenviRen.Vehicles;
 
 namespace RenviRen.Comm {
     public partial class CommConversation {
-        public enum ExternalEmergency {
-            Crew,
-            Equipment,
-            Mechanical
-        }
-
         #region Event Handling
         /// <summary>
         /// This handles a stack calling about a train that arrived unannounced. It tries to find

@@ -29,30 +29,30 @@ namespace RenviRen.Comm
             string callerResult = "";
             string callerID = "";
             // Only one callback kind is expected to be set, but if several are, the last checked
-            // one wins: the order fm, fj, fl, fk decides which result type and caller end up in
-            // the saved data.
-            if (fm != null)
+            // one wins: the order OnResultSenderTag, OnResult, OnResultTag, OnResultUnique decides
+            // which result type and caller end up in the saved data.
+            if (OnResultSenderTag != null)
             {
                 callerResult = "OnResultSenderTag";
-                GetCaller(fm.Target, ref callerType, ref callerID);
+                GetCaller(OnResultSenderTag.Target, ref callerType, ref callerID);
             }
 
-            if (fj!=null)
+            if (OnResult!=null)
             {
                 callerResult = "OnResult";
-                GetCaller(fj.Target, ref callerType, ref callerID);
+                GetCaller(OnResult.Target, ref callerType, ref callerID);
             }
 
-            if (fl != null)
+            if (OnResultTag != null)
             {
                 callerResult = "OnResultTag";
-                GetCaller(fl.Target, ref callerType, ref callerID);
+                GetCaller(OnResultTag.Target, ref callerType, ref callerID);
             }
 
-            if (fk != null)
+            if (OnResultUnique != null)
             {
                 callerResult = "OnResultUnique";
-                GetCaller(fk.Target, ref callerType, ref callerID);
+                GetCaller(OnResultUnique.Target, ref callerType, ref callerID);
             }
 
             data.callerID = callerID;
@@ -363,13 +363,11 @@ namespace RenviRen.Comm
             None,
             PregnantWoman,
             CardiacProblem,
-            FightingDrunkards
+            FightingDrunkards,
+            Crew,
+            Equipment,
+            Mechanical
         }
-
-        public delegate void CommConversationResult(CommResult result);
-        public delegate void CommConversationResultWithUniqueID(CommResult result, string ID);
-        public delegate void CommConversationResultWithTag(CommResult result, object tag);
-        public delegate void CommConversationResultWithSenderAndTag(CommConversation conversation, CommResult result, object tag);
 
         #endregion
 

@@ -13,7 +13,6 @@ using RenviRen.GamePlay.WrittenOrders;
 
 namespace RenviRen.Comm
 {
-    public delegate void CurrentConversationChanged();
     public class CommSystem
     {
         #region Enums

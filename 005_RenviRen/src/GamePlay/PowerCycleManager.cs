@@ -8,7 +8,6 @@ using RenviRen.UI.Buttons;
 using static RenviRen.Serialization.SimLoadSave;
 using Common.Helpers;
 using System.Runtime.CompilerServices;
-using System.Diagnostics;
 using RenviRen.Vehicles;
 using RenviRen.Interlocking;
 
@@ -327,7 +326,7 @@ namespace RenviRen.GamePlay {
             // An empty signal list counts as passing, so the reset can always be cleared.
             bool returnvalue = true;
             foreach (Signal signal in signals) {
-                if (signal.SignalAspect != SignalAspect.Stop && !signal.IsPermissive) {
+                if (signal.SignalAspect != Signal.VisualAspect.Normal && !signal.IsPermissive) {
                     returnvalue = false;
                     break;
                 }

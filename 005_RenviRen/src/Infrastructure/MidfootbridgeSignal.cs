@@ -216,12 +216,12 @@ namespace RenviRen.Infrastructure
 							FirstTrack.CascadeReferenceFromLeft = null;
 						}
 						//Update the switch cascading
-						if(Switches.Count > 1 && Switches[1].LinkedTrack.CascadeDirection == CascadeDirection.None)
+						if(Switches.Count > 1 && Switches[1].LinkedTrack.CascadeDirection == Direction.Neutral)
 						{
 							foreach (RenviRen.Infrastructure.Switch s in Switches) s.LinkedTrack.CheckLinkedSwitchesAfterDecascading();
 						}
 						//Cascade first switch
-						if (Switches.Count > 1 && Switches[1].LinkedTrack.CascadeDirection != CascadeDirection.None)
+						if (Switches.Count > 1 && Switches[1].LinkedTrack.CascadeDirection != Direction.Neutral)
 						{
 							Interlocking.Interlocking.ThrowRouteSwitch(null, Switches[0], Switch.State.Normal, true, false);
 						}

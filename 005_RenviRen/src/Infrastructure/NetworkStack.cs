@@ -408,7 +408,7 @@ namespace RenviRen.Infrastructure
                     }
 
                     
-                    Consist.DirectionCode dirCode = Consist.Veh2Sig(train.CurrentDirection);
+                    Vehicles.Direction dirCode = train.CurrentDirection;
                     double dist = 0;
                     target = RouteList.FindNextSignal(currentPosTrack, dirCode, out dist);
                 
@@ -708,7 +708,7 @@ namespace RenviRen.Infrastructure
         internal bool MeetsCatenaryReqs(TimeTableItem expected, out bool requiresCatenary)
         {
             bool itMeets = false;
-            VehicleCollection vehicles = simulation.schedule.GetVehicles(expected, RenviRen.Vehicles.Direction.Left);
+            RollingStockList vehicles = simulation.schedule.GetVehicles(expected, RenviRen.Vehicles.Direction.Left);
             if (vehicles.IsElectricTrain)
             {
                 requiresCatenary = true;
@@ -980,14 +980,14 @@ namespace RenviRen.Infrastructure
         /// Follows each route from a virtual signal only as far as its first stack track, so every
         /// route adds at most one track and a track already listed is not added again.
         /// </summary>
-        private IEnumerable<Track> GetNextTracks(Track current, Direction direction)
+        private IEnumerable<Track> GetNextTracks(Track current, Vehicles.Direction direction)
         {
             List<Track> result = new List<Track>();
 
             Signal currentSig = current.Signal(direction);
             if (currentSig != null && currentSig.IsVirtual)
             {
-                Route[] routes = this.simulation.routeList.FindMatchingRoutes(currentSig);
+                IList<Route> routes = this.simulation.routeList.FindMatchingRoutes(currentSig);
                 foreach (Route route in routes)
                 {
                     foreach (RouteItem ri in route.Items)
@@ -1163,7 +1163,7 @@ namespace RenviRen.Infrastructure
 
         public int MaxLength { get; private set; }
 
-        internal Direction Direction { get; set; }
+        internal Vehicles.Direction Direction { get; set; }
 
         internal int CatenaryCount
         {
@@ -1193,7 +1193,7 @@ namespace RenviRen.Infrastructure
                 throw new Exception("NetworkStack cannot have null FriendlyNames Dictionary!");
             }
 
-            this.Direction = Direction;
+            this.Direction = Consist.Sig2Veh(Direction);
             this.DriverManaged = driverManaged;
             this.ID = ID;
             this.FriendlyNames = FriendlyNames;

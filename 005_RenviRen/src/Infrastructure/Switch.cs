@@ -1999,8 +1999,8 @@ namespace RenviRen.Infrastructure
 
 		/// <summary>
 		/// The priority strings look like "L5", "R5" or "5". A side prefix that does not match the
-		/// direction gives 0. Direction.None accepts either prefix. Example: "L5" gives 5 for Left,
-		/// 0 for Right and 5 for None. A null or non-numeric string gives -100000.
+		/// direction gives 0. Direction.Neutral accepts either prefix. Example: "L5" gives 5 for Left,
+		/// 0 for Right and 5 for Neutral. A null or non-numeric string gives -100000.
 		/// </summary>
 		internal int GetPriority(Direction dir, State requestedState)
 		{
@@ -2039,7 +2039,7 @@ namespace RenviRen.Infrastructure
 							result = Convert.ToInt32(PriorityNormal);
 						}
 					}
-					if (dir == Direction.None)
+					if (dir == Direction.Neutral)
 					{
 						if (PriorityNormal.StartsWith("R"))
 						{
@@ -2087,7 +2087,7 @@ namespace RenviRen.Infrastructure
 							result = Convert.ToInt32(PriorityReverse);
 						}
 					}
-					if (dir == Direction.None)
+					if (dir == Direction.Neutral)
 					{
 						if (PriorityReverse.StartsWith("R"))
 						{
@@ -2191,7 +2191,7 @@ namespace RenviRen.Infrastructure
 			{
 				// Because && binds before ||, OrderToSetManually lights the lamp on its own, even
 				// without a linked track or an end position.
-				return ((LinkedTrack != null) && ((LinkedTrack.CascadeDirection != Direction.None || LinkedTrack.RouteStatus != Track.RouteState.None || forcedLocked || LockedForFlank || LockedForFreeShunting || PartnerLocked)) && IsInCommandedEndPosition || OrderToSetManually);
+				return ((LinkedTrack != null) && ((LinkedTrack.CascadeDirection != Direction.Neutral || LinkedTrack.RouteStatus != Track.RouteState.None || forcedLocked || LockedForFlank || LockedForFreeShunting || PartnerLocked)) && IsInCommandedEndPosition || OrderToSetManually);
 			}
 		}
 
@@ -2205,7 +2205,7 @@ namespace RenviRen.Infrastructure
 				{
 					if (LinkedTrack != null)
 					{
-						if (LinkedTrack != null && LinkedTrack.CascadeDirection != Direction.None)
+						if (LinkedTrack != null && LinkedTrack.CascadeDirection != Direction.Neutral)
 						{
 							result = true;
 						} else if (LinkedTrack != null && LinkedTrack.RouteStatus == Track.RouteState.Shunt)
@@ -2259,7 +2259,7 @@ namespace RenviRen.Infrastructure
 				{
 					if (LinkedTrack != null)
 					{
-						if (LinkedTrack != null && LinkedTrack.CascadeDirection != Direction.None)
+						if (LinkedTrack != null && LinkedTrack.CascadeDirection != Direction.Neutral)
 						{
 							result = true;
 						} else if (LinkedTrack != null && LinkedTrack.RouteStatus == Track.RouteState.Shunt)
@@ -2359,7 +2359,7 @@ namespace RenviRen.Infrastructure
 			// A locked switch can still be thrown when it has a pending manual order and its track
 			// has a cascade. The route-status bar above is then overridden too. ManualLocked
 			// always wins.
-			if (sw.Locked && sw.OrderToSetManually && sw.LinkedTrack.CascadeDirection != Direction.None && sw.CommandedState != sw.DesiredState)
+			if (sw.Locked && sw.OrderToSetManually && sw.LinkedTrack.CascadeDirection != Direction.Neutral && sw.CommandedState != sw.DesiredState)
 			{
 				result = true;
 			}

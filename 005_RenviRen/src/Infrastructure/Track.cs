@@ -1539,8 +1539,16 @@ namespace RenviRen.Infrastructure
         {
             Boundary, // Edge, connects to the outside world
             Interior, // Interior, physically and logically connects within the network
+            Indefinit = 3,
+            Station,
+            Platform,
+            Flank,
+            LineCross,
+            BufferStop,
             SpawnPoint = 10, // Physically a spawn point
             Block = 1000, // As in, span between two signal lamps
+            Exterior = Boundary,
+            Normal = Interior,
         }
 
         public enum MirrorType

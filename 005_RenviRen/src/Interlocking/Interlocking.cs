@@ -1118,7 +1118,7 @@ namespace RenviRen.Interlocking
                                     {
                                         foreach (RRCrossing crossing in track.Crossings.ToArray())
                                         {
-                                            if ((crossing.Status == RRCrossingGroup.RRCrossingMode.Up) ||
+                                            if ((crossing.Status == RRCrossingGroup.RRCrossingMode.Open) ||
                                                 (crossing.Status == RRCrossingGroup.RRCrossingMode.Opening))
                                             {
                                                 if (!crossing.DontCloseAutomatically)

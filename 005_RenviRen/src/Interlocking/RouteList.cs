@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Diagnostics;
 using System.IO;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -27,23 +26,23 @@ namespace RenviRen.Interlocking
 		private List<Route> overlapRoutes;
 		private Simulation.Sim simulation;
 		public RouteNetwork network;
-		private Dictionary<KeyValuePair<Infrastructure.Signal, EndButton>, List<Route>> indexedRoutes;
-		private Dictionary<KeyValuePair<Infrastructure.Signal, Infrastructure.Signal>, List<Route>> indexedSigRoutes;
+		private Dictionary<KeyValuePair<RenviRen.Signal, EndButton>, List<Route>> indexedRoutes;
+		private Dictionary<KeyValuePair<RenviRen.Signal, RenviRen.Signal>, List<Route>> indexedSigRoutes;
 
 		private RouteErrors routeStatus = RouteErrors.RouteSet;
 		public Dictionary<Route, RouteSettingVariables> ToCallShuntRoutes = new Dictionary<Route, RouteSettingVariables>();
 
-		internal static UI.UIReportType GetReportType(RouteErrors type)
+		internal static UIReportType GetReportType(RouteErrors type)
 		{
-			UI.UIReportType result = UI.UIReportType.None;
+			UIReportType result = UIReportType.None;
 
 			if (type == RouteErrors.RouteDefault || type == RouteErrors.RouteSet)
 			{
-				result = UI.UIReportType.RouteOK;
+				result = UIReportType.RouteOK;
 			}
 			else
 			{
-				result = UI.UIReportType.RouteError;
+				result = UIReportType.RouteError;
 			}
 
 			return result;
@@ -126,12 +125,12 @@ namespace RenviRen.Interlocking
 
 			this.routes = new List<Route>();
 			this.overlapRoutes = new List<Route>();
-			this.indexedRoutes = new Dictionary<KeyValuePair<Infrastructure.Signal, EndButton>, List<Route>>();
+			this.indexedRoutes = new Dictionary<KeyValuePair<RenviRen.Signal, EndButton>, List<Route>>();
 			this.indexedSigRoutes = new Dictionary<KeyValuePair<Signal, Signal>, List<Route>>();
 			Dictionary<string, Route> dictionary = new Dictionary<string, Route>();
 			List<Route> alreadyDuplicate = new List<Route>();
 
-			foreach (Infrastructure.Signal signal in simulation.signals)
+			foreach (RenviRen.Signal signal in simulation.signals)
 			{
 				if (signal.IsAutomaticPermissive == false)
 				{
@@ -276,7 +275,7 @@ namespace RenviRen.Interlocking
 
 		private void CreateSuperRoutes()
 		{
-			foreach (Infrastructure.Signal signal in simulation.signals)
+			foreach (RenviRen.Signal signal in simulation.signals)
 			{
 				if (signal.IsAutomaticPermissive == false)
 				{
@@ -554,7 +553,7 @@ namespace RenviRen.Interlocking
 				{
 					// With no plain neighbour, a track with a single switch is left through that
 					// switch in its normal position.
-					if (track.TrackType == TrackType.Track && track.switches != null && track.switches.Count == 1)
+					if (track.TrackType == Track.Type.Interior && track.switches != null && track.switches.Count == 1)
 					{
 						nextID = "W" + track.switches[0];
 						nextID = network.SwitchNext(nextID, direction, Switch.State.Normal);
@@ -623,7 +622,7 @@ namespace RenviRen.Interlocking
 						if (t.sectionLeft != null)
 						{
 							route.AutomaticBlockSection = t.sectionLeft;
-							if (route.AutomaticBlockSection.IsVCVLSection == true && route.AutomaticBlockSection.DirectionFlag != Direction.None)
+							if (route.AutomaticBlockSection.IsVCVLSection == true && route.AutomaticBlockSection.DirectionFlag != Direction.Neutral)
 							{
 								result.autoblocksectionProblem = true;
 								simulation.routeList.RouteStatus = RouteErrors.RouteBlockDirectionIsWrong;
@@ -633,7 +632,7 @@ namespace RenviRen.Interlocking
 								result.autoblocksectionProblem = true;
 								simulation.routeList.RouteStatus = RouteErrors.RouteBlockDirectionIsWrong;
 							}
-							if (t.sectionLeft.DirectionFlag == Direction.Left || t.sectionLeft.DirectionFlag == Direction.None)
+							if (t.sectionLeft.DirectionFlag == Direction.Left || t.sectionLeft.DirectionFlag == Direction.Neutral)
 							{
 								result.autoblocksectionProblem = result.autoblocksectionProblem;
 							}
@@ -654,7 +653,7 @@ namespace RenviRen.Interlocking
 						if (t.sectionRight != null)
 						{
 							route.AutomaticBlockSection = t.sectionRight;
-							if (route.AutomaticBlockSection.IsVCVLSection == true && route.AutomaticBlockSection.DirectionFlag != Direction.None)
+							if (route.AutomaticBlockSection.IsVCVLSection == true && route.AutomaticBlockSection.DirectionFlag != Direction.Neutral)
 							{
 								result.autoblocksectionProblem = true;
 								simulation.routeList.RouteStatus = RouteErrors.RouteBlockDirectionIsWrong;
@@ -665,7 +664,7 @@ namespace RenviRen.Interlocking
 								simulation.routeList.RouteStatus = RouteErrors.RouteBlockDirectionIsWrong;
 							}
 
-							if (route.AutomaticBlockSection.DirectionFlag == Direction.Right || t.sectionRight.DirectionFlag == Direction.None)
+							if (route.AutomaticBlockSection.DirectionFlag == Direction.Right || t.sectionRight.DirectionFlag == Direction.Neutral)
 							{
 								result.autoblocksectionProblem = result.autoblocksectionProblem;
 							}
@@ -749,7 +748,7 @@ namespace RenviRen.Interlocking
 				RouteItem ri = route.Items[i];
 				if (ri.AsObject is Track)
 				{
-					if (ri.AsTrack.CascadeDirection == route.StartSignal.SignalDirection || ri.AsTrack.CascadeDirection == Direction.None)
+					if (ri.AsTrack.CascadeDirection == route.StartSignal.SignalDirection || ri.AsTrack.CascadeDirection == Direction.Neutral)
 					{
 						result.oppositeMovement = false;
 					}
@@ -789,7 +788,7 @@ namespace RenviRen.Interlocking
 					{
 						result.isOccupied = true;
 					}
-					if (route.EndsAtVia && eitherTrack.CascadeDirection != Direction.None)
+					if (route.EndsAtVia && eitherTrack.CascadeDirection != Direction.Neutral)
 					{
 						result.partOfRouteInUse = true;
 						simulation.routeList.RouteStatus = RouteErrors.PartOfRouteInUse;
@@ -1151,7 +1150,7 @@ namespace RenviRen.Interlocking
 			return result;
 		}
 
-		public void InformUserRouteStatus(string message, UI.UIReportType type)
+		public void InformUserRouteStatus(string message, UIReportType type)
 		{
 			// Messages carry the simulation time, not wall clock time.
 			if (onRouteMessage != null)
@@ -1697,7 +1696,7 @@ namespace RenviRen.Interlocking
 			// This second pass over the signals handles timed subsidiary aspects, cover signal
 			// pairs, the watch over the train route of each signal, and the automatic release of
 			// overlaps.
-			foreach (RenviRen.Infrastructure.Signal s in simulation.signals)
+			foreach (RenviRen.Signal s in simulation.signals)
 			{
 				if (s.SubsidiaryActivated)
 				{
@@ -1730,7 +1729,7 @@ namespace RenviRen.Interlocking
 								// The cover signal clears on timeout only while its own track is
 								// occupied, its partner's track is free, and no cascade is running
 								// on either side.
-								if (s.StartTrack.Occupied == true && s.CoverSignalPartner.StartTrack.Occupied == false && s.StartTrack.CascadeDirection == Direction.None && s.FirstTrack.CascadeDirection == Direction.None)
+								if (s.StartTrack.Occupied == true && s.CoverSignalPartner.StartTrack.Occupied == false && s.StartTrack.CascadeDirection == Direction.Neutral && s.FirstTrack.CascadeDirection == Direction.Neutral)
 								{
 									s.SignalAspect = Signal.VisualAspect.Proceed;
 									s.CoverSignalTimer = DateTime.MinValue;
@@ -1743,7 +1742,7 @@ namespace RenviRen.Interlocking
 						}
 						else
 						{
-							if (s.StartTrack.CascadeDirection != Direction.None)
+							if (s.StartTrack.CascadeDirection != Direction.Neutral)
 							{
 								if (s.CoverNeedsToStayAtStop == false)
 								{
@@ -1803,7 +1802,7 @@ namespace RenviRen.Interlocking
 								}
 								if (s.FirstTrack != null)
 								{
-									if (s.FirstTrack.CascadeDirection == Direction.None || s.FirstTrack.CascadeDirection != s.SignalDirection)
+									if (s.FirstTrack.CascadeDirection == Direction.Neutral || s.FirstTrack.CascadeDirection != s.SignalDirection)
 									{
 										s.SignalAspect = Signal.VisualAspect.Normal;
 										// Resetting to an empty route stops this watch on later
@@ -1899,7 +1898,7 @@ namespace RenviRen.Interlocking
 							// Normal.
 							if (simulation.IsSingleSlipSwitch(sw, out x, out y) == true)
 							{
-								if (sw == x && x.LinkedTrack.Occupied == false && x.LockedForFreeShunting == false && x.LinkedTrack.RouteStatus == Track.RouteState.Default && x.ManualLocked == false)
+								if (sw == x && x.LinkedTrack.Occupied == false && x.LockedForFreeShunting == false && x.LinkedTrack.RouteStatus == Track.RouteState.None && x.ManualLocked == false)
 								{
 									if (simulation.CanThrowSingleSlipSwitch(x, requestedState, y, y.CommandedState) == false)
 									{
@@ -1939,7 +1938,7 @@ namespace RenviRen.Interlocking
 									}
 
 								}
-								if (sw == y && y.LinkedTrack.Occupied == false && y.LockedForFreeShunting == false && y.LinkedTrack.RouteStatus == Track.RouteState.Default && y.ManualLocked == false)
+								if (sw == y && y.LinkedTrack.Occupied == false && y.LockedForFreeShunting == false && y.LinkedTrack.RouteStatus == Track.RouteState.None && y.ManualLocked == false)
 								{
 
 									if (simulation.CanThrowSingleSlipSwitch(x, x.CommandedState, y, requestedState) == false)
@@ -1988,7 +1987,7 @@ namespace RenviRen.Interlocking
 									// A switch whose linked track carries one switch is moved only
 									// while that track has no route. A track with several switches
 									// is moved regardless of its route status.
-									if ((sw.LinkedTrack.switches.Count == 1 && sw.LinkedTrack.RouteStatus == Track.RouteState.Default) || (sw.LinkedTrack.switches.Count > 1))
+									if ((sw.LinkedTrack.switches.Count == 1 && sw.LinkedTrack.RouteStatus == Track.RouteState.None) || (sw.LinkedTrack.switches.Count > 1))
 									{
 										if (sw.ManualLocked == false)
 										{
@@ -2069,7 +2068,7 @@ namespace RenviRen.Interlocking
 					{
 						// A flank request is dropped once its track is neither occupied nor part
 						// of a running cascade.
-						if (r.Track.Occupied == false && r.Track.CascadeDirection == Direction.None)
+						if (r.Track.Occupied == false && r.Track.CascadeDirection == Direction.Neutral)
 						{
 							removeRequests.Add(r);
 						}
@@ -2996,7 +2995,7 @@ namespace RenviRen.Interlocking
 								}
 							}
 						}
-						if (eitherTrack.CascadeDirection != Direction.None && eitherTrack.CascadeDirection != d)
+						if (eitherTrack.CascadeDirection != Direction.Neutral && eitherTrack.CascadeDirection != d)
 						{
 							result.oppositeMovement = true;
 							simulation.routeList.RouteStatus = RouteErrors.RouteOppositeRouteSet;
@@ -3077,7 +3076,7 @@ namespace RenviRen.Interlocking
 					}
 					if (route.StartSignal.FirstTrack != null)
 					{
-						if (route.StartSignal.FirstTrack.RouteStatus == Track.RouteState.Default)
+						if (route.StartSignal.FirstTrack.RouteStatus == Track.RouteState.None)
 						{
 							route.StartSignal.RouteLock = null;
 						}
@@ -3170,7 +3169,7 @@ namespace RenviRen.Interlocking
 					Track t = ri.AsTrack;
 					// A track that already has a route state keeps it. Only the route reference is
 					// taken over, and the track is not added to the lock chain a second time.
-					if (t.RouteStatus == Track.RouteState.Default)
+					if (t.RouteStatus == Track.RouteState.None)
 					{
 						t.RouteStatus = Track.RouteState.ShuntPrepared;
 						t.route = route;
@@ -3452,7 +3451,7 @@ namespace RenviRen.Interlocking
 						if (ri.AsObject is Track)
 						{
 							Track t = ri.AsTrack;
-							if (t.RouteStatus == Track.RouteState.Default)
+							if (t.RouteStatus == Track.RouteState.None)
 							{
 								t.RouteStatus = Track.RouteState.ShuntPrepared;
 								t.route = route;

@@ -46,7 +46,7 @@ namespace RenviRen.Interlocking
                         RouteItem item = r.Items[i];
                         // Counts only items that are switches and must lie in the normal state;
                         // other items and reversed switches are skipped.
-                        if (item.AsSwitch != null && item.RequiredState == Route.State.Normal)
+                        if (item.AsSwitch != null && item.RequiredState == Infrastructure.Switch.State.Normal)
                         {
                             this.NumberOfNormalSwitches++;
                         }

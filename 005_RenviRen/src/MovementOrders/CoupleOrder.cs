@@ -1,8 +1,9 @@
 using System;
-using RenviRen.Vehicles;
 
 namespace RenviRen.MovementOrders
 {
+    using Direction = RenviRen.Vehicles.Direction;
+
     [Serializable()]
     public class CoupleOrder : MovementOrder
     {

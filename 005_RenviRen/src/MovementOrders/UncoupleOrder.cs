@@ -1,8 +1,9 @@
 using System;
-using RenviRen.Vehicles;
 
 namespace RenviRen.MovementOrders
 {
+    using Direction = RenviRen.Vehicles.Direction;
+
     /// <summary>
     /// Splits a train into a left part and a right part at UncoupleIndex. Each part has its own ID,
     /// direction, timeout and call-in flag.

@@ -23,7 +23,7 @@ namespace RenviRen.Pathing
     {
         private Sim simulation;
         private Path highLevelPath;
-        public Direction PathDirection
+        public Vehicles.Direction PathDirection
         {
             get
             {
@@ -307,9 +307,9 @@ namespace RenviRen.Pathing
                             // An end button is kept only when its direction is the opposite of the
                             // path direction's name, for example a Right button on a Left path.
                             if ((eb.direction == EndButton.Direction.Right
-                                    && highLevelPath.PathDirection == Direction.Left)
+                                    && highLevelPath.PathDirection == Vehicles.Direction.Left)
                                 || (eb.direction == EndButton.Direction.Left
-                                    && highLevelPath.PathDirection == Direction.Right))
+                                    && highLevelPath.PathDirection == Vehicles.Direction.Right))
                             {
                                 detailed.EndButton = eb;
                                 ret.Add(detailed);

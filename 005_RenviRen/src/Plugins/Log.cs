@@ -219,17 +219,17 @@ namespace RenviRen.Plugins
 		{
 			switch (aspect)
 			{
-				case RenviRen.Infrastructure.Signal.VisualAspect.Activated:
+				case RenviRen.Signal.VisualAspect.Activated:
 					return SIGNAL_ACTIVATED;
-				case RenviRen.Infrastructure.Signal.VisualAspect.Proceed:
+				case RenviRen.Signal.VisualAspect.Proceed:
 					return SIGNAL_PROCEED;
-				case RenviRen.Infrastructure.Signal.VisualAspect.TurnedDownActivated:
+				case RenviRen.Signal.VisualAspect.TurnedDownActivated:
 					return SIGNAL_ACTIVATED_RUNONSIGHT;
-				case RenviRen.Infrastructure.Signal.VisualAspect.TurnedDownProceed:
+				case RenviRen.Signal.VisualAspect.TurnedDownProceed:
 					return SIGNAL_PROCEED_RUNONSIGHT;
-				case RenviRen.Infrastructure.Signal.VisualAspect.TurnedUpProceed:
+				case RenviRen.Signal.VisualAspect.TurnedUpProceed:
 					return SIGNAL_PROCEED_FLEETED;
-				case RenviRen.Infrastructure.Signal.VisualAspect.TurnedUpActivated:
+				case RenviRen.Signal.VisualAspect.TurnedUpActivated:
 					return SIGNAL_ACTIVATED_FLEETED;
 				// Any aspect not listed, including ones added to the enum later, is logged as
 				// normal ("N").
@@ -757,7 +757,7 @@ namespace RenviRen.Plugins
 		/// </summary>
 		private void ConnectSalary()
 		{
-			simulation.salary.onSalaryLog += new SalaryLog(salaryLog);
+			simulation.salary.onSalaryLog += salaryLog;
 		}
 
 		/// <summary>
@@ -767,7 +767,7 @@ namespace RenviRen.Plugins
 		{
 			if (simulation != null && simulation.salary != null)
 			{
-				simulation.salary.onSalaryLog -= new SalaryLog(salaryLog);
+				simulation.salary.onSalaryLog -= salaryLog;
 			}
 		}
 

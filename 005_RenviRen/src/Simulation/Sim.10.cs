@@ -13,7 +13,6 @@ using System.Resources;
 using Common.Parsing;
 using System.Windows.Forms;
 using RenviRen.Infrastructure.Crossings;
-using System.Diagnostics;
 using RenviRen.Interlocking;
 using RenviRen.Infrastructure.Bridges;
 using RenviRen.Infrastructure.Locks;
@@ -63,10 +62,10 @@ namespace RenviRen.Simulation
                     // is caught below.
                     VCVLSwitchKey sk = new VCVLSwitchKey(s[0].Trim(chargones), fromsw, new Point(Convert.ToInt32(s[1]), Convert.ToInt32(s[2])), (VCVLSwitchKey.VCVLSwitchState)Convert.ToInt32(s[3]));
                     
-                    sk.vcvlSwitchKeyNeutral += new VCVLSwitchKeyNeutral(sk_vcvlSwitchKeyNeutral);
-                    sk.vcvlSwitchKeyNormal += new VCVLSwitchKeyNormal(sk_vcvlSwitchKeyNormal);
-                    sk.vcvlSwitchKeyReverse += new VCVLSwitchKeyReverse(sk_vcvlSwitchKeyReverse);
-                    sk.vcvlSwitchKeyDangerChange += new VCVLSwitchKeyDangerChange(sk_vcvlSwitchKeyDangerChange);
+                    sk.vcvlSwitchKeyNeutral += sk_vcvlSwitchKeyNeutral;
+                    sk.vcvlSwitchKeyNormal += sk_vcvlSwitchKeyNormal;
+                    sk.vcvlSwitchKeyReverse += sk_vcvlSwitchKeyReverse;
+                    sk.vcvlSwitchKeyDangerChange += sk_vcvlSwitchKeyDangerChange;
 
                     // Init runs after the handlers are attached, so any event it raises is
                     // handled.
@@ -605,9 +604,9 @@ namespace RenviRen.Simulation
                     rcg.SubPanel1 = gr.Attributes["panelText1"].Value;
                 }
 
-                rcg.modeChange += new RRCrossingGroupModeChange(crossingGroup_modeChange);
-                rcg.OccChange += new RRCrossingGroupOccupationChange(crossingGroup_OccChange);
-                rcg.lockChange += new RRCrossingGroupLockChange(crossingGroup_lockChange);
+                rcg.modeChange += crossingGroup_modeChange;
+                rcg.OccChange += crossingGroup_OccChange;
+                rcg.lockChange += crossingGroup_lockChange;
                 // The handlers are attached before UpdateUI, so any events raised by this first
                 // update already reach them.
                 rcg.UpdateUI();

@@ -2,7 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Data.OleDb;
+using System.Data.Common;
 using System.Drawing;
 using System.IO;
 using System.Media;
@@ -12,7 +12,6 @@ using System.Windows.Forms;
 using System.Xml;
 using Common.Helpers;
 using Common.Parsing;
-using Microsoft.Win32;
 using RenviRen.GamePlay;
 using RenviRen.GamePlay.FreeShunting;
 using RenviRen.Infrastructure;

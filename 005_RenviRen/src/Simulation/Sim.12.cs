@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Text;
 using System.Windows.Forms;
-using System.Data.OleDb;
+using System.Data.Common;
 using System.Runtime.CompilerServices;
 using Common.Parsing;
 
@@ -311,7 +311,7 @@ namespace RenviRen.Simulation {
       /// </summary>
       private void LoadPlatformItemListTemplates( DBXFer transfer ) {
          string sTableName = "TimeTablePathTemplates";
-         OleDbDataReader rs = transfer.Command( "SELECT * FROM " + sTableName );
+         DbDataReader rs = transfer.Command( "SELECT * FROM " + sTableName );
 
 
 
@@ -381,7 +381,7 @@ namespace RenviRen.Simulation {
          // Rows are buffered first and then grouped by TimeTableID. The grouping keeps the
          // reader's row order within each path.
          LinkedList<tempPath> paths = new LinkedList<tempPath>();
-         OleDbDataReader rs = transfer.Command("SELECT * FROM Paths");
+         DbDataReader rs = transfer.Command("SELECT * FROM Paths");
          
          
          while(rs.Read()) {
@@ -456,8 +456,8 @@ namespace RenviRen.Simulation {
          foreach(KeyValuePair<int, List<tempPath>> pair in ends) {
             List<tempPath> lp = pair.Value;
             // The direction of the whole path comes from its first row only.
-            Direction direction = Direction.Left;
-            if(lp[0].direction) direction = Direction.Right;
+            Vehicles.Direction direction = Vehicles.Direction.Left;
+            if(lp[0].direction) direction = Vehicles.Direction.Right;
             // The path is named by its id string and uses number 0.
             Path np = new Path(pair.Key.ToString(), direction, 0);
             for(int i = 0; i < lp.Count; i++) {
@@ -477,7 +477,7 @@ namespace RenviRen.Simulation {
       private void LoadPathTemplates( DBXFer transfer ) {
          // Each call replaces the template list rather than adding to it.
          pathTemplates = new List<Path>();
-         OleDbDataReader rs = transfer.Command( "SELECT * FROM PathTemplates");
+         DbDataReader rs = transfer.Command( "SELECT * FROM PathTemplates");
          
          
          LinkedList<tempPath> ends = new LinkedList<tempPath>();
@@ -549,8 +549,8 @@ namespace RenviRen.Simulation {
             // underscore splits them, so "A_B_3" gives name "A_B" and number 3. Without an
             // underscore, Substring throws, and a non-numeric tail makes Convert throw.
             string trackid = lp[0].TrackID;
-            Direction direction = Direction.Left;
-            if(lp[0].direction) direction = Direction.Right;
+            Vehicles.Direction direction = Vehicles.Direction.Left;
+            if(lp[0].direction) direction = Vehicles.Direction.Right;
             int last_ = trackid.LastIndexOf( '_' );
             string tr = trackid.Substring( 0, last_ );
             string num = trackid.Substring( last_ + 1, trackid.Length - last_ - 1 );
@@ -575,12 +575,6 @@ namespace RenviRen.Simulation {
          }
       }
 
-
-      public class TimeTableMetaData {
-         public string author;
-         public string dateStamp;
-         public string guid;
-      }
    }
 
 }

@@ -9,7 +9,7 @@ using Common.Helpers;
 using System.Text;
 using RenviRen.Infrastructure;
 using RenviRen.MovementOrders;
-using System.Data.OleDb;
+using System.Data.Common;
 using Common.Parsing;
 using RenviRen.Properties;
 
@@ -19,7 +19,7 @@ namespace RenviRen.Simulation {
 		private void LoadStabledTrains(DBXFer transfer) {
 			// Rows come ordered by track and then position, so each track's NotePadData list ends
 			// up in position order.
-			OleDbDataReader reader = transfer.Command("SELECT * FROM StabledTrains ORDER BY TrackID ASC, TrackPosition ASC");
+			DbDataReader reader = transfer.Command("SELECT * FROM StabledTrains ORDER BY TrackID ASC, TrackPosition ASC");
 			while (reader.Read()) {
 				ScenarioExistingConsist stable = new ScenarioExistingConsist();
 				// These defaults are always replaced, because a null StartTime or EndTime throws
@@ -76,7 +76,7 @@ namespace RenviRen.Simulation {
 				}
 				try {
 					if (!reader.IsDBNull(reader.GetOrdinal("Direction")))
-						stable.direction = (Direction)reader.GetInt32(reader.GetOrdinal("Direction"));
+						stable.direction = (Vehicles.Direction)reader.GetInt32(reader.GetOrdinal("Direction"));
 					else
 						throw new TimeTableException("Field 'Direction' cannot have a null value.", TimeTableException.Type.MissingData);
 				}
@@ -281,7 +281,7 @@ namespace RenviRen.Simulation {
 						Track t = TrackByDescription(stable.tracks[0]);
 						int distance = (int)Math.Floor(stable.distance);
 
-						if (stable.direction == Direction.Reverse) {
+						if (stable.direction == Vehicles.Direction.Right) {
 							// This indexing assumes the template exists, which the check at 181
 							// guarantees whenever this branch runs.
 							int consistLength = consistTemplates[stable.consistTemplate].Length;
@@ -351,7 +351,7 @@ namespace RenviRen.Simulation {
 			// do not carry over.
 			stackHelpers = new Dictionary<string, List<StackHelper>>();
 
-			OleDbDataReader reader = transfer.Command("SELECT * FROM SpareTrains");
+			DbDataReader reader = transfer.Command("SELECT * FROM SpareTrains");
 			while (reader.Read()) {
 				String type = "";
 				int roster = -1;
@@ -443,7 +443,7 @@ namespace RenviRen.Simulation {
 		private void LoadVehicles(DBXFer transfer) {
 			rollingStockLists = new Dictionary<int, RollingStockList>();
 
-			OleDbDataReader reader = transfer.Command("SELECT * FROM Consists");
+			DbDataReader reader = transfer.Command("SELECT * FROM Consists");
 			List<RollingStockListStruct> loader = new List<RollingStockListStruct>();
 			while (reader.Read()) {
 				RollingStockListStruct current = new RollingStockListStruct();
@@ -508,7 +508,7 @@ namespace RenviRen.Simulation {
 		private void LoadTemplateVehicles(DBXFer transfer) {
 			consistTemplates = new Dictionary<int, RollingStockList>();
 
-			OleDbDataReader reader = transfer.Command("SELECT * FROM ConsistTemplates");
+			DbDataReader reader = transfer.Command("SELECT * FROM ConsistTemplates");
 			List<RollingStockListStruct> loader = new List<RollingStockListStruct>();
 			RollingStockListStruct current;
 			while (reader.Read()) {

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using System.Data.OleDb;
+using System.Data.Common;
 using System.IO;
 using System.Timers;
 using System.Windows.Forms;
@@ -24,7 +24,7 @@ namespace RenviRen.Simulation {
 			// VehicleID.
 			vehicleTemplates = new Dictionary<int, Vehicles.RollingStock>();
 
-			OleDbDataReader reader = transfer.Command("SELECT * FROM Vehicles");
+			DbDataReader reader = transfer.Command("SELECT * FROM Vehicles");
 			while (reader.Read()) {
 				Vehicles.RollingStock tpl = new Vehicles.RollingStock();
 				int CgID = -1;
@@ -208,7 +208,7 @@ namespace RenviRen.Simulation {
 
 			// The stream is disposed once the temporary file has been written and loaded, so
 			// nothing reads from it afterwards.
-			using (var stream = new Common.Helpers.MemoryStream(bytes)) {
+			using (var stream = new System.IO.MemoryStream(bytes)) {
 				LoadTimeTableFromDisk(ForDeletion(Common.Helpers.TempFile.WriteFile(stream)), scenario);
 			}
 		}

@@ -15,7 +15,6 @@ using Common;
 using System.Drawing.Imaging;
 using RenviRen.Interlocking.RouteSearching;
 using RenviRen.Interlocking;
-using System.Diagnostics;
 using RenviRen.UI.Enhancements;
 using System.Linq;
 using RenviRen.Serialization;
@@ -44,7 +43,7 @@ namespace RenviRen.Simulation
         {
             get
             {
-                HScrollBar hs = panel.scrollableControl.HorizontalScroll;
+                HScrollProperties hs = panel.scrollableControl.HorizontalScroll;
                 int scroll = hs.Value;
                 if (!hs.Visible)
                 {
@@ -107,6 +106,22 @@ namespace RenviRen.Simulation
         {
             if (debug && console != null) console.Write("Building data trees...", Severity.AllIsWell);
             LoadSpecificTree("sounds", ref soundTree);
+            LoadSpecificTree("switches", ref switchTree);
+            LoadSpecificTree("startbuttons", ref startButtonTree);
+            LoadSpecificTree("endbuttons", ref endButtonTree);
+            LoadSpecificTree("switchkeys", ref switchKeyTree);
+            LoadSpecificTree("tracks", ref trackTree);
+            LoadSpecificTree("announcebuttons", ref announceTree);
+            LoadSpecificTree("sendbuttons", ref sendButtonTree);
+            LoadSpecificTree("switchkeylights", ref switchKeyLightTree);
+            LoadSpecificTree("sectionlights", ref sectionLightTree);
+            LoadSpecificTree("dangerlabels", ref dangerLabelTree);
+            LoadSpecificTree("misc", ref miscTree);
+            LoadSpecificTree("coopbuttons", ref coopButtonTree);
+            LoadSpecificTree("vcvl", ref vcvlTree);
+            LoadSpecificTree("stopthru", ref stopThruTree);
+            LoadSpecificTree("freeshunting", ref freeShuntTree);
+            LoadSpecificTree("platformstopbuttons", ref platformStopTree);
         }
 
         /// <summary>

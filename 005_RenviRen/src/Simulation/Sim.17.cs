@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
 using System.Drawing;
 using System.Globalization;
@@ -14,6 +13,7 @@ using System.Xml;
 using Common.Debug;
 using Common.Helpers;
 using Common.Parsing;
+using Common.Wrappers;
 
 using RenviRen.GamePlay;
 using RenviRen.Infrastructure;
@@ -837,17 +837,17 @@ namespace RenviRen.Simulation {
 
         private void works_engineeringWorksUpdated(EngineeringWorkItem item)
         {
-            if (this.hy != null)
+            if (this.workAdded != null)
             {
-                hy.Invoke(item);
+                workAdded.Invoke(item);
             }            
         }   
 
         void greasing_greasingUpdated(Greasing sender)
         {            
-            if (this.hw != null)
+            if (this.greasingAdded != null)
             {
-                hw.Invoke(sender);
+                greasingAdded.Invoke(sender);
             }
         }
 

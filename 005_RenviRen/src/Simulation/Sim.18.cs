@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using System.Collections.Generic;
 using System.Runtime.Serialization.Formatters.Binary;
-using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using RenviRen.UI;
@@ -106,7 +105,7 @@ namespace RenviRen.Simulation
 			return PhraseFormat(phrase);
 		}
 		
-		private string ConvertUncoupleOrderToPhrase(RollingStockList Vehicles, Direction Direction, MovementOrders.UncoupleOrder order, string[] template)
+		private string ConvertUncoupleOrderToPhrase(RollingStockList Vehicles, RenviRen.Vehicles.Direction Direction, MovementOrders.UncoupleOrder order, string[] template)
 		{
 			System.Text.StringBuilder phrase = new System.Text.StringBuilder();
 			
@@ -221,7 +220,7 @@ namespace RenviRen.Simulation
 		/// - 3" otherwise. A single-car consist has no coupling to break, so placeholders are
 		/// returned.
 		/// </summary>
-		public static string ComputeUncoupleIndices(RollingStockList Vehicles, Direction Direction, int uncoupleIndex)
+		public static string ComputeUncoupleIndices(RollingStockList Vehicles, RenviRen.Vehicles.Direction Direction, int uncoupleIndex)
 		{
 			if (Vehicles.CarCount > 1)
 			{
@@ -257,7 +256,7 @@ namespace RenviRen.Simulation
 		/// Vehicles[3] facing left. An index at or past the end throws, which the callers in
 		/// ConvertUncoupleOrderToPhrase catch.
 		/// </summary>
-		public static string ComputeUncoupleLeftVehicle(RollingStockList Vehicles, Direction Direction, int uncoupleIndex)
+		public static string ComputeUncoupleLeftVehicle(RollingStockList Vehicles, RenviRen.Vehicles.Direction Direction, int uncoupleIndex)
 		{
 			if (Direction == RenviRen.Vehicles.Direction.Right)
 				return Vehicles[uncoupleIndex + 1].Description;
@@ -269,7 +268,7 @@ namespace RenviRen.Simulation
 		/// Counterpart of ComputeUncoupleLeftVehicle for the other side. With 5 cars and
 		/// uncoupleIndex 1 this gives Vehicles[1] facing right and Vehicles[2] facing left.
 		/// </summary>
-		public static string ComputeUncoupleRightVehicle(RollingStockList Vehicles, Direction Direction, int uncoupleIndex)
+		public static string ComputeUncoupleRightVehicle(RollingStockList Vehicles, RenviRen.Vehicles.Direction Direction, int uncoupleIndex)
 		{
 			if (Direction == RenviRen.Vehicles.Direction.Right)
 				return Vehicles[uncoupleIndex].Description;
@@ -389,7 +388,7 @@ namespace RenviRen.Simulation
 				foreach (InternalLock il in InternalLocks)
 				{
 					string hash = ComputeHash(il.Location, "InternalLock", "Off");
-					if (il.LightState == InternalLockLightState.Off)
+					if (il.LightState == InternalLock.State.Off)
 					{
 						Rectangle rect = this.DrawInternalLock(il);
 						

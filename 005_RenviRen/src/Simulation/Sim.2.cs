@@ -145,12 +145,12 @@ namespace RenviRen.Simulation
                     if (placingDangerHook)
                     {
                         tilePanel.Cursor = Common.Helpers.CustomCursors.CreateCursor(Properties.Resources.glass_collar, 0, 0);
-                        if (DangerHookPlacingStarted != null) DangerHookPlacingStarted.Invoke();
+                        if (placingDangerHookActivated != null) placingDangerHookActivated.Invoke();
                     }
                     else
                     {
                         tilePanel.Cursor = Cursors.Default;
-                        if (DangerHookPlacingFinished != null) DangerHookPlacingFinished.Invoke();
+                        if (placingDangerHookDisabled != null) placingDangerHookDisabled.Invoke();
                     }
                 }
                 if (numberEntryForm != null)
@@ -158,12 +158,12 @@ namespace RenviRen.Simulation
                     if (placingDangerHook)
                     {
                         numberEntryForm.Cursor = Common.Helpers.CustomCursors.CreateCursor(Properties.Resources.glass_collar, 0, 0);
-                        if (DangerHookPlacingStarted != null) DangerHookPlacingStarted.Invoke();
+                        if (placingDangerHookActivated != null) placingDangerHookActivated.Invoke();
                     }
                     else
                     {
                         numberEntryForm.Cursor = Cursors.Default;
-                        if (DangerHookPlacingFinished != null) DangerHookPlacingFinished.Invoke();
+                        if (placingDangerHookDisabled != null) placingDangerHookDisabled.Invoke();
                     }
                 }
             }
@@ -196,12 +196,12 @@ namespace RenviRen.Simulation
                     if (removingDangerHook)
                     {
                         tilePanel.Cursor = Common.Helpers.CustomCursors.CreateCursor(Properties.Resources.glass_collar_remove, 0, 0);
-                        if (DangerHookRemovalStarted != null) DangerHookRemovalStarted.Invoke();
+                        if (removingDangerHookActivated != null) removingDangerHookActivated.Invoke();
                     }
                     else
                     {
                         tilePanel.Cursor = Cursors.Default;
-                        if (DangerHookRemovalFinished != null) DangerHookRemovalFinished.Invoke();
+                        if (removingDangerHookDisabled != null) removingDangerHookDisabled.Invoke();
                     }
                 }
                 if (numberEntryForm != null)
@@ -209,12 +209,12 @@ namespace RenviRen.Simulation
                     if (removingDangerHook)
                     {
                         numberEntryForm.Cursor = Common.Helpers.CustomCursors.CreateCursor(Properties.Resources.glass_collar_remove, 0, 0);
-                        if (DangerHookRemovalStarted != null) DangerHookRemovalStarted.Invoke();
+                        if (removingDangerHookActivated != null) removingDangerHookActivated.Invoke();
                     }
                     else
                     {
                         numberEntryForm.Cursor = Cursors.Default;
-                        if (DangerHookRemovalFinished != null) DangerHookRemovalFinished.Invoke();
+                        if (removingDangerHookDisabled != null) removingDangerHookDisabled.Invoke();
                     }
                 }
             }
@@ -274,7 +274,7 @@ namespace RenviRen.Simulation
                     {
                         numberEntryForm.Cursor = Common.Helpers.CustomCursors.CreateCursor(Properties.Resources.red_collar, 0, 0);
                     }
-                    if (DangerFlagStatusChanged != null) DangerFlagStatusChanged.Invoke();
+                    if (placingDangerLabelActivated != null) placingDangerLabelActivated.Invoke();
                 }
                 else
                 {
@@ -282,7 +282,7 @@ namespace RenviRen.Simulation
                     if (groupButtonForm != null) { groupButtonForm.Cursor = Cursors.Default; }
                     if (tilePanel != null) { tilePanel.Cursor = Cursors.Default; }
                     if (numberEntryForm != null) { numberEntryForm.Cursor = Cursors.Default; }
-                    if (DangerFlagStatusFinished != null) DangerFlagStatusFinished.Invoke();
+                    if (placingDangerLabelDisabled != null) placingDangerLabelDisabled.Invoke();
                 }
             }
         }
@@ -313,7 +313,7 @@ namespace RenviRen.Simulation
                     {
                         numberEntryForm.Cursor = Common.Helpers.CustomCursors.CreateCursor(Properties.Resources.red_collar_remove, 0, 0);
                     }
-                    if (DangerFlagRemovalStarted != null) DangerFlagRemovalStarted.Invoke();
+                    if (removingDangerLabelActivated != null) removingDangerLabelActivated.Invoke();
                 }
                 else
                 {
@@ -321,7 +321,7 @@ namespace RenviRen.Simulation
                     if (groupButtonForm != null) { groupButtonForm.Cursor = Cursors.Default; }
                     if (numberEntryForm != null) { numberEntryForm.Cursor = Cursors.Default; }
                     if (tilePanel != null) { tilePanel.Cursor = Cursors.Default; }
-                    if (DangerFlagRemovalFinished != null) DangerFlagRemovalFinished.Invoke();
+                    if (removingDangerLabelDisabled != null) removingDangerLabelDisabled.Invoke();
                 }
             }
         }
@@ -545,7 +545,7 @@ namespace RenviRen.Simulation
         }
 
         [NonSerialized]
-        protected PlatformMonitorManager platformMonitorManager = new PlatformMonitorManager();
+        protected PlatformMonitorManager platformMonitorManager;
         public PlatformMonitorManager PlatformMonitorManager
         {
             get { return platformMonitorManager; }
@@ -624,9 +624,9 @@ namespace RenviRen.Simulation
 
         void UserRequestsHelp()
         {
-            if (onRequestUserHelp != null)
+            if (iv != null)
             {
-                onRequestUserHelp();
+                iv();
             }
         }
 
@@ -877,19 +877,19 @@ namespace RenviRen.Simulation
                     }
                     if (SoundOptions(SoundOptionFlags.Telerail))
                     {
-                        if (CommSystem.TelerailIsRinging)
+                        if (commSystem.TelerailIsRinging)
                         {
                         }
                     }
                     if (SoundOptions(SoundOptionFlags.CPZ))
                     {
-                        if ((CommSystem.CPZIsRinging)&&(!buzzerCanceled))
+                        if ((commSystem.CPZIsRinging)&&(!buzzerCanceled))
                         {
                             // Press followed by Release simulates a full button click on the
                             // location panel model.
                             hglLocationForm.model.Press("SILENCE", false, "");
                             hglLocationForm.model.Release("SILENCE", false);
-                            CommSystem.AutoSilencedCPZ = true;
+                            commSystem.AutoSilencedCPZ = true;
                         }
                     }
                     if (SoundOptions(SoundOptionFlags.RRXDefect))
@@ -1469,5 +1469,6 @@ namespace RenviRen.Simulation
         public event FailureScheduled failureScheduled;
         public event ConsistSpeedChange onConsistSpeedChange;
         public event SimulationFunctionKeyPressed onFunctionKeyPressed;
+        public event Action OnRRXCrossingSilenced;
     }
 }

@@ -314,7 +314,7 @@ namespace RenviRen.Simulation
                                 tBut.SuggestingRoutePossible = true;
                             }
                         }
-                        if (RouteType == Route.RouteType.Mainroute)
+                        if (RouteType == Route.RouteType.Train)
                         {
                             if (tBut.Type == TileButtonType.MainExitSignal || tBut.Type == TileButtonType.MainExitRevSignal)
                             {
@@ -336,7 +336,7 @@ namespace RenviRen.Simulation
                     {
                         if(ds.A == acRoute.EndObject)
                         {
-                            if(RouteType == Route.RouteType.Mainroute)
+                            if(RouteType == Route.RouteType.Train)
                             {
                                 if (ds.A.IsStop || ds.A.FirstTrack.Occupied)
                                 {
@@ -346,7 +346,7 @@ namespace RenviRen.Simulation
                         }
                         if (ds.B == acRoute.EndObject)
                         {
-                            if (RouteType == Route.RouteType.Mainroute)
+                            if (RouteType == Route.RouteType.Train)
                             {
                                 if (ds.B.IsStop || ds.B.FirstTrack.Occupied)
                                 {
@@ -364,7 +364,7 @@ namespace RenviRen.Simulation
                                 tBut.SuggestingRouteValid = true;
                             }
                         }
-                        if (RouteType == Route.RouteType.Mainroute)
+                        if (RouteType == Route.RouteType.Train)
                         {
                             if (tBut.Type == TileButtonType.MainExitSignal || tBut.Type == TileButtonType.MainExitRevSignal)
                             {
@@ -418,7 +418,7 @@ namespace RenviRen.Simulation
                                     }
                                 }
                             }
-                            if (RouteType == Route.RouteType.Mainroute)
+                            if (RouteType == Route.RouteType.Train)
                             {
                                 if (tBut.Type == TileButtonType.MainExitSignal || tBut.Type == TileButtonType.MainExitRevSignal)
                                 {
@@ -494,14 +494,14 @@ namespace RenviRen.Simulation
 
                 // Only the description of the first vehicle is compared, so two consists that
                 // differ only behind their leading vehicle both match.
-                if (schedule.GetVehicles(item, Direction.Left).First.Description != train.Vehicles.First.Description)
+                if (schedule.GetVehicles(item, Vehicles.Direction.Left).First.Description != train.Vehicles.First.Description)
                 {
                     unValidate = false;
                 }
 
                 // The timetabled consist must fit the target track with 10 units to spare. A
                 // 190-long consist fits a 200-long track, but a 191-long one does not.
-                if (schedule.GetVehicles(item, Direction.Left).Length > targetTrack.Length - 10)
+                if (schedule.GetVehicles(item, Vehicles.Direction.Left).Length > targetTrack.Length - 10)
                 {
                     unValidate = false;
                 }
@@ -652,7 +652,7 @@ namespace RenviRen.Simulation
             return ns;
         }
 
-        internal List<NetworkStack> FindStacks(Direction direction, NetworkStack.ManagerType managerType, bool driverManaged)
+        internal List<NetworkStack> FindStacks(Vehicles.Direction direction, NetworkStack.ManagerType managerType, bool driverManaged)
         {
             return NetworkStacks.FindAll(ns =>
             {
@@ -1052,7 +1052,7 @@ namespace RenviRen.Simulation
             }
         }
 
-        private void GetInt32(System.Data.OleDb.OleDbDataReader reader, out int value, string field, string table, bool throwIfNull)
+        private void GetInt32(System.Data.Common.DbDataReader reader, out int value, string field, string table, bool throwIfNull)
         {
             // When the field is null the value is -1 for integers or an empty string for text,
             // unless throwIfNull makes a missing value an error.
@@ -1070,7 +1070,7 @@ namespace RenviRen.Simulation
             }
         }
 
-        private void GetString(System.Data.OleDb.OleDbDataReader reader, out string value, string field, string table, bool throwIfNull)
+        private void GetString(System.Data.Common.DbDataReader reader, out string value, string field, string table, bool throwIfNull)
         {
             value = string.Empty;
             if (!reader.IsDBNull(reader.GetOrdinal(field)))

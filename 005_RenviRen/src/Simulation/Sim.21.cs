@@ -15,7 +15,7 @@ using RenviRen.Vehicles;
 using Common.Parsing;
 using System.Data;
 using RenviRen.Simulation;
-using System.Data.OleDb;
+using System.Data.Common;
 
 namespace RenviRen.Simulation
 {
@@ -27,7 +27,7 @@ namespace RenviRen.Simulation
         /// Reads a nullable date column; a null leaves DateTime.MinValue unless throwIfNull is set,
         /// in which case it throws a MissingData TimeTableException naming the field and table.
         /// </summary>
-        private void GetDateTime(OleDbDataReader reader, out DateTime value, string field, string table, bool throwIfNull)
+        private void GetDateTime(DbDataReader reader, out DateTime value, string field, string table, bool throwIfNull)
         {
             value = DateTime.MinValue;
             if (!reader.IsDBNull(reader.GetOrdinal(field))) value = reader.GetDateTime(reader.GetOrdinal(field));
@@ -50,7 +50,7 @@ namespace RenviRen.Simulation
                 return;
 
             Delegate OrderParser;
-            OleDbDataReader reader = null;
+            DbDataReader reader = null;
             // Order constructors can reach the simulation through this static while the parsers
             // run. It is cleared once every kind has been read, so it is non-null only during this
             // loop.
@@ -61,7 +61,7 @@ namespace RenviRen.Simulation
             {
                 reader = transfer.Command(SelectAllOrdersOfType(orderKind));
                 OrderParser = GetOrderParser(orderKind);
-                // Each parser takes an OleDbDataReader. DynamicInvoke fails at run time if a
+                // Each parser takes an DbDataReader. DynamicInvoke fails at run time if a
                 // delegate's signature differs from this.
                 if (OrderParser != null) OrderParser.DynamicInvoke(reader);
             }
@@ -162,7 +162,7 @@ namespace RenviRen.Simulation
             return succOrder;
         }
 
-        private void LoadRenumbering(OleDbDataReader reader)
+        private void LoadRenumbering(DbDataReader reader)
         {
             while (reader.Read())
             {
@@ -201,7 +201,7 @@ namespace RenviRen.Simulation
             }
         }
 
-        private void LoadTurnarounds(OleDbDataReader reader)
+        private void LoadTurnarounds(DbDataReader reader)
         {
             while (reader.Read())
             {
@@ -244,7 +244,7 @@ namespace RenviRen.Simulation
             }
         }
 
-        private void LoadCoupling(OleDbDataReader reader)
+        private void LoadCoupling(DbDataReader reader)
         {
             while (reader.Read())
             {
@@ -294,7 +294,7 @@ namespace RenviRen.Simulation
             }
         }
 
-        private void LoadUncoupling(OleDbDataReader reader)
+        private void LoadUncoupling(DbDataReader reader)
         {
             while (reader.Read())
             {
@@ -366,7 +366,7 @@ namespace RenviRen.Simulation
             }
         }
 
-        private void LoadCalling(OleDbDataReader reader)
+        private void LoadCalling(DbDataReader reader)
         {
             while (reader.Read())
             {
@@ -395,7 +395,7 @@ namespace RenviRen.Simulation
             }
         }
 
-        private void LoadChangeDriver(OleDbDataReader reader)
+        private void LoadChangeDriver(DbDataReader reader)
         {
             while (reader.Read())
             {
@@ -437,12 +437,12 @@ namespace RenviRen.Simulation
             }
         }
 
-        private void LoadSwitchLock(OleDbDataReader reader)
+        private void LoadSwitchLock(DbDataReader reader)
         {
             return;
         }
 
-        private void LoadTarget(OleDbDataReader reader)
+        private void LoadTarget(DbDataReader reader)
         {
             while (reader.Read())
             {
@@ -514,7 +514,7 @@ namespace RenviRen.Simulation
             }
         }
 
-        private void LoadSpur(OleDbDataReader reader)
+        private void LoadSpur(DbDataReader reader)
         {
             while (reader.Read())
             {
@@ -547,7 +547,7 @@ namespace RenviRen.Simulation
             }
         }
 
-        private void LoadStopAhead(OleDbDataReader reader)
+        private void LoadStopAhead(DbDataReader reader)
         {
             while (reader.Read())
             {
@@ -577,7 +577,7 @@ namespace RenviRen.Simulation
             }
         }
 
-        private void LoadStopShort(OleDbDataReader reader)
+        private void LoadStopShort(DbDataReader reader)
         {
             while (reader.Read())
             {
@@ -611,7 +611,7 @@ namespace RenviRen.Simulation
             }
         }
 
-        private void LoadPullUp(OleDbDataReader reader)
+        private void LoadPullUp(DbDataReader reader)
         {
             while (reader.Read())
             {
@@ -647,7 +647,7 @@ namespace RenviRen.Simulation
             }
         }
 
-        private void LoadSpotCars(OleDbDataReader reader)
+        private void LoadSpotCars(DbDataReader reader)
         {
             while (reader.Read())
             {
@@ -663,7 +663,7 @@ namespace RenviRen.Simulation
                 int FreeShuntSequence = -1;
                 string FreeShuntRegion = "";
                 string FreeShunt_ID = "";
-                Direction FreeShuntDirection = RenviRen.Vehicles.Direction.Left;
+                RenviRen.Vehicles.Direction FreeShuntDirection = RenviRen.Vehicles.Direction.Left;
 
                 GetInt32(reader, out ID, "ID", "MovementOrders", true);
                 GetInt32(reader, out Predecessor_ID, "Predecessor_ID", "MovementOrders", true);
@@ -679,7 +679,7 @@ namespace RenviRen.Simulation
                 else throw new TimeTableException("FreeShuntSpotCarsNewID cannot be null in table 'MovementOrders'.", TimeTableException.Type.MissingData);
                 // The stored integer is cast to Direction without mapping, unlike the 0/other rule
                 // used for coupling.
-                if (!reader.IsDBNull(reader.GetOrdinal("FreeShuntSpotCarsNewDirection"))) FreeShuntDirection = (Direction)reader.GetInt32(reader.GetOrdinal("FreeShuntSpotCarsNewDirection"));
+                if (!reader.IsDBNull(reader.GetOrdinal("FreeShuntSpotCarsNewDirection"))) FreeShuntDirection = (RenviRen.Vehicles.Direction)reader.GetInt32(reader.GetOrdinal("FreeShuntSpotCarsNewDirection"));
                 else throw new TimeTableException("FreeShuntSpotCarsNewDirection cannot be null in table 'MovementOrders'.", TimeTableException.Type.MissingData);
                 
 
@@ -709,12 +709,12 @@ namespace RenviRen.Simulation
             }
         }
 
-        private void LoadSpotCarsSpecify(OleDbDataReader reader)
+        private void LoadSpotCarsSpecify(DbDataReader reader)
         {
             return;
         }
 
-        private void LoadStableCars(OleDbDataReader reader)
+        private void LoadStableCars(DbDataReader reader)
         {
             while (reader.Read())
             {
@@ -780,7 +780,7 @@ namespace RenviRen.Simulation
         /// Clears OrderIsInPeriod when the simulation start time lies before PeriodStart or after
         /// the adjusted PeriodEnd. It never sets the flag back to true, so callers must pass true.
         /// </summary>
-        private void CheckPeriod(OleDbDataReader reader, ref bool OrderIsInPeriod)
+        private void CheckPeriod(DbDataReader reader, ref bool OrderIsInPeriod)
         {
             try
             {

@@ -5,7 +5,6 @@ using System.Xml.Serialization;
 using System.Windows.Forms;
 using RenviRen.Infrastructure;
 using RenviRen.UI;
-using System.Diagnostics;
 
 using RenviRen.Interlocking;
 using RenviRen.GamePlay;

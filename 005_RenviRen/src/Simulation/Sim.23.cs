@@ -1,7 +1,7 @@
 namespace RenviRen.Simulation {
     using System;
     using System.Collections.Generic;
-    using System.Data.OleDb;
+    using System.Data.Common;
     using System.Drawing;
     using System.Windows.Forms;
     using  RenviRen.Infrastructure;
@@ -69,17 +69,9 @@ namespace RenviRen.Simulation {
             Normal,
             Nervous
         }
-        /// <summary>
-        /// The screen is passed by reference so the handler can replace it with the screen it
-        /// chooses.
-        /// </summary>
-        public delegate void GetUserAttention(ref Screen screen, bool pauseResume);
-        public delegate void OnKeyTriggerDown(KeyEventArgs e);
-        public delegate void OnKeyTriggerUp(KeyEventArgs e);
         public delegate void OnMultiPlayerChat(string text);
         public delegate void OnWaitText(string text);
-        private delegate void OrderParser(OleDbDataReader reader);
-        public delegate void PanelViewLocationChange(Point point);
+        private delegate void OrderParser(DbDataReader reader);
         // ReSharper disable InconsistentNaming
         public struct RollingStockFreightStruct {
             public int ID;
@@ -119,7 +111,13 @@ namespace RenviRen.Simulation {
             VCVLBuzzer = 2,
             RRXDefect = 4,
             Telerail = 8,
-            CPZ = 16
+            CPZ = 16,
+            // The names the settings form uses for the same bits.
+            SOUND_KILL_ANNOUNCE = AnnouncementBuzzer,
+            SOUND_KILL_VCVL = VCVLBuzzer,
+            SOUND_KILL_RR_CROSSING_BUZZER = RRXDefect,
+            SOUND_KILL_TELERAIL = Telerail,
+            SOUND_KILL_CPZ = CPZ
         }
         public delegate void SpawnDelegate(Track track);
         public enum SwitchSelection {

@@ -10,6 +10,7 @@ using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using System.Xml.Serialization;
+using Common.Helpers;
 using RenviRen.Comm;
 using RenviRen.GamePlay;
 using RenviRen.GamePlay.AnnounceSystems;
@@ -128,7 +129,7 @@ namespace RenviRen.Simulation {
             greasing.Unload();
             UpdateLoadValue(loadStep++ / loadCount);
             if (pathTemplates != null) {
-                foreach (Path path in pathTemplates) {
+                foreach (Prespawning.Path path in pathTemplates) {
                     path.Unload();
                 }
             }

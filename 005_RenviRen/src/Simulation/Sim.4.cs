@@ -25,6 +25,7 @@ using RenviRen.GamePlay.AnnounceSystems;
 using RenviRen.Gameplay.PunchCards;
 
 using Common.Helpers;
+using Common.Wrappers;
 using RenviRen.Infrastructure.Crossings;
 using RenviRen.GamePlay.FreeShunting;
 using RenviRen.UI.HengeloComm;
@@ -155,17 +156,17 @@ namespace RenviRen.Simulation {
 
         private void track_onOccupationChange(Track track)
         {
-            if (hs != null)
+            if (trackOccupationChanged != null)
             {
-                hs(track);
+                trackOccupationChanged(track);
             }
         }
 
         internal void TrainMoved(Consist train)
         {
-            if (ia != null)
+            if (onConsistSpeedChange != null)
             {
-                ia(train);
+                onConsistSpeedChange(train);
             }
         }
 
@@ -244,10 +245,10 @@ namespace RenviRen.Simulation {
         {
             // The direction is mirrored: a Right train wants spawn points facing Left, and any
             // other value wants spawn points facing Right.
-            Common.Helpers.Direction dir = Common.Helpers.Direction.Right;
+            RenviRen.Direction dir = RenviRen.Direction.Right;
             if (direction == RenviRen.Vehicles.Direction.Right)
             {
-                dir = Common.Helpers.Direction.Left;
+                dir = RenviRen.Direction.Left;
             }
             List<Track> l = new List<Track>();
             foreach (Track t in this.tracks)

@@ -12,6 +12,7 @@ namespace RenviRen.Simulation
     using RenviRen.Infrastructure.Bridges;
     using RenviRen.Infrastructure.Crossings;
     using RenviRen.Interlocking;
+    using Interlocking = RenviRen.Interlocking;
     using RenviRen.UI.Buttons;
 
     /// <summary>
@@ -615,9 +616,9 @@ namespace RenviRen.Simulation
                         {
                             // Without a subscriber the click on the console is still taken: the
                             // method returns and nothing is opened.
-                            if (this.TogglePlatformAnnouncementConsole != null)
+                            if (this.ix != null)
                             {
-                                this.TogglePlatformAnnouncementConsole(cp.Value);
+                                this.ix(cp.Value);
                             }
 
                             return;

@@ -12,7 +12,6 @@ using Common.Helpers;
 using RenviRen.Infrastructure;
 using RenviRen.Interlocking;
 using RenviRen.Interlocking.RouteSearching;
-using RenviRen.Infrastructure.Switches.Keys;
 using RenviRen.Plugins;
 using RenviRen.Simulation.Scenarios;
 using RenviRen.TimeTable;
@@ -92,6 +91,7 @@ namespace RenviRen.Simulation
             // as the rest of this method.
             panelPathCacher.Start();
 
+            CreatePanel(parent);
             CreateTrees();
 
             UpdateLoadValue(loadPosition++ / numProgBarUpdates);
@@ -114,6 +114,7 @@ namespace RenviRen.Simulation
                 timer.Start();
             }
 
+            CreateSwitchResetButtons();
             UpdateLoadValue(loadPosition++ / numProgBarUpdates);
             if (debug)
             {
@@ -123,6 +124,7 @@ namespace RenviRen.Simulation
                 timer.Start();
             }
 
+            CreateSwitchKeys();
             UpdateLoadValue(loadPosition++ / numProgBarUpdates);
             if (debug)
             {
@@ -132,6 +134,7 @@ namespace RenviRen.Simulation
                 timer.Start();
             }
 
+            InitSwitchKeys();
             UpdateLoadValue(loadPosition++ / numProgBarUpdates);
             if (debug)
             {
@@ -167,6 +170,7 @@ namespace RenviRen.Simulation
                 timer.Start();
             }
 
+            LinkSwitchKeysToSwitches();
             UpdateLoadValue(loadPosition++ / numProgBarUpdates);
             if (debug)
             {
@@ -255,6 +259,8 @@ namespace RenviRen.Simulation
             }
 
 
+            CreateSharedLights();
+            CreateMirrors();
             UpdateLoadValue(loadPosition++ / numProgBarUpdates);
             if (debug) { timer.Stop(); Timings += timer.Duration; console.Write("CreateSharedLights() :" + timer.Duration + " ms", Severity.INFO); timer.Start(); }
             ReportWaitText(Loc.Get(7103, "Polishing Train Whistles..."));

@@ -140,7 +140,7 @@ namespace RenviRen.Simulation
 
 		private void RecalculateRoutePriorities()
 		{
-			foreach (var route in this.routeList)
+			foreach (Route route in this.routeList)
 			{
 				route.CalculateTransitions();
 			}

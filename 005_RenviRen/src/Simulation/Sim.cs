@@ -12,6 +12,7 @@ using System.Security.Cryptography;
 using Common.Debug;
 using Common.Network;
 using Common.Helpers;
+using Common.Wrappers;
 using RenviRen.Vehicles;
 using RenviRen.Interlocking;
 using RenviRen.Interlocking.RouteSearching;
@@ -80,7 +81,7 @@ namespace RenviRen.Simulation
         // if the throwthrough is taking this long something is seriously wrong.
         const double SWITCH_RUNNING_ALARM = 30.0;
 
-        const string RESOURCETIMETABLE = "hürth_kalscheuren_timetable";
+        const string RESOURCETIMETABLE = "hengelo_timetable";
 
         /// <summary>
         /// This is the total count of progress-bar updates for a full run. NUM_PROGRESSBAR_LOADING
@@ -357,11 +358,9 @@ namespace RenviRen.Simulation
                 if (magnifyCenter != value)
                 {
                     magnifyCenter = value;
-                    // Because onMagnifyCenterChanged is a single delegate field, whatever assigns
-                    // it replaces the previous listener instead of adding to it.
-                    if (onMagnifyCenterChanged != null)
+                    if (ir != null)
                     {
-                        onMagnifyCenterChanged(magnifyCenter);
+                        ir(magnifyCenter);
                     }
                 }
             }
@@ -699,8 +698,8 @@ namespace RenviRen.Simulation
 
         #region Achievments
         private List<RRCrossingWrittenOrder> recentRRCrossingWOrders;
-        private WrittenOrderCrossing wOrderInitiateRRCrossing;
-        private WrittenOrderPassRedSignal wOrderIssuePassRedSignal;
+        private WrittenOrderCrossing ig;
+        private WrittenOrderPassRedSignal ih;
         #endregion
 
         #region Automatic Switch locks
@@ -735,19 +734,35 @@ namespace RenviRen.Simulation
 
         #region variables for public access and safeguarding
         #region one use delegates
-        private OnSimTimeChange onSimTimeChanged;
+        // Backing fields of the designer events (Sim.5.cs) and of the weather events (Simulation.cs).
+        private OnSimTimeChange ii;
 
+        private OnHoverText ij;
 
+        private OnDesignClick ik;
+        private OnDesignMove il;
+        private OnDesignHover im;
 
-        private OnDespawn onDespawn;
-       private MagnifyCenterChanged onMagnifyCenterChanged;
+        private OnFlankClick io;
+        private OnViewDebug ip;
+        private OnDespawn iq;
+       private MagnifyCenterChanged ir;
 
-       private DrawOccurred drawOccurred;
+       private DrawOccurred it;
+      private CoworkerReminder iu;
 
-    
-       
-         private OnUserRequestHelp onUserRequestHelp;
+         private OnUserRequestHelp iv;
+        private OnCrossingAttentionRequired iw;
 
+        /// <summary>
+    /// For the scenarios where it is necessary to spawn a train, despawn it, spawn another (always in the same platform known to start at X time)
+    /// You can listen for this delegate to automatically switch the SelectedPlatformAnnouncementSystem
+    /// </summary>
+        private PlatformAnnounceSystemSelected ix;
+
+       private VisibilityChange ib;
+       private SunTransitionChange ic;
+       private TemperatureChange ie;
         #endregion
         // Multi Purpose Hover Text for all UI Objects
         private string hoverText;
@@ -758,9 +773,9 @@ namespace RenviRen.Simulation
 
         private ShowTimeTableViewer showTimeTableViewer;
         private TimetablePluginRestartRequested timetablePluginRestartRequested;
-        private TilePanelDrawRequested tilePanelDrawRequested;
-        private TileWatchAdded tileWatchAdded;
-        private OnWaitText onWaitText;
+        private TilePanelDrawRequested jb;
+        private TileWatchAdded jc;
+        private OnWaitText jd;
         private double numProgBarUpdates;
         private double loadPosition;
         private double STABLED_TRAIN_LINK_MAX_DELAY;
@@ -804,7 +819,7 @@ namespace RenviRen.Simulation
 
         public TimetableExpertLevels TimetableExpertLevels;
 
-        private GetUserAttention onGetUserAttention;
+        private GetUserAttention je;
         private PlatformItemListTemplateManager platformItemListTemplates;
         private List<RenviRen.Prespawning.Path> pathTemplates;
 
@@ -813,7 +828,7 @@ namespace RenviRen.Simulation
         private Dictionary<string, string> areaUIIndex;
 
         //Event used to record panel changes for tutorials:
-        private PanelViewLocationChange panelViewLocationChange;
+        private PanelViewLocationChange jf;
         private List<AIDispatcher> neighbours;
         internal List<DistantSignal> distantSignals;
 
@@ -848,7 +863,7 @@ namespace RenviRen.Simulation
         //distinct to each panel
 
         //only used to send current properties of route.  not used to rebuild.
-        private CurrentSwitchSelectionChanged currentSwitchSelectionChanged;
+        private CurrentSwitchSelectionChanged jg;
 
         public SwitchSelection currentSwitchSelection;
         #endregion
@@ -892,6 +907,8 @@ namespace RenviRen.Simulation
 #endregion
 
 
+
+        private OnRequestNotepadData jh;
 
         #region lessons/loading
         //Since we made the decision to make the simulation and tilepanel run concurrantly allowing the construction to be faster, this store is nessisary for creating subsequent panels other than the pulic one

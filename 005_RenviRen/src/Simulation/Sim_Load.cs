@@ -11,7 +11,7 @@ using System.Windows.Forms;
 using System.Drawing;
 using System.Resources;
 
-using OleDb = System.Data.OleDb;
+using System.Data.Common;
 
 using Common.Helpers;
 using Common.Parsing;
@@ -27,7 +27,6 @@ using RenviRen.Interlocking;
 using RenviRen.Infrastructure;
 
 using RenviRen.Plugins;
-using RenviRen.Infrastructure.Evaluate;
 using RenviRen.MovementOrders;
 using RenviRen.Vehicles;
 using RenviRen.Infrastructure.Catenary;
@@ -334,7 +333,7 @@ namespace RenviRen.Simulation {
 		{
 			// The metadata table must hold exactly one row. Zero rows and more than one row both
 			// throw.
-			OleDb.OleDbDataReader sqlRead = transfer.Command("SELECT * FROM MetaTable");
+			DbDataReader sqlRead = transfer.Command("SELECT * FROM MetaTable");
 
 			int RecordsFound = 0;
 			TimeTableMetaData ttmd = new TimeTableMetaData();
@@ -474,7 +473,7 @@ namespace RenviRen.Simulation {
 			return ConvertOrderToPhrase(consist.Vehicles, consist.CurrentDirection, order);
 		}
 
-		public string ConvertOrderToPhrase(RollingStockList Vehicles, Direction Direction, MovementOrder order)
+		public string ConvertOrderToPhrase(RollingStockList Vehicles, RenviRen.Vehicles.Direction Direction, MovementOrder order)
 		{
 			// The two fallback words are fetched from localisation once, on first use, and reused
 			// for every later phrase.
@@ -870,7 +869,7 @@ namespace RenviRen.Simulation {
 				{
 					// Only Left gets the left arrow. Every other direction value is drawn as the
 					// right arrow.
-					if (order.Direction == Tools.Direction.Left)
+					if (order.Direction == Vehicles.Direction.Left)
 					{
 						PhraseBuilder.Append(" <-- ");
 					}

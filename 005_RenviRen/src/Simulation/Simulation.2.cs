@@ -6,7 +6,6 @@ using RenviRen.GamePlay;
 using System.Windows.Forms;
 using RenviRen.GamePlay.AnnounceSystems;
 using Common.Helpers;
-using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
 using RenviRen;

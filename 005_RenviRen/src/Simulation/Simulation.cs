@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using System.Data;
 using System.Resources;
-using System.Diagnostics;
 using System.IO;
 using System.Drawing;
 using System.Globalization;
@@ -55,9 +54,9 @@ namespace RenviRen.Simulation
 
         protected void UpdateLoadValue(double value)
         {
-            if (this.hx != null)
+            if (this.loadUpdate != null)
             {
-                this.hx(value);
+                this.loadUpdate(value);
             }
         }
 
@@ -370,7 +369,7 @@ namespace RenviRen.Simulation
 
             if (IsDuringDST)
             {
-                string offsetStr = this.rmPanel.GetString("DSTOffet");
+                string offsetStr = this.rmPanel.GetString("DSTOffset");
                 if (!string.IsNullOrEmpty(offsetStr))
                 {
                     double tmp = 0;
@@ -441,7 +440,7 @@ namespace RenviRen.Simulation
             }
         }
 
-        private string ComputeHash(Point point, object[] params_)
+        private string ComputeHash(Point point, params object[] params_)
         {
             StringBuilder builder = new StringBuilder(point.ToString());
             // The point text and each parameter's text are concatenated with no separator, and a
@@ -609,9 +608,9 @@ namespace RenviRen.Simulation
 
         internal void consist_onStopOrStart(Consist train)
         {
-            if (ia != null)
+            if (onConsistSpeedChange != null)
             {
-                ia(train);
+                onConsistSpeedChange(train);
             }
         }
 
@@ -656,9 +655,9 @@ namespace RenviRen.Simulation
             // The next failure is set 300 to 899 simulated seconds ahead, and listeners are told
             // when.
             NextFailureTime = timer.Now.AddSeconds((double)RandomProvider.Next(300, 900));
-            if (hz != null)
+            if (failureScheduled != null)
             {
-                hz(NextFailureTime);
+                failureScheduled(NextFailureTime);
             }
         }
 

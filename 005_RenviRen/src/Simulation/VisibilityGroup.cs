@@ -71,6 +71,7 @@ namespace RenviRen.Simulation {
 
         public enum GroupState {
             Default,
+            None = Default,
             SendingAlarm,
             SentAlarm
         }

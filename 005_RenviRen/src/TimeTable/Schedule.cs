@@ -5,7 +5,7 @@ using System.Data;
 using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
-using System.Data.OleDb;
+using System.Data.Common;
 
 using RenviRen.UI.Buttons;
 using RenviRen.MovementOrders;
@@ -214,7 +214,7 @@ namespace RenviRen.TimeTable
         /// </summary>
         private void LoadSpecialDates()
         {
-            OleDbDataReader reader = transfer.Command("SELECT * FROM SpecialDates");
+            DbDataReader reader = transfer.Command("SELECT * FROM SpecialDates");
             
             // The description column name depends on the UI language, for example
             // SpecialDateDescription_EN. A database without a column for the current language
@@ -252,7 +252,7 @@ namespace RenviRen.TimeTable
         /// GetOrdinal throws IndexOutOfRangeException for an unknown column. Callers turn that into
         /// a MissingField TimeTableException.
         /// </summary>
-        private static bool ColumnNotNull(OleDbDataReader reader, string columnName)
+        private static bool ColumnNotNull(DbDataReader reader, string columnName)
         {
             return !reader.IsDBNull(reader.GetOrdinal(columnName));
         }
@@ -309,7 +309,7 @@ namespace RenviRen.TimeTable
 			if( scenario != null && scenario.LoadFromTimetable || scenario == null)
 			{
                 // load from database
-                OleDbDataReader reader = transfer.Command("SELECT * FROM TimeTable ORDER BY EntryPoint_time");
+                DbDataReader reader = transfer.Command("SELECT * FROM TimeTable ORDER BY EntryPoint_time");
 
                 // This flag is used twice. Here it first decides whether the row is processed at
                 // all. It is then reset on line 278 and reused to mean "runs on the requested
@@ -731,7 +731,7 @@ namespace RenviRen.TimeTable
         /// column names and the property names must match exactly. dayMatches only moves from false
         /// to true, and only when dayOfWeek equals thisDayOfWeek and the flag is set.
         /// </summary>
-        private void GetDay(TimeTableItem item, string dayOfWeek, OleDbDataReader reader, ref bool dayMatches, string thisDayOfWeek)
+        private void GetDay(TimeTableItem item, string dayOfWeek, DbDataReader reader, ref bool dayMatches, string thisDayOfWeek)
         {
             try
             {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using RenviRen.Simulation;
-using System.Data.OleDb;
+using System.Data.Common;
 using RenviRen.MovementOrders;
 using System.Text.RegularExpressions;
 using Common.Parsing;
@@ -58,7 +58,7 @@ namespace RenviRen.TimeTable
 
 			try
 			{
-				OleDbDataReader rdrLevels = transfer.Command("SELECT * FROM ExpertLevels");
+				DbDataReader rdrLevels = transfer.Command("SELECT * FROM ExpertLevels");
 				// Column names follow the UI language, for example "nl" reads Title_NL and
 				// Description_NL.
 				string descriptionFieldName = "Description_" + simulation.Loc.Language.ToUpper();

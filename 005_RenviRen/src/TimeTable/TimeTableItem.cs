@@ -859,7 +859,7 @@ namespace RenviRen.TimeTable
 			this.expected = data.expected;
 			this.extra = data.extra;
 			this.extraAnnounced = data.extraAnnounced;
-			this.extraOrdinaryDirection = (Direction)data.extraOrdinaryDirection;
+			this.extraOrdinaryDirection = (Vehicles.Direction)data.extraOrdinaryDirection;
 			this.extraOrdinaryTracks = data.extraOrdinaryTracks;
 			this.fac = data.fac;
 			this.friday = data.friday;

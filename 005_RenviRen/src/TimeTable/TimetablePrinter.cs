@@ -15,13 +15,15 @@ using RenviRen.MovementOrders;
 using RenviRen.Simulation;
 using RenviRen.Vehicles;
 using RenviRen;
-using Common;
+using Common.Helpers;
 using RenviRen.Infrastructure;
 using RenviRen.Infrastructure.Platforms;
 using System.Windows.Forms;
 #endregion
 namespace RenviRen.TimeTable
 {
+	using Direction = RenviRen.Vehicles.Direction;
+
 	public class TimetablePrinter
 	{
 		private static System.Drawing.Color COLOR_HEADING = Color.Black;

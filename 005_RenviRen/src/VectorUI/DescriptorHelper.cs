@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using RenviRen.Infrastructure;
+using Group = Common.VectorUI.Group;
 
 namespace RenviRen.VectorUI
 {

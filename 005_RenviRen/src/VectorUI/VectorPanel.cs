@@ -14,6 +14,7 @@ using RenviRen.Interlocking;
 using RenviRen.Properties;
 using RenviRen.Simulation;
 using RenviRen.UI.Buttons;
+using Group = Common.VectorUI.Group;
 
 namespace RenviRen.VectorUI
 {
@@ -855,7 +856,7 @@ namespace RenviRen.VectorUI
             Group trackGroup = trackIndex[track];
             if (track.Occupied)
             {
-                if (track.CascadeDirection == Direction.None)
+                if (track.CascadeDirection == Direction.Neutral)
                 {
                     foreach (Group g in trackGroup.SubGroups)
                     {
@@ -892,7 +893,7 @@ namespace RenviRen.VectorUI
             }
             else
             {
-                if (track.CascadeDirection == Direction.None)
+                if (track.CascadeDirection == Direction.Neutral)
                 {
                     foreach (Group g in trackGroup.SubGroups)
                     {
@@ -969,7 +970,7 @@ namespace RenviRen.VectorUI
         {
             if (sw.LinkedTrackOccupied)
             {
-                if (sw.LinkedTrack.CascadeDirection == Direction.None)
+                if (sw.LinkedTrack.CascadeDirection == Direction.Neutral)
                 {
                     foreach (Group g in subGroup.SubGroups)
                     {
@@ -1008,7 +1009,7 @@ namespace RenviRen.VectorUI
             }
             else
             {
-                if (sw.LinkedTrack.CascadeDirection == Direction.None)
+                if (sw.LinkedTrack.CascadeDirection == Direction.Neutral)
                 {
                     foreach (Group g in subGroup.SubGroups)
                     {
@@ -1053,7 +1054,7 @@ namespace RenviRen.VectorUI
             {
                 if (sw.LinkedTrackOccupied)
                 {
-                    if (sw.LinkedTrack.CascadeDirection == Direction.None)
+                    if (sw.LinkedTrack.CascadeDirection == Direction.Neutral)
                     {
                         foreach (Group g in subGroup.SubGroups)
                         {
@@ -1096,7 +1097,7 @@ namespace RenviRen.VectorUI
                 }
                 else
                 {
-                    if (sw.LinkedTrack.CascadeDirection == Direction.None)
+                    if (sw.LinkedTrack.CascadeDirection == Direction.Neutral)
                     {
                         foreach (Group g in subGroup.SubGroups)
                         {
@@ -1170,7 +1171,7 @@ namespace RenviRen.VectorUI
                 }
                 else if (sw.LinkedTrackOccupied)
                 {
-                    if (sw.LinkedTrack.CascadeDirection == Direction.None)
+                    if (sw.LinkedTrack.CascadeDirection == Direction.Neutral)
                     {
                         foreach (Group g in subGroup.SubGroups)
                         {
@@ -1213,7 +1214,7 @@ namespace RenviRen.VectorUI
                 }
                 else
                 {
-                    if (sw.LinkedTrack.CascadeDirection == Direction.None)
+                    if (sw.LinkedTrack.CascadeDirection == Direction.Neutral)
                     {
                         foreach (Group g in subGroup.SubGroups)
                         {
@@ -1287,7 +1288,7 @@ namespace RenviRen.VectorUI
                 }
                 else if (sw.LinkedTrackOccupied)
                 {
-                    if (sw.LinkedTrack.CascadeDirection == Direction.None)
+                    if (sw.LinkedTrack.CascadeDirection == Direction.Neutral)
                     {
                         foreach (Group g in subGroup.SubGroups)
                         {
@@ -1330,7 +1331,7 @@ namespace RenviRen.VectorUI
                 }
                 else
                 {
-                    if (sw.LinkedTrack.CascadeDirection == Direction.None)
+                    if (sw.LinkedTrack.CascadeDirection == Direction.Neutral)
                     {
                         foreach (Group g in subGroup.SubGroups)
                         {

@@ -42,11 +42,11 @@ namespace RenviRen.Vehicles
                                 // Back of a right-moving train on its last track: the part of its
                                 // occupied length beyond its own length and distance, measured
                                 // from the track's far end.
-                                start = track.Length - (c.On.Length - c.Distance - c.Length);
+                                start = (float)(track.Length - (c.On.Length - c.Distance - c.Length));
                             }
                             else
                             {
-                                end = c.On.Length - c.Distance - c.Length;
+                                end = (float)(c.On.Length - c.Distance - c.Length);
                             }
                             
                         }
@@ -69,11 +69,11 @@ namespace RenviRen.Vehicles
                         {
                             if (c.CurrentDirection == Direction.Right)
                             {
-                                end = c.Distance;
+                                end = (float)c.Distance;
                             }
                             else
                             {
-                                start = track.Length - c.Distance ;
+                                start = (float)(track.Length - c.Distance);
                             }
                         }
                         else

@@ -596,7 +596,7 @@ namespace RenviRen.Vehicles
 						this.TimeToCallForShunting = this.TimeOut.AddSeconds((double)this.simulation.RandomProvider.Next(30));
 					}
 				}
-				this.TryPlaceDescriptor(this);
+				Consist.TryPlaceDescriptor(this);
 			}
 			else
 			{
@@ -695,7 +695,7 @@ namespace RenviRen.Vehicles
 				bool flag2 = access.Reserved == null;
 				if (flag2)
 				{
-					bool flag3 = memberOfStack.Spawn.SpawnDirection == Direction.Left;
+					bool flag3 = memberOfStack.Spawn.SpawnDirection == RenviRen.Direction.Left;
 					if (flag3)
 					{
 						access.Right = null;
@@ -963,7 +963,7 @@ namespace RenviRen.Vehicles
 			bool flag3 = flag;
 			if (flag3)
 			{
-				bool flag4 = consist.On.Last.TrackType != default(Track.TrackTypeEnum);
+				bool flag4 = consist.On.Last.TrackType != default(Track.Type);
 				if (flag4)
 				{
 					ConsistQueue consistQueue = new ConsistQueue();
@@ -972,7 +972,7 @@ namespace RenviRen.Vehicles
 					for (int i = 0; i < consistQueue.Count; i++)
 					{
 						Track track = consistQueue[i];
-						bool flag5 = track.TrackType == default(Track.TrackTypeEnum) && !track.Occupied;
+						bool flag5 = track.TrackType == default(Track.Type) && !track.Occupied;
 						if (flag5)
 						{
 							track.UI_Train_ID = consist.GetUI_TrainID();

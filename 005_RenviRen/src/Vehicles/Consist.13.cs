@@ -457,7 +457,7 @@ namespace RenviRen.Vehicles
             int d1 = t.Platform.DistanceSignalLeft;
             int d2 = t.Platform.DistanceSignalRight;
             int lengthStop = t.Length - (d1 + d2); //length where we can stop
-            if (t.Platform.PreferredStop == Infrastructure.Platforms.PreferredPlatformStop.First)
+            if (t.Platform.PreferredStop == Infrastructure.Platforms.PreferredPlatformStop.Right)
             {
                 if (CurrentDirection == Direction.Right)//Since direction is right, driver is in left cabina, looking to right
                 {

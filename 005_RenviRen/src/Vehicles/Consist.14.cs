@@ -8,7 +8,6 @@ using RenviRen.Interlocking;
 using RenviRen.MovementOrders;
 using RenviRen.MovementOrders.FreeShunting;
 using RenviRen.Simulation;
-using System.Diagnostics;
 
 namespace RenviRen.Vehicles {
 	public partial class Consist {

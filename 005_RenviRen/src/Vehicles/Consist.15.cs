@@ -130,7 +130,7 @@ namespace RenviRen.Vehicles
 					}
 
 					var trackPriorToEnteringStack = nextTrack; //just to be clear
-					var stack = trackPriorToEnteringStack.Stack(this.Veh2Sig(CurrentDirection));
+					var stack = trackPriorToEnteringStack.Stack(Veh2Sig(CurrentDirection));
 					if (stack != null) //when heading for a stack (also called spawntrack stack)
 					{
 						//first make a reservation if this is the first train to accept for the stack
@@ -173,7 +173,7 @@ namespace RenviRen.Vehicles
 								// The access track is pointed at the reserved track on the side
 								// away from the spawn direction, and on a manned stack the
 								// reserved track's far link is cleared.
-								if (stack.Spawn.SpawnDirection == Direction.Left)
+								if (stack.Spawn.SpawnDirection == RenviRen.Direction.Left)
 								{
 									stack.Access.Right = stack.AllocatedTrack(this);
 									if (stack.PersonnelType != SpawnStack.ManagerType.Unmanned)
@@ -495,10 +495,10 @@ namespace RenviRen.Vehicles
 				{
 					// The spur resets only when the train leaves by its access track running away
 					// from the spawn track.
-					if (oldTrack.Spur.AccessTrack == oldTrack && this.Veh2Sig(CurrentDirection) == Opposite(oldTrack.Spur.SpawnTrack.SpawnDirection))
+					if (oldTrack.Spur.AccessTrack == oldTrack && Veh2Sig(CurrentDirection) == Opposite(oldTrack.Spur.SpawnTrack.SpawnDirection))
 					{
 						oldTrack.Spur.Reset();
-						oldTrack.Spur.LatchTrack.BlockSection.DirectionFlag = Direction.Neutral;
+						oldTrack.Spur.LatchTrack.BlockSection.DirectionFlag = RenviRen.Direction.Neutral;
 					}
 				}
 
@@ -506,7 +506,7 @@ namespace RenviRen.Vehicles
 				// again for a restricted stack access.
 				if (oldTrack.RouteCount == 0)
 				{
-					oldTrack.direction = Direction.Neutral;
+					oldTrack.direction = RenviRen.Direction.Neutral;
 				}
 
 				//detect train passing the stack access that is restricted
@@ -514,20 +514,20 @@ namespace RenviRen.Vehicles
 				{
 					if (CurrentDirection == Direction.Left)
 					{
-						var stack = oldTrack.Stack(Direction.Right);
+						var stack = oldTrack.Stack(RenviRen.Direction.Right);
 						// Leaving a restricted stack access keeps the track set in the direction
 						// of travel so nothing can come in behind.
 						if (stack != null && oldTrack == stack.Access && stack.RestrictIncoming)
 						{
-							oldTrack.direction = Direction.Left;
+							oldTrack.direction = RenviRen.Direction.Left;
 						}
 					}
 					else
 					{
-						var stack = oldTrack.Stack(Direction.Left);
+						var stack = oldTrack.Stack(RenviRen.Direction.Left);
 						if (stack != null && oldTrack == stack.Access && stack.RestrictIncoming)
 						{
-							oldTrack.direction = Direction.Right;
+							oldTrack.direction = RenviRen.Direction.Right;
 						}
 					}
 				}
@@ -1195,7 +1195,7 @@ namespace RenviRen.Vehicles
 										{
 											value = true;
 											startSignal = signal;
-											var endName = simulation.routeList.network.GetFindFirstEndButton("T" + target, train.Veh2Sig(direction));
+											var endName = simulation.routeList.network.GetFindFirstEndButton("T" + target, Consist.Veh2Sig(direction));
 											endButton = simulation.EndButtonByName(endName);
 											break;
 										}

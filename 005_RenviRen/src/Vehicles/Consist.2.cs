@@ -863,7 +863,7 @@ namespace RenviRen.Vehicles
 						// A loaded passenger train that stopped with part of it off the platform:
 						// a train set only waits longer, while another train calls once and is
 						// then scrapped after a length-based dwell.
-						if (this.Vehicles.IsPassengerTrain() && !IsSuitableForStopping() && HasPassengersInTrain(false) && On.Last.IsRealPlatform && !EmergencyBrakeTriggered && !IsCrashedAtCrossing && CurrentAlarmState != Consist.AlarmState.AlarmToStop)
+						if (this.Vehicles.IsPassengerTrain() && !IsSuitableForStopping() && HasPassengersInTrain(false) && On.Last.IsRealPlatform && !EmergencyBrakeTriggered && !IsCrashedAtCrossing && CurrentAlarmState != AlarmState.AlarmToStop)
 						{
 							if (vehicles.IsTrainSet)
 							{
@@ -958,9 +958,9 @@ namespace RenviRen.Vehicles
 			// handling does not flicker near zero speed.
 			if (Speed == 0 && !WasStanding)
 			{                
-				if (onStopping != null)
+				if (onStopOrStart != null)
 				{
-					onStopping(this);
+					onStopOrStart(this);
 				}
 
 				WasStanding = true;
@@ -985,9 +985,9 @@ namespace RenviRen.Vehicles
 
 			if (Speed > 1.5 && WasStanding)
 			{ // leave a small speed interval
-				if (onStopping != null)
+				if (onStopOrStart != null)
 				{
-					onStopping(this);
+					onStopOrStart(this);
 				}
 
 				WasStanding = false;

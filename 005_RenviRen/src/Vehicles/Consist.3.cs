@@ -841,7 +841,7 @@ namespace RenviRen.Vehicles
 			}
 			set
 			{
-				this.currentGLockLength = (double)value;
+				this.currentGLockLength = value;
 			}
 		}
 		public Consist CoupleTarget
@@ -1631,7 +1631,7 @@ namespace RenviRen.Vehicles
         {
             get
             {
-                double baseV = this.averageVisibility;
+                double baseV = averageVisibility;
                 Random random = new Random();
                 baseV += (double)random.Next(-50, 50);
                 DateTime now = this.simulation.timer.Now;

@@ -187,7 +187,7 @@ namespace RenviRen.Vehicles
                                 // The links are rewired so the lock track leads through access and
                                 // the allocated track to the spawn track. Which side is used
                                 // depends on the stack's spawn direction.
-                                if (CurrentGLock.Stack.Spawn.SpawnDirection == Direction.Left)
+                                if (CurrentGLock.Stack.Spawn.SpawnDirection == RenviRen.Direction.Left)
                                 {
                                     CurrentGLock.Stack.Access.Right = CurrentGLock.Stack.AllocatedTrack(this);
                                     CurrentGLock.Stack.AllocatedTrack(this).Right = CurrentGLock.Stack.Spawn;
@@ -466,7 +466,7 @@ namespace RenviRen.Vehicles
                         // Block section tracks are stored in one order. Leftward travel walks them
                         // backwards, so Ahead stays in travel order, and the boundary track on the
                         // travel side is appended last.
-                        if (route.AutomaticBlockSection.DirectionFlag == Direction.Right)
+                        if (route.AutomaticBlockSection.DirectionFlag == RenviRen.Direction.Right)
                         {
                             for (int t = 0; t < route.AutomaticBlockSection.Count; t++)
                             {
@@ -474,7 +474,7 @@ namespace RenviRen.Vehicles
                             }
                             this.Ahead.Enqueue(route.AutomaticBlockSection.Right);
                         }
-                        if (route.AutomaticBlockSection.DirectionFlag == Direction.Left)
+                        if (route.AutomaticBlockSection.DirectionFlag == RenviRen.Direction.Left)
                         {
                             for (int x = route.AutomaticBlockSection.Count - 1; x >= 0; x--)
                             {

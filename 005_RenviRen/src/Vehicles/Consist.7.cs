@@ -168,7 +168,7 @@ namespace RenviRen.Vehicles
             else if (result == CommConversation.CommResult.Ack)
             {
                 Track selectedTrack = conversation.SelectedTrack;
-                Direction sigdir = Veh2Sig(this.CurrentDirection);
+                RenviRen.Direction sigdir = Veh2Sig(this.CurrentDirection);
                 // The exit button name is built from "T" followed by the selected track and the
                 // signal direction derived from the train's travel direction.
                 EndButton exitButton = this.simulation.EndButtonByName(this.simulation.routeList.network.GetFindFirstEndButton("T" + selectedTrack, sigdir));

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using RenviRen.Signaling;
 using RenviRen.Comm;
 using RenviRen.Infrastructure;
 using RenviRen.Drivers;
@@ -632,7 +631,7 @@ namespace RenviRen.Vehicles
             }
             if (CanCallAboutBeingStopped)
             {
-                if (simulation.Settings["TRAINWAITINGEXPERT"])
+                if ((bool)simulation.Settings["TRAINWAITINGEXPERT"])
                 {
                     // The TRAINWAITINGEXPERT setting shortens the wait before the train calls.
                     TimeToCallAboutBeingStoppedAtVirtualSignal = RandomFutureMinutes(3, 5);
@@ -750,7 +749,7 @@ namespace RenviRen.Vehicles
                 {
                     if (this.On.Last.HasPlatform)
                     {
-                        if (simulation.Settings["TRAINWAITINGEXPERT"])
+                        if ((bool)simulation.Settings["TRAINWAITINGEXPERT"])
                         {
                             TimeToCallAboutBeingStopped = RandomFutureMinutes(2, 4);
                         }
@@ -761,7 +760,7 @@ namespace RenviRen.Vehicles
                     }
                     else
                     {
-                        if (simulation.Settings["TRAINWAITINGEXPERT"])
+                        if ((bool)simulation.Settings["TRAINWAITINGEXPERT"])
                         {
                             TimeToCallAboutBeingStopped = RandomFutureMinutes(5, 8);
                         }
@@ -775,7 +774,7 @@ namespace RenviRen.Vehicles
                 {
                     if (this.On.Last.HasPlatform)
                     {
-                        if (simulation.Settings["TRAINWAITINGEXPERT"])
+                        if ((bool)simulation.Settings["TRAINWAITINGEXPERT"])
                         {
                             TimeToCallAboutBeingStopped = RandomFutureMinutes(15, 20);
                         }
@@ -786,7 +785,7 @@ namespace RenviRen.Vehicles
                     }
                     else
                     {
-                        if (simulation.Settings["TRAINWAITINGEXPERT"])
+                        if ((bool)simulation.Settings["TRAINWAITINGEXPERT"])
                         {
                             TimeToCallAboutBeingStopped = RandomFutureMinutes(10, 14);
                         }
@@ -1039,7 +1038,7 @@ namespace RenviRen.Vehicles
             DriverCommunication = false;
         }
 
-        private OnUnlock onUnlock;
+        private GamePlay.FreeShunting.OnFreeShuntRegionUnlock onUnlock;
 
         /// <summary>
         /// When the region named by the first order is unlocked, a pending free-shunt request is

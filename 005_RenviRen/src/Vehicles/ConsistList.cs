@@ -11,7 +11,7 @@ using RenviRen.Simulation;
 using RenviRen.TimeTable;
 using System;
 using System.Collections.Generic;
-using System.Data.OleDb;
+using System.Data.Common;
 
 namespace RenviRen.Vehicles
 {
@@ -269,7 +269,7 @@ namespace RenviRen.Vehicles
 
         private bool IfGeneralCoupler(Consist left, Consist right)
         {
-            if (CoupleSiteLeft(left).Coupler == RollingStock.CouplerType.Unknown || CoupleSiteRight(right).Coupler == RollingStock.CouplerType.Unknown)
+            if (CoupleSiteLeft(left).Coupler == RollingStock.CouplerType.General || CoupleSiteRight(right).Coupler == RollingStock.CouplerType.General)
             {
                 if (CoupleSiteLeft(left).Coupler == RollingStock.CouplerType.NoCoupler || CoupleSiteRight(right).Coupler == RollingStock.CouplerType.NoCoupler )
                 {
@@ -472,7 +472,7 @@ namespace RenviRen.Vehicles
         /// </summary>
         internal void LoadConsistPhysics(DBXFer transfer)
         {
-            OleDbDataReader reader = transfer.Command("SELECT * FROM TrainTypes");
+            DbDataReader reader = transfer.Command("SELECT * FROM TrainTypes");
 
             while (reader.Read())
             {

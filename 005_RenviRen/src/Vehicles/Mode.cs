@@ -21,5 +21,6 @@ public enum Mode
 	BrakeTesting,
 	ChangingDirection,
 	Uncoupling,
-	Departing
+	Departing,
+	Stopped
 }

@@ -1,7 +1,6 @@
 namespace RenviRen.Vehicles {
     using System;
     using System.Collections.Generic;
-    using System.Diagnostics;
     using RenviRen.Interlocking;
     using RenviRen.Infrastructure;
     using RenviRen.Infrastructure.Platforms;
@@ -459,7 +458,7 @@ namespace RenviRen.Vehicles {
             // When that setting is on, orders are only transferred once the train is nearly
             // stopped, below 1.
             if (TimeToTransferPreparedOrders < simulation.timer.Now && HasDriver) {
-                if (simulation.Settings["TRAINMUSTBESTOPPEDTOGETORDERSEXPERT"]) {
+                if ((bool)simulation.Settings["TRAINMUSTBESTOPPEDTOGETORDERSEXPERT"]) {
                     if (Speed < 1) {
                         TransferDelayedOrders();
                     }

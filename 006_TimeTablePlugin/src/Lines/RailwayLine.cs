@@ -1,7 +1,6 @@
 namespace Lines
 {
     using Common.Helpers;
-    using Common.Math;
     using RenviRen.GamePlay;
     using RenviRen.Infrastructure;
     using RenviRen.Infrastructure.Platforms;
@@ -9,7 +8,6 @@ namespace Lines
     using RenviRen.Simulation;
     using RenviRen.TimeTable;
     using RenviRen.Vehicles;
-    using RenviRen.Vehicles.Block;
     using System;
     using System.Collections.Generic;
     using System.Drawing;
@@ -981,7 +979,7 @@ namespace Lines
                         {
                             switch (stop.StopType)
                             {
-                                case PlatformItem.PlatformStopType.FULLSTOP:
+                                case PlatformItem.PlatformStopType.ArriveDepart:
                                     Point fullArrive = new Point();
                                     Point fullDepart = new Point();
                                     TimeTablePlugin.ttPoint fullStart = new TimeTablePlugin.ttPoint();
@@ -1044,7 +1042,7 @@ namespace Lines
                                     drawnPoints++;
                                     break;
 
-                                case PlatformItem.PlatformStopType.STOPARRIVEONLY:
+                                case PlatformItem.PlatformStopType.ArriveOnly:
                                     Point arriveOnly = new Point();
                                     TimeTablePlugin.ttPoint start = new TimeTablePlugin.ttPoint();
                                     arriveOnly.X = loc.x;
@@ -1070,7 +1068,7 @@ namespace Lines
                                     ttPoints.Add(start);
                                     drawnPoints++;
                                     break;
-                                case PlatformItem.PlatformStopType.STOPDEPARTONLY:
+                                case PlatformItem.PlatformStopType.DepartOnly:
                                     Point departOnly = new Point();
                                     TimeTablePlugin.ttPoint startDep = new TimeTablePlugin.ttPoint();
                                     departOnly.X = loc.x;
@@ -1161,7 +1159,7 @@ namespace Lines
                     }
 
                     //check if it is a start train and draw to outside of timetable
-                    if(correctedStops[correctedStops.Count - 1].StopType != PlatformItem.PlatformStopType.STOPARRIVEONLY)
+                    if(correctedStops[correctedStops.Count - 1].StopType != PlatformItem.PlatformStopType.ArriveOnly)
                     {
                         var lastStop = correctedStops[correctedStops.Count - 1];
                         Point normPoint = new Point();
@@ -1169,7 +1167,7 @@ namespace Lines
                         var leftMost = this.TimeTableLocations[this.TimeTableLocations.Count - 1];
                         var rightMost = this.TimeTableLocations[0];
                         // Tracks[0] must exist for both outer locations, or this throws.
-                        if (leftMost.Tracks[0].TrackType == Track.Type.Plain && train.HeadedTowards == leftMost.Abbrev)
+                        if (leftMost.Tracks[0].TrackType == Track.Type.Boundary && train.HeadedTowards == leftMost.Abbrev)
                         {
                             normPoint.X = leftMost.x;
                             normPoint.Y = this.FindMinute(sz, lastStop.Depart.AddMinutesSafe(3), this.StartTime);
@@ -1181,7 +1179,7 @@ namespace Lines
                             ttPoints.Add(normTT);
                             drawnPoints++;
                         }
-                        if(rightMost.Tracks[0].TrackType == Track.Type.Plain && train.HeadedTowards == rightMost.Abbrev)
+                        if(rightMost.Tracks[0].TrackType == Track.Type.Boundary && train.HeadedTowards == rightMost.Abbrev)
                         {
                             normPoint.X = rightMost.x;
                             normPoint.Y = this.FindMinute(sz, lastStop.Depart.AddMinutesSafe(3), this.StartTime);
@@ -1799,14 +1797,14 @@ namespace Lines
                         #region if stop hasn't been reached
                         switch (p.StopType)
                         {
-                            case PlatformItem.PlatformStopType.FULLSTOP:
+                            case PlatformItem.PlatformStopType.ArriveDepart:
                                 newP.Arrive = p.Arrive.AddMinutesSafe(delayInMinutes);
                                 newP.Depart = p.Depart.AddMinutesSafe(delayInMinutes);
                                 break;
-                            case PlatformItem.PlatformStopType.STOPARRIVEONLY:
+                            case PlatformItem.PlatformStopType.ArriveOnly:
                                 newP.Arrive = p.Arrive.AddMinutesSafe(delayInMinutes);
                                 break;
-                            case PlatformItem.PlatformStopType.STOPDEPARTONLY:
+                            case PlatformItem.PlatformStopType.DepartOnly:
                                 newP.Depart = p.Depart.AddMinutesSafe(delayInMinutes);
                                 break;
                             default:

@@ -1034,7 +1034,7 @@ namespace TimeTablePlugin
             Consist con = Simulation.consistList.WithTrainID(find);
             if (con != null)
             {
-                foreach (Platforms.PlatformItem pi in con.PlatformStops)
+                foreach (RenviRen.Infrastructure.Platforms.PlatformItem pi in con.PlatformStops)
                 {
                     retVal += pi.ToToolTip() + "\n";
                 }
@@ -1048,7 +1048,7 @@ namespace TimeTablePlugin
                     // Schedule stops are sorted before listing. Running consists' stops are listed
                     // as stored.
                     TimeTableItem.SortPlatformStops(ttItem.PlatformStops);
-                    foreach (Platforms.PlatformItem pi in ttItem.PlatformStops)
+                    foreach (RenviRen.Infrastructure.Platforms.PlatformItem pi in ttItem.PlatformStops)
                     {
                         retVal += pi.ToToolTip() + "\n";
                     }
@@ -1142,7 +1142,7 @@ namespace TimeTablePlugin
                     if (l.x - halfWidth < sc.X && l.x + halfWidth > sc.X)
                     {
                         // Found - Check if we are allowed to call this one.
-                        if (l.StationType != LocationClass.StationType.Normal)
+                        if (l.StationType != StationType.Virtual)
                         {
                             // 	Not circulation
                             CurrentLocation = l;
@@ -1172,7 +1172,7 @@ namespace TimeTablePlugin
                     if (l.x - halfWidth < sc.X && l.x + halfWidth > sc.X)
                     {
                         // Found - Check if we are allowed to call this one.
-                        if (l.StationType != LocationClass.StationType.Normal)
+                        if (l.StationType != StationType.Virtual)
                         {
                             // 	Not circulation
                             retVal = true;

@@ -3,7 +3,6 @@ using RenviRen.Simulation;
 using RenviRen;
 using System.Collections.Generic;
 using RenviRen.Interlocking;
-using RenviRen.Vehicles;
 
 namespace Signals_Basic.Design {
 	public partial class RouteVerifierForm : Form {

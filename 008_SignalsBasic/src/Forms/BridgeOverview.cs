@@ -1,9 +1,6 @@
-using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using Common;
 using Common.Helpers;
-using Signals_Basic.Properties;
 using RenviRen.Simulation;
 using RenviRen.Infrastructure.Bridges;
 

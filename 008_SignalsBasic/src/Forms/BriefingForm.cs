@@ -1,6 +1,5 @@
 using Common.Widgets;
 using System;
-using System.ComponentModel;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;

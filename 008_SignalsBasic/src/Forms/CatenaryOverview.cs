@@ -10,9 +10,7 @@ using System.Windows.Forms;
 using RenviRen.Simulation;
 using RenviRen.Infrastructure.Catenary;
 using Common.Helpers;
-using Timer = System.Windows.Forms.Timer;
 using Group = Common.svgops.Elements.Group;
-using System.Timers;
 
 
 namespace Signals_Basic.Forms

@@ -12,7 +12,7 @@ using RenviRen.Vehicles;
 using RenviRen.Drivers;
 using Compositing;
 using System.Text;
-using System.Resources;
+using Direction = RenviRen.Vehicles.Direction;
 
 namespace Signals_Basic.Forms
 {

@@ -1,7 +1,4 @@
 using System;
-using System.Windows.Forms;
-using RenviRen.GamePlay;
-using RenviRen.Simulation;
 
 
 namespace Signals_Basic.Forms

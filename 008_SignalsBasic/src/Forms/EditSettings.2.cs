@@ -7,7 +7,6 @@ using Common.Helpers;
 using RenviRen.Simulation;
 using Signals_Basic.Properties;
 using RenviRen.UI.Enhancements;
-using Enum = System.Enum;
 
 namespace Signals_Basic.Forms
 {

@@ -1,12 +1,9 @@
 using System;
-using System.Drawing;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Windows.Forms;
 using System.IO;
 using System.Linq;
 using System.Text;
-using System.Threading;
 using Common.Extensions;
 using Common.Wrappers;
 using Common.Widgets;
@@ -55,7 +52,7 @@ namespace Signals_Basic.Forms
             if (box.Checked) current = current.Set(value);
             else             current = current.UnSet(value);
 
-            Properties.Settings.Default.SoundKillExpert = (ulong)current;
+            Properties.Settings.Default.SoundKillExpert = (int)current;
         }
         /// <summary>
         /// Checkbox toggled for advanced yard master control
@@ -187,7 +184,7 @@ namespace Signals_Basic.Forms
                 LanguageCollector lc = new LanguageCollector();
                 int activeIndex = 0;
                 CultureInfoDisplayItem[] cultures = lc.GetLanguages(
-                        LanguageCollector.LanguageNameDisplay.NativeNameOnly, ref activeIndex
+                        LanguageCollector.LanguageNameDisplay.NativeNameOnly, out activeIndex
                     );
 
                 // Stays null when no listed culture's IetfLanguageTag equals the stored language

@@ -3,7 +3,6 @@ using System.IO;
 using System.Drawing;
 using System.Windows.Forms;
 using Common.Helpers;
-using Microsoft.Win32;
 
 using Common.Wrappers;
 
@@ -736,9 +735,9 @@ namespace Signals_Basic.Forms
             string preset_nl = "";
             string preset_en = "";
 
-            preset_de = braunschweig_data.Braunschweig.PanelViewPresetDE_Default;
-            preset_en = braunschweig_data.Braunschweig.PanelViewPresetEN_Default;
-            preset_nl = braunschweig_data.Braunschweig.PanelViewPresetNL_Default;
+            preset_de = hengelo_data.Hengelo.ResourceManager.GetString("PanelViewPresetDE_Default");
+            preset_en = hengelo_data.Hengelo.ResourceManager.GetString("PanelViewPresetEN_Default");
+            preset_nl = hengelo_data.Hengelo.ResourceManager.GetString("PanelViewPresetNL_Default");
 
             Signals_Basic.Properties.Settings.Default.PanelViewPresetsDE = preset_de;
             Signals_Basic.Properties.Settings.Default.PanelViewPresetsNL = preset_nl;

@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using System.Drawing;
 using System.Diagnostics;
 using Signals_Basic.Properties;
-using Common;
 using RenviRen.Simulation.Scenarios;
 using Drawing2D = System.Drawing.Drawing2D;
 
@@ -129,7 +128,7 @@ namespace Signals_Basic.Forms
         private void additionalResourcesButton_Click(object sender, EventArgs e)
         {
             Dictionary<string, string> dict = new Dictionary<string, string>();
-            dict.Add("BROWSER", CustomSystemMetrics.GetDefaultBrowser());
+            dict.Add("BROWSER", FileOpenWithHelper.GetDefaultBrowser());
 
             DialogResult result = MessageBox.Show(StringHelper.Wrap(Loc.Get(5000, dict), 60),"",
                 MessageBoxButtons.OK, MessageBoxIcon.Information);

@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
@@ -13,7 +12,6 @@ using RenviRen.Simulation;
 using RenviRen.Drivers;
 using RenviRen.MovementOrders;
 using RenviRen.MovementOrders.FreeShunting;
-using System.Collections.Generic;
 
 
 namespace Signals_Basic.Forms

@@ -5,7 +5,6 @@ using RenviRen.Vehicles;
 using RenviRen.MovementOrders;
 using Common.Widgets;
 using RenviRen.Simulation;
-using Signals_Basic.Properties;
 
 namespace Signals_Basic.Forms
 {

@@ -1,8 +1,6 @@
 using System;
-using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
-using Orders = RenviRen.MovementOrders;
 using RenviRen.Vehicles;
 using RenviRen.MovementOrders;
 

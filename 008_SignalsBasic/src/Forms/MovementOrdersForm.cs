@@ -3,15 +3,12 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
-using System.ComponentModel;
 using System.Linq;
 using System.Windows.Forms;
 
 using RenviRen;
 using RenviRen.Infrastructure;
 using RenviRen.Vehicles;
-using DriversTimeTable = RenviRen.Drivers.DriversTimeTable;
-using DriversTimeTableSet = RenviRen.Drivers.DriversTimeTableSet;
 using RenviRen.GamePlay;
 
 using RenviRen.MovementOrders;

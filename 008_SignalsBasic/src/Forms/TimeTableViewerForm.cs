@@ -9,8 +9,6 @@ using RenviRen.Infrastructure.Platforms;
 using RenviRen.Simulation;
 using RenviRen.TimeTable;
 using RenviRen.Vehicles;
-using Signals_Basic;
-using Signals_Basic.Forms;
 using Signals_Basic.Properties;
 
 namespace Signals_Basic.Forms{

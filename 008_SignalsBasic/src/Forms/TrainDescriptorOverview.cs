@@ -25,6 +25,7 @@ using RenviRen.Vehicles;
 using Signals_Basic.Properties;
 
 using SResources = Signals_Basic.Properties.Resources;
+using Group = Common.svgops.Elements.Group;
 #endregion
 
 namespace Signals_Basic.Forms {

@@ -1,10 +1,8 @@
 using System;
 using System.Drawing;
-using System.ComponentModel;
 using System.Windows.Forms;
 using Common.Helpers;
 using Common.UI;
-using System.Runtime.CompilerServices;
 
 namespace Signals_Basic.PlatformAnnounce
 {

@@ -1,5 +1,4 @@
 namespace Signals_Basic.Properties {
-    using System;
     
     
     /// <summary>
@@ -1301,6 +1300,16 @@ namespace Signals_Basic.Properties {
         internal static System.Drawing.Bitmap unit {
             get {
                 object obj = ResourceManager.GetObject("unit", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Bitmap.
+        /// </summary>
+        internal static System.Drawing.Bitmap unit_large {
+            get {
+                object obj = ResourceManager.GetObject("unit_large", resourceCulture);
                 return ((System.Drawing.Bitmap)(obj));
             }
         }

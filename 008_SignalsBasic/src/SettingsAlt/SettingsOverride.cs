@@ -2,10 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
-using RenviRen;
 using RenviRen.Serialization;
-using RenviRen.Simulation;
-using RenviRen.Infrastructure;
 
 namespace Signals_Basic.SettingsAlt
 {

@@ -3,13 +3,11 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 using RenviRen.GamePlay.WrittenOrders;
-using RenviRen;
 using Common.Helpers;
 using RenviRen.Simulation;
-using System.Runtime.Serialization;
 using System.Drawing.Imaging;
 using RenviRen.Infrastructure.Crossings;
-using RenviRen.Vehicles;
+using Direction = RenviRen.Vehicles.Direction;
 
 namespace Signals_Basic.Writtenorders {
 	public partial class RRCrossingWOControl : WrittenOrderControl {

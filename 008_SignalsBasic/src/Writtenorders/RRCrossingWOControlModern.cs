@@ -8,7 +8,6 @@ using Common.Helpers;
 using RenviRen.GamePlay.WrittenOrders;
 using RenviRen.Infrastructure.Crossings;
 using RenviRen.Simulation;
-using RenviRen.Vehicles;
 using Direction = RenviRen.Vehicles.Direction;
 
 namespace Signals_Basic.Writtenorders

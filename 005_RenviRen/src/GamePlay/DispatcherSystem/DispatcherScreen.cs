@@ -4,7 +4,9 @@ using System.Text;
 using Common.Helpers;
 using Common.svgops;
 using Common.svgops.Elements;
+using Math = System.Math;
 using RenviRen.TimeTable;
+using OnSpawn = RenviRen.TimeTable.OnSpawn;
 using RenviRen.Infrastructure;
 using RenviRen.Simulation;
 using RenviRen.Vehicles;
@@ -12,6 +14,8 @@ using RenviRen.Infrastructure.Platforms;
 
 namespace RenviRen.GamePlay.DispatcherSystem
 {
+	using Direction = RenviRen.Vehicles.Direction;
+
 	/// <summary>
 	/// Collects the trains due at its Locations within the history/future window and splits them
 	/// into a left and a right panel; rebuilt from scratch on every simulation event it listens to.

@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Xml;
 using Common.svgops;
 using Common.svgops.Elements;
+using Math = System.Math;
 using Common.Helpers;
 namespace RenviRen.GamePlay.DispatcherSystem
 {

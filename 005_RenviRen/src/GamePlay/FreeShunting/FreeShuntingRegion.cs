@@ -348,7 +348,7 @@ namespace RenviRen.GamePlay.FreeShunting
 								string id = stepElement.Attributes["id"].Value;
 								bool locked = this.ParseBoolean(stepElement.Attributes["event"].Value);
 
-								InternalLock.State position = (locked ? InternalLock.State.Locked : InternalLock.State.NotLocked);
+								InternalLock.State position = (locked ? InternalLock.State.On : InternalLock.State.Off);
 
 								InternalLock iLockOcc = this.simulation.InternalLocks.Find(iL => iL.ID == id);
 

@@ -430,7 +430,7 @@ namespace RenviRen.GamePlay.WrittenOrders
             SimLoadSave.RedCapData saveData = new SimLoadSave.RedCapData();
             saveData.ID = this.Location;
             saveData.CallInProgress = this.CallInProgress;
-            saveData.calls = this.Calls.GetItems();
+            saveData.calls = new SerializableDictionary<RedCapItem, DateTime>(this.Calls.GetItems());
 
             saveData.lists = this.SaveLists();
             saveObj.redCapData.Add(saveData);

@@ -282,6 +282,14 @@ namespace RenviRen.Infrastructure.Bridges
             }
         }
 
+        /// <summary>
+        /// A bridge is safe for a route while it is not locked against one.
+        /// </summary>
+        public bool Safe
+        {
+            get { return !IsLockedForRoute; }
+        }
+
         public enum PhysicalState
         {
             Normal,

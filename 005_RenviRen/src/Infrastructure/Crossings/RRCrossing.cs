@@ -460,7 +460,7 @@ namespace RenviRen.Infrastructure.Crossings
                 }
             }
         }
-        internal static RRCrossing Nearest(Direction direction, Track track)
+        internal static RRCrossing Nearest(Vehicles.Direction direction, Track track)
         {
             RRCrossing result = null;
             double dist = double.MaxValue;
@@ -476,9 +476,9 @@ namespace RenviRen.Infrastructure.Crossings
             return result;
         }
 
-        internal int Distance(Direction direction)
+        internal int Distance(Vehicles.Direction direction)
         {
-            if (direction == Direction.Right) {
+            if (direction == Vehicles.Direction.Right) {
                 return this.DistanceFromTrackLeft;
             } else {
                 return this.DistanceFromTrackRight;

@@ -457,55 +457,30 @@ namespace RenviRen.Infrastructure.Crossings {
             }
         }
 
-        /// <summary>
-        /// Delegate that specifies a group becomes defective
-        /// </summary>
-        /// <param name="rrcGroup">The railroad grade crossing group that became defective</param>
-        public delegate void RRCrossingGroupDefective(RRCrossingGroup rrcGroup);
 
         /// <summary>
         /// Delegate that indicates a crossing went bad
         /// </summary>
         public event RRCrossingGroupDefective crossingDefective;
 
-        /// <summary>
-        /// Delegated that indicates a group was repaired
-        /// </summary>
-        /// <param name="rrcGroup">The railroad grade crossing group that was repaired</param>
-        public delegate void RRCrossingGroupRepaired(RRCrossingGroup rrcGroup);
 
         /// <summary>
         /// Event called when a crossing has been repaired
         /// </summary>
         public event RRCrossingGroupRepaired crossingRepaired;
 
-        /// <summary>
-        /// Delegate called when there is a change of mode
-        /// </summary>
-        /// <param name="rrcGroup">The railroad grade crossing group whose mode changed</param>
-        public delegate void RRCrossingGroupModeChange(RRCrossingGroup rrcGroup);
 
         /// <summary>
         /// Event called when a change of mode occurs
         /// </summary>
         public event RRCrossingGroupModeChange modeChange;
 
-        /// <summary>
-        /// Delegate called when a group lock changes
-        /// </summary>
-        /// <param name="rrcGroup">The railroad grade crossing group that locked</param>
-        public delegate void RRCrossingGroupLockChange(RRCrossingGroup rrcGroup);
 
         /// <summary>
         /// Event called when a group lock changes
         /// </summary>
         public event RRCrossingGroupLockChange lockChange;
 
-        /// <summary>
-        /// Delegate for changes of occupation
-        /// </summary>
-        /// <param name="rrcGroup">The railroad grade crossing group that was changed</param>
-        public delegate void RRCrossingGroupOccupationChange(RRCrossingGroup rrcGroup);
 
         /// <summary>
         /// Occupation change event for the group
@@ -787,7 +762,7 @@ namespace RenviRen.Infrastructure.Crossings {
                     // dark-territory route. That hold is dropped once the track has no cascade
                     // direction.
                     if (crossing.Track.TrackType == Track.Type.Interior) {
-                        if (crossing.ShouldBeClosedForRouteFromDarkTerritory && crossing.Track.CascadeDirection == Track.Dir.None) {
+                        if (crossing.ShouldBeClosedForRouteFromDarkTerritory && crossing.Track.CascadeDirection == Direction.Neutral) {
                             crossing.ShouldBeClosedForRouteFromDarkTerritory = false;
                         }
                         if (!crossing.ShouldBeClosed && !crossing.Track.Occupied && !crossing.ShouldBeClosedForRoute && !crossing.ShouldBeClosedForRouteFromDarkTerritory) {

@@ -6,7 +6,7 @@ using RenviRen.Infrastructure;
 using RenviRen.UI.Buttons;
 using RenviRen.Vehicles;
 using RenviRen.Simulation;
-using RenviRen.Exceptions;
+using Common.Parsing;
 
 namespace RenviRen.Interlocking.RouteSearching
 {
@@ -676,7 +676,7 @@ namespace RenviRen.Interlocking.RouteSearching
                 // we need to add extra route from the signal to the buffer track if it is smaller
                 if (aSignal.isMainSignal)
                 {
-                    if (aSignal.FirstTrack.Length < 200 || aSignal.FirstTrack.TrackType == TrackEnds.BufferStop)
+                    if (aSignal.FirstTrack.Length < 200 || aSignal.FirstTrack.TrackType == Track.Type.BufferStop)
                     {
                         foreach (int range in ranges)
                         {

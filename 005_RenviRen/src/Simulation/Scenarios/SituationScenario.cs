@@ -21,6 +21,8 @@ using RenviRen.UI.Buttons;
 
 namespace RenviRen.Simulation.Scenarios
 {
+	using Direction = RenviRen.Vehicles.Direction;
+
 	public class SituationScenario : Scenario
 	{
 
@@ -1033,11 +1035,11 @@ namespace RenviRen.Simulation.Scenarios
                     // an exact "R" means right and everything else means left.
                     if (consistNode.Attributes["direction"].Value.ToUpper() == "R")
 					{
-						newEntry.direction = Direction.Right;
+						newEntry.direction = Vehicles.Direction.Right;
 					}
 					else if (consistNode.Attributes["direction"].Value.ToUpper() == "L")
 					{
-						newEntry.direction = Direction.Left;
+						newEntry.direction = Vehicles.Direction.Left;
 					}
 					else
 					{

@@ -334,7 +334,7 @@ namespace RenviRen.UI.Buttons
                 if(StateInternal == InternalState.NormalState)
                 {
                     // Invoked when a train passes a Track circuit 
-                    if (this.Direction == Direction.None || this.Direction == ((Track)sender).BlockSection.DirectionFlag)
+                    if (this.Direction == Direction.Neutral || this.Direction == ((Track)sender).BlockSection.DirectionFlag)
                     {
                         announcements.Enqueue(new Announcement());
                         if (StateInternal == InternalState.NormalState)

@@ -16,11 +16,7 @@ namespace RenviRen.UI.Buttons
         Stopped
     }
 
-    public delegate void FreeShuntLogicalChange(FreeShunt sw, FreeShuntBlink change);
-    public delegate void FreeShuntPhysicalChange(FreeShunt sw, FreeShuntBlink change);
-    
     public delegate void OnChange(object sender, EventArgs e);
-    public delegate void OnDimmerChange(SignalDimmer sender);
     public delegate void OnEndButtonPress(object sender, EventArgs e);
     public delegate void OnEndButtonPressPrevent(object sender, EventArgs e);
     public delegate void OnEndButtonWarningChange(object sender, EventArgs e);
@@ -28,15 +24,11 @@ namespace RenviRen.UI.Buttons
     /// Also passes which kind of label change happened.
     /// </summary>
     public delegate void OnEndButtonWarningChangeInfo(object sender, EndButton.LabelChangeType change);
-    public delegate void OnHeaterChange(SwitchHeater sender);
 
     /// <summary>
     /// Also passes the dimmer's previous position.
     /// </summary>
     public delegate void OnPanelDimmerChange(PanelDimmer sender, PanelDimmer.Position previous);
-    public delegate void OnStopButtonPress(StopThru button);
-    public delegate void OnStopThruButtonLightChange(StopThru button);
-    public delegate void OnThruButtonPress(StopThru button);
     public delegate void PlatformStopButtonChange(PlatformStopButton sender);
     public delegate void SendButtonDown(object sender, EventArgs e);
 }

@@ -3,8 +3,6 @@ using System.Drawing;
 
 namespace RenviRen.UI.Buttons {
 
-    public delegate void OnPanelDimmerChange(PanelDimmer dimmer,PanelDimmer.Position lastState);
-
     public class PanelDimmer {
         
         /// <summary>

@@ -2,8 +2,6 @@ using System.Collections.Generic;
 
 namespace RenviRen.UI.Buttons
 {
-    public delegate void StopThruMultiplePressed(StopThru button, StopThruList list);
-
     public class StopThruList
     {
         List<StopThruPair> pairs;

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 
 namespace RenviRen.UI.Buttons
 {
-    enum StopThruValue { None, Stop, Thru }
-
     /// <summary>
     /// Joins one stop and one thru button and links both buttons back to this pair.
     /// </summary>

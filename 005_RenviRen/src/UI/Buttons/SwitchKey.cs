@@ -19,6 +19,22 @@ namespace RenviRen.UI.Buttons
     /// </summary>
     public class SwitchKey
     {
+        /// <summary>
+        /// Values of the route count of a switch (Switch.Route): none locks it.
+        /// </summary>
+        static class Route
+        {
+            public const int None = 0;
+        }
+
+        /// <summary>
+        /// Values of the occupancy count of a switch (Switch.Occupancy): none occupies it.
+        /// </summary>
+        static class Occupancy
+        {
+            public const int Free = 0;
+        }
+
         public static Bitmap[] bmps;
 
         static SwitchKey()

@@ -9,13 +9,16 @@ using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 
+using Common.Helpers;
 using Common.svgops;
 using Common.svgops.CSS;
+using Common.svgops.Elements;
 
 using RenviRen.UI;
 using RenviRen.Infrastructure;
 using RenviRen.Simulation;
 using RenviRen.Vehicles;
+using Group = Common.svgops.Elements.Group;
 
 
 namespace RenviRen.UI.DarkTerritory

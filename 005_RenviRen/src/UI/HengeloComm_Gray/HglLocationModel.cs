@@ -865,9 +865,9 @@ namespace RenviRen.UI.HengeloComm_Gray
             {
                 conversation.Stack.Spawn.SpawningDisabled = true;
             }
-            if (result == CommConversation.CommResult.Accept)
+            if (result == CommConversation.CommResult.Allow)
             {
-                // On Accept the train's allocated stack track is linked between the stack access
+                // On Allow the train's allocated stack track is linked between the stack access
                 // and the spawn. Which side it is linked on depends on the spawn direction.
                 if (conversation.Stack.Spawn.SpawnDirection == Direction.Left)
                 {
@@ -903,7 +903,7 @@ namespace RenviRen.UI.HengeloComm_Gray
                 {
                     sectionDirection = Direction.Right;
                 }
-                Section thenextsection = spawn.Section(sectionDirection);
+                Section thenextsection = spawn.Section(Consist.Sig2Veh(sectionDirection));
                 Direction trainsfacing = Direction.Left;
                 if (spawn.SpawnDirection == Direction.Left)
                 {
@@ -924,7 +924,7 @@ namespace RenviRen.UI.HengeloComm_Gray
                 Section thenextsection = spawn.NextSection(spawn.SpawnDirection);
                 thenextsection.DirectionFlag = Direction.Neutral;
             }
-            if (result == CommConversation.CommResult.Accept)
+            if (result == CommConversation.CommResult.Allow)
             {
                 // disable the spawn
                 conversation.SelectedTrack.SpawningDisabled = true;

@@ -13,6 +13,7 @@ using Common.TileTypes;
 using Common.VectorUI;
 using Common.VectorUI.Elements;
 using RenviRen.Infrastructure;
+using Switch = RenviRen.Infrastructure.Switch;
 using RenviRen.Infrastructure.Crossings;
 using RenviRen.Simulation;
 using RenviRen.UI.Buttons;
@@ -21,6 +22,7 @@ using RenviRen.UI.TileDrawing.TileItems;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Drawing.Text;
+using Group = Common.VectorUI.Group;
 
 namespace RenviRen.UI.TileDrawing
 {
@@ -389,7 +391,7 @@ namespace RenviRen.UI.TileDrawing
             // 4*96.89=387.5, top 61, size 290.7 x 183.
             RectangleF invalReg = new RectangleF((X - 1) * tw, (Y - 1) * th, tw * 3, th * 3);
 
-            if (Grid.CurrentRenderMode == RenderMode.Full || ignoreRenderMode)
+            if (Grid.CurrentRenderMode == RenderMode.Standard || ignoreRenderMode)
             {
                 g.InterpolationMode = InterpolationMode.NearestNeighbor;
 

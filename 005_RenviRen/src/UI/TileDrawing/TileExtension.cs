@@ -1,6 +1,4 @@
 using RenviRen.Infrastructure;
-using RenviRen.Infrastructure.SignallingSystem;
-using Common;
 
 namespace RenviRen.UI.TileDrawing
 {
@@ -39,7 +37,7 @@ namespace RenviRen.UI.TileDrawing
         /// <summary>
         /// Specifies what part of switch we extend.
         /// </summary>
-        public TileTypes.SwitchParts Extends
+        public Common.TileTypes.SwitchParts Extends
         {
             get;
             set;

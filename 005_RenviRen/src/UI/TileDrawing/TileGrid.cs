@@ -11,9 +11,10 @@ using RenviRen.Infrastructure.Crossings;
 using System.Windows.Forms;
 using RenviRen.UI.TileDrawing.TileItems;
 using Common.TileTypes;
+using Common.VectorUI.Elements;
 using Common.Multiplayer.MPTypes;
 using System.Drawing.Drawing2D;
-using Common.Assets.AssetTypes.Rolling;
+using Group = Common.VectorUI.Group;
 
 namespace RenviRen.UI.TileDrawing
 {

@@ -20,6 +20,7 @@ using RenviRen.Simulation;
 using RenviRen.Simulation.Scenarios;
 using RenviRen.Interlocking.RouteSearching;
 using static RenviRen.Serialization.SimLoadSave;
+using Group = Common.VectorUI.Group;
 
 namespace RenviRen.UI.TileDrawing {
 	/// <summary>

@@ -119,7 +119,7 @@ namespace RenviRen.UI.TrackVisualisation
 			}
 		}
 		struct TrackState {
-			public Direction Direction;
+			public RenviRen.Direction Direction;
 			public TrackState( Track track )
 			{
 				this.Direction = track.CascadeDirection;

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 using System.Drawing.Drawing2D;
+using Common.Helpers;
 
 namespace RenviRen.UI.TrackVisualisation
 {
@@ -668,7 +669,7 @@ namespace RenviRen.UI.TrackVisualisation
 
                             // Cascade colouring is checked after switch colouring, so it wins when
                             // a track has both.
-                            if ((track as RenviRen.Infrastructure.Track).CascadeDirection != Direction.None)
+                            if ((track as RenviRen.Infrastructure.Track).CascadeDirection != Direction.Neutral)
                             {
                                 trackColour = ColourCascadeTrack;
                             }
@@ -688,7 +689,7 @@ namespace RenviRen.UI.TrackVisualisation
                                     RightPoint = temp;
                                 }
 
-                                if ((track as RenviRen.Infrastructure.Track).CascadeDirection != Direction.None)
+                                if ((track as RenviRen.Infrastructure.Track).CascadeDirection != Direction.Neutral)
                                 {
                                     trackPen.CustomEndCap = new AdjustableArrowCap(6, 8);
                                 }

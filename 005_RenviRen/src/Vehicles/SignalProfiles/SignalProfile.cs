@@ -87,7 +87,7 @@ namespace RenviRen.Vehicles.SignalProfiles
             for (int i = LookAhead.Count - 1; i >= 0; i--)
             {
                 Infrastructure.Track actualTrack = LookAhead[i];
-                Vehicles.Signals.Signal actualSignalObject = actualTrack.Signal(dir);
+                RenviRen.Signal actualSignalObject = actualTrack.Signal(dir);
                 SignalProfileItem currentSignal;
                 // An occupied track that is not the train's own last track ends the usable
                 // profile. Everything gathered so far beyond it is dropped and only the nearest
@@ -124,7 +124,7 @@ namespace RenviRen.Vehicles.SignalProfiles
                     {
                         actSpeed = 0;
                     }
-                    else if (actualSignalObject.SignalAspect == Vehicles.Signals.Signal.VisualAspect.TurnedDownProceed)
+                    else if (actualSignalObject.SignalAspect == RenviRen.Signal.VisualAspect.TurnedDownProceed)
                     {
                         actSpeed = 30;
                     }
@@ -473,11 +473,11 @@ namespace RenviRen.Vehicles.SignalProfiles
         public SASign SignAspect { get; set; }
         public SAPole SignalPole { get; set; }
         public string SignalDescription { get; set; }
-        public Vehicles.Signals.Signal SignalObject { get; set; }
+        public RenviRen.Signal SignalObject { get; set; }
 
         public SignalProfileItem(int Speed, double DistanceToNextSignal, 
             double BrakeDistance, SignalType Type, SAPole Pole, SASign Sign, 
-            string SignalDescription, Vehicles.Signals.Signal actualSignalObject)
+            string SignalDescription, RenviRen.Signal actualSignalObject)
         {
             this.Speed = Speed;
             this.DistanceToNextSignal = DistanceToNextSignal;

@@ -1,11 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using System.Drawing.Drawing2D;
-using System.Linq;
 using System.Windows.Forms;
-using RenviRen.Infrastructure;
-using RenviRen;
 using RenviRen.Simulation;
 
 namespace Signals_Basic.PlatformAnnounce.PunchCards

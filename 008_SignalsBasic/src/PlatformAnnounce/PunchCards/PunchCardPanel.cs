@@ -1,15 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using System.Linq;
 using System.Windows.Forms;
-using System.Drawing;
 using System.Drawing.Imaging;
 using System.Drawing.Text;
 using RenviRen.GamePlay.AnnounceSystems;
 using RenviRen.Gameplay.PunchCards;
-using Signals_Basic.PlatformAnnounce.PunchCards;
-using System.Collections;
 using RenviRen.Simulation;
 
 namespace Signals_Basic.PlatformAnnounce.PunchCards {

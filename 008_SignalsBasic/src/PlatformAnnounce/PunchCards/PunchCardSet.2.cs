@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Drawing;
 using Common.Helpers;
 using RenviRen.Gameplay.PunchCards;

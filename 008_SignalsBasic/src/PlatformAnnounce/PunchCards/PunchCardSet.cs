@@ -1,6 +1,3 @@
-using System;
-using System.ComponentModel;
-using System.Drawing;
 using System.Windows.Forms;
 
 namespace Signals_Basic.PlatformAnnounce.PunchCards
@@ -19,7 +16,7 @@ namespace Signals_Basic.PlatformAnnounce.PunchCards
             // canvas
             // 
             this.canvas.BackColor = System.Drawing.Color.White;
-            this.canvas.Image = global::Signals_Basic.PlatformAnnounce.PunchCards.PCResources.blank;
+            this.canvas.Image = global::Signals_Basic.PlatformAnnounce.PCResources.blank;
             this.canvas.Location = new System.Drawing.Point(0, 0);
             this.canvas.Margin = new System.Windows.Forms.Padding(0);
             this.canvas.Name = "canvas";

@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
+using Common.Helpers;
 using RenviRen.UI.TileDrawing.TileItems;
 
 namespace RenviRen.UI.TileDrawing.Controls {
@@ -85,19 +86,19 @@ namespace RenviRen.UI.TileDrawing.Controls {
                     if (tile.IsTrainDescriptor && Grid.TileCountHorz - 1 > tile.X) {
                         var rect = Grid.Tiles[tile.X + 1, tile.Y].Draw(g, Grid.Scale, false);
                         this.canvas.Invalidate(rect);
-                        if (Grid.CurrentRenderMode == RenderMode.Tiles)
+                        if (Grid.CurrentRenderMode == RenderMode.Standard)
                             DrawMagnets(g, rect);
                     }
                     if (tile.IsBlockDescriptor && Grid.TileCountHorz - 1 > tile.X) {
                         var rect = Grid.Tiles[tile.X + 1, tile.Y].Draw(g, Grid.Scale, false);
                         this.canvas.Invalidate(rect);
-                        if (Grid.CurrentRenderMode == RenderMode.Tiles)
+                        if (Grid.CurrentRenderMode == RenderMode.Standard)
                             DrawMagnets(g, rect);
                     }
                     if (tile.WithinView) {
                         var rect = tile.Draw(g, Grid.Scale, false);
                         this.canvas.Invalidate(rect);
-                        if (Grid.CurrentRenderMode == RenderMode.Tiles) {
+                        if (Grid.CurrentRenderMode == RenderMode.Standard) {
                             DrawDescriptors(g, tile);
                             DrawMagnets(g, rect);
                         }

@@ -5,6 +5,7 @@ namespace RenviRen.UI.TileDrawing.Controls
     using System.ComponentModel;
     using System.Drawing;
     using System.Windows.Forms;
+    using Common.Helpers;
     using RenviRen.UI.TileDrawing.Zoom;
     using System.Drawing.Drawing2D;
     using RenviRen.Simulation;

@@ -13,6 +13,7 @@ using RenviRen.Properties;
 using RenviRen.Simulation;
 using RenviRen.TimeTable;
 using RenviRen.UI.TileDrawing.GroupButtons;
+using Group = Common.VectorUI.Group;
 
 namespace RenviRen.UI.TileDrawing.Neighbours
 {

@@ -14,6 +14,7 @@ using System.Globalization;
 using System.Drawing.Drawing2D;
 using Common.VectorUI.Elements;
 using RenviRen.UI.TileDrawing.TileItems;
+using Group = Common.VectorUI.Group;
 
 namespace RenviRen.UI.TileDrawing.NumberEntry
 {

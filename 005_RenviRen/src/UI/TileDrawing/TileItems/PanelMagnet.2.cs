@@ -19,7 +19,7 @@ namespace RenviRen.UI.TileDrawing.TileItems
 	/// A marker placed on the signal panel, drawn from an XML vector template and identified by its
 	/// template name.
 	/// </summary>
-	public class PanelMagnet
+	public partial class PanelMagnet
 	{
 		public VectorGraphic Graphic { get; private set; }
 		public PointF Location { get; set; }

@@ -10,6 +10,7 @@ namespace RenviRen.UI.TileDrawing.TileItems
 	using RenviRen.Infrastructure;
 	using RenviRen.Serialization;
 	using RenviRen.Vehicles;
+	using Group = Common.VectorUI.Group;
 
 	/// <summary>
 	/// This is one of the items on a tile

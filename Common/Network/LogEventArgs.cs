@@ -1,0 +1,12 @@
+namespace Common.Network
+{
+    public class LogEventArgs : System.EventArgs
+    {
+        public string Message { get; private set; }
+
+        public LogEventArgs(string message)
+        {
+            Message = message;
+        }
+    }
+}
