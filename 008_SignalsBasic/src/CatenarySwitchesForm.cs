@@ -226,7 +226,7 @@ namespace Signals_Basic
                     {
                         bool hasDangerLabels = false;
                         foreach (CatenaryConnector catenaryConnector in item.Value)
-                            if (catenaryConnector.State == CatenaryConnector.Status.Danger)
+                            if (catenaryConnector.Danger)
                             {
                                 hasDangerLabels = true;
                                 break;
@@ -469,9 +469,9 @@ namespace Signals_Basic
                 if (!Connector.Danger)
                 {
                     // A danger label can only be placed on a de-energised connector.
-                    if ((Connector is CatenaryParallel) && ((Connector as CatenaryParallel).State == CatenaryConnector.Status.Deenergized))
+                    if ((Connector is CatenaryParallel) && ((Connector as CatenaryParallel).State == CatenaryConnector.Status.Open))
                         Connector.Danger = true;
-                    if ((Connector is CatenarySerial) && ((Connector as CatenarySerial).State == CatenaryConnector.Status.Deenergized))
+                    if ((Connector is CatenarySerial) && ((Connector as CatenarySerial).State == CatenaryConnector.Status.Open))
                         Connector.Danger = true;
                 }
                 // Placing mode lasts for one click, whether or not a label was placed.

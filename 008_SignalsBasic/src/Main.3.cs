@@ -434,7 +434,7 @@ namespace Signals_Basic
                     }
                     catch (TimeTableException ex)
                     {
-                        if (ex.ExceptionType == TimeTableException.Type.invalidTimeTableVersion)
+                        if (ex.ExceptionType == TimeTableException.Type.MetaTableError)
                         {
                             string message = Loc.Get(2014u, "Unable to Load Timetable:  The required timetable is either the wrong timetable, or is an incorrect version.");
                             string caption = Loc.Get(2016u, "Timetable Error");
@@ -688,9 +688,9 @@ namespace Signals_Basic
                     isTrain = true;
                 }
 
-                // Down is only a default. It is always replaced by the train's current direction
+                // Left is only a default. It is always replaced by the train's current direction
                 // or by the direction of the selected destination.
-                RenviRen.Vehicles.Direction dir =  RenviRen.Vehicles.Direction.Down ;
+                RenviRen.Vehicles.Direction dir =  RenviRen.Vehicles.Direction.Left ;
 
                 if (isTrain)
                 {
@@ -810,7 +810,7 @@ namespace Signals_Basic
 
                 // RandomName is read twice, so both names come from whatever it returns at that
                 // moment.
-                RenviRen.GamePlay.WrittenOrders.WrittenOrderGermany woGermany = new WrittenOrderGermany(WrittenOrderGermany.OrderType.Redsignal,
+                RenviRen.GamePlay.WrittenOrders.WrittenOrderGermany woGermany = new WrittenOrderGermany(WrittenOrderGermany.OrderType.PassRedSignals,
                                                                                                                     conversation.CalledTrain.ID,
                                                                                                                     this.sim.timer.Now,
                                                                                                                     this.sim.ThisBox,

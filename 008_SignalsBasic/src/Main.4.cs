@@ -383,12 +383,12 @@ namespace Signals_Basic
             // an upcoming works. There may be work on signals , track etc. - depending on the track block rail traffic might be disturbed.
             // Earthing is when the catenary (electric cable at the ceiling of the rail etc.) is set to zero in terms of eletric power.
             // In any case both ways the work can be done safely on the rails.
-            if (sender.Type == EngineeringWorkType.CatenaryEarthingForPersonnelSafety)
+            if (sender.Type == EngineeringWorkType.CatenaryEarthing)
             {
                 workName = Loc.Get(12, "Catenary Earthing");
                 workType = 0;
             }
-			else if (sender.Type == EngineeringWorkType.TrackPossessionForRailwayWork)
+			else if (sender.Type == EngineeringWorkType.Posession)
 			{
                 workName = Loc.Get(11, "Track Possession");
                 workType = 1;

@@ -223,11 +223,11 @@ namespace Signals_Basic
         {
             string note = item.Train_Type + " " + item.Train_ID + " ";
             string traction;
-            RenviRen.Vehicles.Direction direction = RenviRen.Vehicles.Direction.Down;
+            RenviRen.Vehicles.Direction direction = RenviRen.Vehicles.Direction.Left;
             // The spawn direction of the entry track decides which way the vehicle list is built.
             RenviRen.Infrastructure.Track entryTrack = simulation.TrackByDescription(item.EntryPoint);
-            if (entryTrack.SpawnDirection == RenviRen.Direction.Up)
-                direction = RenviRen.Vehicles.Direction.Up;
+            if (entryTrack.SpawnDirection == RenviRen.Direction.Right)
+                direction = RenviRen.Vehicles.Direction.Right;
 
             RenviRen.Vehicles.RollingStockList vehicles = simulation.schedule.GetVehicles(item, direction);
             // Traction code: "E" for front pantograph only, "ET" for other electric trains, "D"

@@ -15,5 +15,13 @@ namespace Common.Helpers
             }
             return path;
         }
+
+        /// <summary>Writes the bytes into a new temporary file and returns its path.</summary>
+        public static string WriteFile(byte[] data)
+        {
+            string path = Path.GetTempFileName();
+            File.WriteAllBytes(path, data);
+            return path;
+        }
     }
 }

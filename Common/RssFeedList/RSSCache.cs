@@ -37,5 +37,15 @@ namespace Common.RssFeedList
                 this.feed = feed;
             }
         }
+
+        /// <summary>Forgets the kept feed, so that the next start screen reads it again.</summary>
+        public void Reset()
+        {
+            lock (sync)
+            {
+                channel = null;
+                feed = null;
+            }
+        }
     }
 }

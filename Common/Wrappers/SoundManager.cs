@@ -144,6 +144,18 @@ namespace Common.Wrappers
             }
         }
 
+        /// <summary>
+        /// Length of the sound registered under name in seconds; 0 for a name not registered.
+        /// </summary>
+        public double LengthOf(string name)
+        {
+            lock (sync)
+            {
+                WaveSound sound;
+                return sounds.TryGetValue(name, out sound) ? sound.Duration.TotalSeconds : 0;
+            }
+        }
+
         public void Play(string name)
         {
             Play(name, 0);

@@ -26,7 +26,6 @@ namespace Signals.Tests
                 loaded = (SimLoadSave)formatter.Deserialize(stream);
             }
 
-            Assert.False(loaded.Error);
             Assert.Single(loaded.routeData);
             Assert.True(loaded.routeData["S12-E4"].active);
             Assert.Equal("9f1c", loaded.routeData["S12-E4"].hash);

@@ -16,7 +16,9 @@ namespace Signals.Tests
         /// <summary>A station without resources: every name is absent.</summary>
         private class NoResources : ResourceManager
         {
+            public override object GetObject(string name) { return null; }
             public override object GetObject(string name, CultureInfo culture) { return null; }
+            public override string GetString(string name) { return null; }
             public override string GetString(string name, CultureInfo culture) { return null; }
         }
 

@@ -19,7 +19,9 @@ namespace Signals.Tests
         /// </summary>
         private class NoStationData : ResourceManager
         {
+            public override object GetObject(string name) { return null; }
             public override object GetObject(string name, CultureInfo culture) { return null; }
+            public override string GetString(string name) { return null; }
             public override string GetString(string name, CultureInfo culture) { return null; }
         }
 

@@ -130,7 +130,7 @@ namespace Signals_Basic.Forms
 		{
 			if(FoundRoute != null)
 			{
-				FoundRoute.StartSignal.SignalAspect = Signal.VisualAspect.MainAspectHalt;
+				FoundRoute.StartSignal.SignalAspect = Signal.VisualAspect.Activated;
 				Interlocking.SetRoute(simulation, FoundRoute);
 				this.routeStatus.Text = simulation.Loc.Get((uint)simulation.routeList.RouteStatus);
 				// Saved before clearing, because clearing the second box re-runs the check, which

@@ -54,7 +54,8 @@ namespace RenviRen.GamePlay
             DispatcherHasBathroomAccident = 101,
             TrainDoesNotFitAtPlatform = 107,
             DispatcherWasVeryRude = 108,
-            DispatcherThrowsSwitchUnderTrain = 109
+            DispatcherThrowsSwitchUnderTrain = 109,
+            VerifiedTrainID = 110
         }
         #endregion
 
@@ -100,6 +101,7 @@ namespace RenviRen.GamePlay
         public const int TrainDoesNotFitAtPlatform = -250;
         public const int DispatcherWasVeryRude = -300;
         public const int DispatcherThrowsSwitchUnderTrain = -2000;
+        public const int VerifiedTrainID = 15;
 
         #region Variables
         /// <summary>
@@ -120,10 +122,8 @@ namespace RenviRen.GamePlay
         #endregion
 
         #region Events
-        public delegate void SalaryChange(int totalAmount);
         public event SalaryChange salaryChange;
 
-        public delegate void SalaryLog(string update, int amount);
         public event SalaryLog onSalaryLog;
         #endregion
 
@@ -212,6 +212,7 @@ namespace RenviRen.GamePlay
             salaryValueTable.Add(SalaryValues.TrainDoesNotFitAtPlatform, TrainDoesNotFitAtPlatform);
             salaryValueTable.Add(SalaryValues.DispatcherWasVeryRude, DispatcherWasVeryRude);
             salaryValueTable.Add(SalaryValues.DispatcherThrowsSwitchUnderTrain, DispatcherThrowsSwitchUnderTrain);
+            salaryValueTable.Add(SalaryValues.VerifiedTrainID, VerifiedTrainID);
         }
         #endregion
 

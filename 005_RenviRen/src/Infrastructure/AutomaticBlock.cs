@@ -2,11 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Drawing;
-using System.Xml.Serialization;
 using RenviRen.TimeTable;
 using RenviRen.Serialization;
-using RenviRen.Vehicles;
-using RenviRen.Infrastructure.Crossings;
 using RenviRen.Interlocking;
 
 namespace RenviRen.Infrastructure

@@ -1,16 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Resources;
-using System.Drawing;
 using Common.Helpers;
-using RenviRen.Simulation;
 using RenviRen.UI;
-using RenviRen.TimeTable;
 using RenviRen.Interlocking;
 using RenviRen.Interlocking.RouteSearching;
 using RenviRen.Infrastructure.Crossings;
-using RenviRen.Serialization;
-using RenviRen.Vehicles;
 
 
 namespace RenviRen.Infrastructure

@@ -1,7 +1,4 @@
 using System;
-using RenviRen;
-using RenviRen.Infrastructure;
-using RenviRen.Vehicles;
 
 namespace RenviRen.Infrastructure
 {

@@ -1,5 +1,3 @@
-using System;
-using System.Linq;
 
 namespace RenviRen.Infrastructure
 {

@@ -1,4 +1,3 @@
-using RenviRen.Serialization;
 
 namespace RenviRen.Infrastructure
 {

@@ -8,7 +8,6 @@ using RenviRen.Vehicles;
 using RenviRen.Interlocking.RouteSearching;
 using Common.UI;
 using RenviRen.Interlocking;
-using System.Xml.Serialization;
 using RenviRen.Serialization;
 using RenviRen.TimeTable;
 using System.Diagnostics;

@@ -2,11 +2,8 @@ using System;
 using System.Collections.Generic;
 using RenviRen.Vehicles;
 using RenviRen.Comm;
-using RenviRen.Infrastructure;
 using Common.Helpers;
 using RenviRen.UI.Buttons;
-using System.Runtime.CompilerServices;
-using RenviRen.GamePlay;
 using RenviRen.GamePlay.FreeShunting;
 using RenviRen.Serialization;
 
@@ -954,7 +951,7 @@ namespace RenviRen.Infrastructure
                 TryAddTrain((Consist)conversation.Tag);
                 TimeToTryOffer = Simulation.FutureMinutes(0.5, 1.0);
             }
-            if (result == CommConversation.CommResult.Approve)
+            if (result == CommConversation.CommResult.Allow)
             {
                 ((Consist)conversation.Tag).WaitingOnStack = false;
                 Access.Reserved = conversation.SelectedTrain;
@@ -1012,7 +1009,7 @@ namespace RenviRen.Infrastructure
                     TryAddTrain((Consist)conversation.Tag);
                     TimeToTryOffer = Simulation.FutureMinutes(0.5, 1.0);
                 }
-                if (result == CommConversation.CommResult.Approve)
+                if (result == CommConversation.CommResult.Allow)
                 {
                     ((Consist)conversation.Tag).WaitingOnStack = false;
                     Access.Reserved = conversation.SelectedTrain;

@@ -45,11 +45,12 @@ namespace RenviRen.Infrastructure
         }
 
         /// <summary>
-        /// The signal of the access track that faces out of the spur.
+        /// The first signal a train leaving the spur meets: the spawn track's, else the access
+        /// track's, facing out of the spur.
         /// </summary>
         public Signal ExitSignal
         {
-            get { return AccessTrack.Signal(SpawnTrack.SpawnDirection); }
+            get { return SpawnTrack.Signal(SpawnTrack.SpawnDirection) ?? AccessTrack.Signal(SpawnTrack.SpawnDirection); }
         }
 
         /// <summary>

@@ -1,7 +1,5 @@
 using System;
 using System.Drawing;
-using System.IO;
-using System.Diagnostics;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Resources;

@@ -1,14 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.Collections;
 using System.Text;
-using RenviRen;
 using Common.Helpers;
 using System.Drawing;
 using RenviRen.Serialization;
 using RenviRen.Vehicles;
 using RenviRen.Infrastructure.Bridges;
-using RenviRen.UI;
 using RenviRen.UI.Buttons;
 using RenviRen.Interlocking;
 using RenviRen.Infrastructure.Platforms;
@@ -18,7 +15,6 @@ using RenviRen.GamePlay.FreeShunting;
 using RenviRen.Interlocking.RouteSearching;
 using RenviRen.Prespawning;
 using Common.Multiplayer.MPTypes;
-using RenviRen.UI.TileDrawing;
 using System.Resources;
 
 namespace RenviRen.Infrastructure
@@ -1571,6 +1567,30 @@ namespace RenviRen.Infrastructure
             TrainPrepared,
             Shunt,
             ShuntPrepared,
+        }
+
+        /// <summary>
+        /// Kinds of track by what they lie on: ballast is the plain interior track.
+        /// </summary>
+        public static class TrackTypes
+        {
+            public const Type Ballast = Type.Interior;
+        }
+
+        /// <summary>
+        /// Values of a switch's Occupancy count.
+        /// </summary>
+        public static class OccupancyValue
+        {
+            public const int NotOccupied = 0;
+        }
+
+        /// <summary>
+        /// Values of a switch's Route count.
+        /// </summary>
+        public static class RouteValue
+        {
+            public const int NotSet = 0;
         }
 
         public enum State

@@ -1,7 +1,5 @@
 using System.Drawing;
 using RenviRen.UI;
-using RenviRen.Vehicles;
-using RenviRen.Infrastructure;
 using System.Resources;
 using Common.Helpers;
 

@@ -1,6 +1,4 @@
 using System.Drawing;
-using RenviRen.UI;
-using RenviRen.Vehicles;
 using System.Resources;
 using Common.Helpers;
 

@@ -1,10 +1,6 @@
 using System.Drawing;
-using RenviRen.UI;
-using RenviRen.Vehicles;
 using Common.Helpers;
-using RenviRen.Serialization;
 using System.Resources;
-using System.Windows.Forms;
 
 namespace RenviRen.Infrastructure
 {

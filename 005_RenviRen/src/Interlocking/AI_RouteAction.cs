@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using RenviRen.Infrastructure;
-using RenviRen.Interlocking;
 using static RenviRen.Serialization.SimLoadSave;
 using RenviRen.Simulation;
 using RenviRen.UI.Buttons;

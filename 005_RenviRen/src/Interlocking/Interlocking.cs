@@ -2,16 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using static RenviRen.GamePlay.Salary;
-using RenviRen.GamePlay;
 using RenviRen.Infrastructure;
 using System.Windows.Forms;
 using RenviRen.Interlocking.RouteSearching;
 using Common.Helpers;
-using System.Threading;
 using RenviRen.UI.Buttons;
 using RenviRen.Infrastructure.Crossings;
 using Common.Debug;
-using Common;
 using RenviRen.Vehicles;
 using RenviRen.Simulation;
 

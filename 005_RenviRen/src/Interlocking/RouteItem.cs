@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using RenviRen;
-using RenviRen.Serialization;
 using static RenviRen.Serialization.SimLoadSave;
 using RenviRen.Infrastructure;
 

@@ -1,5 +1,4 @@
 using System;
-using RenviRen.Infrastructure;
 
 namespace RenviRen.MovementOrders
 {

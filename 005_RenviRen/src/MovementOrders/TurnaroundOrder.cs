@@ -1,5 +1,4 @@
 using System;
-using RenviRen.Vehicles;
 
 namespace RenviRen.MovementOrders
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Text;
 using RenviRen.Simulation;
 using RenviRen.Prespawning;
@@ -10,7 +9,6 @@ using RenviRen.Infrastructure;
 using RenviRen.Vehicles;
 using RenviRen.UI.Buttons;
 using Common.Helpers;
-using RenviRen.Interlocking;
 
 namespace RenviRen.Pathing
 {

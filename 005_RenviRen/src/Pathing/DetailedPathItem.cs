@@ -1,11 +1,8 @@
-using System.Linq;
 using System.Text;
-using RenviRen.Simulation;
 using RenviRen.Infrastructure;
 using RenviRen.UI.Buttons;
 using RenviRen.Infrastructure.Platforms;
 using RenviRen.Interlocking;
-using Common.Helpers;
 
 namespace RenviRen.Pathing
 {

@@ -15,7 +15,6 @@ using System.Windows.Forms;
 using RenviRen.Infrastructure.Crossings;
 using RenviRen.Interlocking;
 using RenviRen.Infrastructure.Bridges;
-using RenviRen.Infrastructure.Locks;
 using Common;
 using RenviRen.Simulation.Scenarios;
 using RenviRen.GamePlay.Humans;

@@ -12,7 +12,6 @@ using RenviRen.Simulation.Scenarios;
 using RenviRen.TimeTable;
 using RenviRen.Plugins;
 using RenviRen.Infrastructure;
-using RenviRen.Infrastructure.Routes;
 using RenviRen.Vehicles;
 using RenviRen.Prespawning;
 using RenviRen.UI;

@@ -513,6 +513,7 @@ namespace RenviRen.Simulation
         #endregion
 
         public SoundManager soundManager;
+        public SpriteManager spriteManager = new SpriteManager();
 
         public List<SwitchKey> switchKeys;
 

@@ -27,7 +27,6 @@ using Common.Helpers;
 using System.Runtime.CompilerServices;
 using Common.Parsing;
 using RenviRen.GamePlay.AnnounceSystems;
-using RenviRen.UI.StationStaff;
 
 namespace RenviRen.TimeTable
 {
@@ -3033,7 +3032,7 @@ namespace RenviRen.TimeTable
 					            
 					            // Added for neighbour alerts
 					            Section s2 = spawning.SpawnTrack.Section(spawning.CurrentDirection);
-					            if (s2 != null && s2.CallInForTrains != NotificationArea.None)
+					            if (s2 != null && s2.CallInForTrains != Section.CallForTrains.Never)
 					            {
 					            	CallDispatcherAboutSpawnedTrain(spawnTrack, spawning, item);
 					            }

@@ -8,7 +8,6 @@ using RenviRen.Pathing;
 using RenviRen.Prespawning;
 using RenviRen.TimeTable;
 using System;
-using System.Collections.Generic;
 
 namespace RenviRen.Vehicles
 {

@@ -4,8 +4,6 @@ using RenviRen.Simulation;
 using RenviRen.Serialization;
 using Direction = RenviRen.Direction;
 using RenviRen.Infrastructure;
-using RenviRen.GamePlay;
-using RenviRen.Interlocking;
 using RenviRen.Infrastructure.Platforms;
 using Common.Helpers;
 using RenviRen.MovementOrders;

@@ -1,14 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using RenviRen.Drivers;
 using RenviRen.MovementOrders;
 using RenviRen.Prespawning;
 using RenviRen.Serialization;
 using RenviRen.UI.Buttons;
-using RenviRen.Vehicles;
 using RenviRen.Simulation;
-using RenviRen.Infrastructure;
 using RenviRen.Infrastructure.Platforms;
 using RenviRen.Infrastructure.Crossings;
 using Object = System.Object;

@@ -2,18 +2,12 @@
 
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Linq;
 
-using RenviRen;
 using RenviRen.Interlocking;
 using RenviRen.Interlocking.RouteSearching;
 using RenviRen.Infrastructure;
-using RenviRen.Infrastructure.Crossings;
 using RenviRen.Infrastructure.Platforms;
-using RenviRen.Prespawning;
-using RenviRen.Simulation;
-using RenviRen.UI.Buttons;
 
 #endregion
 

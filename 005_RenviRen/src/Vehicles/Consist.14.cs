@@ -1,13 +1,9 @@
 using System;
-using System.Linq;
 using RenviRen.GamePlay;
-using RenviRen.GamePlay.FreeShunting;
 using RenviRen.Infrastructure;
 using RenviRen.Infrastructure.Platforms;
 using RenviRen.Interlocking;
-using RenviRen.MovementOrders;
 using RenviRen.MovementOrders.FreeShunting;
-using RenviRen.Simulation;
 
 namespace RenviRen.Vehicles {
 	public partial class Consist {

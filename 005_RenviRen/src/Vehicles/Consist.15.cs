@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using Common.Helpers;
-using RenviRen.GamePlay.FreeShunting;
 using RenviRen.Infrastructure;
 using RenviRen.Infrastructure.Crossings;
 using RenviRen.Interlocking;

@@ -1,10 +1,5 @@
-using RenviRen.Infrastructure;
-using RenviRen.Infrastructure.Platforms;
 using RenviRen.MovementOrders;
 using RenviRen.MovementOrders.FreeShunting;
-using RenviRen.UI.HengeloComm;
-using RenviRen.UI.TrackVisualisation;
-using RenviRen.Vehicles.SignalProfiles;
 
 namespace RenviRen.Vehicles;
 

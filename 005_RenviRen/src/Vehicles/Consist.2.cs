@@ -5,9 +5,7 @@ using RenviRen.Drivers;
 using RenviRen.Infrastructure;
 using RenviRen.Infrastructure.Platforms;
 using RenviRen.MovementOrders;
-using RenviRen.Serialization;
 using static RenviRen.GamePlay.Salary;
-using System.Windows.Forms;
 
 namespace RenviRen.Vehicles
 {

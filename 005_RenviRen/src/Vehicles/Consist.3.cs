@@ -1,21 +1,16 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Text;
 using RenviRen.Infrastructure;
 using Common.Helpers;
-using RenviRen.UI;
 using RenviRen.Drivers;
 using RenviRen.MovementOrders;
-using RenviRen.GamePlay;
 using RenviRen.GamePlay.FreeShunting;
 using RenviRen.TimeTable;
-using System.Runtime.CompilerServices;
 using RenviRen.Infrastructure.Platforms;
 using RenviRen.Pathing;
 using RenviRen.Prespawning;
 using static RenviRen.UI.Buttons.StopThru;
-using System.Windows.Forms;
 namespace RenviRen.Vehicles
 {
 	public partial class Consist

@@ -2,16 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using RenviRen.Infrastructure;
-using System.Windows.Forms;
-using System.Collections;
-using System.ComponentModel.Design.Serialization;
-using RenviRen.Vehicles;
 using RenviRen.Infrastructure.Platforms;
 using RenviRen.MovementOrders;
 using Common.Helpers;
 using RenviRen.Interlocking;
 
-using System.Linq;
 
 
 namespace RenviRen.Vehicles

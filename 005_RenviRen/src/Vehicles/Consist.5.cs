@@ -8,8 +8,6 @@ using RenviRen.Infrastructure.Platforms;
 using RenviRen.Interlocking;
 using RenviRen.MovementOrders;
 using RenviRen.Prespawning;
-using RenviRen.Simulation;
-using RenviRen.Vehicles.SignalProfiles;
 
 
 

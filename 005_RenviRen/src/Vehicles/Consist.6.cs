@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Xml.Serialization;
 using RenviRen.MovementOrders;
 using RenviRen.Comm;
 using RenviRen.Infrastructure;

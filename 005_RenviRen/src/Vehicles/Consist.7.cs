@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using RenviRen.Comm;
 using RenviRen.Infrastructure;
-using RenviRen.Interlocking;
 using RenviRen.Interlocking.RouteSearching;
 using RenviRen.MovementOrders;
-using RenviRen.Simulation;
 using RenviRen.UI.Buttons;
 
 namespace RenviRen.Vehicles

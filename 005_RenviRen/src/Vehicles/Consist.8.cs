@@ -1,13 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using RenviRen.Interlocking;
 using RenviRen.Infrastructure;
 using RenviRen.Infrastructure.Platforms;
 using Common.Helpers;
 using RenviRen.Prespawning;
-using RenviRen.UI.Buttons;
-using RenviRen.Comm;
 using static RenviRen.Comm.CommConversation;
 using RenviRen.GamePlay.FreeShunting;
 #if DEBUG

@@ -1,14 +1,11 @@
 using System;
 using System.Collections.Generic;
 using static RenviRen.UI.Buttons.StopThru;
-using RenviRen.Interlocking;
 using RenviRen.Pathing;
-using RenviRen.MovementOrders;
 using RenviRen.Drivers;
 using RenviRen.Infrastructure;
 using RenviRen.MovementOrders.FreeShunting;
 using RenviRen.Simulation;
-using RenviRen.Prespawning;
 using RenviRen.Infrastructure.Platforms;
 
 namespace RenviRen.Vehicles

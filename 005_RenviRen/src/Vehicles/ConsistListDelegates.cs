@@ -1,8 +1,6 @@
-using RenviRen.UI.HengeloComm;
 using RenviRen.Infrastructure;
 using System;
 using System.Collections.Generic;
-using RenviRen.UI.TrackVisualisation;
 
 namespace RenviRen.Vehicles;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using RenviRen;
 using RenviRen.Infrastructure;
 
 namespace RenviRen.Vehicles

@@ -1,4 +1,3 @@
-using RenviRen.Infrastructure;
 using System;
 using static System.Math;
 

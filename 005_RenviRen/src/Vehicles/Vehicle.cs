@@ -11,7 +11,6 @@ namespace RenviRen.Vehicles {
     using RenviRen.Prespawning;
     using static RenviRen.Serialization.SimLoadSave;
     using RenviRen.Simulation;
-    using RenviRen.UI;
     using RenviRen.UI.Buttons;
     using RenviRen.Vehicles.SignalProfiles;
 

@@ -94,38 +94,38 @@ namespace Signals_Basic.Forms
             string infoText;
             string noText = "--";
 
-            // Several states share text: three show "Complete" and two show "Approved". Empty and
+            // Several states share text: three show "Complete" and two show "Approved". Default and
             // unlisted states show "--".
             switch(item.CurrentState)
             {
-                case BridgeEventState.AwaitingClosureComplete:
+                case BridgeEventState.CallComplete:
                     infoText = "Complete";
                     break;
                 case BridgeEventState.Cancelled:
                     infoText = "Cancelled";
                     break;
-                case BridgeEventState.ClosingApproved:
+                case BridgeEventState.Complain:
                     infoText = "Approved";
                     break;
-                case BridgeEventState.ClosingCompleted:
+                case BridgeEventState.Done:
                     infoText = "Complete";
                     break;
-                case BridgeEventState.Empty:
+                case BridgeEventState.Default:
                     infoText = noText;
                     break;
-                case BridgeEventState.Late:
+                case BridgeEventState.Deferred:
                     infoText = "Delayed";
                     break;
-                case BridgeEventState.OpenForTraffic:
+                case BridgeEventState.InProgress:
                     infoText = "In Progress...";
                     break;
-                case BridgeEventState.Opening:
+                case BridgeEventState.RequestBegin:
                     infoText = "Starting...";
                     break;
-                case BridgeEventState.OpeningApproved:
+                case BridgeEventState.Waiting:
                     infoText = "Approved";
                     break;
-                case BridgeEventState.OpeningCompleted:
+                case BridgeEventState.Complete:
                     infoText = "Complete";
                     break;
                 default:
@@ -183,19 +183,19 @@ namespace Signals_Basic.Forms
             BridgeEvent bridgeEvent = e.Item.Tag as BridgeEvent;
             SolidBrush brush;
 
-            // Colour precedence is Late, then OpenForTraffic, then the completed states. Any other
+            // Colour precedence is Deferred, then InProgress, then the completed states. Any other
             // state gets alternating row shades by index, so odd rows are light grey.
-            if (bridgeEvent.CurrentState == BridgeEventState.Late)
+            if (bridgeEvent.CurrentState == BridgeEventState.Deferred)
             {
                 brush = new SolidBrush(Color.FromArgb(253, 237, 127));
             }
-            else if (bridgeEvent.CurrentState == BridgeEventState.OpenForTraffic)
+            else if (bridgeEvent.CurrentState == BridgeEventState.InProgress)
             {
                 brush = new SolidBrush(Color.FromArgb(253, 157, 127));
             }
-            else if (bridgeEvent.CurrentState == BridgeEventState.ClosingCompleted ||
-                bridgeEvent.CurrentState == BridgeEventState.OpeningCompleted ||
-                bridgeEvent.CurrentState == BridgeEventState.AwaitingClosureComplete)
+            else if (bridgeEvent.CurrentState == BridgeEventState.Done ||
+                bridgeEvent.CurrentState == BridgeEventState.Complete ||
+                bridgeEvent.CurrentState == BridgeEventState.CallComplete)
             {
                 brush = new SolidBrush(Color.FromArgb(178, 255, 117));
             }

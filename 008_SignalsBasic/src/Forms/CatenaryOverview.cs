@@ -416,11 +416,11 @@ namespace Signals_Basic.Forms
         {
 
             // A danger-label mode applies to one click only and is cleared whether or not the
-            // connector is at AT_0. Labels change only at AT_0.
+            // connector is Open. Labels change only when Open.
             if (simulation.PlacingDangerLabel)
             {
 
-                if (cnrSerial.State == CatenaryConnector.Status.AT_0)
+                if (cnrSerial.State == CatenaryConnector.Status.Open)
                 {
                     cnrSerial.Danger = true;
                 }
@@ -432,7 +432,7 @@ namespace Signals_Basic.Forms
             if (simulation.RemovingDangerLabel)
             {
                 
-                if (cnrSerial.State == CatenaryConnector.Status.AT_0)
+                if (cnrSerial.State == CatenaryConnector.Status.Open)
                 {
                     cnrSerial.Danger = false;
                 }
@@ -460,7 +460,7 @@ namespace Signals_Basic.Forms
             if (simulation.PlacingDangerLabel)
             {
 
-                if (cnrParallel.State == CatenaryConnector.Status.AT_0)
+                if (cnrParallel.State == CatenaryConnector.Status.Open)
                 {
                     cnrParallel.Danger = true;
                 }
@@ -472,7 +472,7 @@ namespace Signals_Basic.Forms
             if (simulation.RemovingDangerLabel)
             {
 
-                if (cnrParallel.State == CatenaryConnector.Status.AT_0)
+                if (cnrParallel.State == CatenaryConnector.Status.Open)
                 {
                     cnrParallel.Danger = false;
                 }

@@ -13,6 +13,7 @@ using RenviRen.Drivers;
 using Compositing;
 using System.Text;
 using Direction = RenviRen.Vehicles.Direction;
+using OnSpawn = RenviRen.TimeTable.OnSpawn;
 
 namespace Signals_Basic.Forms
 {
@@ -402,7 +403,7 @@ namespace Signals_Basic.Forms
 
 					listView1.Items.Add(traintime);
 
-					bool electric = simulation.schedule.GetVehicles(el, Direction.RearFirst).IsElectricTrain;
+					bool electric = simulation.schedule.GetVehicles(el, Direction.Right).IsElectricTrain;
 
 					// "TrainID", "type", "from", "ETA", "ETASecondColumn", "eletric"
 					upcomingTrains.Add(new TrainUpcoming(el.ExpectedTime, traintime.SubItems[1].Text, el.Train_Type, traintime.SubItems[3].Text, traintime.SubItems[4].Text, traintime.SubItems[5].Text, electric));
@@ -468,7 +469,7 @@ namespace Signals_Basic.Forms
 							scratch.Append("-)");
 						}
 					}
-					else if (con.On.Last.TrackType == Track.Type.Invisible)
+					else if (con.On.Last.TrackType == Track.Type.SpawnPoint)
 					{
 						scratch.Append(con.On.Last.FriendlyName);
 						// Cannot add a platform in this instance
@@ -517,9 +518,9 @@ namespace Signals_Basic.Forms
 						secondaryMessage = scratch.ToString();
 					}
 
-					// Very Slow applies only in Mode.None. A train below 10 in another mode keeps
+					// Very Slow applies only in Mode.Motoring. A train below 10 in another mode keeps
 					// any earlier message.
-					if (con.Speed < 10 && con.ConsistMode == Mode.None)
+					if (con.Speed < 10 && con.ConsistMode == Mode.Motoring)
 					{
 						scratch.Length = 0; scratch.Append(Loc.Get(5, "Very Slow"));
 						secondaryMessage = scratch.ToString();
@@ -531,13 +532,13 @@ namespace Signals_Basic.Forms
 						secondaryMessage = scratch.ToString();
 					}
 
-					if ((con.ConsistMode == Mode.DieselControl && con.Vehicles.IsElectricTrain) || (con.ConsistMode == Mode.Propelled))
+					if ((con.ConsistMode == Mode.PowerlessCoasting && con.Vehicles.IsElectricTrain) || (con.ConsistMode == Mode.Coasting))
 					{
 						scratch.Length = 0; scratch.Append(Loc.Get(6, "Coasting"));
 						secondaryMessage = scratch.ToString();
 					}
 
-					if (con.RunningOnSight || con.CurrentAlarmState == AlarmState.RestrictedSpeed)
+					if (con.RunningOnSight || con.CurrentAlarmState == AlarmState.AlarmReceived)
 					{
 						scratch.Length = 0; scratch.Append(Loc.Get(7, "Restricted Speed"));
 						secondaryMessage = scratch.ToString();
@@ -545,7 +546,7 @@ namespace Signals_Basic.Forms
 					
 					if (con.Speed == 0)
 					{
-						if (con.EmergencyBrakeTriggered || con.CurrentAlarmState == AlarmState.EmergencyBrake || con.IndependentAlarmStop)
+						if (con.EmergencyBrakeTriggered || con.CurrentAlarmState == AlarmState.AlarmToStop || con.IndependentAlarmStop)
 						{
 							scratch.Length = 0; scratch.Append(Loc.Get(8, "Standing"));
 							secondaryMessage = scratch.ToString();
@@ -554,9 +555,9 @@ namespace Signals_Basic.Forms
 						{
                             scratch.Length = 0;
                             // The signal glyph goes on the side the train faces: before the text
-                            // when FrontFirst, after it when RearFirst, matching the <<- and ->>
+                            // when Left, after it when Right, matching the <<- and ->>
                             // arrows added below. A distance of 0 or more than 20 shows no glyph.
-                            if (con.CurrentDirection == Direction.FrontFirst && con.DistanceToNextSignal <= 20 && con.DistanceToNextSignal > 0)
+                            if (con.CurrentDirection == Direction.Left && con.DistanceToNextSignal <= 20 && con.DistanceToNextSignal > 0)
                             {
                                 scratch.Append(" o-[ ");
                             }
@@ -570,7 +571,7 @@ namespace Signals_Basic.Forms
 							    scratch.Append(Loc.Get(9, "Stopped"));
                             }
 
-                            if (con.CurrentDirection == Direction.RearFirst && con.DistanceToNextSignal <= 20 && con.DistanceToNextSignal > 0)
+                            if (con.CurrentDirection == Direction.Right && con.DistanceToNextSignal <= 20 && con.DistanceToNextSignal > 0)
                             {
                                 scratch.Append(" ]-o");
                             }
@@ -654,7 +655,7 @@ namespace Signals_Basic.Forms
                         // These labels appear only while TimeOut is still in the future.
                         if (con.TimeOut > simulation.timer.Now)
                         {
-                            if (con.ConsistMode == Mode.BrakeTest)
+                            if (con.ConsistMode == Mode.BrakeTesting)
 							{
                                 scratch.Length = 0; scratch.Append(Loc.Get(100080u, "Brake Test"));
                                 secondaryMessage = scratch.ToString();
@@ -719,13 +720,13 @@ namespace Signals_Basic.Forms
 						}
 					}
 
-					// RearFirst rows get ->> and FrontFirst rows <<- before the status. If the
-					// first track is invisible and has a spawn stack on the right (RearFirst) or
-					// left (FrontFirst), shunting replaces the status.
-					if (con.CurrentDirection == Direction.RearFirst)
+					// Right rows get ->> and Left rows <<- before the status. If the
+					// first track is a spawn point and has a spawn stack on the right (Right) or
+					// left (Left), shunting replaces the status.
+					if (con.CurrentDirection == Direction.Right)
 					{
 						// Shunts coming this way are read from right to left, not left to right
-						if (con.On.First.TrackType == Track.Type.Invisible && con.On.First.SpawnStackRight != null)
+						if (con.On.First.TrackType == Track.Type.SpawnPoint && con.On.First.SpawnStackRight != null)
 						{
 							lvi.SubItems.Add(Loc.Get(100077u, "shunting"));
 						}
@@ -736,7 +737,7 @@ namespace Signals_Basic.Forms
 					}
 					else
 					{
-						if (con.On.First.TrackType == Track.Type.Invisible && con.On.First.SpawnStackLeft != null)
+						if (con.On.First.TrackType == Track.Type.SpawnPoint && con.On.First.SpawnStackLeft != null)
 						{
 							lvi.SubItems.Add(Loc.Get(100077u, "shunting"));
 						}
@@ -887,7 +888,7 @@ namespace Signals_Basic.Forms
 
 			// Only the type column carries the catenary icon for electric trains. The 15 px text
 			// padding below leaves room for it.
-			if (e.ColumnIndex == 2 && simulation.schedule.GetVehicles(ttInfo, Direction.RearFirst).IsElectricTrain)
+			if (e.ColumnIndex == 2 && simulation.schedule.GetVehicles(ttInfo, Direction.Right).IsElectricTrain)
 			{
 				e.Graphics.DrawImage(CAT_IMAGE, new Point(e.Bounds.X + 3, e.Bounds.Y));
 			}
@@ -1141,12 +1142,12 @@ namespace Signals_Basic.Forms
 					TimeTableItem item = (TimeTableItem)previousSelectedInfo[2];
 
 					// The entry track's SpawnDirection decides the vehicle order; any value other
-					// than RearFirst means FrontFirst.
+					// than Right means Left.
 					Track entryPoint = simulation.TrackByDescription(item.EntryPoint);
-					Direction dir = Direction.FrontFirst;
-					if (entryPoint.SpawnDirection == RenviRen.Direction.RearFirst)
+					Direction dir = Direction.Left;
+					if (entryPoint.SpawnDirection == RenviRen.Direction.Right)
 					{
-						dir = Direction.RearFirst;
+						dir = Direction.Right;
 					}
 
 					RollingStockList rsl = simulation.schedule.GetVehicles (item, dir);					

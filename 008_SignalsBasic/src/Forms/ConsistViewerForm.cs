@@ -138,14 +138,14 @@ namespace Signals_Basic.Forms
 		}
 
 		/// <summary>
-		/// A Down train is drawn in the left box and an Up train in the right one; every drawing
+		/// A Left train is drawn in the left box and a Right train in the right one; every drawing
 		/// step goes through this property.
 		/// </summary>
 		private PictureBox ConsistPictureBox
 		{
 			get
 			{
-				if (Direction == Direction.Down)
+				if (Direction == Direction.Left)
 					return leftConsistPictureBox;
 				else
 					return rightConsistPictureBox;
@@ -320,7 +320,7 @@ namespace Signals_Basic.Forms
 
 			// Only the scroll window and arrow for the current direction are shown, placed
 			// BELOW_INFO under the info box.
-			if( Direction == Direction.Up )
+			if( Direction == Direction.Right )
 			{
 				leftScrollWindow.Visible = false;
 
@@ -371,7 +371,7 @@ namespace Signals_Basic.Forms
 			{
 				ConsistPictureBox.Image.Dispose();
 				ConsistPictureBox.Image = null;
-				if (Direction == Direction.Down)
+				if (Direction == Direction.Left)
 				{
 					leftScrollWindow.PerformLayout();
 				}
@@ -386,14 +386,14 @@ namespace Signals_Basic.Forms
 
 			// It doesn't work to set the scroll position if there is no
 			// scroll bar, so we need to move the picture box to the right
-			// side of the window if the direction is Up (down on screen)
+			// side of the window if the direction is Right
 
 			// We also need to call PerformLayout to result in the HorizontalScroll
 			// Maximum and Minimum being recalculated.
 
 
 
-			if (Direction == Direction.Up)
+			if (Direction == Direction.Right)
 			{
 
 				// The scroll range is zeroed and the box removed, laid out and re-added so that
@@ -488,10 +488,10 @@ namespace Signals_Basic.Forms
 												   new PointF( (rectangle.Width - measuredSize.Width)/2f + rectangle.X,
 												   (rectangle.Height - measuredSize.Height)/2f + rectangle.Y ) );
 
-			// Vehicle numbers count from the consist's reference end. With ReferenceDirection Down
+			// Vehicle numbers count from the consist's reference end. With ReferenceDirection Left
 			// and 5 cars, index 0 is shown as 5.
 			int displayIndex = i;
-			if( vehicles.ReferenceDirection == Direction.Down )
+			if( vehicles.ReferenceDirection == Direction.Left )
 				displayIndex = (vehicles.CarCount - i) - 1;
 
 			int vehicleNumber = displayIndex + 1;
@@ -562,7 +562,7 @@ namespace Signals_Basic.Forms
 
 		private void SetArrows()
 		{
-			if( Direction == Direction.Down )
+			if( Direction == Direction.Left )
 			{
 				leftArrow.Visible = true;
 				rightArrow.Visible = false;
@@ -772,7 +772,7 @@ namespace Signals_Basic.Forms
 		// shown.
 		private void ConsistViewerForm_Shown(object sender, EventArgs e)
 		{
-			if (Direction == Direction.Up)
+			if (Direction == Direction.Right)
 			{
 				rightScrollWindow.HorizontalScroll.Value = rightScrollWindow.HorizontalScroll.Maximum;
 				rightScrollWindow.HorizontalScroll.Value = rightScrollWindow.HorizontalScroll.Maximum;

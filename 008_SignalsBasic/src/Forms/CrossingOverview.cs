@@ -417,19 +417,19 @@ namespace Signals_Basic.Forms
 		{
       switch (group.Status)
       {
-        case RRCrossingGroup.RRCrossingMode.CROSSING_DOWN:
+        case RRCrossingGroup.RRCrossingMode.Closed:
           return 1;
-        case RRCrossingGroup.RRCrossingMode.TRIPPED_NO_POWER:
+        case RRCrossingGroup.RRCrossingMode.ClosedCrashed:
           return 4;
-        case RRCrossingGroup.RRCrossingMode.TRIPPED_DIODE:
+        case RRCrossingGroup.RRCrossingMode.ClosedAlarm:
           return 4;
-        case RRCrossingGroup.RRCrossingMode.OPENING:
+        case RRCrossingGroup.RRCrossingMode.Opening:
           return 3;
-        case RRCrossingGroup.RRCrossingMode.PARTIALLY_DOWN:
+        case RRCrossingGroup.RRCrossingMode.ClosedUnsafe:
           return 4;
-        case RRCrossingGroup.RRCrossingMode.UP:
+        case RRCrossingGroup.RRCrossingMode.Open:
           return 0;
-        case RRCrossingGroup.RRCrossingMode.CLOSING:
+        case RRCrossingGroup.RRCrossingMode.Closing:
           return 2;
       }
 
@@ -505,7 +505,7 @@ namespace Signals_Basic.Forms
           // Repair is offered for a defect or a no-power trip, defect only when not already
           // defective, and accident only when down and neither tripped without power nor partially
           // down; force alarm is always shown.
-          if (crossingGroup.Defective || crossingGroup.Status == RRCrossingGroup.RRCrossingMode.TRIPPED_NO_POWER)
+          if (crossingGroup.Defective || crossingGroup.Status == RRCrossingGroup.RRCrossingMode.ClosedCrashed)
           {
             repairToolStripMenuItem.Visible = true;
           }
@@ -521,7 +521,7 @@ namespace Signals_Basic.Forms
           {
             causeDefectToolStripMenuItem.Visible = false;
           }
-          if (crossingGroup.IsDown && crossingGroup.Status != RRCrossingGroup.RRCrossingMode.TRIPPED_NO_POWER && crossingGroup.Status != RRCrossingGroup.RRCrossingMode.PARTIALLY_DOWN)
+          if (crossingGroup.IsDown && crossingGroup.Status != RRCrossingGroup.RRCrossingMode.ClosedCrashed && crossingGroup.Status != RRCrossingGroup.RRCrossingMode.ClosedUnsafe)
           {
             causeAccidentToolStripMenuItem.Visible = true;
           }
@@ -569,7 +569,7 @@ namespace Signals_Basic.Forms
 					{
 						crossing.Defective = false;
 					}
-          if (crossing.Status == RRCrossingGroup.RRCrossingMode.TRIPPED_NO_POWER)
+          if (crossing.Status == RRCrossingGroup.RRCrossingMode.ClosedCrashed)
           {
             crossing.RepairCrash();
 					}
@@ -585,7 +585,7 @@ namespace Signals_Basic.Forms
         RRCrossingGroup crossing = item.Tag as RRCrossingGroup;
 				if(crossing != null)
 				{
-          if (crossing.Status != RRCrossingGroup.RRCrossingMode.PARTIALLY_DOWN)
+          if (crossing.Status != RRCrossingGroup.RRCrossingMode.ClosedUnsafe)
           {
             // The crash happens at the first opportunity, not right away.
             crossing.CauseCrashFirstOpportunity();
@@ -655,7 +655,7 @@ namespace Signals_Basic.Forms
 			{
         // Red marks a tripped alarm, a no-power trip or a defect and takes precedence over yellow
         // for close to alarm; without a group the list background is kept.
-        if (group.AlarmStatus == RRCrossingGroup.RRCrossingAlarm.TRIPPED || group.Status == RRCrossingGroup.RRCrossingMode.TRIPPED_NO_POWER || group.Defective)
+        if (group.AlarmStatus == RRCrossingGroup.RRCrossingAlarm.Alarm || group.Status == RRCrossingGroup.RRCrossingMode.ClosedCrashed || group.Defective)
 				{
 					basecolor = Color.FromArgb(253, 157, 127);
 				}
@@ -672,19 +672,19 @@ namespace Signals_Basic.Forms
       // Several down and tripped modes share the same text; unlisted modes give an empty string.
       switch (group.Status)
       {
-        case RRCrossingGroup.RRCrossingMode.CROSSING_DOWN:
+        case RRCrossingGroup.RRCrossingMode.Closed:
           return Loc.Get(100092);
-        case RRCrossingGroup.RRCrossingMode.TRIPPED_NO_POWER:
+        case RRCrossingGroup.RRCrossingMode.ClosedCrashed:
           return Loc.Get(100092);
-        case RRCrossingGroup.RRCrossingMode.TRIPPED_DIODE:
+        case RRCrossingGroup.RRCrossingMode.ClosedAlarm:
           return Loc.Get(100092);
-        case RRCrossingGroup.RRCrossingMode.OPENING:
+        case RRCrossingGroup.RRCrossingMode.Opening:
           return Loc.Get(100094);
-        case RRCrossingGroup.RRCrossingMode.PARTIALLY_DOWN:
+        case RRCrossingGroup.RRCrossingMode.ClosedUnsafe:
           return Loc.Get(100092);
-        case RRCrossingGroup.RRCrossingMode.UP:
+        case RRCrossingGroup.RRCrossingMode.Open:
           return Loc.Get(100097);
-        case RRCrossingGroup.RRCrossingMode.CLOSING:
+        case RRCrossingGroup.RRCrossingMode.Closing:
           return Loc.Get(100098);
 
       }

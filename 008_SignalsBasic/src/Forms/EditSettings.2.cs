@@ -169,19 +169,18 @@ namespace Signals_Basic.Forms
             // BloomLevel is saved as one integer and cast to the flag type. Each checkbox below
             // mirrors one bit.
             var bloomLevel = (BloomDrawFlags)Settings.Default.BloomLevel;
-            bloomTrackCheck.Checked = bloomLevel.Isset(BloomDrawFlags.BLOOM_TRACK_CIRCUITS);
-            // The pairings here are not by name: bloomAnnButtonCheck reads BLOOM_PLATFORM_BUTTON
-            // and bloomPlatformButtonCheck reads BLOOM_PLATFORM_LIGHT. Their handlers use the same
-            // pairing, so load and save agree. Change both places together.
-            bloomAnnButtonCheck.Checked = bloomLevel.Isset(BloomDrawFlags.BLOOM_PLATFORM_BUTTON);
-            bloomPlatformButtonCheck.Checked = bloomLevel.Isset(BloomDrawFlags.BLOOM_PLATFORM_LIGHT);
-            bloomGLockCheck.Checked = bloomLevel.Isset(BloomDrawFlags.BLOOM_GLOBAL_LOCKING);
-            bloomABSCheck.Checked = bloomLevel.Isset(BloomDrawFlags.BLOOM_AB_SIGNAL);
-            bloomSignalButtonCheck.Checked = bloomLevel.Isset(BloomDrawFlags.BLOOM_SIGNAL_BUTTON);
-            bloomStopThruCheck.Checked = bloomLevel.Isset(BloomDrawFlags.BLOOM_STOP_THROUGH);
-            bloomSwitchOccCheck.Checked = bloomLevel.Isset(BloomDrawFlags.BLOOM_SWITCH_OCCUPIED);
-            bloomResetButtonCheck.Checked = bloomLevel.Isset(BloomDrawFlags.BLOOM_RESET_BUTTON);
-            bloomSignalLightCheck.Checked = bloomLevel.Isset(BloomDrawFlags.BLOOM_SIGNAL_LIGHT);
+            bloomTrackCheck.Checked = bloomLevel.Isset(BloomDrawFlags.Track);
+            // bloomPlatformButtonCheck reads BlueLight, the light of the platform stop buttons.
+            // Each handler passes the same flag, so load and save agree. Change both places together.
+            bloomAnnButtonCheck.Checked = bloomLevel.Isset(BloomDrawFlags.AnnButton);
+            bloomPlatformButtonCheck.Checked = bloomLevel.Isset(BloomDrawFlags.BlueLight);
+            bloomGLockCheck.Checked = bloomLevel.Isset(BloomDrawFlags.GLock);
+            bloomABSCheck.Checked = bloomLevel.Isset(BloomDrawFlags.Section);
+            bloomSignalButtonCheck.Checked = bloomLevel.Isset(BloomDrawFlags.Signal);
+            bloomStopThruCheck.Checked = bloomLevel.Isset(BloomDrawFlags.StopThru);
+            bloomSwitchOccCheck.Checked = bloomLevel.Isset(BloomDrawFlags.Switch);
+            bloomResetButtonCheck.Checked = bloomLevel.Isset(BloomDrawFlags.SwitchReset);
+            bloomSignalLightCheck.Checked = bloomLevel.Isset(BloomDrawFlags.VCVLSignal);
 
 
             // SoundKillExpert is also one saved integer cast to flags, with one bit per checkbox.
@@ -576,36 +575,33 @@ namespace Signals_Basic.Forms
         {
             if (loading) return;
             // Each bloom handler passes the same flag that InitExpert reads for its box.
-            SetUnset(sender as CheckBox, BloomDrawFlags.BLOOM_TRACK_CIRCUITS);
+            SetUnset(sender as CheckBox, BloomDrawFlags.Track);
         }
 
         private void bloomSignalButtonCheck_CheckedChanged(object sender, EventArgs e)
         {
              if (loading) return;
-            SetUnset(sender as CheckBox, BloomDrawFlags.BLOOM_SIGNAL_BUTTON);
+            SetUnset(sender as CheckBox, BloomDrawFlags.Signal);
         }
 
         private void bloomStopThruCheck_CheckedChanged(object sender, EventArgs e)
         {
             if (loading) return;
-            SetUnset(sender as CheckBox, BloomDrawFlags.BLOOM_STOP_THROUGH);
+            SetUnset(sender as CheckBox, BloomDrawFlags.StopThru);
 
         }
 
         private void bloomAnnButtonCheck_CheckedChanged(object sender, EventArgs e)
         {
            if (loading) return;
-            // Despite the box name, this is the platform-button flag, paired the same way as in
-            // InitExpert.
-            SetUnset(sender as CheckBox, BloomDrawFlags.BLOOM_PLATFORM_BUTTON);
+            SetUnset(sender as CheckBox, BloomDrawFlags.AnnButton);
         }
 
         private void bloomPlatformButtonCheck_CheckedChanged(object sender, EventArgs e)
         {
            if (loading) return;
-            // Despite the box name, this is the platform-light flag, paired the same way as in
-            // InitExpert.
-            SetUnset(sender as CheckBox, BloomDrawFlags.BLOOM_PLATFORM_LIGHT);
+            // The platform stop buttons' light, paired the same way as in InitExpert.
+            SetUnset(sender as CheckBox, BloomDrawFlags.BlueLight);
 
         }
 
@@ -615,14 +611,14 @@ namespace Signals_Basic.Forms
         {
  
             if (loading) return;
-            SetUnset(sender as CheckBox, BloomDrawFlags.BLOOM_RESET_BUTTON);
+            SetUnset(sender as CheckBox, BloomDrawFlags.SwitchReset);
         }
 
         private void bloomSwitchOccCheck_CheckedChanged(object sender, EventArgs e)
         {
 
             if (loading) return;
-            SetUnset(sender as CheckBox, BloomDrawFlags.BLOOM_SWITCH_OCCUPIED);
+            SetUnset(sender as CheckBox, BloomDrawFlags.Switch);
 
         }
     }

@@ -21,15 +21,15 @@ namespace Signals_Basic.Forms
         /// <summary>
         /// Bloom board signal lights (off signals)
         /// </summary>
-        void bloomSignalLightCheck_CheckedChanged(object sender, EventArgs e) { if (!loading) SetUnset(sender as CheckBox, BloomDrawFlags.SignalLight); }
+        void bloomSignalLightCheck_CheckedChanged(object sender, EventArgs e) { if (!loading) SetUnset(sender as CheckBox, BloomDrawFlags.VCVLSignal); }
         /// <summary>
         /// Bloom ABS braking shoes
         /// </summary>
-        void bloomABSCheck_CheckedChanged(object sender, EventArgs e) { if (!loading) SetUnset(sender as CheckBox, BloomDrawFlags.ABSBrakingShoes); }
+        void bloomABSCheck_CheckedChanged(object sender, EventArgs e) { if (!loading) SetUnset(sender as CheckBox, BloomDrawFlags.Section); }
         /// <summary>
         /// Bloom Geographical Lock indicators
         /// </summary>
-        void bloomGLockCheck_CheckedChanged(object sender, EventArgs e) { if (!loading) SetUnset(sender as CheckBox, BloomDrawFlags.GLockingBoards); }
+        void bloomGLockCheck_CheckedChanged(object sender, EventArgs e) { if (!loading) SetUnset(sender as CheckBox, BloomDrawFlags.GLock); }
 
         /// <summary>
         /// Changes only the one bloom flag and leaves every other bit of the stored BloomLevel mask
@@ -707,7 +707,7 @@ namespace Signals_Basic.Forms
             byte[] soundBuff = new byte[Properties.Resources.bell.Length];
             Properties.Resources.bell.Read(soundBuff, 0, (int)Properties.Resources.bell.Length);
 
-            Common.Helpers.MemoryStream ms = new Common.Helpers.MemoryStream(soundBuff);
+            System.IO.MemoryStream ms = new System.IO.MemoryStream(soundBuff);
             tempSoundPath = TempFile.WriteFile(ms);
             sounds.AddFile("Sample", tempSoundPath);
 

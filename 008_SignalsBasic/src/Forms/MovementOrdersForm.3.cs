@@ -123,15 +123,15 @@ namespace Signals_Basic.Forms
             foreach (string stationName in this.simulation.GetStationNames("nl")) {
                 if (simulation.MovementOrderPermissions.Allowed(stationName, kind)) {
                     // special case filtering for the instances where stations might not be suitable.
-                    if (kind == MovementOrder.Kind.PullInSpecific) {
-                        if (this.simulation.HasSequencesFor(stationName, RenviRen.GamePlay.FreeShunting.SequenceType.Spot)) {
+                    if (kind == MovementOrder.Kind.SpotCars) {
+                        if (this.simulation.HasSequencesFor(stationName, RenviRen.GamePlay.FreeShunting.SequenceType.SpotCars)) {
                             control.Items.Add(this.simulation.GetStationName(stationName, this.simulation.Loc.Language));
                         }
-                    } else if (kind == MovementOrder.Kind.PullOutSpot) {
-                        if (this.simulation.HasSequencesFor(stationName, RenviRen.GamePlay.FreeShunting.SequenceType.Stable)) {
+                    } else if (kind == MovementOrder.Kind.StableCars) {
+                        if (this.simulation.HasSequencesFor(stationName, RenviRen.GamePlay.FreeShunting.SequenceType.StableCars)) {
                             control.Items.Add(this.simulation.GetStationName(stationName, this.simulation.Loc.Language));
                         }
-                    } else if (kind == MovementOrder.Kind.TimetableAssignment) {
+                    } else if (kind == MovementOrder.Kind.TimeTableAssignment) {
                         if (this.simulation.AreaUIIndex.ContainsKey(stationName)) {
                             control.Items.Add(this.simulation.GetStationName(stationName, this.simulation.Loc.Language));
                         }
@@ -385,8 +385,8 @@ namespace Signals_Basic.Forms
                 Direction l = (Direction)left.Tag;
                 Direction r = (Direction)right.Tag;
 
-                // A left part facing forwards with a right part facing backwards is refused.
-                if (l == Direction.forwards && r == Direction.backwards) status = false;
+                // A left part facing Right with a right part facing Left is refused.
+                if (l == Direction.Right && r == Direction.Left) status = false;
             }
 
             // Uncoupling needs at least two cars in the consist.

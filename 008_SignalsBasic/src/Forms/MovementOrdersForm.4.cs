@@ -12,6 +12,7 @@ using RenviRen.Simulation;
 using RenviRen.Drivers;
 using RenviRen.MovementOrders;
 using RenviRen.MovementOrders.FreeShunting;
+using Direction = RenviRen.Vehicles.Direction;
 
 
 namespace Signals_Basic.Forms
@@ -382,8 +383,8 @@ namespace Signals_Basic.Forms
 	
 						if (track != null)
 	                    {
-							SequenceType getType = SequenceType.ShuntSequence;
-							if (EditOrderType == EditType.StableCars) getType = SequenceType.StablingSequence;
+							SequenceType getType = SequenceType.SpotCars;
+							if (EditOrderType == EditType.StableCars) getType = SequenceType.StableCars;
 							
 							// -1 is passed as the sequence to select.
 							FillShuntSequences(ref sequenceCombo, getType, track.Description, -1);
@@ -774,11 +775,11 @@ namespace Signals_Basic.Forms
 			// The "unspecified" track choice is offered only when every track at the station is
 			// allowed, and never for the order kinds that need a specific track.
 			if (simulation.MovementOrderPermissions.AllowedAll(station, kind) &&
-                kind !=  MovementOrder.Kind.SpotCarsByMethod &&
-                kind !=  MovementOrder.Kind.StableCarsByMethod &&
+                kind !=  MovementOrder.Kind.SpotCars &&
+                kind !=  MovementOrder.Kind.StableCars &&
                 kind !=  MovementOrder.Kind.PullUp &&
            		kind !=  MovementOrder.Kind.SwitchLock &&
-                kind !=  MovementOrder.Kind.PassengerChange)
+                kind !=  MovementOrder.Kind.ChangePassengers)
 			{
 				trackCombo.Items.Add(new TrackInfo(unspecified));
 			}
@@ -798,16 +799,16 @@ namespace Signals_Basic.Forms
                             trackCombo.Items.Add(new TrackInfo(t));
 						}
 					}
-					else if (kind == MovementOrder.Kind.StableCarsByMethod)
+					else if (kind == MovementOrder.Kind.StableCars)
 					{
-						if (simulation.HasSequencesFor(t, SequenceType.StablingSequence) == true)
+						if (simulation.HasSequencesFor(t, SequenceType.StableCars) == true)
 						{
                             trackCombo.Items.Add(new TrackInfo(t));
 						}
 					}
-					else if (kind == MovementOrder.Kind.SpotCarsByMethod)
+					else if (kind == MovementOrder.Kind.SpotCars)
 					{
-						if (simulation.HasSequencesFor(t, SequenceType.ShuntSequence) == true)
+						if (simulation.HasSequencesFor(t, SequenceType.SpotCars) == true)
 						{
                             trackCombo.Items.Add(new TrackInfo(t));
 						}

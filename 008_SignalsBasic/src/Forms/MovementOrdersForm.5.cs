@@ -19,7 +19,7 @@ namespace Signals_Basic.Forms
 			EditOrderType = EditType.Couple;
 			// MinValue and -1 mark fields that are still unset. The order is then filled from the
 			// template that the simulation returns for the current consist.
-			coupleAdded = new CoupleOrder(int.MinValue, "", int.MinValue, "", "", "", "", RenviRen.Vehicles.Direction.Forwards, false, false, -1);
+			coupleAdded = new CoupleOrder(int.MinValue, "", int.MinValue, "", "", "", "", RenviRen.Vehicles.Direction.Right, false, false, -1);
 			// Marked as created by the user, as opposed to orders that come from elsewhere.
 			coupleAdded.UserCreated = true;
 
@@ -33,8 +33,8 @@ namespace Signals_Basic.Forms
 		private void uncoupleToolStripMenuItem_Click(object sender, EventArgs e)
 		{
 			this.EditOrderType = EditType.Uncouple;
-			uncoupleAdded = new UncoupleOrder(int.MinValue, "", int.MinValue, "", "", "", "", 0, Direction.Forwards,
-				Direction.Forwards, -1, -1, false, false, -1);
+			uncoupleAdded = new UncoupleOrder(int.MinValue, "", int.MinValue, "", "", "", "", 0, Direction.Right,
+				Direction.Right, -1, -1, false, false, -1);
 			uncoupleAdded.UserCreated = true;
 
 			ShowUncouple(uncoupleAdded, simulation.GetMOTemplate(CurrentConsist, uncoupleAdded));
@@ -54,9 +54,9 @@ namespace Signals_Basic.Forms
 		private void changeDriverToolStripMenuItem_Click(object sender, EventArgs e)
 		{
 			this.EditOrderType = EditType.ChangeDriver;
-			// The default driver type is mainline train driver, and the time is taken from the
+			// The default driver type is train driver, and the time is taken from the
 			// simulation clock when the menu item is clicked.
-			driverAdded = new ChangeDriverOrder(int.MinValue, null, int.MinValue, "", "", -1,RenviRen.Drivers.Driver.Type.MainlineTrainDriver, simulation.timer.Now);
+			driverAdded = new ChangeDriverOrder(int.MinValue, null, int.MinValue, "", "", -1,RenviRen.Drivers.Driver.Type.Train, simulation.timer.Now);
 			driverAdded.UserCreated = true;
 
 			ShowChangeDriver(driverAdded, simulation.GetMOTemplate(CurrentConsist, driverAdded));
@@ -73,7 +73,7 @@ namespace Signals_Basic.Forms
 		private void spotCarsToolStripMenuItem_Click(object sender, EventArgs e)
 		{
 			this.EditOrderType = EditType.SpotCars;
-			spotCarsAdded = new RenviRen.MovementOrders.FreeShunting.SpotCarsOrder(int.MinValue, "", -1, "", "", "", -1, "", Direction.Forwards, "", -1);
+			spotCarsAdded = new RenviRen.MovementOrders.FreeShunting.SpotCarsOrder(int.MinValue, "", -1, "", "", "", -1, "", Direction.Right, "", -1);
 			spotCarsAdded.UserCreated = true;
 
 			ShowSpotCars(spotCarsAdded, simulation.GetMOTemplate(CurrentConsist, spotCarsAdded));

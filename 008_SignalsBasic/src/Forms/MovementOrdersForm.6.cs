@@ -424,14 +424,14 @@ namespace Signals_Basic.Forms
 
 		private void chooseOrderType_Opening(object sender, System.ComponentModel.CancelEventArgs e) {
 			// set items depending on what's already there
-			if (CurrentConsist.PreparedOrders.Has(MovementOrder.Kind.VehicleChange)) { // no coupling or uncoupling
+			if (CurrentConsist.PreparedOrders.Has(MovementOrder.Kind.Uncouple)) { // no coupling or uncoupling
 				(chooseOrderType.Items["callDispatcherToolStripMenuItem"]).Enabled = true;
 				(chooseOrderType.Items["turnAroundToolStripMenuItem"]).Enabled = true;
 				(chooseOrderType.Items["renumberToolStripMenuItem"]).Enabled = true;
 				(chooseOrderType.Items["coupleToolStripMenuItem"]).Enabled = false;
 				(chooseOrderType.Items["uncoupleToolStripMenuItem"]).Enabled = false;
 			}
-			else if (CurrentConsist.PreparedOrders.Has(MovementOrder.Kind.Coupling)) { // no coupling
+			else if (CurrentConsist.PreparedOrders.Has(MovementOrder.Kind.Couple)) { // no coupling
 				(chooseOrderType.Items["callDispatcherToolStripMenuItem"]).Enabled = true;
 				(chooseOrderType.Items["turnAroundToolStripMenuItem"]).Enabled = true;
 				(chooseOrderType.Items["renumberToolStripMenuItem"]).Enabled = true;

@@ -111,7 +111,7 @@ namespace Signals_Basic.Forms
         private void moveToToolStripMenuItem_Click(object sender, EventArgs e)
         {
             EditOrderType = EditType.Target;
-            targetAdded = new RenviRen.MovementOrders.TargetOrder(int.MinValue, string.Empty, -1, string.Empty, string.Empty, RenviRen.MovementOrders.TargetOrder.TargetOrderType.STA) { UserCreated = true };
+            targetAdded = new RenviRen.MovementOrders.TargetOrder(int.MinValue, string.Empty, -1, string.Empty, string.Empty, -1) { UserCreated = true };
             ShowTargetOrder(targetAdded, simulation.GetMOTemplate(CurrentConsist, targetAdded));
             SetListButtonsMode(EditMode.Adding);
         }

@@ -129,7 +129,7 @@ namespace Signals_Basic.Forms
 					EditOrderType = EditType.Spur;
 					ShowSpur((SpurOrder)order, template);
 					break;
-				case MovementOrder.Kind.AssignTT:
+				case MovementOrder.Kind.TimeTableAssignment:
 					EditOrderType = EditType.TimeTableAssignment;
 					ShowTTAssignment((TimeTableAssignmentOrder)order, template);
 					break;
@@ -447,10 +447,10 @@ namespace Signals_Basic.Forms
 
 			if (!string.IsNullOrEmpty(track))
 			{
-				RenviRen.GamePlay.FreeShunting.SequenceType action = RenviRen.GamePlay.FreeShunting.SequenceType.SpotCar;
+				RenviRen.GamePlay.FreeShunting.SequenceType action = RenviRen.GamePlay.FreeShunting.SequenceType.SpotCars;
 				if (kind == MovementOrder.Kind.StableCars)
 				{
-					action = RenviRen.GamePlay.FreeShunting.SequenceType.StableCar;
+					action = RenviRen.GamePlay.FreeShunting.SequenceType.StableCars;
 				}
 
 				FillShuntSequences(ref combo, action, track, sequence);
@@ -601,9 +601,9 @@ namespace Signals_Basic.Forms
 			if (!string.IsNullOrEmpty(track))
 			{
 				Track tr = simulation.TrackByDescription(track);
-				// Only tracks of type Planstrecke get a signal list; any other existing track
+				// Only tracks of type Interior get a signal list; any other existing track
 				// leaves the combo empty yet still enabled below.
-				if (tr != null && tr.TrackType == Track.Type.Planstrecke)
+				if (tr != null && tr.TrackType == Track.Type.Interior)
 				{
 					// Item 0 is always the unspecified entry. The left signal, when present, sits
 					// at 1. The right signal is hard-coded to 2, so a track with only a right

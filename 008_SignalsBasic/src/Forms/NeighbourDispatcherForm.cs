@@ -227,10 +227,10 @@ namespace Signals_Basic.Forms {
         private void routeItemClick(object sender, EventArgs e) {
             ToolStripMenuItem item = sender as ToolStripMenuItem;
             SignalTrackPair spair = item.Tag as SignalTrackPair;
-            // If the signal already holds an activated route, it is put to Sh0 and that route is
+            // If the signal already holds an activated route, it is put to Normal and that route is
             // revoked first, so the chosen route replaces it rather than sitting on top of it.
             if (spair.Signal.IsActivated && spair.Signal.AttachedRoute != null) {
-                spair.Signal.SignalAspect = RenviRen.Signal.VisualAspect.Sh0;
+                spair.Signal.SignalAspect = RenviRen.Signal.VisualAspect.Normal;
                 Interlocking.RevokeRoute(simulation, spair.Signal.AttachedRoute);
                 spair.Signal.DetachRoute();
             }
@@ -243,10 +243,10 @@ namespace Signals_Basic.Forms {
             // in dispatcherList_DrawSubItem.
             if (route != null && !route.Active) {
                 route.Active = true;
-                route.StartSignal.SignalAspect = RenviRen.Signal.VisualAspect.Sh1;
+                route.StartSignal.SignalAspect = RenviRen.Signal.VisualAspect.Activated;
                 Interlocking.SetRoute(simulation, route);
                 spair.Action.EndSignal = route.EndButtonForRoute;
-                spair.Action.Status = AI_RouteAction.ActionStatus.obstacle;
+                spair.Action.Status = AI_RouteAction.ActionStatus.Obstructed;
                 spair.Action.NoFurtherActionNeeded = true;
             }
             // This runs whether or not a route was set, so the action's next time becomes the

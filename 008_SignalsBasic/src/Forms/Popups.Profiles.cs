@@ -3,6 +3,7 @@ using System.Windows.Forms;
 using RenviRen.Vehicles;
 using RenviRen.Simulation;
 using RenviRen.TimeTable;
+using OnSpawn = RenviRen.TimeTable.OnSpawn;
 using Common.Helpers;
 
 namespace Signals_Basic.Forms {

@@ -422,12 +422,12 @@ namespace Signals_Basic.Forms{
             } else if (CurrentReferenceTrain != null) {
                 TimeTableItem train = CurrentReferenceTrain;
                 RenviRen.Infrastructure.Track track = simulation.TrackByDescription(train.EntryPoint);
-                // Stays 0 unless the entry track is unknown or spawns Down.
+                // Stays 0 (Left) unless the entry track is unknown or spawns Right.
                 RenviRen.Vehicles.Direction trainStartDirection = 0;
                 if (track == null)
                     trainStartDirection = train.ExtraOrdinaryDirection;
-                else if (track.SpawnDirection == RenviRen.Direction.Down)
-                    trainStartDirection = RenviRen.Vehicles.Direction.Up;
+                else if (track.SpawnDirection == RenviRen.Direction.Right)
+                    trainStartDirection = RenviRen.Vehicles.Direction.Right;
 
                 RollingStockList vehicles = simulation.schedule.GetVehicles(train, trainStartDirection);
                 VehiclePhysics physics = new VehiclePhysics(simulation.consistList.ConsistPhysics(train.TrainModel));

@@ -80,7 +80,7 @@ namespace Signals_Basic.Forms {
 		private void PostDrawConfig() {
 			this.SetArrows();
 
-			if (this.Direction == Direction.Backward)
+			if (this.Direction == Direction.Left)
 				this.SetBackwardScrollWindow();
 			else
 				this.SetForwardScrollWindow();
@@ -114,7 +114,7 @@ namespace Signals_Basic.Forms {
 			this.ConsistPictureBox.Height = VEHICLE_HEIGHT + TOP_MARGIN + VEHICLE_TOP_MARGIN + VEHICLE_BOTTOM_MARGIN;
 			this.ConsistPictureBox.Image = new Bitmap(this.ConsistPictureBox.Width, this.ConsistPictureBox.Height);
 
-			if (this.Direction == Direction.Forward) {
+			if (this.Direction == Direction.Right) {
 				// Right-aligns the bitmap so a forward consist is anchored to the right edge of
 				// its scroll window.
 				this.ConsistPictureBox.Left = this.rightScrollWindow.Width - this.ConsistPictureBox.Width;
@@ -185,7 +185,7 @@ namespace Signals_Basic.Forms {
 
 			// Numbers are 1-based and follow the reference order. With a backward reference the
 			// leftmost vehicle shows 1; otherwise it shows CarCount.
-			if(this.Vehicles.ReferenceDirection == Direction.Backward)
+			if(this.Vehicles.ReferenceDirection == Direction.Left)
 				vehicleNumber = this.Vehicles.CarCount - i - 1;
 
 			vehicleNumber = vehicleNumber + 1;
@@ -250,7 +250,7 @@ namespace Signals_Basic.Forms {
 
 		#region Textboxes
 		private void SetArrows() {
-			if (this.Direction == Direction.Backward) {
+			if (this.Direction == Direction.Left) {
 				leftArrow.Visible = true;
 				rightArrow.Visible = false;
 			} else {
@@ -392,7 +392,7 @@ namespace Signals_Basic.Forms {
 			int indexA = hovered;
 			int indexB = hovered + 1;
 
-			if (this.vehicles.ReferenceDirection == Direction.Backward) {
+			if (this.vehicles.ReferenceDirection == Direction.Left) {
 				// Turns a reference index into drawing indices. With 5 cars and index 0, the arrow
 				// sits between rectangles 4 and 3.
 				indexA = this.vehicles.CarCount - hovered - 1;
@@ -404,7 +404,7 @@ namespace Signals_Basic.Forms {
 
 			float x, y;
 
-			if (this.Direction == Direction.Backward) {
+			if (this.Direction == Direction.Left) {
 				x = rectangleA.Right + ((float)(rectangleB.Left - rectangleA.Right) / 2) - ORIGINAL_ARROW_WIDTH / 2;
 			} else {
 				x = rectangleB.Right + ((float)(rectangleA.Left - rectangleB.Right) / 2) - ORIGINAL_ARROW_WIDTH / 2;
@@ -450,7 +450,7 @@ namespace Signals_Basic.Forms {
 
 		private void ConsistPictureBox_MouseDown(object sender, MouseEventArgs e) {
 			if (this.HoveredIndex >= 0) {
-				if (this.vehicles.ReferenceDirection == Direction.Backward) {
+				if (this.vehicles.ReferenceDirection == Direction.Left) {
 					// Vehicles are drawn with the highest index leftmost. For a backward
 					// reference, the hovered drawing index is therefore turned into a reference
 					// index, undoing the mapping in OriginalPoint. With 5 cars, hovering 1 selects
@@ -534,7 +534,7 @@ namespace Signals_Basic.Forms {
 			// Only one picture box is used per form, picked by direction. All drawing and hit
 			// testing go through it.
 			get {
-				if (this.Direction == Direction.Backward)
+				if (this.Direction == Direction.Left)
 					return this.leftConsistPictureBox;
 				else
 					return this.rightConsistPictureBox;

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.Diagnostics.CodeAnalysis;
 using System.Drawing;
-using System.Text;
 using Common.Helpers;
 using RenviRen.Serialization;
 using RenviRen.UI;

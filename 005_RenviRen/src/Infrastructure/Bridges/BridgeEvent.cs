@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using System.Diagnostics.CodeAnalysis;
 using RenviRen.Serialization;
 
 namespace RenviRen.Infrastructure.Bridges

@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Diagnostics;
-using System.Threading;
 using RenviRen.Comm;
-using RenviRen.Serialization;
 
 namespace RenviRen.Infrastructure.Bridges
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics.CodeAnalysis;
 using Common.Helpers;
 using RenviRen.Serialization;
 using RenviRen.Simulation;

@@ -1,6 +1,5 @@
 using System;
 using RenviRen.Simulation;
-using RenviRen.Serialization;
 
 namespace RenviRen.Infrastructure.Catenary
 {

@@ -1,6 +1,3 @@
-using RenviRen.GamePlay;
-using RenviRen.Simulation;
-using RenviRen.Vehicles;
 
 namespace RenviRen.Infrastructure.Crossings
 {

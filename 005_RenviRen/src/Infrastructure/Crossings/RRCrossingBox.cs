@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using RenviRen.Serialization;
 using static RenviRen.Serialization.SimLoadSave;
 
 namespace RenviRen.Infrastructure.Crossings

@@ -1,10 +1,7 @@
-using System;
 using System.Collections.Generic;
 
-using Common.Helpers;
 using RenviRen.Simulation;
 using System.ComponentModel;
-using RenviRen.Serialization;
 
 namespace RenviRen.Infrastructure.Platforms
 {

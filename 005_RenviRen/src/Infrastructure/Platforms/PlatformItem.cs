@@ -1,9 +1,7 @@
 using System;
-using System.Linq;
 using RenviRen.Vehicles;
 using RenviRen.Serialization;
 using RenviRen.GamePlay.WrittenOrders;
-using RenviRen.Infrastructure;
 
 namespace RenviRen.Infrastructure.Platforms
 {

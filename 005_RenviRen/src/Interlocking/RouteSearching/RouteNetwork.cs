@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Text;
 using RenviRen.Infrastructure;
 using RenviRen.UI.Buttons;
@@ -327,10 +326,10 @@ namespace RenviRen.Interlocking.RouteSearching
                                 || (aButton.direction == EndButton.Direction.Left && dir == Direction.Right))
                             {
                                 // The button must also accept this route type. A button marked
-                                // Both accepts train and shunt routes.
+                                // Common accepts train and shunt routes.
                                 if ((TypeOfRoute == Route.RouteType.Train && aButton.TypeOfRoute == EndButton.EBRouteType.Train) ||
                                     (TypeOfRoute == Route.RouteType.Shunt && aButton.TypeOfRoute == EndButton.EBRouteType.Shunt) ||
-                                    (aButton.TypeOfRoute == EndButton.EBRouteType.Both))
+                                    (aButton.TypeOfRoute == EndButton.EBRouteType.Common))
                                 {
                                     // then add it
                                     routeItems.Add(mCurrent);

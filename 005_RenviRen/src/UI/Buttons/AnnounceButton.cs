@@ -26,7 +26,8 @@ namespace RenviRen.UI.Buttons
         {
             Normal,
             Announce,
-            Lit
+            Lit,
+            Muted
         }
         /// <summary>
         /// Finer state machine behind the public State; several internal states map onto the same

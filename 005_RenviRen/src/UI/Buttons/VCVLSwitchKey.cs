@@ -13,18 +13,14 @@ namespace RenviRen.UI.Buttons
     public class VCVLSwitchKey 
     {
 
-        public delegate void VCVLSwitchKeyNeutral(VCVLSwitchKey sender);
         public event VCVLSwitchKeyNeutral vcvlSwitchKeyNeutral;
 
-        public delegate void VCVLSwitchKeyReverse(VCVLSwitchKey sender);
         public event VCVLSwitchKeyReverse vcvlSwitchKeyReverse;
 
-        public delegate void VCVLSwitchKeyNormal(VCVLSwitchKey sender);
         public event VCVLSwitchKeyNormal vcvlSwitchKeyNormal;
 
 
 
-        public delegate void VCVLSwitchKeyDangerChange(VCVLSwitchKey sender);
         public event VCVLSwitchKeyDangerChange vcvlSwitchKeyDangerChange;
 
         

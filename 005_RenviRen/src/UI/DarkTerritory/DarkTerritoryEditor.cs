@@ -492,7 +492,7 @@ namespace RenviRen.UI.DarkTerritory
 					String s = t.OccupyingTrainsFormatted;
 					float fitSize = 10;
 					PointF pt = new PointF();
-					g.FitText(s, bounds, FontFamily.GenericSansSerif, ref fitSize, ref pt);
+					g.FitText(s, bounds, FontFamily.GenericSansSerif, out fitSize, out pt);
 					// The fitted size is shrunk by 20 percent. Below 12 px a light backing keeps
 					// the smaller text readable.
 					float sz = fitSize * 0.8f;

@@ -1,7 +1,5 @@
-using System;
 using System.Collections.Generic;
 using System.Text;
-using RenviRen.Vehicles;
 
 namespace RenviRen.Vehicles.SignalProfiles
 {

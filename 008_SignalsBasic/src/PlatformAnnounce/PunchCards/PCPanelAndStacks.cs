@@ -245,7 +245,7 @@ namespace Signals_Basic.PlatformAnnounce.PunchCards
         {
             // An empty set is never passed here, because the view items are enabled only when
             // their stack has at least one card.
-            Bitmap image = cards.GetCurrentCard().Render(PunchCard.RenderType.Normal);
+            Bitmap image = cards.GetCurrentCard().Render(PunchCard.RenderType.Full);
 
             using (CardViewerForm cardView = new CardViewerForm(image, punchCardPanel1.simulation.Loc))
             {

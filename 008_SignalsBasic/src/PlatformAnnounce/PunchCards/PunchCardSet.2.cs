@@ -97,7 +97,7 @@ namespace Signals_Basic.PlatformAnnounce.PunchCards
 				if (card.Time > currentTime)
 				{
 					this.SetCard(queue.IndexOf(card));
-					this.DrawCurrentCard(PunchCard.RenderType.Fullsize, true);
+					this.DrawCurrentCard(PunchCard.RenderType.Minimal, true);
 					return;
 				}
 			}
@@ -140,7 +140,7 @@ namespace Signals_Basic.PlatformAnnounce.PunchCards
 			if (queue.Count > 0)
 			{
 				SetCard(0);
-				DrawCurrentCard(PunchCard.RenderType.Fullsize, true);
+				DrawCurrentCard(PunchCard.RenderType.Minimal, true);
 			}
 		}
 
@@ -155,7 +155,7 @@ namespace Signals_Basic.PlatformAnnounce.PunchCards
 				toRemove = queue.Dequeue();
 
 			if (Count > 0)
-				DrawCurrentCard(PunchCard.RenderType.Fullsize, true); // need to update the reference to its succesor
+				DrawCurrentCard(PunchCard.RenderType.Minimal, true); // need to update the reference to its succesor
 			else
 				DrawEmpty();
 
@@ -168,7 +168,7 @@ namespace Signals_Basic.PlatformAnnounce.PunchCards
 		public void InsertCard(PunchCard card)
 		{
 			queue.Enqueue(card);
-			DrawCurrentCard(PunchCard.RenderType.Fullsize, true);
+			DrawCurrentCard(PunchCard.RenderType.Minimal, true);
 		}
 
 
@@ -351,7 +351,7 @@ namespace Signals_Basic.PlatformAnnounce.PunchCards
 				if (ARROWRECT_UP.Contains(e.Location))
 				{
 					showingMinimum = false;
-					this.DrawCurrentCard(PunchCard.RenderType.Withtext, false);
+					this.DrawCurrentCard(PunchCard.RenderType.Full, false);
 				}
 				else if (e.Button == MouseButtons.Left)
 				{
@@ -367,7 +367,7 @@ namespace Signals_Basic.PlatformAnnounce.PunchCards
 				if (this.ARROWRECT_DOWN.Contains(e.Location))
 				{
 					showingMinimum = true;
-					this.DrawCurrentCard(PunchCard.RenderType.Fullsize, true);
+					this.DrawCurrentCard(PunchCard.RenderType.Minimal, true);
 				}
 			}
 
@@ -387,12 +387,12 @@ namespace Signals_Basic.PlatformAnnounce.PunchCards
 				if (direction == BrowseDirection.Forward)
 				{
 					queue.Next();
-					this.DrawCurrentCard(PunchCard.RenderType.Fullsize, true);
+					this.DrawCurrentCard(PunchCard.RenderType.Minimal, true);
 				}
 				else
 				{
 					queue.Previous();
-					this.DrawCurrentCard(PunchCard.RenderType.Fullsize, true);
+					this.DrawCurrentCard(PunchCard.RenderType.Minimal, true);
 				}
 			}
 		}
@@ -410,7 +410,7 @@ namespace Signals_Basic.PlatformAnnounce.PunchCards
 				en.Current.SortingNumber = number;
 				number++;
 			}
-			this.DrawCurrentCard(PunchCard.RenderType.Fullsize, true);
+			this.DrawCurrentCard(PunchCard.RenderType.Minimal, true);
 		}
 		private ArrowState Arrow
 		{
@@ -421,7 +421,7 @@ namespace Signals_Basic.PlatformAnnounce.PunchCards
 				if (arrow != value)
 				{
 					arrow = value;
-					DrawCurrentCard(showingMinimum ? PunchCard.RenderType.Fullsize : PunchCard.RenderType.Withtext);
+					DrawCurrentCard(showingMinimum ? PunchCard.RenderType.Minimal : PunchCard.RenderType.Full);
 					DrawArrow(value);
 				}
 			}

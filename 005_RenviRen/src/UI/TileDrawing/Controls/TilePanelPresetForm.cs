@@ -53,7 +53,8 @@ namespace RenviRen.UI.TileDrawing.Controls
 
             Controls.Add(presetPanel);
             Controls.Add(zoomBar);
-            ForceZoom(manager.simulation.tilePanel.CurrentScale);
+            if (manager.simulation.tilePanel != null)
+                ForceZoom(manager.simulation.tilePanel.CurrentScale);
             ConnectEvent(true);
         }
 

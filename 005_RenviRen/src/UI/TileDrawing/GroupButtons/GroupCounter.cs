@@ -5,8 +5,6 @@ namespace RenviRen.UI.TileDrawing.GroupButtons
 {
     public class GroupCounter : GroupItem
     {
-        public delegate void GroupCounterChanged(GroupCounter Counter);
-
         /// <summary>
         /// Starts with an empty handler so raising the event never needs a null check.
         /// </summary>

@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.Xml;
 using Common.Helpers;
+using Common.UI;
 using Common.VectorUI;
 using Common;
 using Common.VectorUI.Elements;

@@ -1,0 +1,36 @@
+using System.Collections.Generic;
+using System.Text;
+using RenviRen.Interlocking.RouteSearching;
+using Xunit;
+
+namespace Signals.Tests
+{
+    public class RouteNetworkTests
+    {
+        [Fact]
+        public void NetworkDefinitionLinksItemsAndTidiesExclusions()
+        {
+            // Exemption items ("X") stand for no object of the station, so no station data is needed.
+            StringBuilder log = new StringBuilder();
+            RouteNetwork network = new RouteNetwork(null, "XA,,XB\r\nXB,XA,XC\r\nXC,XB,\r\n!XA,XC\r\n", ref log);
+
+            Assert.Equal(3, network.networkItems.Count);
+            Assert.Equal("XA", network.Get("XB").NeL);
+            Assert.Equal("XC", network.Get("XB").NeR);
+            Assert.Null(network.Get("XA").NeL);
+            Assert.Null(network.Get("XZ"));
+            Assert.Equal(new List<string> { "XA", "XC" }, network.Exclusions[0]);
+        }
+
+        [Fact]
+        public void LaterLineOverwritesOnlyTheNeighboursItGives()
+        {
+            StringBuilder log = new StringBuilder();
+            RouteNetwork network = new RouteNetwork(null, "XA,,XB\r\nXA,XZ,\r\n", ref log);
+
+            Assert.Equal(1, network.networkItems.Count);
+            Assert.Equal("XZ", network.Get("XA").NeL);
+            Assert.Equal("XB", network.Get("XA").NeR);
+        }
+    }
+}
