@@ -90,19 +90,8 @@ namespace Common.VectorUI
                     float x = Anchor == "middle" ? Origin.X - w / 2 : Anchor == "end" ? Origin.X - w : Origin.X;
                     return new RectangleF(x, Origin.Y - FontSize * 0.8f, w, FontSize);
                 }
-                return BoundsOf(Points);
+                return Common.Helpers.BoundingBox.Bounds(Points);
             }
-        }
-
-        internal static RectangleF BoundsOf(IEnumerable<PointF> points)
-        {
-            float l = float.MaxValue, t = float.MaxValue, r = float.MinValue, b = float.MinValue;
-            foreach (PointF p in points)
-            {
-                l = System.Math.Min(l, p.X); t = System.Math.Min(t, p.Y);
-                r = System.Math.Max(r, p.X); b = System.Math.Max(b, p.Y);
-            }
-            return l > r ? RectangleF.Empty : RectangleF.FromLTRB(l, t, r, b);
         }
 
         internal static RectangleF Union(RectangleF a, RectangleF b)
@@ -111,6 +100,29 @@ namespace Common.VectorUI
             if (a == RectangleF.Empty) return b;
             if (b == RectangleF.Empty) return a;
             return RectangleF.Union(a, b);
+        }
+
+        /// <summary>The width and height the document root declares times scale; Empty when it declares none.</summary>
+        internal static Size DeclaredSize(XmlElement root, float scale)
+        {
+            float w = Num(root.GetAttribute("width")), h = Num(root.GetAttribute("height"));
+            return w > 0 && h > 0 ? Size.Ceiling(new SizeF(w * scale, h * scale)) : Size.Empty;
+        }
+
+        /// <summary>
+        /// From (0,0) to the declared size or else to the far corner of the parts, so that a bitmap
+        /// of this size at scale 1 takes the whole picture.
+        /// </summary>
+        internal static Rectangle Extent(Size declared, List<RectangleF> parts)
+        {
+            if (!declared.IsEmpty) return new Rectangle(Point.Empty, declared);
+            float right = 0, bottom = 0;
+            foreach (RectangleF r in parts)
+            {
+                right = System.Math.Max(right, r.Right);
+                bottom = System.Math.Max(bottom, r.Bottom);
+            }
+            return new Rectangle(0, 0, (int)System.Math.Ceiling(right), (int)System.Math.Ceiling(bottom));
         }
 
         /// <summary>Draws the geometry (not text) with the given fill and stroke.</summary>

@@ -72,12 +72,7 @@ namespace Common.VectorUI
         {
             this.textScale = textScale;
             Append(document, scale);
-            XmlElement root = document.DocumentElement;
-            float w = Shape.Num(root.GetAttribute("width")), h = Shape.Num(root.GetAttribute("height"));
-            if (w > 0 && h > 0)
-            {
-                declaredSize = Size.Ceiling(new SizeF(w * scale, h * scale));
-            }
+            declaredSize = Shape.DeclaredSize(document.DocumentElement, scale);
         }
 
         /// <summary>Adds the root groups of the document, scaled and moved to this graphic's origin.</summary>
@@ -105,18 +100,7 @@ namespace Common.VectorUI
         /// </summary>
         public Rectangle Bounds
         {
-            get
-            {
-                if (!declaredSize.IsEmpty) return new Rectangle(Point.Empty, declaredSize);
-                float right = 0, bottom = 0;
-                foreach (Group g in Groups)
-                {
-                    RectangleF r = g.Bounds;
-                    right = System.Math.Max(right, r.Right);
-                    bottom = System.Math.Max(bottom, r.Bottom);
-                }
-                return new Rectangle(0, 0, (int)System.Math.Ceiling(right), (int)System.Math.Ceiling(bottom));
-            }
+            get { return Shape.Extent(declaredSize, Groups.ConvertAll(g => g.Bounds)); }
         }
 
         /// <summary>The top-level group with this ID, or null.</summary>

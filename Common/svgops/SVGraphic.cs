@@ -49,11 +49,7 @@ namespace Common.svgops
                     Groups.Add(Group.Load(e, scale));
                 }
             }
-            float w = Shape.Num(root.GetAttribute("width")), h = Shape.Num(root.GetAttribute("height"));
-            if (w > 0 && h > 0)
-            {
-                declaredSize = Size.Ceiling(new SizeF(w * scale, h * scale));
-            }
+            declaredSize = Shape.DeclaredSize(root, scale);
         }
 
         /// <summary>
@@ -62,18 +58,7 @@ namespace Common.svgops
         /// </summary>
         public Rectangle Bounds
         {
-            get
-            {
-                if (!declaredSize.IsEmpty) return new Rectangle(Point.Empty, declaredSize);
-                float right = 0, bottom = 0;
-                foreach (Group g in Groups)
-                {
-                    RectangleF r = g.Bounds;
-                    right = System.Math.Max(right, r.Right);
-                    bottom = System.Math.Max(bottom, r.Bottom);
-                }
-                return new Rectangle(0, 0, (int)System.Math.Ceiling(right), (int)System.Math.Ceiling(bottom));
-            }
+            get { return Shape.Extent(declaredSize, Groups.ConvertAll(g => g.Bounds)); }
         }
 
         internal View ViewAt(float scale)

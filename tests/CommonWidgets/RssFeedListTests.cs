@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Threading;
 using System.Windows.Forms;
@@ -9,6 +10,17 @@ namespace Signals.Tests
 {
     public class RssFeedListTests
     {
+        /// <summary>The window's thread: what is posted to it runs when the test takes it.</summary>
+        private class WindowThread : SynchronizationContext
+        {
+            public readonly BlockingCollection<SendOrPostCallback> Posted = new BlockingCollection<SendOrPostCallback>();
+
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                Posted.Add(delegate { d(state); });
+            }
+        }
+
         private const string Feed =
             "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n" +
             "<rss version=\"2.0\"><channel><title>News</title><link>http://localhost/</link><description>d</description>\n" +
@@ -26,27 +38,26 @@ namespace Signals.Tests
             string path = Path.GetTempFileName();
             File.WriteAllText(path, Feed);
             SynchronizationContext before = SynchronizationContext.Current;
-            // The start screen sets the URL on its window's thread.
-            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
             try
             {
                 RSSCache cache = new RSSCache();
                 using (RssFeedList.RssFeedList fl = new RssFeedList.RssFeedList())
-                using (ManualResetEvent received = new ManualResetEvent(false))
                 {
+                    // The start screen sets the URL on its window's thread; the list is filled there.
+                    // (Set after the control is made, which installs a context of its own.)
+                    WindowThread window = new WindowThread();
+                    SynchronizationContext.SetSynchronizationContext(window);
+                    bool received = false;
                     fl.onReceivedFeedData += delegate
                     {
                         cache.Cache(fl.Channel, fl.Feed);
-                        received.Set();
+                        received = true;
                     };
                     fl.URL = path;
-                    // The list is filled through the window's message loop, as on the start screen.
-                    DateTime until = DateTime.UtcNow.AddSeconds(10);
-                    while (!received.WaitOne(10) && DateTime.UtcNow < until)
-                    {
-                        Application.DoEvents();
-                    }
-                    Assert.True(received.WaitOne(0));
+                    SendOrPostCallback fill;
+                    Assert.True(window.Posted.TryTake(out fill, 10000));
+                    fill(null);
+                    Assert.True(received);
                 }
 
                 Assert.True(cache.IsCached);

@@ -1,7 +1,5 @@
 using System;
-using System.Globalization;
 using System.IO;
-using System.Resources;
 using Common.Helpers;
 using Common.Parsing;
 using Mono.Data.Sqlite;
@@ -13,15 +11,6 @@ namespace Signals.Tests
 {
     public class TimetableRulesTests
     {
-        /// <summary>A station without resources: every name is absent.</summary>
-        private class NoResources : ResourceManager
-        {
-            public override object GetObject(string name) { return null; }
-            public override object GetObject(string name, CultureInfo culture) { return null; }
-            public override string GetString(string name) { return null; }
-            public override string GetString(string name, CultureInfo culture) { return null; }
-        }
-
         private static string CreateTimetable(string sql)
         {
             string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db");
@@ -39,7 +28,7 @@ namespace Signals.Tests
 
         private static Sim CreateSim()
         {
-            Sim sim = new Sim(null, new NoResources(), new NoResources(), new DateTime(2027, 3, 29, 6, 0, 0), new LocalizationAgent("", "en"));
+            Sim sim = TestStation.NewSim(new DateTime(2027, 3, 29, 6, 0, 0), new LocalizationAgent("", "en"));
             // Loading: the schedule takes its state from a save and spawns no trains now.
             sim.Loading = true;
             return sim;

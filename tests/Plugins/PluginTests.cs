@@ -1,8 +1,5 @@
 using System;
-using System.Globalization;
 using System.IO;
-using System.Resources;
-using Common.Helpers;
 using RenviRen.Simulation;
 using Xunit;
 
@@ -14,20 +11,9 @@ namespace Signals.Tests
     /// </summary>
     public class PluginTests
     {
-        /// <summary>
-        /// Station data with no entries: the simulation is built, not loaded.
-        /// </summary>
-        private class NoStationData : ResourceManager
-        {
-            public override object GetObject(string name) { return null; }
-            public override object GetObject(string name, CultureInfo culture) { return null; }
-            public override string GetString(string name) { return null; }
-            public override string GetString(string name, CultureInfo culture) { return null; }
-        }
-
         private static Sim NewSim()
         {
-            return new Sim(null, new NoStationData(), new NoStationData(), new DateTime(2024, 3, 15, 14, 30, 0), null);
+            return TestStation.NewSim(new DateTime(2024, 3, 15, 14, 30, 0), null);
         }
 
         [Fact]

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Drawing;
 using System.Globalization;
 using System.Windows.Forms;
@@ -8,10 +7,9 @@ namespace RenviRen.UI.TileDrawing.Controls
     /// <summary>
     /// The free-form panel observer: tile watches placed anywhere on one surface. A watch is
     /// dragged by pressing on it off its buttons; a press on a button works the panel as usual.
-    /// Each watch's menu deletes it, gives all watches its size or asks the main window to take
-    /// the form in or out of itself. Key presses go on to the main window.
+    /// The rest: TileWatchFormBase.
     /// </summary>
-    public class TileFreeformWatchForm : Form
+    public class TileFreeformWatchForm : TileWatchFormBase
     {
         private const int GAP = 8;
 
@@ -19,18 +17,15 @@ namespace RenviRen.UI.TileDrawing.Controls
         private TileWatch dragged;
         private Point dragOffset;
 
-        public event TileWatchFormKeyDown OnTileWatchFormKeyDown;
-        public event ToggleMDIRequested OnTileWatchFormToggleMDI;
-
         public TileFreeformWatchForm()
         {
-            ShowInTaskbar = false;
-            KeyPreview = true;
             ClientSize = new Size(480, 360);
             surface.Dock = DockStyle.Fill;
             surface.AutoScroll = true;
             Controls.Add(surface);
         }
+
+        protected override Control Surface { get { return surface; } }
 
         /// <summary>
         /// Adds a watch on area (in tiles) of grid, placed below the lowest watch.
@@ -55,19 +50,12 @@ namespace RenviRen.UI.TileDrawing.Controls
         }
 
         /// <summary>
-        /// The watches, each as its ExportInfo (x,y,width,height,scale,label) followed by its
-        /// place on the surface (left,top), separated by semicolons.
+        /// A watch as its ExportInfo (x,y,width,height,scale,label) followed by its place on the
+        /// surface (left,top).
         /// </summary>
-        public string ExportTiles()
+        protected override string ExportItem(TileWatch watch)
         {
-            List<string> items = new List<string>();
-            foreach (Control control in surface.Controls)
-            {
-                TileWatch watch = control as TileWatch;
-                if (watch != null)
-                    items.Add(string.Format(CultureInfo.InvariantCulture, "{0},{1},{2}", watch.ExportInfo, watch.Left, watch.Top));
-            }
-            return string.Join(";", items.ToArray());
+            return string.Format(CultureInfo.InvariantCulture, "{0},{1},{2}", watch.ExportInfo, watch.Left, watch.Top);
         }
 
         /// <summary>
@@ -79,18 +67,14 @@ namespace RenviRen.UI.TileDrawing.Controls
             foreach (string item in (tiles ?? string.Empty).Split(';'))
             {
                 string[] f = item.Split(',');
-                int x, y, w, h, left, top;
-                float scale;
+                int left, top;
+                TileWatch watch;
                 if (f.Length >= 8
-                    && int.TryParse(f[0], NumberStyles.Integer, CultureInfo.InvariantCulture, out x)
-                    && int.TryParse(f[1], NumberStyles.Integer, CultureInfo.InvariantCulture, out y)
-                    && int.TryParse(f[2], NumberStyles.Integer, CultureInfo.InvariantCulture, out w)
-                    && int.TryParse(f[3], NumberStyles.Integer, CultureInfo.InvariantCulture, out h)
-                    && float.TryParse(f[4], NumberStyles.Float, CultureInfo.InvariantCulture, out scale)
                     && int.TryParse(f[6], NumberStyles.Integer, CultureInfo.InvariantCulture, out left)
-                    && int.TryParse(f[7], NumberStyles.Integer, CultureInfo.InvariantCulture, out top))
+                    && int.TryParse(f[7], NumberStyles.Integer, CultureInfo.InvariantCulture, out top)
+                    && (watch = ParseWatch(grid, f)) != null)
                 {
-                    Add(new TileWatch(grid, new Rectangle(x, y, w, h), scale, f[5] != "0"), new Point(left, top));
+                    Add(watch, new Point(left, top));
                 }
             }
         }
@@ -120,49 +104,6 @@ namespace RenviRen.UI.TileDrawing.Controls
                 case TileWatchMouseEventArgs.InteractionType.Up:
                     dragged = null;
                     break;
-            }
-        }
-
-        private void watch_onChangeRequested(TileWatch sender, TileWatchChange change)
-        {
-            switch (change)
-            {
-                case TileWatchChange.Delete:
-                    surface.Controls.Remove(sender);
-                    sender.Dispose();
-                    break;
-                case TileWatchChange.SetSameSize:
-                    foreach (Control control in surface.Controls)
-                    {
-                        TileWatch watch = control as TileWatch;
-                        if (watch != null && watch != sender) watch.SetScale(sender.Scale);
-                    }
-                    break;
-                case TileWatchChange.ToggleMDI:
-                    if (OnTileWatchFormToggleMDI != null) OnTileWatchFormToggleMDI(this);
-                    break;
-                case TileWatchChange.ToggleOnTop:
-                    TopMost = !TopMost;
-                    break;
-            }
-        }
-
-        protected override void OnKeyDown(KeyEventArgs e)
-        {
-            base.OnKeyDown(e);
-            if (OnTileWatchFormKeyDown != null) OnTileWatchFormKeyDown(e);
-        }
-
-        /// <summary>
-        /// Closing by the user only hides the window, so its watches stay.
-        /// </summary>
-        protected override void OnFormClosing(FormClosingEventArgs e)
-        {
-            base.OnFormClosing(e);
-            if (e.CloseReason == CloseReason.UserClosing)
-            {
-                e.Cancel = true;
-                Hide();
             }
         }
     }

@@ -9,6 +9,7 @@ using RenviRen.Infrastructure.Crossings;
 using RenviRen.Interlocking;
 using RenviRen.Serialization;
 using RenviRen.UI.Buttons;
+using RenviRen.UI.TileDrawing.NumberEntry;
 using RenviRen.UI.TileDrawing.TileItems;
 using Group = Common.VectorUI.Group;
 
@@ -87,15 +88,7 @@ namespace RenviRen.UI.TileDrawing.GroupButtons
         /// </summary>
         public float ActiveDelay
         {
-            get
-            {
-                float result = 5.0f;
-                if (simulation != null && simulation.Settings.ContainsKey("BUTTONCLICKTIME"))
-                {
-                    result = (int)simulation.Settings["BUTTONCLICKTIME"];
-                }
-                return result;
-            }
+            get { return NumberEntryController.ActiveDelayOf(simulation); }
         }
 
         private void SizeImage()
@@ -382,7 +375,7 @@ namespace RenviRen.UI.TileDrawing.GroupButtons
             {
                 if (State.FRT) return RevokeRoutes(simulation.routeList.FindRoutes(signal), Route.RouteType.Train);
                 if (State.FHT) return RevokeRoutes(simulation.routeList.FindRoutes(signal), Route.RouteType.Shunt);
-                return DoSignalAction(signal);
+                return NumberEntryController.DoSignalAction(signal, State.LsSpt, State.LsESpt, State.HaGT, State.SBAT, State.SBET);
             }
             RRCrossing crossing = element as RRCrossing;
             if (crossing != null)
@@ -393,58 +386,6 @@ namespace RenviRen.UI.TileDrawing.GroupButtons
                 if (State.BUEFT && crossing.IsDown && !crossing.RouteLocked) { crossing.RouteLocked = true; return true; }
             }
             return false;
-        }
-
-        private bool DoSignalAction(Signal s)
-        {
-            bool hit = false;
-            if (State.LsSpt)
-            {
-                s.ManualLocked = true;
-                PutSignalToStop(s);
-                hit = true;
-            }
-            if (State.LsESpt)
-            {
-                s.ManualLocked = false;
-                hit = true;
-            }
-            if (State.HaGT)
-            {
-                PutSignalToStop(s);
-                hit = true;
-            }
-            if (State.SBAT && s.AutoModeActivated)
-            {
-                s.AutoModeActivated = false;
-                hit = true;
-            }
-            if (State.SBET && s.isMainSignal && !s.AutoModeActivated)
-            {
-                s.AutoModeActivated = true;
-                hit = true;
-            }
-            return hit;
-        }
-
-        private void PutSignalToStop(Signal signal)
-        {
-            signal.SubsidiaryActivated = false;
-            signal.SubsidiaryForROSActivated = false;
-            signal.SubsidiaryToWrongLineActivated = false;
-            signal.SubsidiaryActivatedTimer = DateTime.MaxValue;
-            signal.EnabledForProceed = false;
-            signal.SignalAspect = Signal.VisualAspect.Normal;
-            if (signal.IsCoverSignal)
-            {
-                if (signal.StartTrack.Occupied || signal.FirstTrack.Occupied)
-                {
-                    signal.CoverNeedsToStayAtStop = true;
-                    signal.CoverSignalTimer = DateTime.MinValue;
-                    signal.CoverSignalPartner.CoverSignalTimer = DateTime.MinValue;
-                }
-                signal.CoverManuallyPutToStop = true;
-            }
         }
 
         /// <summary>

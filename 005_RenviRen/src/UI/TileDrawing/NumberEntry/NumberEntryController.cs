@@ -802,20 +802,25 @@ namespace RenviRen.UI.TileDrawing.NumberEntry
 
         public float ActiveDelay
         {
-            get
+            get { return ActiveDelayOf(simulation); }
+        }
+
+        /// <summary>
+        /// Seconds a pressed button of a panel of simulation stays active.
+        /// </summary>
+        internal static float ActiveDelayOf(RenviRen.Simulation.Sim simulation)
+        {
+            float result = 5.0f;
+            if (simulation != null)
             {
-                float result = 5.0f;
-                if (simulation != null)
+                if (simulation.Settings.ContainsKey("BUTTONCLICKTIME"))
                 {
-                    if (simulation.Settings.ContainsKey("BUTTONCLICKTIME"))
-                    {
-                        // The setting is cast to int, so a fractional click time is truncated to
-                        // whole seconds; without the setting buttons stay active for 5 seconds.
-                        result = (int)simulation.Settings["BUTTONCLICKTIME"];
-                    }
+                    // The setting is cast to int, so a fractional click time is truncated to
+                    // whole seconds; without the setting buttons stay active for 5 seconds.
+                    result = (int)simulation.Settings["BUTTONCLICKTIME"];
                 }
-                return result;
             }
+            return result;
         }
 
         private bool RequestToCatlessTrack
@@ -1124,26 +1129,34 @@ namespace RenviRen.UI.TileDrawing.NumberEntry
 
         private bool DoSignalAction(Signal s)
         {
+            return DoSignalAction(s, State.LsSpT, State.LsESpT, State.HaGT, State.SBAT, State.SBET);
+        }
+
+        /// <summary>
+        /// The signal operations of the pressed group buttons on s; returns whether one was done.
+        /// </summary>
+        internal static bool DoSignalAction(Signal s, bool LsSpT, bool LsESpT, bool HaGT, bool SBAT, bool SBET)
+        {
             bool hit = false;
             if (s != null)
             {
-                if (State.LsSpT)
+                if (LsSpT)
                 {
                     s.ManualLocked = true;
                     PutSignalToStop(s);
                     hit = true;
                 }
-                if (State.LsESpT)
+                if (LsESpT)
                 {
                     s.ManualLocked = false;
                     hit = true;
                 }
-                if (State.HaGT)
+                if (HaGT)
                 {
                     PutSignalToStop(s);
                     hit = true;
                 }
-                if (State.SBAT)
+                if (SBAT)
                 {
                     if (s.AutoModeActivated == true)
                     {
@@ -1151,7 +1164,7 @@ namespace RenviRen.UI.TileDrawing.NumberEntry
                         hit = true;
                     }
                 }
-                if (State.SBET)
+                if (SBET)
                 {
                     // Automatic mode can only be switched on for main signals.
                     if (s.isMainSignal && s.AutoModeActivated == false)
@@ -1164,7 +1177,7 @@ namespace RenviRen.UI.TileDrawing.NumberEntry
             return hit;
         }
 
-        private void PutSignalToStop(Signal signal)
+        private static void PutSignalToStop(Signal signal)
         {
             signal.SubsidiaryActivated = false;
             signal.SubsidiaryForROSActivated = false;
