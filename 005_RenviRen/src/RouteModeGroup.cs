@@ -84,7 +84,7 @@ namespace RenviRen
 
         /// <summary>
         /// With a start signal chosen, sets the route of the current mode from it to this end
-        /// button (any mode while none is chosen), as a press of the end button does.
+        /// button (a train route while no mode is chosen), as a press of the end button does.
         /// </summary>
         public void SetEndButton(EndButton endButton)
         {
@@ -92,17 +92,20 @@ namespace RenviRen
             EndButtonSignal = null;
             if (SelectedSignal != null)
             {
+                // Set through the interlocking's own checks, as the end button's press does.
+                if (currentMode == Mode.Shunt)
+                {
+                    simulation.SetShuntRoute(SelectedSignal, endButton);
+                }
+                else
+                {
+                    simulation.SetNormalRoute(SelectedSignal, endButton);
+                }
                 foreach (Route route in simulation.routeList)
                 {
-                    if (route.StartSignal == SelectedSignal && route.EndButtonForRoute == endButton &&
-                        (currentMode == Mode.Unknown || route.TypeOfRoute.ToString() == currentMode.ToString()))
+                    if (route.Active && route.StartSignal == SelectedSignal && route.EndButtonForRoute == endButton)
                     {
                         EndButtonSignal = route.EndSignalForRoute;
-                        if (!route.Active)
-                        {
-                            route.Active = true;
-                            Interlocking.Interlocking.SetRoute(simulation, route);
-                        }
                         break;
                     }
                 }

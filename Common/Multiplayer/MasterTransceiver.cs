@@ -309,6 +309,15 @@ namespace Common.Multiplayer
                 onCollarUpdate(hashCode, collar);
         }
 
+        /// <summary>
+        /// The group buttons pressed on the panel, by name, after a change.
+        /// </summary>
+        public void UpdateGroupButtons(List<string> active)
+        {
+            if (Enabled && onGroupButtonUpdate != null)
+                onGroupButtonUpdate(new GroupButtonUpdate(active));
+        }
+
         public void UpdateMagnets(List<MPMagnet> magnets)
         {
             if (Enabled && onMagnetUpdate != null)

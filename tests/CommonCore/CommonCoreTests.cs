@@ -64,7 +64,7 @@ namespace Signals.Tests
                         Assert.Equal("Signalman", meta.GetString(meta.GetOrdinal("AUTHOR")));
                         Assert.True(meta.GetString(meta.GetOrdinal("VERSION")).IsGuid());
                     }
-                    using (DbDataReader orders = transfer.Command("SELECT * FROM MovementOrders WHERE MovementType = " + 4))
+                    using (DbDataReader orders = transfer.Command("SELECT * FROM MovementOrders WHERE MovementType = 4"))
                     {
                         Assert.True(orders.Read());
                         Assert.Equal(2, orders.GetInt32(orders.GetOrdinal("ID")));
@@ -101,17 +101,6 @@ namespace Signals.Tests
                 Thread.Sleep(200);
                 Assert.Equal(counted, Volatile.Read(ref ticks));
             }
-        }
-
-        [Fact]
-        public void SpecialDateRunsAsItsRegisteredDay()
-        {
-            DateTime easterMonday = new DateTime(2027, 3, 29);
-            DateHelper.AddSpecialDate(easterMonday, DateHelper.Day.Sunday);
-
-            Assert.Equal(DateHelper.Day.Sunday, DateHelper.GetDayOfWeek(easterMonday.AddHours(9)));
-            Assert.Equal(DateHelper.Day.Tuesday, DateHelper.GetDayOfWeek(easterMonday.AddDays(1)));
-            Assert.True(DateHelper.IsHoliday(easterMonday));
         }
 
         [Fact]

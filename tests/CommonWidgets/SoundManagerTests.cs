@@ -74,6 +74,7 @@ namespace Signals.Tests
                 {
                     sm.AddFile("genericbeep", wav);
                     sm.Play("genericbeep");
+                    Assert.True(sm.IsPlaying("genericbeep"));
                     System.Threading.Thread.Sleep(200);
                     Assert.False(sm.IsPlaying("genericbeep"));
                 }

@@ -50,7 +50,7 @@ namespace RenviRen.Comm
                     if (!Success)
                     {
                         if (Answered)
-                            commSystem.FloatMsg("     ***** " + simulation.Loc.Get(64) + " *****", this);
+                            commSystem.FloatMsg("     ***** " + simulation.Loc.Get(GameText.Number.Time) + " *****", this);
                         commSystem.EndOutGoingConversation(this);
                         SendResult(CommResult.Indeterminate);
                     }
@@ -819,7 +819,7 @@ namespace RenviRen.Comm
                     if (!Success)
                     {
                         if (Answered)
-                            commSystem.FloatMsg("     ***** " + simulation.Loc.Get(64) + " *****", this);
+                            commSystem.FloatMsg("     ***** " + simulation.Loc.Get(GameText.Number.Time) + " *****", this);
 
                         SendResult(CommResult.Indeterminate);
                         commSystem.EndConversation(this);
@@ -873,7 +873,7 @@ namespace RenviRen.Comm
                     if (!Success)
                     {
                         if (Answered)
-                            commSystem.FloatMsg("     ***** " + simulation.Loc.Get(64) + " *****", this);
+                            commSystem.FloatMsg("     ***** " + simulation.Loc.Get(GameText.Number.Time) + " *****", this);
 
                         SendResult(CommResult.Indeterminate);
                     }
@@ -910,7 +910,7 @@ namespace RenviRen.Comm
                     if (!Success)
                     {
                         if (Answered)
-                            commSystem.FloatMsg("     ***** " + simulation.Loc.Get(64) + " *****", this);
+                            commSystem.FloatMsg("     ***** " + simulation.Loc.Get(GameText.Number.Time) + " *****", this);
 
                         SendResult(CommResult.Indeterminate);
                     }

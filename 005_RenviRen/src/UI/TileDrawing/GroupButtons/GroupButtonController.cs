@@ -115,6 +115,7 @@ namespace RenviRen.UI.TileDrawing.GroupButtons
         /// </summary>
         internal void Update()
         {
+            simulation.Multiplayer.UpdateGroupButtons(GetState());
             if (View == null) return;
             foreach (Group group in Graphic.Groups)
             {
