@@ -1,0 +1,61 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using Common.Helpers;
+using Common.Parsing;
+using Mono.Data.Sqlite;
+using RenviRen.Infrastructure.Platforms;
+using RenviRen.Simulation;
+using RenviRen.TimeTable;
+using Xunit;
+
+namespace Signals.Tests
+{
+    public class HengeloTimetableTests
+    {
+        [Fact]
+        public void ShippedTimetableGivesTheTrainsOfTheFirstHour()
+        {
+            // As the load does: the station's timetable resource is written to a file and read through DBXFer.
+            byte[] bytes = (byte[])hengelo_data.Hengelo.ResourceManager.GetObject("hengelo_timetable");
+            string path;
+            using (MemoryStream stream = new MemoryStream(bytes))
+            {
+                path = TempFile.WriteFile(stream);
+            }
+            try
+            {
+                using (DBXFer transfer = new DBXFer("Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + path + ";"))
+                {
+                    // The game's start; a station without tracks or platforms, so every train stays in the reference list.
+                    Sim sim = TestStation.NewSim(new DateTime(1974, 11, 15, 8, 5, 24), new LocalizationAgent("", "en"));
+                    sim.trackHashed = new Hashtable();
+                    sim.platforms = new List<Platform>();
+                    sim.Settings = new Dictionary<string, object>
+                    {
+                        { "PRESPAWNINGEXPERT", false }, { "SPAWNEXACTTIME", true }, { "DELAYSUSED", false }, { "EXTRATRAINS", 0 },
+                    };
+
+                    Schedule schedule = new Schedule(transfer, null, sim);
+
+                    Assert.Equal(new[] { "7914", "1739", "49302", "7923", "1742" },
+                        schedule.reference.ConvertAll(item => item.Train_ID).ToArray());
+                    TimeTableItem first = schedule.reference[0];
+                    Assert.Equal("SP_ALMELO_1", first.EntryPoint);
+                    Assert.Equal(new DateTime(1974, 11, 15, 8, 10, 0), first.EntryPoint_time);
+                    Assert.Equal("Es", first.HeadedTowards);
+                    Assert.Equal(1, first.PathTemplateID);
+                    Assert.Equal("Hengelo,1,HGL_1,08:13,08:14,50", first.RawPlatformDataString);
+                    Assert.False(first.Stale);
+                    Assert.Equal("SP_ENSCHEDE_2", schedule.reference[1].EntryPoint);
+                }
+            }
+            finally
+            {
+                SqliteConnection.ClearAllPools();
+                File.Delete(path);
+            }
+        }
+    }
+}
