@@ -129,8 +129,8 @@ namespace Signals_Basic.Forms
             resources.ApplyResources(this.scenarioListView, "scenarioListView");
             this.scenarioListView.FullRowSelect = true;
             this.scenarioListView.Groups.AddRange(new System.Windows.Forms.ListViewGroup[] {
-            ((System.Windows.Forms.ListViewGroup)(resources.GetObject("scenarioListView.Groups"))),
-            ((System.Windows.Forms.ListViewGroup)(resources.GetObject("scenarioListView.Groups1")))});
+            new System.Windows.Forms.ListViewGroup(resources.GetString("scenarioListView.Groups")),
+            new System.Windows.Forms.ListViewGroup(resources.GetString("scenarioListView.Groups1"))});
             this.scenarioListView.HeaderStyle = System.Windows.Forms.ColumnHeaderStyle.None;
             this.scenarioListView.Name = "scenarioListView";
             this.scenarioListView.SmallImageList = this.listviewIcons;
