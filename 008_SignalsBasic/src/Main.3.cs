@@ -223,7 +223,7 @@ namespace Signals_Basic
                             // A startup scenario is not run here. Its sim file path goes back to
                             // the caller through startupPath, and okayToContinue turns false so
                             // none of the session setup below runs for it.
-                            startupPath = simScenario.ContentsPath + "\\" + simScenario.SimFileName;
+                            startupPath = simScenario.ContentsPath + Path.DirectorySeparatorChar + simScenario.SimFileName;
                             okayToContinue = false;
                         }
                     }

@@ -576,6 +576,7 @@ namespace Signals_Basic
             this.neighbouringDispatchersToolStripMenuItem.BackgroundImage = null;
             this.neighbouringDispatchersToolStripMenuItem.Name = "neighbouringDispatchersToolStripMenuItem";
             this.neighbouringDispatchersToolStripMenuItem.ShortcutKeyDisplayString = null;
+            this.neighbouringDispatchersToolStripMenuItem.Click += new System.EventHandler(this.neighbouringDispatchersToolStripMenuItem_Click);
             // 
             // processPlanToolStripMenuItem
             // 

@@ -248,10 +248,8 @@ namespace RenviRen.Simulation {
             bool found = false;
             string path = "";
             if(scenario != null) {
-                // The scenario path and file name are joined with a literal backslash, so
-                // ContentsPath must not end in one or the path gets a doubled separator.
-                if(File.Exists(scenario.ContentsPath + "\\" + scenario.CustomTimeTable)) {
-                    path = scenario.ContentsPath + "\\" + scenario.CustomTimeTable;
+                if(File.Exists(Path.Combine(scenario.ContentsPath, scenario.CustomTimeTable))) {
+                    path = Path.Combine(scenario.ContentsPath, scenario.CustomTimeTable);
                     found = true;
                 }
             }

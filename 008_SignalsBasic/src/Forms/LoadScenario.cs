@@ -57,9 +57,9 @@ namespace Signals_Basic.Forms
 
             string absolutePath;
             // A rooted path is used as given; anything else is taken relative to the executable's
-            // folder, so "Scenarios" becomes that folder plus "\Scenarios".
+            // folder, so "Scenarios" becomes that folder's subfolder "Scenarios".
             if (Path.IsPathRooted(scenarioPath)) absolutePath = scenarioPath;
-            else absolutePath = Path.GetDirectoryName(Application.ExecutablePath) + "\\" + scenarioPath;
+            else absolutePath = Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), scenarioPath);
 
             EnumerateScenarios(absolutePath);
 
@@ -89,8 +89,28 @@ namespace Signals_Basic.Forms
             }
         }
 
+        /// <summary>
+        /// Each subfolder holding a scenario.xml becomes one situation scenario, with that folder
+        /// kept as ContentsPath, after the startups of the same folder.
+        /// </summary>
         private void EnumerateScenarios(string absolutePath)
         {
+            EnumerateStartups(absolutePath);
+
+            if (Directory.Exists(absolutePath))
+            {
+                // for each directory, add to scenario list if scenario.xml exists
+                foreach (string dir in Directory.GetDirectories(absolutePath))
+                {
+                    string situation = Path.Combine(dir, "scenario.xml");
+                    if (File.Exists(situation))
+                    {
+                        SituationScenario sc = new SituationScenario(situation, Settings.Default.Language);
+                        sc.ContentsPath = dir;
+                        availableScenarios.Add(sc);
+                    }
+                }
+            }
         }
 
         /// <summary>
@@ -107,7 +127,7 @@ namespace Signals_Basic.Forms
                 // for each directory, add to scenario list if startup.xml exists
                 foreach (string dir in dirs)
                 {
-                    string startup = dir + "\\startup.xml";
+                    string startup = Path.Combine(dir, "startup.xml");
                     if (File.Exists(startup))
                     {
                         // Texts are read in the language stored in the user settings.
@@ -140,7 +160,7 @@ namespace Signals_Basic.Forms
                     Process process = new Process();
                     ProcessStartInfo info = new ProcessStartInfo();
                     // Same path the selection handler checks before enabling this button.
-                    info.FileName = scenario.ContentsPath + "\\" + scenario.Path;
+                    info.FileName = scenario.ContentsPath + Path.DirectorySeparatorChar + scenario.Path;
                     info.UseShellExecute = true;
                     process.StartInfo = info;
                     process.Start();
@@ -211,7 +231,7 @@ namespace Signals_Basic.Forms
                     startButton.Enabled = true;
                     // The extra-material button depends only on the file existing under the
                     // scenario's folder.
-                    if (File.Exists(Scenario.ContentsPath + "\\" + scenario.Path))
+                    if (File.Exists(Scenario.ContentsPath + Path.DirectorySeparatorChar + scenario.Path))
                     {
                         additionalResourcesButton.Enabled = true;
                     }
