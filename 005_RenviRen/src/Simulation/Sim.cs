@@ -475,7 +475,7 @@ namespace RenviRen.Simulation
         public List<CatenaryGroup> catenaryGroups;
         public List<CatenarySuperGroup> catenarySuperGroups;
 
-        public Dictionary<string, LogicalGroup> logicalGroups;
+        public Dictionary<string, LogicalGroup> logicalGroups = new Dictionary<string, LogicalGroup>();
         #endregion
 
         /// <summary>
