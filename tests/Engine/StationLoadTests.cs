@@ -18,6 +18,7 @@ namespace Signals.Tests
             Assembly program = typeof(Signals_Basic.Main).Assembly;
             object settings = program.GetType("Signals_Basic.Properties.Settings").GetProperty("Default").GetValue(null);
             sim.Settings = (Dictionary<string, object>)Activator.CreateInstance(program.GetType("Signals_Basic.SettingsAlt.SettingsOverride"), settings);
+            sim.DPIScale = 1f;
 
             sim.Load(false);
 

@@ -683,14 +683,14 @@ namespace RenviRen.Simulation
         /// it is never null. It can only be cleared or refilled, never reassigned.
         /// </summary>
         readonly Dictionary<int, Signal> signalByNumber = new Dictionary<int, Signal>();
-        private Dictionary<string, Signal> signalByName;
-        private Dictionary<int, EndButton> endButtonByNumber;
-        private Dictionary<string, EndButton> endbuttonIndex;
-        private Dictionary<int, Switch> switchByNumber;
-        private Dictionary<string, Switch> switchIndex;
+        private Dictionary<string, Signal> signalByName = new Dictionary<string, Signal>();
+        private Dictionary<int, EndButton> endButtonByNumber = new Dictionary<int, EndButton>();
+        private Dictionary<string, EndButton> endbuttonIndex = new Dictionary<string, EndButton>();
+        private Dictionary<int, Switch> switchByNumber = new Dictionary<int, Switch>();
+        private Dictionary<string, Switch> switchIndex = new Dictionary<string, Switch>();
         private bool switchIndicatorsOn;
 
-        private Dictionary<string, Track> trackFriendlyNameCache;
+        private Dictionary<string, Track> trackFriendlyNameCache = new Dictionary<string, Track>();
 
         // To enable or disable the local keyboard shortcuts for a specific sim, if you're in a form with a textbox on it.
         private bool shortCutsEnabled;
