@@ -790,7 +790,7 @@ namespace RenviRen.Simulation
 
         private Dictionary<Track, string> TrackStationCache;
 
-        private Dictionary<string, List<object>> OverriddenBoxObjects;
+        private Dictionary<string, List<object>> OverriddenBoxObjects = new Dictionary<string, List<object>>();
         public Dictionary<string, RouteModeGroup> routeModeGroups;
 
         private Dictionary<string, DetailedPath> detailedPathsCached;
