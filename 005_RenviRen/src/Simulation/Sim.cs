@@ -793,8 +793,8 @@ namespace RenviRen.Simulation
         private Dictionary<string, List<object>> OverriddenBoxObjects = new Dictionary<string, List<object>>();
         public Dictionary<string, RouteModeGroup> routeModeGroups;
 
-        private Dictionary<string, DetailedPath> detailedPathsCached;
-        private Dictionary<string, Dictionary<string, List<string>>> protoPathsCached;
+        private Dictionary<string, DetailedPath> detailedPathsCached = new Dictionary<string, DetailedPath>();
+        private Dictionary<string, Dictionary<string, List<string>>> protoPathsCached = new Dictionary<string, Dictionary<string, List<string>>>();
         internal Dictionary<int, DetailedPath> detailedPaths;
         private Reminders coworkerReminders;
         public RedCapManager redCaps;
