@@ -11,7 +11,7 @@ namespace Signals.Tests
     public class StationLoadTests
     {
         [Fact]
-        public void NewLoadsHengeloAndTheFirstTimetableTrainEnters()
+        public void NewLoadsHengeloAndTheFirstTimetableTrainEntersAndRuns()
         {
             // As Main.InitNew builds and loads it: the shipped station, its settings and 08:05:24.
             Sim sim = new Sim(null, hengelo_data.Hengelo.ResourceManager, hengelo_data.NX_Hengelo.ResourceManager,
@@ -38,6 +38,15 @@ namespace Signals.Tests
 
             Assert.NotNull(train);
             Assert.Equal("SP_ALMELO_1", train.On.Last.Description);
+
+            // A minute later it has run towards the entry signal 102.
+            double distanceAhead = train.DistanceInFront;
+            for (int step = 0; step < 120; step++)
+            {
+                sim.timer.Sync(sim.timer.Now.AddMilliseconds(500));
+                sim.Update();
+            }
+            Assert.True(train.DistanceInFront < distanceAhead);
         }
     }
 }
