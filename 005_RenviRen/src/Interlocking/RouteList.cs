@@ -1257,6 +1257,7 @@ namespace RenviRen.Interlocking
 			{
 				XmlElement ele = node as XmlElement;
 				Route route = new Route();
+				route.Simulation = this.simulation;
 				string hash = node.Attributes["MD5"].Value;
 				route.Hash = hash;
 				route.StartSignal = this.simulation.SignalByName(node.Attributes["StartSignalNumber"].Value.Trim());

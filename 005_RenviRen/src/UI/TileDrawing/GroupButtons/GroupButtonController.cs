@@ -390,14 +390,15 @@ namespace RenviRen.UI.TileDrawing.GroupButtons
         }
 
         /// <summary>
-        /// Revokes the active routes of the given type among routes. Returns whether one was.
+        /// Revokes the routes of the given type among routes whose tracks are locked for them (the
+        /// German interlocking locks tracks and does not set Route.Active). Returns whether one was.
         /// </summary>
         private static bool RevokeRoutes(List<Route> routes, Route.RouteType type)
         {
             bool revoked = false;
             foreach (Route route in routes)
             {
-                if (!route.Active || route.TypeOfRoute != type) continue;
+                if (route.TypeOfRoute != type) continue;
                 if (type == Route.RouteType.Shunt ? RouteList.RevokeKnownShuntRoute(route) : RouteList.RevokeKnownTrainRoute(route))
                     revoked = true;
             }

@@ -1,0 +1,81 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
+using System.Xml;
+using Common.Helpers;
+using Common.VectorUI;
+using RenviRen;
+using RenviRen.Infrastructure;
+using RenviRen.Simulation;
+using RenviRen.UI.TileDrawing.NumberEntry;
+using Xunit;
+
+namespace Signals.Tests
+{
+    public class NumberEntryTests
+    {
+        [Fact]
+        public void ConsoleSetsATrainRouteByBoxNumbersHaGTStopsItsSignalAndFRTReleasesIt()
+        {
+            // The shipped station, loaded as Main.InitNew loads it.
+            Sim sim = new Sim(null, hengelo_data.Hengelo.ResourceManager, hengelo_data.NX_Hengelo.ResourceManager,
+                new DateTime(1974, 11, 15, 8, 5, 24), new LocalizationAgent("", "en"));
+            Assembly program = typeof(Signals_Basic.Main).Assembly;
+            object settings = program.GetType("Signals_Basic.Properties.Settings").GetProperty("Default").GetValue(null);
+            sim.Settings = (Dictionary<string, object>)Activator.CreateInstance(program.GetType("Signals_Basic.SettingsAlt.SettingsOverride"), settings);
+            sim.DPIScale = 1f;
+            sim.Load(false);
+
+            NumberEntryController console = sim.numberEntryController;
+            XmlDocument visual = new XmlDocument();
+            visual.Load(new MemoryStream((byte[])hengelo_data.NX_Hengelo.ResourceManager.GetObject("nummernstellpult_visual")));
+            VectorGraphic keys = new VectorGraphic(visual, 1f);
+            Action<string> press = id =>
+            {
+                RectangleF r = keys[id].Bounds;
+                console.MouseDown(new Point((int)(r.X + r.Width / 2), (int)(r.Y + r.Height / 2)), MouseButtons.Left);
+            };
+            Signal signal = sim.SignalByName("102");
+            Track platform = sim.TrackByDescription("HGL_1");
+
+            // Box 102 (signal 102) to box 104 (end button 104), ATK, ZTR: the train route 102 -> 104.
+            foreach (char digit in "102104") press("KP_" + digit);
+            press("BUTTONATK");
+            press("BUTTONTRAIN1RIGHT");
+            Run(sim, 15);
+            Assert.Equal(string.Empty, console.CurrentNumber);
+            Assert.Equal(Signal.VisualAspect.Proceed, signal.SignalAspect);
+            Assert.Equal(Track.RouteState.Train, platform.RouteStatus);
+
+            // Box 102, HaGT, ATK: signal 102 back to stop; the route stays locked.
+            foreach (char digit in "102") press("KP_" + digit);
+            press("BUTTONHAGT");
+            press("BUTTONATK");
+            Run(sim, 5);
+            Assert.Equal(Signal.VisualAspect.Normal, signal.SignalAspect);
+            Assert.Equal(Track.RouteState.Train, platform.RouteStatus);
+
+            // FRT on 102 and 104 (the group buttons' route release) frees its tracks.
+            Assert.True(sim.groupButtonController.AttemptRevokeTrainRoute(signal, sim.EndButtonByName("104")));
+            Run(sim, 5);
+            Assert.Equal(Track.RouteState.None, platform.RouteStatus);
+            Assert.Equal(Track.RouteState.None, sim.TrackByDescription("1T").RouteStatus);
+        }
+
+        private static void Run(Sim sim, int seconds)
+        {
+            DateTime end = sim.timer.Now.AddSeconds(seconds);
+            while (sim.timer.Now < end)
+            {
+                sim.timer.Sync(sim.timer.Now.AddMilliseconds(500));
+                sim.Update();
+                // The switch motors run on a 250 ms forms timer.
+                System.Threading.Thread.Sleep(50);
+                Application.DoEvents();
+            }
+        }
+    }
+}
