@@ -278,7 +278,7 @@ namespace Signals_Basic
 
                     sim = new Sim(this, hengelo_data.Hengelo.ResourceManager, hengelo_data.NX_Hengelo.ResourceManager, dt, this.localization);
                     sim.AuxSystemData = SystemDataCache;
-                    sim.ThisBox = "Braunschweig";
+                    sim.ThisBox = "Hengelo";
                     sim.RadioOperator = "Radio Operator";
                     
                     sim.TempLoadData = currentLoadSave;
