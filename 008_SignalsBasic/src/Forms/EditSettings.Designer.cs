@@ -1028,10 +1028,13 @@ namespace Signals_Basic.Forms
             this.autosaveCheck.CheckedChanged += this.autosaveCheck_CheckedChanged;
             this.autosaveUpDown.ValueChanged += this.autosaveUpDown_ValueChanged;
             this.bloomAnnButtonCheck.CheckedChanged += this.bloomAnnButtonCheck_CheckedChanged;
+            this.bloomABSCheck.CheckedChanged += this.bloomABSCheck_CheckedChanged;
             this.bloomExpertCheck.CheckedChanged += this.bloomExpertCheck_CheckedChanged;
+            this.bloomGLockCheck.CheckedChanged += this.bloomGLockCheck_CheckedChanged;
             this.bloomPlatformButtonCheck.CheckedChanged += this.bloomPlatformButtonCheck_CheckedChanged;
             this.bloomResetButtonCheck.CheckedChanged += this.bloomResetButtonCheck_CheckedChanged;
             this.bloomSignalButtonCheck.CheckedChanged += this.bloomSignalButtonCheck_CheckedChanged;
+            this.bloomSignalLightCheck.CheckedChanged += this.bloomSignalLightCheck_CheckedChanged;
             this.bloomStopThruCheck.CheckedChanged += this.bloomStopThruCheck_CheckedChanged;
             this.bloomSwitchOccCheck.CheckedChanged += this.bloomSwitchOccCheck_CheckedChanged;
             this.bloomTrackCheck.CheckedChanged += this.bloomTrackCheck_CheckedChanged;
@@ -1131,6 +1134,7 @@ namespace Signals_Basic.Forms
             this.volumeBar.ValueChanged += this.volumeBar_ValueChanged;
             this.weatherBar.ValueChanged += this.weatherBar_ValueChanged;
             this.workSpaceResetALL.Click += this.workSpaceResetALL_Click;
+            this.worksSpaceReset.Click += this.worksSpaceReset_Click;
             this.wrongLineOfferExpertCheck.CheckedChanged += this.wrongLineOfferExpertCheck_CheckedChanged;
             this.yardMasterExpertCheck.CheckedChanged += this.yardMasterExpertCheck_CheckedChanged;
             this.ClientSize = new System.Drawing.Size(800, 440);
