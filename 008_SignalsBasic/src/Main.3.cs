@@ -333,6 +333,13 @@ namespace Signals_Basic
 
                     sim.onTileWatchAdded += new TileWatchAdded(sim_onTileWatchAdded);
 
+                    // With -verbose the debug console docks below, hidden until the status bar is double-clicked.
+                    if (verbose)
+                    {
+                        sim.Console = new Common.Debug.DebugConsole(this, DockStyle.Bottom, Color.Black, Color.LightGray, Color.Yellow, Color.Red, true, null);
+                        sim.Console.Toggle();
+                    }
+
                     // Settings are layered in this order: user settings first, then the
                     // situation's own settings, then the values stored in a loaded save. Each
                     // later layer can override the one before it.

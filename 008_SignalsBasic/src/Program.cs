@@ -1,6 +1,8 @@
 using System;
 using System.Windows.Forms;
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Signals.Tests")]
+
 namespace Signals_Basic
 {
     static class Program

@@ -62,11 +62,10 @@ namespace Common.Debug
             box.ScrollToCaret();
         }
 
-        /// <summary>Shows the console's host when it is hidden and hides it when it is shown.</summary>
+        /// <summary>Shows the console when it is hidden and hides it when it is shown; its host stays.</summary>
         public void Toggle()
         {
-            Control host = box.Parent ?? box;
-            host.Visible = !host.Visible;
+            box.Visible = !box.Visible;
         }
 
         /// <summary>Clears the lines written so far.</summary>
