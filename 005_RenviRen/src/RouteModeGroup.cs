@@ -76,7 +76,8 @@ namespace RenviRen
 
         public void SetSignal(Signal signal)
         {
-            SelectedSignal = logicalGroup.Signals.Contains(signal) ? signal : null;
+            // A signal belongs to the group of its start track, as the panel picks the group.
+            SelectedSignal = signal.StartTrack != null && signal.StartTrack.LogicalGroup == logicalGroup ? signal : null;
             SelectedEndButton = null;
             EndButtonSignal = null;
             ModeChanged();

@@ -745,7 +745,7 @@ namespace Signals_Basic.Properties {
         
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("False")]
+        [global::System.Configuration.DefaultSettingValueAttribute("True")]
         public bool GenericPanelVisible {
             get {
                 return ((bool)(this["GenericPanelVisible"]));

@@ -1,0 +1,66 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
+using System.Xml;
+using Common.Helpers;
+using Common.VectorUI;
+using RenviRen;
+using RenviRen.Infrastructure;
+using RenviRen.Simulation;
+using RenviRen.VectorUI;
+using Xunit;
+
+namespace Signals.Tests
+{
+    public class VectorPanelTests
+    {
+        [Fact]
+        public void ClickOnAStartSignalThenAnEndButtonOfTheVectorPanelSetsTheRouteAndClearsTheSignal()
+        {
+            // The shipped station, loaded as Main.InitNew loads it.
+            Sim sim = new Sim(null, hengelo_data.Hengelo.ResourceManager, hengelo_data.NX_Hengelo.ResourceManager,
+                new DateTime(1974, 11, 15, 8, 5, 24), new LocalizationAgent("", "en"));
+            Assembly program = typeof(Signals_Basic.Main).Assembly;
+            object settings = program.GetType("Signals_Basic.Properties.Settings").GetProperty("Default").GetValue(null);
+            sim.Settings = (Dictionary<string, object>)Activator.CreateInstance(program.GetType("Signals_Basic.SettingsAlt.SettingsOverride"), settings);
+            sim.DPIScale = 1f;
+            sim.Load(false);
+
+            VectorPanel panel = new VectorPanel(sim, false);
+            XmlDocument document = new XmlDocument();
+            document.Load(new MemoryStream((byte[])hengelo_data.Hengelo.ResourceManager.GetObject("PCL_SGRA")));
+            VectorGraphic picture = new VectorGraphic(document, 1f);
+            // At the panel's first view one graphic unit is one pixel of its canvas.
+            MethodInfo onMouseDown = typeof(Control).GetMethod("OnMouseDown", BindingFlags.Instance | BindingFlags.NonPublic);
+            Action<string> click = id =>
+            {
+                RectangleF r = picture[id].Bounds;
+                onMouseDown.Invoke(panel.canvas, new object[] { new MouseEventArgs(MouseButtons.Left, 1, (int)(r.X + r.Width / 2), (int)(r.Y + r.Height / 2), 0) });
+            };
+            Signal signal = sim.SignalByName("101");
+
+            // Start signal 101, end button 103: the train route 101 -> 103 into platform 2.
+            click("SIGNAL_101");
+            click("EXIT_103");
+            Run(sim, 15);
+            Assert.Equal(Signal.VisualAspect.Proceed, signal.SignalAspect);
+            // The route's track is locked westbound, which the panel draws as ROUTE_LEFT.
+            Assert.Equal(Direction.Left, sim.TrackByDescription("HGL_2").CascadeDirection);
+        }
+
+        private static void Run(Sim sim, int seconds)
+        {
+            DateTime end = sim.timer.Now.AddSeconds(seconds);
+            while (sim.timer.Now < end)
+            {
+                sim.timer.Sync(sim.timer.Now.AddMilliseconds(500));
+                sim.Update();
+                System.Threading.Thread.Sleep(50);
+                Application.DoEvents();
+            }
+        }
+    }
+}
