@@ -40,6 +40,7 @@ namespace Signals.Tests
             string before = ProgramSettings.Default.Language;
             string chosen = null;
             string agent = null;
+            string newButton = null;
             Exception failure = null;
 
             Thread ui = new Thread(() =>
@@ -77,6 +78,7 @@ namespace Signals.Tests
                                 {
                                     chosen = ProgramSettings.Default.Language;
                                     agent = main.Loc.Language;
+                                    newButton = start.Controls.Find("newButton", true)[0].Text;
                                     watcher.Stop();
                                 }
                                 ((Button)start.Controls.Find(button, true)[0]).PerformClick();
@@ -100,6 +102,8 @@ namespace Signals.Tests
                 Assert.Null(failure);
                 Assert.Equal("de", chosen);
                 Assert.Equal("de", agent);
+                // The start screen that comes back reads its texts in German.
+                Assert.Equal("Neu", newButton);
             }
             finally
             {
