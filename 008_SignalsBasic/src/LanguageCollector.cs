@@ -118,8 +118,8 @@ namespace Signals_Basic
         }
 
         /// <summary>
-        /// Reads the texts of the form, of every control and of every menu item from the form's
-        /// resources again, in the present UI culture.
+        /// Reads the texts of the form and of every control from the form's resources again, in
+        /// the present UI culture.
         /// </summary>
         public void ChangeLanguage(Form form)
         {
@@ -140,26 +140,7 @@ namespace Signals_Basic
             foreach (Control control in controls)
             {
                 resources.ApplyResources(control, control.Name, CurrentCulture);
-                // A menu's or tool bar's items are no controls: their texts are read as well.
-                ToolStrip strip = control as ToolStrip;
-                if (strip != null)
-                {
-                    ApplyToItems(strip.Items, resources);
-                }
                 ApplyToControls(control.Controls, resources);
-            }
-        }
-
-        private void ApplyToItems(ToolStripItemCollection items, ComponentResourceManager resources)
-        {
-            foreach (ToolStripItem item in items)
-            {
-                resources.ApplyResources(item, item.Name, CurrentCulture);
-                ToolStripDropDownItem dropDown = item as ToolStripDropDownItem;
-                if (dropDown != null)
-                {
-                    ApplyToItems(dropDown.DropDownItems, resources);
-                }
             }
         }
     }
