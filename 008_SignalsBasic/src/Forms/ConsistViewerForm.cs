@@ -346,7 +346,7 @@ namespace Signals_Basic.Forms
 				width = SystemInformation.BorderSize.Width;
 
 				this.Size = new Size( infoBox.Width + infoBox.Left * 2 + width * 2 + 10,
-									  rightConsistPictureBox.Bottom + width * 2 + SystemInformation.ToolWindowCaptionHeight + 10 );
+									  ConsistPictureBox.Parent.Bottom + width * 2 + SystemInformation.ToolWindowCaptionHeight + 10 );
 
 				this.MinimumSize = this.Size;
 				this.MaximumSize = new Size(this.Size.Width + 800, this.Size.Height);

@@ -426,21 +426,21 @@ namespace Signals_Basic.Forms
 			// set items depending on what's already there
 			if (CurrentConsist.PreparedOrders.Has(MovementOrder.Kind.Uncouple)) { // no coupling or uncoupling
 				(chooseOrderType.Items["callDispatcherToolStripMenuItem"]).Enabled = true;
-				(chooseOrderType.Items["turnAroundToolStripMenuItem"]).Enabled = true;
+				(chooseOrderType.Items["turnaroundToolStripMenuItem"]).Enabled = true;
 				(chooseOrderType.Items["renumberToolStripMenuItem"]).Enabled = true;
 				(chooseOrderType.Items["coupleToolStripMenuItem"]).Enabled = false;
 				(chooseOrderType.Items["uncoupleToolStripMenuItem"]).Enabled = false;
 			}
 			else if (CurrentConsist.PreparedOrders.Has(MovementOrder.Kind.Couple)) { // no coupling
 				(chooseOrderType.Items["callDispatcherToolStripMenuItem"]).Enabled = true;
-				(chooseOrderType.Items["turnAroundToolStripMenuItem"]).Enabled = true;
+				(chooseOrderType.Items["turnaroundToolStripMenuItem"]).Enabled = true;
 				(chooseOrderType.Items["renumberToolStripMenuItem"]).Enabled = true;
 				(chooseOrderType.Items["coupleToolStripMenuItem"]).Enabled = true;
 				(chooseOrderType.Items["uncoupleToolStripMenuItem"]).Enabled = false;
 			}
 			else { // no conflicts
 				(chooseOrderType.Items["callDispatcherToolStripMenuItem"]).Enabled = true;
-				(chooseOrderType.Items["turnAroundToolStripMenuItem"]).Enabled = true;
+				(chooseOrderType.Items["turnaroundToolStripMenuItem"]).Enabled = true;
 				(chooseOrderType.Items["renumberToolStripMenuItem"]).Enabled = true;
 				(chooseOrderType.Items["coupleToolStripMenuItem"]).Enabled = true;
 				(chooseOrderType.Items["uncoupleToolStripMenuItem"]).Enabled = true;
