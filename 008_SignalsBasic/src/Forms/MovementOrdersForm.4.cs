@@ -648,7 +648,8 @@ namespace Signals_Basic.Forms
 		void AddTrainToOrderList(Consist train)
 		{
             // The list is disabled while an order is being added or edited. Changes that arrive
-            // then are deferred through RequireUpdate instead of changing the list.
+            // then are deferred by setting requireUpdate instead of changing the list (not the property,
+            // whose rebuild would land here again).
             if (orderList.Enabled)
 			{
                 ListViewItem newItem = new ListViewItem();
@@ -664,7 +665,7 @@ namespace Signals_Basic.Forms
 			}
 			else
 			{
-				RequireUpdate = true;
+				requireUpdate = true;
 			}
 		}
 
@@ -691,7 +692,7 @@ namespace Signals_Basic.Forms
 			}
 			else
 			{
-				RequireUpdate = true;
+				requireUpdate = true;
 			}
 		}
 		
