@@ -1045,10 +1045,12 @@ namespace Signals_Basic
             var browser = new Process();
             // The demo page is chosen by the current language.
             var chosenUrl = string.Format("http://vendor.example/demo/{0}/", Loc.Language);
-            browser.StartInfo.FileName = chosenUrl;
+            // The page goes to the browser as its argument, as the manual page does: Mono opens
+            // no web address handed to it as the file name.
+            browser.StartInfo.FileName = FileOpenWithHelper.GetDefaultBrowser();
             browser.StartInfo.UseShellExecute = true;
             browser.StartInfo.RedirectStandardOutput = false;
-            browser.StartInfo.Arguments = "";
+            browser.StartInfo.Arguments = chosenUrl;
             browser.Start();
         }
 
