@@ -693,7 +693,7 @@ namespace RenviRen.Simulation
         private Dictionary<string, Track> trackFriendlyNameCache = new Dictionary<string, Track>();
 
         // To enable or disable the local keyboard shortcuts for a specific sim, if you're in a form with a textbox on it.
-        private bool shortCutsEnabled;
+        private bool shortCutsEnabled = true;
 
         #endregion
 
