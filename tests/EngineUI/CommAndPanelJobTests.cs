@@ -1,0 +1,121 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using System.Xml;
+using Common.Helpers;
+using Common.VectorUI;
+using RenviRen.Comm;
+using RenviRen.GamePlay.AnnounceSystems;
+using RenviRen.Gameplay.PunchCards;
+using RenviRen.Simulation;
+using RenviRen.UI.TileDrawing.GroupButtons;
+using Xunit;
+
+namespace Signals.Tests
+{
+    public class CommAndPanelJobTests
+    {
+        [Fact]
+        public void CallingTheNeighbourAlmeloOnTheLocationPanelOpensAConversationThatNeverMindEnds()
+        {
+            Sim sim = LoadHengelo();
+
+            List<string> replies = new List<string>();
+            int cancelState = -1;
+            sim.commSystem.buttonRequested += delegate (object sender, string text, int next, CommConversation c)
+            {
+                replies.Add(text);
+                cancelState = next;
+            };
+
+            // AML (Almelo's dispatcher), then CALL, as clicked on the location panel.
+            sim.hglLocationForm.Press("AML", false, "");
+            sim.hglLocationForm.Press("CALL", false, "");
+            RunClock(sim, 6);
+
+            CommConversation call = sim.commSystem.CurrentConversation;
+            Assert.NotNull(call);
+            Assert.Equal(CommConversation.ConversationType.DispatcherCallsAIDispatcher, call.Type);
+            Assert.Equal(2, replies.Count);
+
+            // The last reply offered is the cancel ("Never mind."); choosing it ends the call, which
+            // is hung up 3 to 6 seconds later.
+            call.State = cancelState;
+            RunClock(sim, 8);
+            Assert.Null(sim.commSystem.CurrentConversation);
+        }
+
+        [Fact]
+        public void APunchCardReadOnTrack11SendsItsDestinationToThePlatformDisplay()
+        {
+            Sim sim = LoadHengelo();
+            PlatformAnnounceSystem console = sim.AnnouncementConsoles.Values.First();
+            PunchCard card = sim.GeneratePunchCards(console).First();
+
+            console.Command("11");
+            console.CurrentCard = card;
+            console.ReadingButton = true;
+            RunClock(sim, 6);
+
+            Assert.False(console.ReadingButton);
+            Assert.Equal(card.Destination, console.Destination);
+            Assert.Equal(card.Destination, console.Tracks[0, 0].TargetPlatformCode);
+        }
+
+        [Fact]
+        public void F5PutsADangerLabelOnAGroupButtonWhichThenStaysUnpressedUntilF6TakesItOff()
+        {
+            Sim sim = LoadHengelo();
+            GroupButtonController buttons = sim.groupButtonController;
+            XmlDocument visual = new XmlDocument();
+            visual.Load(new MemoryStream((byte[])hengelo_data.Hengelo.ResourceManager.GetObject("groupbuttons")));
+            RectangleF r = new VectorGraphic(visual, 1f)["BUTTONWGT"].Bounds;
+            Point wgt = new Point((int)((r.X + r.Width / 2) * buttons.Scale), (int)((r.Y + r.Height / 2) * buttons.Scale));
+
+            Assert.True(sim.ShortCutsEnabled);
+            sim.F5 = true;
+            Assert.True(sim.PlacingDangerLabel);
+            buttons.MouseDown(wgt, MouseButtons.Left);
+            Assert.False(sim.PlacingDangerLabel);
+            buttons.MouseDown(wgt, MouseButtons.Left);
+            Assert.DoesNotContain("BUTTONWGT", buttons.GetState());
+
+            sim.F6 = true;
+            buttons.MouseDown(wgt, MouseButtons.Left);
+            Assert.False(sim.RemovingDangerLabel);
+            buttons.MouseDown(wgt, MouseButtons.Left);
+            Assert.Contains("BUTTONWGT", buttons.GetState());
+        }
+
+        /// <summary>The shipped station, loaded as Main.InitNew loads it.</summary>
+        private static Sim LoadHengelo()
+        {
+            Sim sim = new Sim(null, hengelo_data.Hengelo.ResourceManager, hengelo_data.NX_Hengelo.ResourceManager,
+                new DateTime(1974, 11, 15, 8, 5, 24), new LocalizationAgent("", "en"));
+            Assembly program = typeof(Signals_Basic.Main).Assembly;
+            object settings = program.GetType("Signals_Basic.Properties.Settings").GetProperty("Default").GetValue(null);
+            sim.Settings = (Dictionary<string, object>)Activator.CreateInstance(program.GetType("Signals_Basic.SettingsAlt.SettingsOverride"), settings);
+            sim.DPIScale = 1f;
+            sim.Load(false);
+            return sim;
+        }
+
+        /// <summary>Runs the simulation clock for the given simulated seconds, ten times faster than real time.</summary>
+        private static void RunClock(Sim sim, int seconds)
+        {
+            DateTime end = sim.timer.Now.AddSeconds(seconds);
+            sim.timer.SpeedMultiplier = 10;
+            sim.timer.Start();
+            while (sim.timer.Now < end)
+            {
+                System.Threading.Thread.Sleep(20);
+                Application.DoEvents();
+            }
+            sim.timer.Pause();
+        }
+    }
+}
