@@ -193,7 +193,7 @@ namespace Signals_Basic
             // back to 96 DPI. At 144 DPI the factor is 0.667, and 10pt becomes 6.67pt, which still
             // renders about 13.3 pixels high.
             float densityCorrection = 1.0f;
-            using (Graphics g = this.CreateGraphics())
+            using (Graphics g = Graphics.FromHwnd(IntPtr.Zero))
                 densityCorrection = 96f / g.DpiX;
             labelFontParallel = new Font(FontFamily.GenericSansSerif, 10f * densityCorrection);
             labelFontSerial = new Font(FontFamily.GenericSansSerif, 11f * densityCorrection, FontStyle.Bold);
