@@ -83,6 +83,8 @@ namespace RenviRen.UI.TileDrawing.Controls
 
         private void zoomBar_ValueChanged(object sender, EventArgs e)
         {
+            // As a wheel step: the panel draws its preview until the zoom settles, then redraws.
+            manager.simulation.tilePanel.IsZooming = true;
             manager.simulation.tilePanel.SetZoomPercent((float)zoomBar.Value / zoomBar.Maximum);
             manager.NotifyNonPreset();
         }
