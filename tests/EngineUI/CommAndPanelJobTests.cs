@@ -91,6 +91,18 @@ namespace Signals.Tests
             Assert.Contains("BUTTONWGT", buttons.GetState());
         }
 
+        [Fact]
+        public void SpaceSilencesEveryTrackBuzzerForAboutFiveMinutesWhenTheSettingsChooseThatAlarm()
+        {
+            Sim sim = LoadHengelo();
+            sim.Settings["SOUNDKILLEXPERT"] = (int)Sim.SoundOptionFlags.VCVLBuzzer;
+
+            sim.Space = true;
+
+            RenviRen.Infrastructure.Track platform = sim.TrackByDescription("HGL_1");
+            Assert.InRange(platform.BuzzingDisabledUntil, sim.timer.Now.AddMinutes(4.5), sim.timer.Now.AddMinutes(5.5));
+        }
+
         /// <summary>The shipped station, loaded as Main.InitNew loads it.</summary>
         private static Sim LoadHengelo()
         {
