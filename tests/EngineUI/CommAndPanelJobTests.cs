@@ -12,6 +12,7 @@ using RenviRen.Comm;
 using RenviRen.GamePlay.AnnounceSystems;
 using RenviRen.Gameplay.PunchCards;
 using RenviRen.Simulation;
+using RenviRen.UI.HengeloComm;
 using RenviRen.UI.TileDrawing.GroupButtons;
 using Xunit;
 
@@ -47,6 +48,37 @@ namespace Signals.Tests
             call.State = cancelState;
             RunClock(sim, 8);
             Assert.Null(sim.commSystem.CurrentConversation);
+        }
+
+        [Fact]
+        public void TheDriverOf7914WaitingAtSignal102CallsAndPressingHisButtonAnswersTheCall()
+        {
+            Sim sim = LoadHengelo();
+
+            // Nobody sets a route for 7914 (08:10 from Almelo): it stops at signal 102 and its
+            // driver calls after a while; the call waits on a button of the location panel.
+            string button = null;
+            DateTime end = sim.timer.Now.AddMinutes(25);
+            sim.timer.SpeedMultiplier = 60;
+            sim.timer.Start();
+            while (button == null && sim.timer.Now < end)
+            {
+                System.Threading.Thread.Sleep(5);
+                Application.DoEvents();
+                foreach (KeyValuePair<string, CommQueue<CommConversation>> queue in sim.commSystem.DynamicIncoming)
+                {
+                    if (queue.Value.Count > 0) button = queue.Key;
+                }
+            }
+            sim.timer.Pause();
+            Assert.NotNull(button);
+            CommConversation call = sim.commSystem.DynamicIncoming[button].Peek();
+            Assert.Equal("7914", call.ID);
+
+            sim.hglLocationForm.Press(button, false, "");
+
+            Assert.Same(call, sim.commSystem.CurrentConversation);
+            Assert.True(call.Answered);
         }
 
         [Fact]
@@ -106,6 +138,8 @@ namespace Signals.Tests
         /// <summary>The shipped station, loaded as Main.InitNew loads it.</summary>
         private static Sim LoadHengelo()
         {
+            // The clock ticks on this thread, as on the program's window thread.
+            System.Threading.SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
             Sim sim = new Sim(null, hengelo_data.Hengelo.ResourceManager, hengelo_data.NX_Hengelo.ResourceManager,
                 new DateTime(1974, 11, 15, 8, 5, 24), new LocalizationAgent("", "en"));
             Assembly program = typeof(Signals_Basic.Main).Assembly;
