@@ -145,16 +145,17 @@ namespace Signals_Basic.Forms
 
         private void okButton_Click(object sender, EventArgs e)
         {
-            DialogResult = DialogResult.OK;
-            // AllowClose is set before Close so FormClosing lets the close through.
+            // AllowClose is set before DialogResult, which closes a modal form at once
+            // under Mono, so FormClosing lets the close through.
             AllowClose = true;
+            DialogResult = DialogResult.OK;
             Close();
         }
 
         private void wetPantsButton_Click(object sender, EventArgs e)
         {
-            DialogResult = DialogResult.Cancel;
             AllowClose = true;
+            DialogResult = DialogResult.Cancel;
             Close();
         }
 
@@ -169,15 +170,15 @@ namespace Signals_Basic.Forms
 
         private void button1_Click(object sender, EventArgs e)
         {
-            DialogResult = DialogResult.No;
             AllowClose = true;
+            DialogResult = DialogResult.No;
             Close();
         }
 
         private void rushButton_Click(object sender, EventArgs e)
         {
-            DialogResult = DialogResult.Abort;
             AllowClose = true;
+            DialogResult = DialogResult.Abort;
             Close();
         }
 
