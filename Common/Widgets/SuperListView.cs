@@ -19,7 +19,12 @@ namespace Common.Widgets
         /// </summary>
         public static void ComputeHeight(ListView list, int rowHeight, int headerHeight)
         {
-            list.Height = FittingHeight(list, rowHeight, headerHeight);
+            // Callers learn the row height from their draw handlers: until a row has been drawn
+            // it is 0 and the list keeps its size, so that it is drawn at all.
+            if (rowHeight > 0)
+            {
+                list.Height = FittingHeight(list, rowHeight, headerHeight);
+            }
         }
 
         /// <summary>
@@ -28,7 +33,7 @@ namespace Common.Widgets
         public static void ComputeHeightSmaller(ListView list, int rowHeight, int headerHeight)
         {
             int height = FittingHeight(list, rowHeight, headerHeight);
-            if (height < list.Height)
+            if (rowHeight > 0 && height < list.Height)
             {
                 list.Height = height;
             }
