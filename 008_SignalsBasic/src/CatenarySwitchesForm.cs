@@ -192,8 +192,10 @@ namespace Signals_Basic
             // Label fonts are drawn into bitmaps of fixed pixel size, so point sizes are scaled
             // back to 96 DPI. At 144 DPI the factor is 0.667, and 10pt becomes 6.67pt, which still
             // renders about 13.3 pixels high.
+            // The main form is measured: under Mono this form must get its handle only after it
+            // has become an MDI child.
             float densityCorrection = 1.0f;
-            using (Graphics g = this.CreateGraphics())
+            using (Graphics g = mainForm.CreateGraphics())
                 densityCorrection = 96f / g.DpiX;
             labelFontParallel = new Font(FontFamily.GenericSansSerif, 10f * densityCorrection);
             labelFontSerial = new Font(FontFamily.GenericSansSerif, 11f * densityCorrection, FontStyle.Bold);
