@@ -192,6 +192,8 @@ namespace Signals_Basic
             // Label fonts are drawn into bitmaps of fixed pixel size, so point sizes are scaled
             // back to 96 DPI. At 144 DPI the factor is 0.667, and 10pt becomes 6.67pt, which still
             // renders about 13.3 pixels high.
+            // The main form is measured: under Mono this form must get its handle only after it
+            // has become an MDI child.
             float densityCorrection = 1.0f;
             // The main form's graphics: under Mono a tool window whose handle exists before its MDI
             // parent is set cannot become an MDI child.
