@@ -24,5 +24,20 @@ namespace Signals.Tests
         {
             return new Sim(null, new TestStation(), new TestStation(), start, locale);
         }
+
+        /// <summary>
+        /// The shipped Hengelo station, built and loaded as Main.InitNew does: the program's settings,
+        /// the given options on, and 08:05:24 on Friday 15 November 1974.
+        /// </summary>
+        internal static Sim LoadHengelo(params string[] optionsOn)
+        {
+            Sim sim = new Sim(null, hengelo_data.Hengelo.ResourceManager, hengelo_data.NX_Hengelo.ResourceManager,
+                new DateTime(1974, 11, 15, 8, 5, 24), new LocalizationAgent("", "en"));
+            sim.Settings = new Signals_Basic.SettingsAlt.SettingsOverride(Signals_Basic.Properties.Settings.Default);
+            foreach (string option in optionsOn) sim.Settings[option] = true;
+            sim.DPIScale = 1f;
+            sim.Load(false);
+            return sim;
+        }
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using Common.Helpers;
 using RenviRen.Infrastructure.Catenary;
 using RenviRen.Simulation;
@@ -14,14 +13,7 @@ namespace Signals.Tests
         public void OpeningTheFeederOfTrackOneUnpowersItsCatenary()
         {
             // As Main.InitNew builds and loads it, with the expert option Catenary Expert on.
-            Sim sim = new Sim(null, hengelo_data.Hengelo.ResourceManager, hengelo_data.NX_Hengelo.ResourceManager,
-                new DateTime(1974, 11, 15, 8, 5, 24), new LocalizationAgent("", "en"));
-            Assembly program = typeof(Signals_Basic.Main).Assembly;
-            object settings = program.GetType("Signals_Basic.Properties.Settings").GetProperty("Default").GetValue(null);
-            sim.Settings = (Dictionary<string, object>)Activator.CreateInstance(program.GetType("Signals_Basic.SettingsAlt.SettingsOverride"), settings);
-            sim.Settings["CATENARYEXPERT"] = true;
-            sim.DPIScale = 1f;
-            sim.Load(false);
+            Sim sim = TestStation.LoadHengelo("CATENARYEXPERT");
 
             Assert.Equal(3, sim.catenarySystem.Count);
             CatenaryGroup track1 = sim.catenaryGroups.Find(g => g.ID == "CAT_1");

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using Common.Helpers;
 using RenviRen.MovementOrders;
 using RenviRen.Simulation;
@@ -13,13 +12,7 @@ namespace Signals.Tests
         [Fact]
         public void ShippedStationOffersHengeloAndItsPlatformTracksForMovementOrders()
         {
-            Sim sim = new Sim(null, hengelo_data.Hengelo.ResourceManager, hengelo_data.NX_Hengelo.ResourceManager,
-                new DateTime(1974, 11, 15, 8, 5, 24), new LocalizationAgent("", "en"));
-            Assembly program = typeof(Signals_Basic.Main).Assembly;
-            object settings = program.GetType("Signals_Basic.Properties.Settings").GetProperty("Default").GetValue(null);
-            sim.Settings = (Dictionary<string, object>)Activator.CreateInstance(program.GetType("Signals_Basic.SettingsAlt.SettingsOverride"), settings);
-            sim.DPIScale = 1f;
-            sim.Load(false);
+            Sim sim = TestStation.LoadHengelo();
 
             // The station list of the movement order sentence, as MovementOrdersForm builds it.
             Assert.Contains("Hengelo", sim.GetStationNames("nl"));

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using Common.Helpers;
 using RenviRen.Simulation;
 using RenviRen.Vehicles;
@@ -14,14 +13,7 @@ namespace Signals.Tests
         public void NewLoadsHengeloAndTheFirstTimetableTrainEntersAndRuns()
         {
             // As Main.InitNew builds and loads it: the shipped station, its settings and 08:05:24.
-            Sim sim = new Sim(null, hengelo_data.Hengelo.ResourceManager, hengelo_data.NX_Hengelo.ResourceManager,
-                new DateTime(1974, 11, 15, 8, 5, 24), new LocalizationAgent("", "en"));
-            Assembly program = typeof(Signals_Basic.Main).Assembly;
-            object settings = program.GetType("Signals_Basic.Properties.Settings").GetProperty("Default").GetValue(null);
-            sim.Settings = (Dictionary<string, object>)Activator.CreateInstance(program.GetType("Signals_Basic.SettingsAlt.SettingsOverride"), settings);
-            sim.DPIScale = 1f;
-
-            sim.Load(false);
+            Sim sim = TestStation.LoadHengelo();
 
             // The clock runs in half-second steps until train 7914 (08:10 from Almelo) is on the line.
             Consist train = null;

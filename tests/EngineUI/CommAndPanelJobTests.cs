@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using System.Xml;
 using Common.Helpers;
@@ -140,14 +139,7 @@ namespace Signals.Tests
         {
             // The clock ticks on this thread, as on the program's window thread.
             System.Threading.SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
-            Sim sim = new Sim(null, hengelo_data.Hengelo.ResourceManager, hengelo_data.NX_Hengelo.ResourceManager,
-                new DateTime(1974, 11, 15, 8, 5, 24), new LocalizationAgent("", "en"));
-            Assembly program = typeof(Signals_Basic.Main).Assembly;
-            object settings = program.GetType("Signals_Basic.Properties.Settings").GetProperty("Default").GetValue(null);
-            sim.Settings = (Dictionary<string, object>)Activator.CreateInstance(program.GetType("Signals_Basic.SettingsAlt.SettingsOverride"), settings);
-            sim.DPIScale = 1f;
-            sim.Load(false);
-            return sim;
+            return TestStation.LoadHengelo();
         }
 
         /// <summary>Runs the simulation clock for the given simulated seconds, ten times faster than real time.</summary>

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
-using System.Reflection;
 using System.Windows.Forms;
 using System.Xml;
 using Common.Helpers;
@@ -21,13 +20,7 @@ namespace Signals.Tests
         public void ConsoleSetsATrainRouteByBoxNumbersHaGTStopsItsSignalAndFRTReleasesIt()
         {
             // The shipped station, loaded as Main.InitNew loads it.
-            Sim sim = new Sim(null, hengelo_data.Hengelo.ResourceManager, hengelo_data.NX_Hengelo.ResourceManager,
-                new DateTime(1974, 11, 15, 8, 5, 24), new LocalizationAgent("", "en"));
-            Assembly program = typeof(Signals_Basic.Main).Assembly;
-            object settings = program.GetType("Signals_Basic.Properties.Settings").GetProperty("Default").GetValue(null);
-            sim.Settings = (Dictionary<string, object>)Activator.CreateInstance(program.GetType("Signals_Basic.SettingsAlt.SettingsOverride"), settings);
-            sim.DPIScale = 1f;
-            sim.Load(false);
+            Sim sim = TestStation.LoadHengelo();
 
             NumberEntryController console = sim.numberEntryController;
             XmlDocument visual = new XmlDocument();

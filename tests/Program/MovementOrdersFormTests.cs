@@ -18,11 +18,7 @@ namespace Signals.Tests
         [Fact]
         public void EnteredTrainIsUnstaffedAndStaffedAndAddOffersTheOrders()
         {
-            Sim sim = new Sim(null, hengelo_data.Hengelo.ResourceManager, hengelo_data.NX_Hengelo.ResourceManager,
-                new DateTime(1974, 11, 15, 8, 5, 24), new LocalizationAgent("", "en"));
-            sim.Settings = new Signals_Basic.SettingsAlt.SettingsOverride(Signals_Basic.Properties.Settings.Default);
-            sim.DPIScale = 1f;
-            sim.Load(false);
+            Sim sim = TestStation.LoadHengelo();
             // The player's "expert" choice: staffing without the confirmation question.
             sim.Settings["STAFFCONFIRMEXPERT"] = true;
 

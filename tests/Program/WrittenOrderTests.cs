@@ -20,11 +20,7 @@ namespace Signals.Tests
         [Fact]
         public void CrossingOrderOffersTheStationsCrossingAndIsValidOnceOneIsChosen()
         {
-            Sim sim = new Sim(null, hengelo_data.Hengelo.ResourceManager, hengelo_data.NX_Hengelo.ResourceManager,
-                new DateTime(1974, 11, 15, 8, 5, 24), new LocalizationAgent("", "en"));
-            sim.Settings = new Signals_Basic.SettingsAlt.SettingsOverride(Signals_Basic.Properties.Settings.Default);
-            sim.DPIScale = 1f;
-            sim.Load(false);
+            Sim sim = TestStation.LoadHengelo();
 
             using (WrittenOrderWindow window = new WrittenOrderWindow(sim, Direction.Right, WrittenOrderWindow.VisualType.Modern))
             {
