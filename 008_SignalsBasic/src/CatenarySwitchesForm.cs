@@ -195,8 +195,6 @@ namespace Signals_Basic
             // The main form is measured: under Mono this form must get its handle only after it
             // has become an MDI child.
             float densityCorrection = 1.0f;
-            // The main form's graphics: under Mono a tool window whose handle exists before its MDI
-            // parent is set cannot become an MDI child.
             using (Graphics g = mainForm.CreateGraphics())
                 densityCorrection = 96f / g.DpiX;
             labelFontParallel = new Font(FontFamily.GenericSansSerif, 10f * densityCorrection);
