@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Concurrent;
 using System.Globalization;
 using System.Resources;
+using System.Threading;
 using Common.Helpers;
 using RenviRen.Simulation;
 
@@ -38,6 +40,17 @@ namespace Signals.Tests
             sim.DPIScale = 1f;
             sim.Load(false);
             return sim;
+        }
+    }
+
+    /// <summary>The window's thread: what is posted to it runs when the test takes it.</summary>
+    internal class WindowThread : SynchronizationContext
+    {
+        public readonly BlockingCollection<SendOrPostCallback> Posted = new BlockingCollection<SendOrPostCallback>();
+
+        public override void Post(SendOrPostCallback d, object state)
+        {
+            Posted.Add(delegate { d(state); });
         }
     }
 }

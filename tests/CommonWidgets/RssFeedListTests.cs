@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Concurrent;
 using System.IO;
 using System.Threading;
 using System.Windows.Forms;
@@ -10,17 +9,6 @@ namespace Signals.Tests
 {
     public class RssFeedListTests
     {
-        /// <summary>The window's thread: what is posted to it runs when the test takes it.</summary>
-        private class WindowThread : SynchronizationContext
-        {
-            public readonly BlockingCollection<SendOrPostCallback> Posted = new BlockingCollection<SendOrPostCallback>();
-
-            public override void Post(SendOrPostCallback d, object state)
-            {
-                Posted.Add(delegate { d(state); });
-            }
-        }
-
         private const string Feed =
             "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n" +
             "<rss version=\"2.0\"><channel><title>News</title><link>http://localhost/</link><description>d</description>\n" +

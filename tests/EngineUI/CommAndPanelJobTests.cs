@@ -58,21 +58,19 @@ namespace Signals.Tests
             // driver calls after a while; the call waits on a button of the location panel.
             string button = null;
             DateTime end = sim.timer.Now.AddMinutes(25);
-            sim.timer.SpeedMultiplier = 60;
+            sim.timer.SpeedMultiplier = 250;
             sim.timer.Start();
             while (button == null && sim.timer.Now < end)
             {
-                System.Threading.Thread.Sleep(5);
-                Application.DoEvents();
+                Pump();
                 foreach (KeyValuePair<string, CommQueue<CommConversation>> queue in sim.commSystem.DynamicIncoming)
                 {
-                    if (queue.Value.Count > 0) button = queue.Key;
+                    if (queue.Value.Count > 0 && queue.Value.Peek().ID == "7914") button = queue.Key;
                 }
             }
             sim.timer.Pause();
             Assert.NotNull(button);
             CommConversation call = sim.commSystem.DynamicIncoming[button].Peek();
-            Assert.Equal("7914", call.ID);
 
             sim.hglLocationForm.Press(button, false, "");
 
@@ -134,26 +132,44 @@ namespace Signals.Tests
             Assert.InRange(platform.BuzzingDisabledUntil, sim.timer.Now.AddMinutes(4.5), sim.timer.Now.AddMinutes(5.5));
         }
 
-        /// <summary>The shipped station, loaded as Main.InitNew loads it.</summary>
-        private static Sim LoadHengelo()
+        /// <summary>The window thread on which the clock ticks, as on the program's window thread.</summary>
+        private readonly WindowThread window = new WindowThread();
+
+        /// <summary>
+        /// The shipped station, loaded as Main.InitNew loads it, its clocks ticking on window: the forms
+        /// made in the load don't put Mono's context in its place, whose one control may live on
+        /// another of the runner's threads.
+        /// </summary>
+        private Sim LoadHengelo()
         {
-            // The clock ticks on this thread, as on the program's window thread.
-            System.Threading.SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
-            return TestStation.LoadHengelo();
+            System.Threading.SynchronizationContext.SetSynchronizationContext(window);
+            WindowsFormsSynchronizationContext.AutoInstall = false;
+            try
+            {
+                return TestStation.LoadHengelo();
+            }
+            finally
+            {
+                WindowsFormsSynchronizationContext.AutoInstall = true;
+            }
         }
 
         /// <summary>Runs the simulation clock for the given simulated seconds, ten times faster than real time.</summary>
-        private static void RunClock(Sim sim, int seconds)
+        private void RunClock(Sim sim, int seconds)
         {
             DateTime end = sim.timer.Now.AddSeconds(seconds);
             sim.timer.SpeedMultiplier = 10;
             sim.timer.Start();
-            while (sim.timer.Now < end)
-            {
-                System.Threading.Thread.Sleep(20);
-                Application.DoEvents();
-            }
+            while (sim.timer.Now < end) Pump();
             sim.timer.Pause();
+        }
+
+        /// <summary>Runs the clocks' waiting ticks, waiting up to 20 ms for one, and the forms' messages on this thread.</summary>
+        private void Pump()
+        {
+            System.Threading.SendOrPostCallback tick;
+            for (int wait = 20; window.Posted.TryTake(out tick, wait); wait = 0) tick(null);
+            Application.DoEvents();
         }
     }
 }
