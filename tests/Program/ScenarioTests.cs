@@ -17,7 +17,7 @@ namespace Signals.Tests
         [Fact]
         public void ScenarioDialogListsTheShippedScenarios()
         {
-            using (LoadScenario dialog = new LoadScenario(AppDomain.CurrentDomain.BaseDirectory, null, true, null))
+            using (LoadScenario dialog = new LoadScenario(System.IO.Path.GetDirectoryName(typeof(ScenarioTests).Assembly.Location), null, true, null))
             {
                 ListView list = (ListView)dialog.Controls.Find("scenarioListView", true)[0];
                 List<SituationScenario> scenarios = list.Items.Cast<ListViewItem>().Select(item => item.Tag).OfType<SituationScenario>().ToList();
