@@ -31,14 +31,15 @@ namespace Signals.Tests
             Assert.NotNull(train);
             Assert.Equal("SP_ALMELO_1", train.On.Last.Description);
 
-            // A minute later it has run towards the entry signal 102.
-            double distanceAhead = train.DistanceInFront;
-            for (int step = 0; step < 120; step++)
+            // Three minutes later it has run onto AML_1 towards the entry signal 102, its number with it.
+            for (int step = 0; step < 360; step++)
             {
                 sim.timer.Sync(sim.timer.Now.AddMilliseconds(500));
                 sim.Update();
             }
-            Assert.True(train.DistanceInFront < distanceAhead);
+            Assert.Equal("AML_1", train.On.Last.Description);
+            Assert.Equal("7914", sim.TrackByDescription("AML_1").UI_Train_ID);
+            Assert.Equal("", sim.TrackByDescription("SP_ALMELO_1").UI_Train_ID);
         }
     }
 }
