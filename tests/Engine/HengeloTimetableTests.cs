@@ -42,13 +42,13 @@ namespace Signals.Tests
                     Assert.Equal(new[] { "7914", "1739", "49302", "7923", "1742" },
                         schedule.reference.ConvertAll(item => item.Train_ID).ToArray());
                     TimeTableItem first = schedule.reference[0];
-                    Assert.Equal("SP_ALMELO_1", first.EntryPoint);
+                    Assert.Equal("SPAWN_ALMELO_0", first.EntryPoint);
                     Assert.Equal(new DateTime(1974, 11, 15, 8, 10, 0), first.EntryPoint_time);
                     Assert.Equal("Es", first.HeadedTowards);
                     Assert.Equal(1, first.PathTemplateID);
                     Assert.Equal("Hengelo,1,HGL_1,08:13,08:14,50", first.RawPlatformDataString);
                     Assert.False(first.Stale);
-                    Assert.Equal("SP_ENSCHEDE_2", schedule.reference[1].EntryPoint);
+                    Assert.Equal("SPAWN_ENSCHEDE_0", schedule.reference[1].EntryPoint);
                 }
             }
             finally

@@ -29,7 +29,7 @@ namespace Signals.Tests
             }
 
             Assert.NotNull(train);
-            Assert.Equal("SP_ALMELO_1", train.On.Last.Description);
+            Assert.Equal("SPAWN_ALMELO_0", train.On.Last.Description);
 
             // Three minutes later it has run onto AML_1 towards the entry signal 102, its number with it.
             for (int step = 0; step < 360; step++)
@@ -39,7 +39,7 @@ namespace Signals.Tests
             }
             Assert.Equal("AML_1", train.On.Last.Description);
             Assert.Equal("7914", sim.TrackByDescription("AML_1").UI_Train_ID);
-            Assert.Equal("", sim.TrackByDescription("SP_ALMELO_1").UI_Train_ID);
+            Assert.Equal("", sim.TrackByDescription("SPAWN_ALMELO_0").UI_Train_ID);
         }
     }
 }

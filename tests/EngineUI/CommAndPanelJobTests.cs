@@ -50,6 +50,22 @@ namespace Signals.Tests
         }
 
         [Fact]
+        public void CallingTheDispatcherOfAlmeloAsksForTheRunningDirectionOfItsLine()
+        {
+            Sim sim = LoadHengelo();
+            List<string> replies = new List<string>();
+            sim.commSystem.buttonRequested += delegate (object sender, string text, int next, CommConversation c) { replies.Add(text); };
+
+            // The dispatcher's button names its spawn track SPAWN_ALMELO_0 in the station data.
+            sim.hglLocationForm.Press("ALMELO", false, "");
+            sim.hglLocationForm.Press("CALL", false, "");
+            RunClock(sim, 6);
+
+            Assert.Equal(CommConversation.ConversationType.DispatcherCallsNeighbour, sim.commSystem.CurrentConversation.Type);
+            Assert.Equal(2, replies.Count);
+        }
+
+        [Fact]
         public void TheDriverOf7914WaitingAtSignal102CallsAndPressingHisButtonAnswersTheCall()
         {
             Sim sim = LoadHengelo();

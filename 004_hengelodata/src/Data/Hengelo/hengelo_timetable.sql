@@ -260,26 +260,26 @@ INSERT INTO Consists (TimeTableID, VehicleID, Loaded) VALUES
 -- stopping at platform 2.
 INSERT INTO PathTemplates (ID, TrackID, PathID, IsPlatform, Direction) VALUES
     ( 1, 'Hgl_Es_1',      1, 0, 1),
-    ( 2, 'SP_ALMELO_1',   1, 0, 1),
+    ( 2, 'SPAWN_ALMELO_0',   1, 0, 1),
     ( 3, '1T',            1, 0, 1),
     ( 4, 'HGL_1',         1, 1, 1),
     ( 5, 'ES_1',          1, 0, 1),
-    ( 6, 'SP_ENSCHEDE_1', 1, 0, 1),
+    ( 6, 'SPAWN_ENSCHEDE_1', 1, 0, 1),
     ( 7, 'Hgl_Aml_2',     2, 0, 0),
-    ( 8, 'SP_ENSCHEDE_2', 2, 0, 0),
+    ( 8, 'SPAWN_ENSCHEDE_0', 2, 0, 0),
     ( 9, 'ES_2',          2, 0, 0),
     (10, 'HGL_2',         2, 1, 0),
     (11, '2T',            2, 0, 0),
     (12, 'AML_2',         2, 0, 0),
-    (13, 'SP_ALMELO_2',   2, 0, 0);
+    (13, 'SPAWN_ALMELO_1',   2, 0, 0);
 
 -- The goods train 49302 runs through platform 1 without stopping.
 INSERT INTO Paths (TrackID, TimeTableID, IsPlatform, Direction) VALUES
-    ('SP_ALMELO_1',   3, 0, 1),
+    ('SPAWN_ALMELO_0',   3, 0, 1),
     ('1T',            3, 0, 1),
     ('HGL_1',         3, 0, 1),
     ('ES_1',          3, 0, 1),
-    ('SP_ENSCHEDE_1', 3, 0, 1);
+    ('SPAWN_ENSCHEDE_1', 3, 0, 1);
 
 INSERT INTO TimeTablePathTemplates (ID, TrainPathDescriptionEN, TrainPathDescriptionNL, TrainPathDescriptionDE,
         TimeTableStopTemplate, TrainPathTrainType, TrainPathDestination, Itinerary) VALUES
@@ -296,17 +296,17 @@ INSERT INTO TimeTable (ID, Skip, Train_ID, Steering_ID, PathTemplateID,
         ExtraOrdinaryTrack, ExtraOrdinaryDirection, TrainPhysicsModelID, ConsistTemplateID, Opmerking,
         PeriodStart, PeriodEnd, TimeTableStops) VALUES
     (1, 0, '7914',  NULL, 1,    1, 1, 1, 1, 1, 1, 1, 'ST', 'Almelo',   'Enschede', 'Almelo',   'Enschede', 1.0, 1.0,
-        0, 'SP_ALMELO_1',   '1899-12-30 08:10:00', '1899-12-30 08:10:00', 'Es',  0, NULL, NULL, NULL, 0, 0,
+        0, 'SPAWN_ALMELO_0',   '1899-12-30 08:10:00', '1899-12-30 08:10:00', 'Es',  0, NULL, NULL, NULL, 0, 0,
         NULL, NULL, 1, 1, NULL, NULL, NULL, 'Hengelo,1,HGL_1,08:13,08:14,50'),
     (2, 0, '1739',  NULL, 2,    1, 1, 1, 1, 1, 1, 1, 'IC', 'Enschede', 'Almelo',   'Enschede', 'Almelo',   1.0, 1.0,
-        0, 'SP_ENSCHEDE_2', '1899-12-30 08:17:00', '1899-12-30 08:17:00', 'Aml', 0, NULL, NULL, NULL, 0, 0,
+        0, 'SPAWN_ENSCHEDE_0', '1899-12-30 08:17:00', '1899-12-30 08:17:00', 'Aml', 0, NULL, NULL, NULL, 0, 0,
         NULL, NULL, 2, 2, NULL, NULL, NULL, 'Hengelo,2,HGL_2,08:20,08:22,50'),
     (3, 0, '49302', NULL, NULL, 1, 1, 1, 1, 1, 1, 1, 'GO', 'Almelo',   'Enschede', 'Almelo',   'Enschede', 1.0, 1.0,
-        0, 'SP_ALMELO_1',   '1899-12-30 08:28:00', '1899-12-30 08:28:00', 'Es',  0, NULL, NULL, NULL, 0, 0,
+        0, 'SPAWN_ALMELO_0',   '1899-12-30 08:28:00', '1899-12-30 08:28:00', 'Es',  0, NULL, NULL, NULL, 0, 0,
         NULL, NULL, 3, 3, NULL, NULL, NULL, NULL),
     (4, 0, '7923',  NULL, 2,    1, 1, 1, 1, 1, 1, 1, 'ST', 'Enschede', 'Almelo',   'Enschede', 'Almelo',   1.0, 1.0,
-        0, 'SP_ENSCHEDE_2', '1899-12-30 08:38:00', '1899-12-30 08:38:00', 'Aml', 0, NULL, NULL, NULL, 0, 0,
+        0, 'SPAWN_ENSCHEDE_0', '1899-12-30 08:38:00', '1899-12-30 08:38:00', 'Aml', 0, NULL, NULL, NULL, 0, 0,
         NULL, NULL, 1, 1, NULL, NULL, NULL, 'Hengelo,2,HGL_2,08:41,08:42,50'),
     (5, 0, '1742',  NULL, 1,    1, 1, 1, 1, 1, 1, 1, 'IC', 'Almelo',   'Enschede', 'Almelo',   'Enschede', 1.0, 1.0,
-        0, 'SP_ALMELO_1',   '1899-12-30 08:50:00', '1899-12-30 08:50:00', 'Es',  0, NULL, NULL, NULL, 0, 0,
+        0, 'SPAWN_ALMELO_0',   '1899-12-30 08:50:00', '1899-12-30 08:50:00', 'Es',  0, NULL, NULL, NULL, 0, 0,
         NULL, NULL, 2, 2, NULL, NULL, NULL, 'Hengelo,1,HGL_1,08:53,08:55,50');
