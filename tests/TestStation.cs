@@ -41,6 +41,22 @@ namespace Signals.Tests
             sim.Load(false);
             return sim;
         }
+
+        /// <summary>
+        /// Runs the simulation for the given simulated seconds in half-second steps, with the forms'
+        /// messages between them (the switch motors run on a 250 ms forms timer).
+        /// </summary>
+        internal static void Run(Sim sim, int seconds)
+        {
+            DateTime end = sim.timer.Now.AddSeconds(seconds);
+            while (sim.timer.Now < end)
+            {
+                sim.timer.Sync(sim.timer.Now.AddMilliseconds(500));
+                sim.Update();
+                Thread.Sleep(50);
+                System.Windows.Forms.Application.DoEvents();
+            }
+        }
     }
 
     /// <summary>The window's thread: what is posted to it runs when the test takes it.</summary>

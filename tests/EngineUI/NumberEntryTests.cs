@@ -38,7 +38,7 @@ namespace Signals.Tests
             foreach (char digit in "102104") press("KP_" + digit);
             press("BUTTONATK");
             press("BUTTONTRAIN1RIGHT");
-            Run(sim, 15);
+            TestStation.Run(sim, 15);
             Assert.Equal(string.Empty, console.CurrentNumber);
             Assert.Equal(Signal.VisualAspect.Proceed, signal.SignalAspect);
             Assert.Equal(Track.RouteState.Train, platform.RouteStatus);
@@ -47,28 +47,15 @@ namespace Signals.Tests
             foreach (char digit in "102") press("KP_" + digit);
             press("BUTTONHAGT");
             press("BUTTONATK");
-            Run(sim, 5);
+            TestStation.Run(sim, 5);
             Assert.Equal(Signal.VisualAspect.Normal, signal.SignalAspect);
             Assert.Equal(Track.RouteState.Train, platform.RouteStatus);
 
             // FRT on 102 and 104 (the group buttons' route release) frees its tracks.
             Assert.True(sim.groupButtonController.AttemptRevokeTrainRoute(signal, sim.EndButtonByName("104")));
-            Run(sim, 5);
+            TestStation.Run(sim, 5);
             Assert.Equal(Track.RouteState.None, platform.RouteStatus);
             Assert.Equal(Track.RouteState.None, sim.TrackByDescription("1T").RouteStatus);
-        }
-
-        private static void Run(Sim sim, int seconds)
-        {
-            DateTime end = sim.timer.Now.AddSeconds(seconds);
-            while (sim.timer.Now < end)
-            {
-                sim.timer.Sync(sim.timer.Now.AddMilliseconds(500));
-                sim.Update();
-                // The switch motors run on a 250 ms forms timer.
-                System.Threading.Thread.Sleep(50);
-                Application.DoEvents();
-            }
         }
     }
 }

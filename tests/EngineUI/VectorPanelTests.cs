@@ -39,22 +39,10 @@ namespace Signals.Tests
             // Start signal 101, end button 103: the train route 101 -> 103 into platform 2.
             click("SIGNAL_101");
             click("EXIT_103");
-            Run(sim, 15);
+            TestStation.Run(sim, 15);
             Assert.Equal(Signal.VisualAspect.Proceed, signal.SignalAspect);
             // The route's track is locked westbound, which the panel draws as ROUTE_LEFT.
             Assert.Equal(Direction.Left, sim.TrackByDescription("HGL_2").CascadeDirection);
-        }
-
-        private static void Run(Sim sim, int seconds)
-        {
-            DateTime end = sim.timer.Now.AddSeconds(seconds);
-            while (sim.timer.Now < end)
-            {
-                sim.timer.Sync(sim.timer.Now.AddMilliseconds(500));
-                sim.Update();
-                System.Threading.Thread.Sleep(50);
-                Application.DoEvents();
-            }
         }
     }
 }

@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using System.Drawing;
-using System.Threading;
+using System.Linq;
 using System.Windows.Forms;
 using Signals_Basic;
 using Signals_Basic.Forms;
@@ -41,65 +41,32 @@ namespace Signals.Tests
             string chosen = null;
             string agent = null;
             string newButton = null;
-            Exception failure = null;
+            bool settingsDone = false;
 
-            Thread ui = new Thread(() =>
-            {
-                try
-                {
-                    Main main = new Main();
-                    bool settingsDone = false;
-                    System.Windows.Forms.Timer watcher = new System.Windows.Forms.Timer();
-                    watcher.Interval = 200;
-                    watcher.Tick += delegate
-                    {
-                        foreach (Form form in Application.OpenForms)
-                        {
-                            FirstStartForm welcome = form as FirstStartForm;
-                            if (welcome != null)
-                            {
-                                ((Button)welcome.AcceptButton).PerformClick();
-                                return;
-                            }
-                            EditSettings dialog = form as EditSettings;
-                            if (dialog != null && dialog.Visible)
-                            {
-                                // Deutsch, then OK.
-                                ((ComboBox)dialog.Controls.Find("languageCombo", true)[0]).SelectedIndex = 2;
-                                ((Button)dialog.Controls.Find("button1", true)[0]).PerformClick();
-                                settingsDone = true;
-                                return;
-                            }
-                            Start start = form as Start;
-                            if (start != null && start.Visible)
-                            {
-                                string button = settingsDone ? "quitButton" : "settingsButton";
-                                if (settingsDone)
-                                {
-                                    chosen = ProgramSettings.Default.Language;
-                                    agent = main.Loc.Language;
-                                    newButton = start.Controls.Find("newButton", true)[0].Text;
-                                    watcher.Stop();
-                                }
-                                ((Button)start.Controls.Find(button, true)[0]).PerformClick();
-                                return;
-                            }
-                        }
-                    };
-                    watcher.Start();
-                    Application.Run(main);
-                }
-                catch (Exception e)
-                {
-                    failure = e;
-                }
-            });
-            ui.SetApartmentState(ApartmentState.STA);
-            ui.Start();
             try
             {
-                Assert.True(ui.Join(TimeSpan.FromMinutes(2)), "the program did not end after Settings and Exit");
-                Assert.Null(failure);
+                ProgramWindow.Run("the program did not end after Settings and Exit", (main, open) =>
+                {
+                    EditSettings dialog = open.OfType<EditSettings>().FirstOrDefault(f => f.Visible);
+                    if (dialog != null)
+                    {
+                        // Deutsch, then OK.
+                        ((ComboBox)dialog.Controls.Find("languageCombo", true)[0]).SelectedIndex = 2;
+                        ((Button)dialog.Controls.Find("button1", true)[0]).PerformClick();
+                        settingsDone = true;
+                        return false;
+                    }
+                    Start start = open.OfType<Start>().FirstOrDefault(f => f.Visible);
+                    if (start == null) return false;
+                    if (settingsDone)
+                    {
+                        chosen = ProgramSettings.Default.Language;
+                        agent = main.Loc.Language;
+                        newButton = start.Controls.Find("newButton", true)[0].Text;
+                    }
+                    ((Button)start.Controls.Find(settingsDone ? "quitButton" : "settingsButton", true)[0]).PerformClick();
+                    return settingsDone;
+                });
                 Assert.Equal("de", chosen);
                 Assert.Equal("de", agent);
                 // The start screen that comes back reads its texts in German.

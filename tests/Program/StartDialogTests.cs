@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Threading;
+using System.Linq;
 using System.Windows.Forms;
 using Signals_Basic;
 using Xunit;
@@ -18,52 +18,19 @@ namespace Signals.Tests
         {
             Dictionary<string, string> buttons = new Dictionary<string, string>();
             Start.StartDialogResult? result = null;
-            Exception failure = null;
-
-            Thread ui = new Thread(() =>
+            ProgramWindow.Run("the program did not end after Exit", (main, open) =>
             {
-                try
+                Start start = open.OfType<Start>().FirstOrDefault(f => f.Visible);
+                if (start == null) return false;
+                foreach (string name in new[] { "newButton", "loadButton", "scenarioButton", "settingsButton", "cancel", "quitButton" })
                 {
-                    System.Windows.Forms.Timer watcher = new System.Windows.Forms.Timer();
-                    watcher.Interval = 200;
-                    watcher.Tick += delegate
-                    {
-                        foreach (Form form in Application.OpenForms)
-                        {
-                            // A first start shows the welcome form before the start screen.
-                            FirstStartForm welcome = form as FirstStartForm;
-                            if (welcome != null)
-                            {
-                                ((Button)welcome.AcceptButton).PerformClick();
-                                return;
-                            }
-                            Start start = form as Start;
-                            if (start != null && start.Visible && buttons.Count == 0)
-                            {
-                                foreach (string name in new[] { "newButton", "loadButton", "scenarioButton", "settingsButton", "cancel", "quitButton" })
-                                {
-                                    Control[] found = start.Controls.Find(name, true);
-                                    buttons[name] = found.Length == 1 && found[0].Visible ? found[0].Text : null;
-                                }
-                                start.FormClosed += delegate { result = start.Result; };
-                                ((Button)start.Controls.Find("quitButton", true)[0]).PerformClick();
-                                watcher.Stop();
-                                return;
-                            }
-                        }
-                    };
-                    watcher.Start();
-                    Application.Run(new Main());
+                    Control[] found = start.Controls.Find(name, true);
+                    buttons[name] = found.Length == 1 && found[0].Visible ? found[0].Text : null;
                 }
-                catch (Exception e)
-                {
-                    failure = e;
-                }
+                start.FormClosed += delegate { result = start.Result; };
+                ((Button)start.Controls.Find("quitButton", true)[0]).PerformClick();
+                return true;
             });
-            ui.SetApartmentState(ApartmentState.STA);
-            ui.Start();
-            Assert.True(ui.Join(TimeSpan.FromMinutes(2)), "the program did not end after Exit");
-            Assert.Null(failure);
 
             Assert.Equal("New", buttons["newButton"]);
             Assert.Equal("Load", buttons["loadButton"]);
