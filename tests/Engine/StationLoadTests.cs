@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using Common.Helpers;
+using RenviRen;
+using RenviRen.Infrastructure;
 using RenviRen.Simulation;
 using RenviRen.Vehicles;
 using Xunit;
@@ -40,6 +42,23 @@ namespace Signals.Tests
             Assert.Equal("AML_1", train.On.Last.Description);
             Assert.Equal("7914", sim.TrackByDescription("AML_1").UI_Train_ID);
             Assert.Equal("", sim.TrackByDescription("SPAWN_ALMELO_0").UI_Train_ID);
+        }
+
+        [Fact]
+        public void TheCrossoverRouteFrom102ToPlatform2Sets()
+        {
+            Sim sim = TestStation.LoadHengelo();
+            Signal signal = sim.SignalByName("102");
+
+            // TRAIN, signal 102, then the end button of platform 2: switches 1 and 2 reverse.
+            RouteModeGroup group = sim.RouteModeGroups["HGL"];
+            group.CurrentMode = RouteModeGroup.Mode.Train;
+            group.SetSignal(signal);
+            group.SetEndButton(sim.EndButtonByName("HGL2"));
+            TestStation.Run(sim, 15);
+            Assert.Equal(Signal.VisualAspect.Proceed, signal.SignalAspect);
+            // The route's tracks are locked eastbound, which the panel draws as ROUTE_RIGHT.
+            Assert.Equal(RenviRen.Direction.Right, sim.TrackByDescription("HGL_2").CascadeDirection);
         }
     }
 }
