@@ -60,5 +60,20 @@ namespace Signals.Tests
             // The route's tracks are locked eastbound, which the panel draws as ROUTE_RIGHT.
             Assert.Equal(RenviRen.Direction.Right, sim.TrackByDescription("HGL_2").CascadeDirection);
         }
+
+        [Fact]
+        public void AShuntRouteFrom104Sets()
+        {
+            Sim sim = TestStation.LoadHengelo();
+            Signal signal = sim.SignalByName("104");
+
+            // SHUNT, signal 104, then end button ES1.
+            RouteModeGroup group = sim.RouteModeGroups["HGL"];
+            group.CurrentMode = RouteModeGroup.Mode.Shunt;
+            group.SetSignal(signal);
+            group.SetEndButton(sim.EndButtonByName("ES1"));
+            TestStation.Run(sim, 15);
+            Assert.Equal(Signal.VisualAspect.TurnedDownProceed, signal.SignalAspect);
+        }
     }
 }
