@@ -75,5 +75,43 @@ namespace Signals.Tests
             TestStation.Run(sim, 15);
             Assert.Equal(Signal.VisualAspect.TurnedDownProceed, signal.SignalAspect);
         }
+
+        [Fact]
+        public void AStoppingTrainStopsWithItsExitSignalGreenAndLeavesAfterItsDeparture()
+        {
+            Sim sim = TestStation.LoadHengelo();
+            Signal exit = sim.SignalByName("104");
+            Track platform = sim.TrackByDescription("HGL_1");
+
+            // 102 -> 104 and 104 -> ES1 are set before 7914 (at platform 1 from 08:13 to 08:14) comes.
+            RouteModeGroup group = sim.RouteModeGroups["HGL"];
+            group.SetSignal(sim.SignalByName("102"));
+            group.SetEndButton(sim.EndButtonByName("104"));
+            group.SetSignal(exit);
+            group.SetEndButton(sim.EndButtonByName("ES1"));
+            TestStation.Run(sim, 15);
+
+            // The clock runs until 7914 has stopped on HGL_1 and left it again, at most until 08:30.
+            Consist train = null;
+            bool stopped = false;
+            while (sim.timer.Now < new DateTime(1974, 11, 15, 8, 30, 0) && !(stopped && !train.On.Contains(platform)))
+            {
+                sim.timer.Sync(sim.timer.Now.AddMilliseconds(500));
+                sim.Update();
+                foreach (Consist c in sim.consistList.Consists.Values)
+                {
+                    if (c.ID == "7914") train = c;
+                }
+                if (!stopped && train != null && train.Speed == 0 && train.On.Last == platform)
+                {
+                    stopped = true;
+                    Assert.Equal(Signal.VisualAspect.Proceed, exit.SignalAspect);
+                }
+            }
+            Assert.True(stopped);
+            // It has left, after the booked departure it waited for.
+            Assert.False(train.On.Contains(platform));
+            Assert.Equal(new DateTime(1974, 11, 15, 8, 14, 0), train.StationDepartTime);
+        }
     }
 }

@@ -894,13 +894,13 @@ namespace RenviRen.Vehicles
             }
         }
 		/// <summary>
-		/// Replaces PlatformStopsActual with a shallow copy of PlatformStops, so both lists share
-		/// the same PlatformItem objects.
+		/// Replaces PlatformStopsActual with a copy of each stop of PlatformStops, so the actual
+		/// times recorded there leave the booked ones alone.
 		/// </summary>
 		internal void SyncPlatformStops()
 		{
 			this.PlatformStopsActual.Clear();
-			this.PlatformStopsActual.AddRange(this.PlatformStops.ToArray());
+			this.PlatformStopsActual.AddRange(this.PlatformStops.ConvertAll(item => new PlatformItem(item)));
 		}
 		/// <summary>
 		/// Makes the Visited flag the union of both lists, matched by index. The lists are resynced
