@@ -1,8 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.IO;
+using System.Threading;
+using System.Windows.Forms;
+using System.Xml;
 using Common.Helpers;
+using Common.VectorUI;
 using RenviRen.Serialization;
+using RenviRen.Simulation;
 using RenviRen.UI.Buttons;
 using RenviRen.UI.Enhancements;
 using RenviRen.UI.HengeloComm;
@@ -85,6 +91,30 @@ namespace Signals.Tests
 
             Assert.Equal(0, counter.Value);
             Assert.Equal(2, changes);
+        }
+
+        [Fact]
+        public void APressedGroupButtonResetsAfterTheDefaultClickTimeSoPressesDoNotPileUp()
+        {
+            Sim sim = TestStation.LoadHengelo();
+            // A new player's click time (the engine's own 5 seconds), whatever the runner's saved settings hold.
+            sim.Settings["BUTTONCLICKTIME"] = int.Parse((string)Signals_Basic.Properties.Settings.Default.Properties["ButtonClickTime"].DefaultValue);
+            GroupButtonController buttons = sim.groupButtonController;
+            XmlDocument visual = new XmlDocument();
+            visual.Load(new MemoryStream((byte[])hengelo_data.Hengelo.ResourceManager.GetObject("groupbuttons")));
+            Action<string> press = code =>
+            {
+                RectangleF r = new VectorGraphic(visual, 1f)[code].Bounds;
+                buttons.MouseDown(new Point((int)((r.X + r.Width / 2) * buttons.Scale), (int)((r.Y + r.Height / 2) * buttons.Scale)), MouseButtons.Left);
+            };
+
+            press("BUTTONWGT");
+            sim.timer.Start();
+            for (DateTime end = DateTime.Now.AddSeconds(6); DateTime.Now < end; Thread.Sleep(50)) Application.DoEvents();
+            sim.timer.Pause();
+            press("BUTTONFRT");
+
+            Assert.Equal(new[] { "BUTTONFRT" }, buttons.GetState());
         }
     }
 }

@@ -1011,8 +1011,8 @@ namespace Signals_Basic.Forms
             this.breakLengthUpDown.Maximum = 15;
             this.announceThresholdValue.Minimum = 2;
             this.announceThresholdValue.Maximum = 60;
-            this.buttonTimeDelayUpDown.Minimum = 50;
-            this.buttonTimeDelayUpDown.Maximum = 2000;
+            this.buttonTimeDelayUpDown.Minimum = 1;
+            this.buttonTimeDelayUpDown.Maximum = 60;
             this.autosaveUpDown.Minimum = 1;
             this.autosaveUpDown.Maximum = 120;
             this.hourUpDown.Minimum = 0;

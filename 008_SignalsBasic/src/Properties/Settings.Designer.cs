@@ -241,7 +241,7 @@ namespace Signals_Basic.Properties {
         
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("300")]
+        [global::System.Configuration.DefaultSettingValueAttribute("5")]
         public int ButtonClickTime {
             get {
                 return ((int)(this["ButtonClickTime"]));
