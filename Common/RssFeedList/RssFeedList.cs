@@ -278,7 +278,12 @@ namespace RssFeedList
             }
             try
             {
-                Process.Start(new ProcessStartInfo(selectedLink) { UseShellExecute = true });
+                // The link goes to the browser as its argument, as the manual page goes: Mono hands a
+                // web address given as the file name to no browser. Off Windows the browser is
+                // xdg-open, found on the PATH.
+                Process.Start(Environment.OSVersion.Platform == PlatformID.Win32NT
+                    ? new ProcessStartInfo(selectedLink) { UseShellExecute = true }
+                    : new ProcessStartInfo("xdg-open", "\"" + selectedLink + "\"") { UseShellExecute = false });
             }
             catch (System.ComponentModel.Win32Exception)
             {
