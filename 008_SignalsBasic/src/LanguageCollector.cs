@@ -89,8 +89,8 @@ namespace Signals_Basic
     }
 
     /// <summary>
-    /// Switches the UI culture of the thread and reapplies the localized resources of an open form
-    /// and its controls.
+    /// Switches the UI culture of the thread and reapplies the localized resources of an open form,
+    /// its controls and its menu items.
     /// </summary>
     public class LanguageManager
     {
@@ -118,8 +118,8 @@ namespace Signals_Basic
         }
 
         /// <summary>
-        /// Reads the texts of the form and of every control from the form's resources again, in
-        /// the present UI culture.
+        /// Reads the texts of the form, of every control and of every menu item from the form's
+        /// resources again, in the present UI culture.
         /// </summary>
         public void ChangeLanguage(Form form)
         {
@@ -141,6 +141,19 @@ namespace Signals_Basic
             {
                 resources.ApplyResources(control, control.Name, CurrentCulture);
                 ApplyToControls(control.Controls, resources);
+                // Menu items are not controls: a menu strip's are reached through its items.
+                ToolStrip strip = control as ToolStrip;
+                if (strip != null) ApplyToItems(strip.Items, resources);
+            }
+        }
+
+        private void ApplyToItems(ToolStripItemCollection items, ComponentResourceManager resources)
+        {
+            foreach (ToolStripItem item in items)
+            {
+                resources.ApplyResources(item, item.Name, CurrentCulture);
+                ToolStripDropDownItem menu = item as ToolStripDropDownItem;
+                if (menu != null) ApplyToItems(menu.DropDownItems, resources);
             }
         }
     }
