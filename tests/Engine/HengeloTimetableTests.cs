@@ -39,7 +39,7 @@ namespace Signals.Tests
 
                     Schedule schedule = new Schedule(transfer, null, sim);
 
-                    Assert.Equal(new[] { "7914", "1739", "49302", "7923", "1742" },
+                    Assert.Equal(new[] { "7914", "1739", "49302", "80633", "7923", "1742" },
                         schedule.reference.ConvertAll(item => item.Train_ID).ToArray());
                     TimeTableItem first = schedule.reference[0];
                     Assert.Equal("SPAWN_ALMELO_0", first.EntryPoint);

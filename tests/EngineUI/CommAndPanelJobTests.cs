@@ -66,6 +66,35 @@ namespace Signals.Tests
         }
 
         [Fact]
+        public void TheAIDispatcherOffersItsChoices()
+        {
+            Sim sim = LoadHengelo();
+            List<string> replies = new List<string>();
+            List<int> states = new List<int>();
+            sim.commSystem.buttonRequested += delegate (object sender, string text, int next, CommConversation c) { replies.Add(text); states.Add(next); };
+            sim.commSystem.buttonRequestedWithTag += delegate (object sender, string text, int next, CommConversation c, object tag) { replies.Add(text); };
+
+            // 7914 (08:10 from Almelo) runs onto AML_0, Almelo's track before its signal AML1, which
+            // Almelo's dispatcher has cleared for it: the train is in Almelo's area.
+            DateTime end = sim.timer.Now.AddMinutes(10);
+            sim.timer.SpeedMultiplier = 100;
+            sim.timer.Start();
+            while (sim.TrackByDescription("AML_0").Consists.Count == 0 && sim.timer.Now < end) Pump();
+            sim.timer.Pause();
+
+            // AML (Almelo's dispatcher), CALL, then the first reply, as clicked on the location panel.
+            sim.hglLocationForm.Press("AML", false, "");
+            sim.hglLocationForm.Press("CALL", false, "");
+            RunClock(sim, 5);
+            replies.Clear();
+            sim.commSystem.CurrentConversation.State = states[0];
+            RunClock(sim, 1);
+
+            Assert.Contains("Hold back train 7914.", replies);
+            Assert.Contains("Close track Blok Aml-Hgl 1.", replies);
+        }
+
+        [Fact]
         public void TheDriverOf7914WaitingAtSignal102CallsAndPressingHisButtonAnswersTheCall()
         {
             Sim sim = LoadHengelo();

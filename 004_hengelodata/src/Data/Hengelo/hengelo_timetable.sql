@@ -310,3 +310,19 @@ INSERT INTO TimeTable (ID, Skip, Train_ID, Steering_ID, PathTemplateID,
     (5, 0, '1742',  NULL, 1,    1, 1, 1, 1, 1, 1, 1, 'IC', 'Almelo',   'Enschede', 'Almelo',   'Enschede', 1.0, 1.0,
         0, 'SPAWN_ALMELO_0',   '1899-12-30 08:50:00', '1899-12-30 08:50:00', 'Es',  0, NULL, NULL, NULL, 0, 0,
         NULL, NULL, 2, 2, NULL, NULL, NULL, 'Hengelo,1,HGL_1,08:53,08:55,50');
+
+-- The works train 80633 is propelled: its three wagons run ahead of the diesel locomotive, so its
+-- driver is reached on the platform walkie (PER). It comes from Almelo after 49302 and stops at platform 1.
+INSERT INTO Consists (TimeTableID, VehicleID, Loaded) VALUES
+    (6, 4, 0), (6, 5, 1), (6, 5, 1), (6, 5, 1);
+
+INSERT INTO TimeTable (ID, Skip, Train_ID, Steering_ID, PathTemplateID,
+        Monday, Tuesday, Wednesday, Thursday, Friday, Saturday, Sunday,
+        Train_Type, Origin, Destination, Start_NX, End_NX, DelayLambdaWorkDays, DelayLambdaWeekend,
+        DoNotTakeMOOnRenumber, EntryPoint, EntryPoint_time, SortingTime, ExitPoint, DriverType,
+        CrossingWithTrain, DependsOnTrain, DependsOnDelay, EngineeringTrain, IsFACTrain,
+        ExtraOrdinaryTrack, ExtraOrdinaryDirection, TrainPhysicsModelID, ConsistTemplateID, Opmerking,
+        PeriodStart, PeriodEnd, TimeTableStops) VALUES
+    (6, 0, '80633', NULL, 1,    1, 1, 1, 1, 1, 1, 1, 'GO', 'Almelo',   'Enschede', 'Almelo',   'Enschede', 1.0, 1.0,
+        0, 'SPAWN_ALMELO_0',   '1899-12-30 08:33:00', '1899-12-30 08:33:00', 'Es',  0, NULL, NULL, NULL, 0, 0,
+        NULL, NULL, 3, 3, NULL, NULL, NULL, 'Hengelo,1,HGL_1,08:36,08:40,50');
