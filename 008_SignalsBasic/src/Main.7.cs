@@ -908,8 +908,15 @@ namespace Signals_Basic
 
 		private void timeToolStripMenuItem_Click(object sender, EventArgs e)
 		{
-			sim.timePanel.Show();
-			sim.timePanel.BringToFront();
+			if (sim != null)
+			{
+				sim.timePanel.Show();
+				sim.timePanel.BringToFront();
+			}
+			else
+			{
+				MessageBox.Show(localization.Get(60), localization.Get(62), MessageBoxButtons.OK, MessageBoxIcon.Information);
+			}
 		}
 
 		private void timetablePluginToolStripMenuItem_Click(object sender, EventArgs e)

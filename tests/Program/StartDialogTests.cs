@@ -40,5 +40,49 @@ namespace Signals.Tests
             Assert.Equal("Exit", buttons["quitButton"]);
             Assert.Equal(Start.StartDialogResult.Exit, result);
         }
+
+        [Fact]
+        public void ViewTimeWithoutAGameAsksToLoadASimulationFirst()
+        {
+            string caption = null, expected = null;
+            Exception thrown = null;
+            bool clicked = false;
+            ProgramWindow.Run("the program did not end after View > Time and its answer", (main, open) =>
+            {
+                Start start = open.OfType<Start>().FirstOrDefault(f => f.Visible);
+                if (start != null)
+                {
+                    ((Button)start.Controls.Find("cancel", true)[0]).PerformClick();
+                    return false;
+                }
+                Form answer = open.FirstOrDefault(f => f.Visible && f.Modal);
+                if (answer != null)
+                {
+                    caption = answer.Text;
+                    expected = main.Loc.Get(62);
+                    answer.Close();
+                }
+                else if (!clicked)
+                {
+                    // Clicked after this tick returns, so the next ticks see its answer.
+                    clicked = true;
+                    ToolStripMenuItem view = (ToolStripMenuItem)((MenuStrip)main.Controls.Find("menuStrip1", true)[0]).Items["viewToolStripMenuItem"];
+                    main.BeginInvoke((Action)(() =>
+                    {
+                        try { view.DropDownItems["timeToolStripMenuItem"].PerformClick(); }
+                        catch (Exception e) { thrown = e; }
+                    }));
+                }
+                else if (caption != null || thrown != null)
+                {
+                    main.Close();
+                    return true;
+                }
+                return false;
+            });
+
+            Assert.Null(thrown);
+            Assert.Equal(expected, caption);
+        }
     }
 }
