@@ -37,6 +37,7 @@ namespace Common.Helpers
         private DateTime startTime;
         private int tickPending;
         private bool disposed;
+        private bool pausedSilently;
 
         public event SimTimerTick OnTick;
         public event TimeChange onTimeChange;
@@ -94,13 +95,17 @@ namespace Common.Helpers
             }
         }
 
-        /// <summary>Starts or resumes the clock; a resume is announced through onResume.</summary>
+        /// <summary>
+        /// Starts or resumes the clock; a resume is announced through onResume, except after
+        /// PauseNoNotify: a stop nobody was told of ends without notice too.
+        /// </summary>
         public void Start()
         {
             if (!Paused) return;
             Paused = false;
             Schedule();
-            if (onResume != null) onResume(this);
+            if (!pausedSilently && onResume != null) onResume(this);
+            pausedSilently = false;
         }
 
         /// <summary>Stops the clock and announces it through onPause.</summary>
@@ -108,12 +113,14 @@ namespace Common.Helpers
         {
             if (Paused) return;
             PauseNoNotify();
+            pausedSilently = false;
             if (onPause != null) onPause(this);
         }
 
-        /// <summary>Stops the clock without raising onPause.</summary>
+        /// <summary>Stops the clock without raising onPause (nor onResume when it starts again).</summary>
         public void PauseNoNotify()
         {
+            if (!Paused) pausedSilently = true;
             Paused = true;
             if (!disposed) timer.Change(Timeout.Infinite, Timeout.Infinite);
         }
