@@ -1088,6 +1088,9 @@ namespace TimeTablePlugin
         /// </summary>
         private void MouseDownEventHandler(MouseEventArgs e, int index, ref Bitmap bmp, PictureBox pBox)
         {
+            // A click in the diagram gives the form the keyboard, as the engine's panel canvases
+            // do, so F12 and the wheel reach this form's handlers.
+            this.Focus();
             this.ChosenTime = RailwayLines[index].FindTimeFromCoordinate(pBox.Size, e.Y);
 
             if ((Control.ModifierKeys & Keys.Control) == Keys.Control)
