@@ -417,9 +417,9 @@ namespace Signals_Basic.Forms {
             foreach (AIDispatcher neighbour in simulation.Neighbours) {
                 neighbour.onDispatchUpdate -= new OnNeighbourDispatchUpdate(neighbour_onDispatchUpdate);
             }
+            this.CurrentlyViewedNeighbour = null;
             this.ButtonNormalFont.Dispose();
             this.ButtonSelectedFont.Dispose();
-            this.CurrentlyViewedNeighbour = null;
             this.simulation = null;
         }
         #endregion
