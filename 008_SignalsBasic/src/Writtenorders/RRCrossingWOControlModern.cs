@@ -226,6 +226,7 @@ namespace Signals_Basic.Writtenorders
             if (Circle1.Contains(e.Location))
             {
                 crossing1Combo.Visible = true;
+                crossing1Combo.BringToFront();
             }
             else if (Circle2.Contains(e.Location))
             {
@@ -235,6 +236,7 @@ namespace Signals_Basic.Writtenorders
                 if (order.Crossings.Count > 0)
                 {
                     crossing2Combo.Visible = true;
+                    crossing2Combo.BringToFront();
                 }
             }
             else if (Circle3.Contains(e.Location))
@@ -242,11 +244,13 @@ namespace Signals_Basic.Writtenorders
                 if (order.Crossings.Count > 1)
                 {
                     crossing3Combo.Visible = true;
+                    crossing3Combo.BringToFront();
                 }
             }
             else if (Rectangle.FromLTRB(RectStationA.Left, RectStationA.Top, RectStationB.Right, RectStationB.Bottom).Contains(e.Location))
             {
                 stationCombo.Visible = true;
+                stationCombo.BringToFront();
             }
         }
 
