@@ -31,7 +31,9 @@ namespace Common.Helpers
             }
             if (collection.Families.Length > 0)
             {
-                Family = collection.Families[0];
+                // libgdiplus draws a private collection's glyphs as boxes, so the text is drawn in
+                // the installed family of that name (Mono falls back to its default without one).
+                Family = new FontFamily(collection.Families[0].Name);
                 Valid = true;
             }
         }

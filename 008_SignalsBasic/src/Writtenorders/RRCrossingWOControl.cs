@@ -15,6 +15,13 @@ namespace Signals_Basic.Writtenorders {
 			this.AutoScaleMode = AutoScaleMode.None;
 			InitializeComponent();
 			fontFamily = new CustomFontFamily(Signals_Basic.Properties.Resources.JOURNAL);
+		}
+
+		/// <summary>
+		/// The combos are hidden once they are made, so they stay above the canvas when shown.
+		/// </summary>
+		protected override void OnLoad(EventArgs e) {
+			base.OnLoad(e);
 			HideAllControls();
 		}
 
@@ -223,20 +230,16 @@ namespace Signals_Basic.Writtenorders {
 			HideAllControls();
 			if(Circle1.Contains(e.Location)) {
 				crossing1Combo.Visible = true;
-				crossing1Combo.BringToFront();
 			} else if(Circle2.Contains(e.Location)) {
 				if(order.Crossings.Count>0) {
 					crossing2Combo.Visible = true;
-					crossing2Combo.BringToFront();
 				}
 			} else if(Circle3.Contains(e.Location)) {
 				if(order.Crossings.Count>1) {
 					crossing3Combo.Visible = true;
-					crossing3Combo.BringToFront();
 				}
 			} else if(RectStation.Contains(e.Location)) {
 				stationCombo.Visible = true;
-				stationCombo.BringToFront();
 			}
 		}
 

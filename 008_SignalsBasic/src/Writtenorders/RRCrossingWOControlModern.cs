@@ -151,6 +151,13 @@ namespace Signals_Basic.Writtenorders
             AutoScaleMode = AutoScaleMode.None;
             InitializeComponent();
             fontFamily = new CustomFontFamily(Properties.Resources.JOURNAL);
+        }
+        /// <summary>
+        /// The combos are hidden once they are made, so they stay above the canvas when shown.
+        /// </summary>
+        protected override void OnLoad(EventArgs e)
+        {
+            base.OnLoad(e);
             HideAllControls();
         }
         private void HideAllControls()
@@ -226,7 +233,6 @@ namespace Signals_Basic.Writtenorders
             if (Circle1.Contains(e.Location))
             {
                 crossing1Combo.Visible = true;
-                crossing1Combo.BringToFront();
             }
             else if (Circle2.Contains(e.Location))
             {
@@ -236,7 +242,6 @@ namespace Signals_Basic.Writtenorders
                 if (order.Crossings.Count > 0)
                 {
                     crossing2Combo.Visible = true;
-                    crossing2Combo.BringToFront();
                 }
             }
             else if (Circle3.Contains(e.Location))
@@ -244,13 +249,11 @@ namespace Signals_Basic.Writtenorders
                 if (order.Crossings.Count > 1)
                 {
                     crossing3Combo.Visible = true;
-                    crossing3Combo.BringToFront();
                 }
             }
             else if (Rectangle.FromLTRB(RectStationA.Left, RectStationA.Top, RectStationB.Right, RectStationB.Bottom).Contains(e.Location))
             {
                 stationCombo.Visible = true;
-                stationCombo.BringToFront();
             }
         }
 
