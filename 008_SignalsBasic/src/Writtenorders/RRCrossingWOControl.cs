@@ -15,13 +15,6 @@ namespace Signals_Basic.Writtenorders {
 			this.AutoScaleMode = AutoScaleMode.None;
 			InitializeComponent();
 			fontFamily = new CustomFontFamily(Signals_Basic.Properties.Resources.JOURNAL);
-		}
-
-		/// <summary>
-		/// The combos are hidden once they are made, so they stay above the canvas when shown.
-		/// </summary>
-		protected override void OnLoad(EventArgs e) {
-			base.OnLoad(e);
 			HideAllControls();
 		}
 

@@ -151,13 +151,6 @@ namespace Signals_Basic.Writtenorders
             AutoScaleMode = AutoScaleMode.None;
             InitializeComponent();
             fontFamily = new CustomFontFamily(Properties.Resources.JOURNAL);
-        }
-        /// <summary>
-        /// The combos are hidden once they are made, so they stay above the canvas when shown.
-        /// </summary>
-        protected override void OnLoad(EventArgs e)
-        {
-            base.OnLoad(e);
             HideAllControls();
         }
         private void HideAllControls()
