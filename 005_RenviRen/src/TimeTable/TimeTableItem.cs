@@ -438,13 +438,12 @@ namespace RenviRen.TimeTable
 		private RenviRen.Simulation.Sim simulation;
 
 		/// <summary>
-		/// The array holds the same item objects as the list, so resetting Visited also resets it
-		/// on the stored stops.
+		/// The array holds copies of the stored stops, so a train's visits and the platforms let go
+		/// at its unload leave the timetable's stops alone.
 		/// </summary>
 		public RenviRen.Infrastructure.Platforms.PlatformItem[] GetPlatformStops()
 		{
-			RenviRen.Infrastructure.Platforms.PlatformItem[] output = new RenviRen.Infrastructure.Platforms.PlatformItem[this.PlatformStops.Count];
-			this.PlatformStops.CopyTo(output);
+			RenviRen.Infrastructure.Platforms.PlatformItem[] output = this.PlatformStops.ConvertAll(item => new RenviRen.Infrastructure.Platforms.PlatformItem(item)).ToArray();
 			foreach (RenviRen.Infrastructure.Platforms.PlatformItem item in output)
 			{
 				item.Visited = false;
