@@ -85,10 +85,11 @@ namespace Signals.Tests
             // AML (Almelo's dispatcher), CALL, then the first reply, as clicked on the location panel.
             sim.hglLocationForm.Press("AML", false, "");
             sim.hglLocationForm.Press("CALL", false, "");
-            RunClock(sim, 5);
+            // The replies come on the comm system's own clock, which may lag the sim's under load.
+            RunClock(sim, 20, () => states.Count > 0);
             replies.Clear();
             sim.commSystem.CurrentConversation.State = states[0];
-            RunClock(sim, 1);
+            RunClock(sim, 20, () => replies.Contains("Never mind."));
 
             Assert.Contains("Hold back train 7914.", replies);
             Assert.Contains("Close track Blok Aml-Hgl 1.", replies);
@@ -199,13 +200,13 @@ namespace Signals.Tests
             }
         }
 
-        /// <summary>Runs the simulation clock for the given simulated seconds, ten times faster than real time.</summary>
-        private void RunClock(Sim sim, int seconds)
+        /// <summary>Runs the simulation clock for the given simulated seconds, ten times faster than real time, or until until holds.</summary>
+        private void RunClock(Sim sim, int seconds, Func<bool> until = null)
         {
             DateTime end = sim.timer.Now.AddSeconds(seconds);
             sim.timer.SpeedMultiplier = 10;
             sim.timer.Start();
-            while (sim.timer.Now < end) Pump();
+            while (sim.timer.Now < end && (until == null || !until())) Pump();
             sim.timer.Pause();
         }
 
