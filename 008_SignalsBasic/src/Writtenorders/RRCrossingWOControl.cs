@@ -215,24 +215,29 @@ namespace Signals_Basic.Writtenorders {
 		}
 
 		/// <summary>
-		/// Each move hides every combo and shows at most one. Slots 2 and 3 are offered only once
+		/// Each move hides every combo but the one it shows, at most one; that one is not hidden
+		/// first, as under Mono hiding and showing it again sends the canvas a new move, without
+		/// end, so it flickered and could not be used. Slots 2 and 3 are offered only once
 		/// the slot before is filled, so an appended crossing lands at its slot's index. order must
 		/// be set before hovering circles 2 or 3.
 		/// </summary>
 		private void canvas_MouseMove(object sender, MouseEventArgs e) {
-			HideAllControls();
+			ComboBox shown = null;
 			if(Circle1.Contains(e.Location)) {
-				crossing1Combo.Visible = true;
+				shown = crossing1Combo;
 			} else if(Circle2.Contains(e.Location)) {
 				if(order.Crossings.Count>0) {
-					crossing2Combo.Visible = true;
+					shown = crossing2Combo;
 				}
 			} else if(Circle3.Contains(e.Location)) {
 				if(order.Crossings.Count>1) {
-					crossing3Combo.Visible = true;
+					shown = crossing3Combo;
 				}
 			} else if(RectStation.Contains(e.Location)) {
-				stationCombo.Visible = true;
+				shown = stationCombo;
+			}
+			foreach(ComboBox combo in new ComboBox[] { stationCombo, crossing1Combo, crossing2Combo, crossing3Combo }) {
+				combo.Visible = combo == shown;
 			}
 		}
 

@@ -221,11 +221,13 @@ namespace Signals_Basic.Writtenorders
 
         private void canvas_MouseMove(object sender, MouseEventArgs e)
         {
-            // Every combo is hidden first, so at most the one under the pointer is visible.
-            HideAllControls();
+            // At most the combo under the pointer is visible. It is not hidden first and shown
+            // again: under Mono that unmaps and maps it, which sends the canvas a new mouse move,
+            // so it flickered without end and could not be used.
+            ComboBox shown = null;
             if (Circle1.Contains(e.Location))
             {
-                crossing1Combo.Visible = true;
+                shown = crossing1Combo;
             }
             else if (Circle2.Contains(e.Location))
             {
@@ -234,19 +236,23 @@ namespace Signals_Basic.Writtenorders
                 // index 0 without gaps.
                 if (order.Crossings.Count > 0)
                 {
-                    crossing2Combo.Visible = true;
+                    shown = crossing2Combo;
                 }
             }
             else if (Circle3.Contains(e.Location))
             {
                 if (order.Crossings.Count > 1)
                 {
-                    crossing3Combo.Visible = true;
+                    shown = crossing3Combo;
                 }
             }
             else if (Rectangle.FromLTRB(RectStationA.Left, RectStationA.Top, RectStationB.Right, RectStationB.Bottom).Contains(e.Location))
             {
-                stationCombo.Visible = true;
+                shown = stationCombo;
+            }
+            foreach (ComboBox combo in new ComboBox[] { stationCombo, crossing1Combo, crossing2Combo, crossing3Combo })
+            {
+                combo.Visible = combo == shown;
             }
         }
 
