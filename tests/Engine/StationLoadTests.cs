@@ -113,5 +113,40 @@ namespace Signals.Tests
             Assert.False(train.On.Contains(platform));
             Assert.Equal(new DateTime(1974, 11, 15, 8, 14, 0), train.StationDepartTime);
         }
+
+        [Fact]
+        public void ATrainRoutedFrom102ToPlatform2StopsThereAndDoesNotRunOnToES2WithoutARoute()
+        {
+            Sim sim = TestStation.LoadHengelo();
+            Track platform = sim.TrackByDescription("HGL_2");
+            Track line = sim.TrackByDescription("ES_2");
+
+            // 102 -> platform 2 over the crossover is set before 7914 comes; no route on from there.
+            RouteModeGroup group = sim.RouteModeGroups["HGL"];
+            group.SetSignal(sim.SignalByName("102"));
+            group.SetEndButton(sim.EndButtonByName("HGL2"));
+            TestStation.Run(sim, 15);
+
+            // The clock runs until 08:30: 7914 stops on HGL_2 and never gets onto ES_2.
+            Consist train = null;
+            bool stopped = false;
+            while (sim.timer.Now < new DateTime(1974, 11, 15, 8, 30, 0))
+            {
+                sim.timer.Sync(sim.timer.Now.AddMilliseconds(500));
+                sim.Update();
+                foreach (Consist c in sim.consistList.Consists.Values)
+                {
+                    if (c.ID == "7914") train = c;
+                }
+                if (train != null)
+                {
+                    Assert.False(train.On.Contains(line));
+                    if (train.Speed == 0 && train.On.Last == platform) stopped = true;
+                }
+            }
+            Assert.True(stopped);
+            // It still stands there, before the red signal at the platform's east end.
+            Assert.Equal(platform, train.On.Last);
+        }
     }
 }
