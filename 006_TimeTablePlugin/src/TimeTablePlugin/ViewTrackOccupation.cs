@@ -25,7 +25,9 @@ namespace TimeTablePlugin
 
         public ViewTrackOccupation(ViewerForm owner, Sim simulation, LocalizationAgent loc, ViewerForm viewer)
         {
-            Owner = owner;
+            // An MDI viewer makes this an MDI child too, which can't have an owner: under Mono the owned,
+            // never shown child stayed in the MdiClient when disposed, and the next focus walk there looped.
+            if (!owner.IsMdiChild) Owner = owner;
             Simulation = simulation;
             Loc = loc;
             Width = 420;
