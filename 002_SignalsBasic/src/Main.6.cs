@@ -152,7 +152,7 @@ namespace Signals_Basic
 						if (descriptorOverview != null)
 							Signals_Basic.Properties.Settings.Default.TrainDescriptorVisible = descriptorOverview.Visible;
 						else
-							Signals_Basic.Properties.Settings.Default.RRCBoxesVisible = false;
+							Signals_Basic.Properties.Settings.Default.TrainDescriptorVisible = false;
 
 						if (movementOrders != null)
 							Signals_Basic.Properties.Settings.Default.MovementOrdersVisible = MovementOrders.Visible;
@@ -483,7 +483,8 @@ namespace Signals_Basic
 
 			wf.Close();
 
-			sim.loadUpdate -= new LoadUpdate(sim_loadUpdate);
+			if (sim != null)
+				sim.loadUpdate -= new LoadUpdate(sim_loadUpdate);
 			
 			try { if (sim != null && sim.panel != null) sim.panel.Close(); }
 			catch { }
@@ -666,7 +667,7 @@ namespace Signals_Basic
 
 		internal static void SerializeToXML(SimLoadSave obj, string filename)
 		{
-			XmlSerializer serializer = new XmlSerializer(typeof(object));
+			XmlSerializer serializer = new XmlSerializer(typeof(SimLoadSave));
 			using (TextWriter text = new StreamWriter(filename))
 			{
 				serializer.Serialize(text, obj);
