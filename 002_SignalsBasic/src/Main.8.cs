@@ -939,7 +939,7 @@ namespace Signals_Basic
 
         private void callRedCapToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            if (this.sim.RedCaps.Exists("Hengelo"))
+            if (this.sim != null && this.sim.RedCaps.Exists("Hengelo"))
             {
                 this.sim.RedCaps["Hengelo"].Call();
             }
@@ -1053,6 +1053,7 @@ namespace Signals_Basic
 
         private void timeToolStripMenuItem_Click(object sender, EventArgs e)
         {
+            if (sim == null) { MessageBox.Show(localization.Get(60), localization.Get(62), MessageBoxButtons.OK, MessageBoxIcon.Asterisk); return; }
             sim.timePanel.Show();
             sim.timePanel.BringToFront();
         }
