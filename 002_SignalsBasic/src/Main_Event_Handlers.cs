@@ -88,13 +88,13 @@ namespace Signals_Basic
                 // a forwarding problem.
                 this.PortForwardProblem = false;
 
-                // The old port checker is unhooked and disposed, but the field is not cleared; if
-                // publishing is off it keeps pointing at the disposed object, and the later Query
-                // call still runs on it.
+                // The old port checker is unhooked, disposed and cleared, so the later Query call
+                // only runs on a checker made for this start.
                 if (this.portcheck != null)
                 {
                     this.portcheck.PortCheckResult -= new PortCheck.OnPortCheckResult(portcheck_PortCheckResult);
                     this.portcheck.Dispose();
+                    this.portcheck = null;
                 }
 
                 // The lobby listing and the port check only exist when publishing is enabled;
