@@ -108,7 +108,7 @@ namespace Signals_Basic.SettingsAlt
             PropertyInfo[] properties = type.GetProperties();
             foreach (PropertyInfo prop in properties)
             {
-                string name = prop.Name.ToUpper();
+                string name = prop.Name.ToUpperInvariant();
 
                 try
                 {
