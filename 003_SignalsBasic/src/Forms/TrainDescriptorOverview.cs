@@ -502,12 +502,16 @@ namespace Signals_Basic.Forms {
 
 		private void RenderImmediate(int index) {
 			if (canvas.Image != null) {
-				using (Graphics g = Graphics.FromImage(canvas.Image)) {
+				Image target = index == CurrentIndex ? canvas.Image : new Bitmap(canvas.Image.Width, canvas.Image.Height);
+				using (Graphics g = Graphics.FromImage(target)) {
 					g.Clear(Color.Black);
-					Common.svgops.Render.ToGraphics(graphic[CurrentIndex], g, scale);
+					Common.svgops.Render.ToGraphics(graphic[index], g, scale);
 				}
 				canvas.Invalidate();
-				PushImageToNetwork(canvas.Image, index);
+				PushImageToNetwork(target, index);
+				if (target != canvas.Image) {
+					target.Dispose();
+				}
 			}
 		}
 
@@ -587,7 +591,7 @@ namespace Signals_Basic.Forms {
 			else {
 				Group foundGroup = null;
 				TNVSection found = SectionAt(e.Location, out foundGroup);
-				if (found != null && foundGroup != null) {
+				if (found != null && foundGroup != null && !trainNumberEdit.Enabled) {
 					List<Group> groups = found.OrderedGroups;
 					List<string> trainIDs = new List<string>(found.ABS.OccupyingTrains);
 					// OccupyingTrains is reversed when the section runs against its normal
@@ -1282,7 +1286,7 @@ namespace Signals_Basic.Forms {
 					}
 				}
 				else {
-					locked = true;
+					locked = value;
 				}
 			}
 		}
