@@ -680,10 +680,10 @@ namespace Signals_Basic
 			int type = 0;
 			
 			// Each work type maps to a fixed text and index for FutureWorks.Add.
-			if (sender.Type == EngineeringWorkType.Greasing) {
+			if (sender.Type == EngineeringWorkType.Earthing) {
 				name = this.Loc.Get(12,"Catenary Earthing");
 				type = 0;
-			} else if (sender.Type == EngineeringWorkType.Earthing) {
+			} else if (sender.Type == EngineeringWorkType.Greasing) {
 				name = this.Loc.Get(11, "Track Possession");
 				type = 1;
 			}
