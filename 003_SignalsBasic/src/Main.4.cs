@@ -709,7 +709,7 @@ namespace Signals_Basic
 		internal static void SerializeToXML(SimLoadSave obj, string filename)
 		{
 			System.Xml.Serialization.XmlSerializer xmlFormatter
-				= new System.Xml.Serialization.XmlSerializer(typeof(Object));
+				= new System.Xml.Serialization.XmlSerializer(typeof(SimLoadSave));
 
 			using (TextWriter writeFileStream = new StreamWriter(filename))
 			{
