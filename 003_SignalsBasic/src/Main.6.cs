@@ -801,7 +801,7 @@ namespace Signals_Basic
 
         private void callRedCapToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            if(sim.RedCaps.Exists("Hengelo"))
+            if(sim != null && sim.RedCaps.Exists("Hengelo"))
             {
                 sim.RedCaps["Hengelo"].Call();
             }
@@ -971,7 +971,7 @@ namespace Signals_Basic
             
                 if (sim != null)
                 {
-                    if (TimeTablePlugin.UserInterface != null)
+                    if (TimeTablePlugin != null && TimeTablePlugin.UserInterface != null)
                     {
                         timetablePluginToolStripMenuItem.Visible = true;
                     }
@@ -983,8 +983,16 @@ namespace Signals_Basic
 
         private void timeToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            sim.timePanel.Show();
-            sim.timePanel.BringToFront();
+            if (sim != null)
+            {
+                sim.timePanel.Show();
+                sim.timePanel.BringToFront();
+                return;
+            }
+            MessageBox.Show(localization.Get(60),
+                localization.Get(62),
+                MessageBoxButtons.OK,
+                MessageBoxIcon.Information);
         }
 
         private void timetablePluginToolStripMenuItem_Click(object sender, EventArgs e)
