@@ -66,12 +66,13 @@ namespace Signals_Basic
                 PortForwardProblem = false;
 
                 // The old port checker is unhooked and disposed. It is only replaced below when
-                // publishing is on, so with publishing off the disposed instance stays in the
-                // field and is still queried further down.
+                // publishing is on, so with publishing off the field stays null and no check
+                // is run further down.
                 if (portcheck != null)
                 {
                     portcheck.PortCheckResult -= new PortCheck.OnPortCheckResult(portcheck_PortCheckResult);
                     portcheck.Dispose();
+                    portcheck = null;
                 }
 
                 if (Properties.Settings.Default.MPPublishToCentralServer)
