@@ -60,18 +60,17 @@ namespace RenviRen.Comm {
 						// A loco-only train more than 60 minutes from departure answers only if
 						// its last track was occupied less than 5 minutes ago.
 						pickup = false;
-						// TimeSinceOccupation.Minutes is the minutes component of the TimeSpan,
-						// not TotalMinutes. An occupation 1 hour 2 minutes ago gives 2, which
-						// counts as under 5.
-						if (CalledTrain.On.Last.TimeSinceOccupation.Minutes < 5) pickup = true;
+						// TotalMinutes covers the whole elapsed time, and a train without a
+						// driver is never restored.
+						if (CalledTrain.HasDriver && CalledTrain.On.Last.TimeSinceOccupation.TotalMinutes < 5) pickup = true;
 					}
 				} else {
 					// Freight train
 					if (CalledTrain.StationDepartTime > CalledTrain.simulation.timer.Now.AddMinutes(20)) {
 						// Freight uses the same rule as loco trains but with a 20-minute window.
-						// The same minutes-component behaviour applies to the occupation check.
+						// The occupation check likewise uses the total elapsed minutes.
 						pickup = false;
-						if (CalledTrain.On.Last.TimeSinceOccupation.Minutes < 5) pickup = true;
+						if (CalledTrain.HasDriver && CalledTrain.On.Last.TimeSinceOccupation.TotalMinutes < 5) pickup = true;
 					}
 				}
 				// These run after the type-specific rules so that a terminated train or an
