@@ -425,7 +425,8 @@ namespace RenviRen.Comm
                         if ((sig.IsProceed || sig.IsActivated) && sig.AttachedRoute != null)
                         {
                             SetMacro("TO", sig.AttachedRoute.LastTrack.FriendlyName);
-                            commSystem.RequestButton("DispatcherBeginGiveInstruction_CancelMovement", 30, this);
+                            string[] li = { "TO", sig.AttachedRoute.LastTrack.FriendlyName };
+                            commSystem.RequestMacroButton("DispatcherBeginGiveInstruction_CancelMovement", li, 30, this, sig.AttachedRoute.LastTrack);
                         }
                         else
                         {
