@@ -174,14 +174,13 @@ namespace RenviRen.Comm
                                 {
                                     bool fullBlockOccupied = automaticBlock.IsFullBlockOccupied;
                                     // A copy is reversed so that tracks[0] is the spawn-point end.
-                                    // The copy serves only to find that end, while revoking walks
-                                    // the original list from its own start.
+                                    // Revoking walks the copy from that end.
                                     List<Track> tracks = new List<Track>(automaticBlock.Tracks);
                                     if (tracks[0].TrackType != Track.Type.SpawnPoint)
                                         tracks.Reverse();
                                     if (tracks[0].TrackType == Track.Type.SpawnPoint)
                                     {
-                                        foreach (Track t in automaticBlock.Tracks)
+                                        foreach (Track t in tracks)
                                         {
                                             // Revoking stops at the first occupied track, so the
                                             // part of the block ahead of a train stays set.
@@ -542,9 +541,9 @@ namespace RenviRen.Comm
                         }
                         else
                         {
-                            // Unlike state 1000, this comparison is case-sensitive against the
-                            // upper-cased neighbourName.
-                            if (outConsist.EndNX != neighbourName)
+                            // As in state 1000, both sides are upper-cased, so the match ignores
+                            // case.
+                            if (outConsist.EndNX.ToUpper() != neighbourName)
                             {
                                 State = 1101;
                             }
@@ -613,10 +612,10 @@ namespace RenviRen.Comm
                     {
                         automaticBlock.PrepareNeighbourToReceive(macros["OUT"], macros["IN"]);
                     }
-                    // No next State is set here, so this step runs again on each call until
-                    // something else changes State. Each run repeats the block update and the pay
-                    // reduction.
+                    // The block update and the pay reduction happen once, then the conversation
+                    // ends.
                     simulation.salary.Update(RenviRen.GamePlay.Salary.SalaryValues.DispatcherWasVeryRude);
+                    State = 50;
                     break;
                 case 1106:
                     if (Delay(2000, 1000))
