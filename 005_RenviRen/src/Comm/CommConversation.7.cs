@@ -482,7 +482,7 @@ namespace RenviRen.Comm {
                         commSystem.RequestButton("AIDispatcherResumeComplete", 4, this);
 
                         // Action
-                        CalledAIDispatcher.AddHeldBackTrain(SelectedTrain.ID);
+                        CalledAIDispatcher.RemoveHeldBackTrain(SelectedTrain.ID);
                     }
                     break;
                 case 7:
