@@ -88,6 +88,7 @@ namespace RenviRen.Comm
                 bool first = true;
                 foreach (object o in ((object[])tag))
                 {
+                    if (o == null) continue;
                     tagData += ((first) ? "" : "_") + ((RenviRen.TimeTable.TimeTableItem)o).DB_ID.ToString();
                     first = false;
                 }
@@ -476,6 +477,7 @@ namespace RenviRen.Comm
             this.cachedCallOutFrom = data.cachedCallOutFrom;
             this.cachedCallOutTo = data.cachedCallOutTo;
             this.isIncomingAlarmCall = data.isIncomingAlarmCall;
+            this.EmergencyType = data.EmergencyType;
             // obj is restored only for a calling train; for other calling objects it stays unset
             // after a load.
             if (string.IsNullOrEmpty(data.CallingTrain) == false) this.obj = simulation.consistList.WithID(data.CallingTrain);
