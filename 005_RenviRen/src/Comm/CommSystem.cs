@@ -400,7 +400,7 @@ namespace RenviRen.Comm
                     // With repeat on, the next ring waits three ring lengths after this one
                     // starts. For example, a 2-second ring means a new ring no earlier than 6
                     // seconds later. With repeat off, MaxValue blocks any further ring until
-                    // ringTarget is reset, for example by a load.
+                    // ringTarget is reset by the next incoming call or by a load.
                     ringTarget = commSystemTimer.Now.AddSeconds(simulation.soundManager.LengthOf("telerail") * 3);
                 }
                 else
@@ -681,6 +681,10 @@ namespace RenviRen.Comm
                         else
                         {
                             Incoming.Enqueue(conversation);
+                            if (!ringRepeat)
+                            {
+                                ringTarget = DateTime.MinValue;
+                            }
                         }
                         IncomingCallsChanged();
                     }
@@ -980,12 +984,12 @@ namespace RenviRen.Comm
 
         /// <summary>
         /// Sets or overwrites macro replace[0] with replace[1] before the translated text is
-        /// expanded. replace needs at least two entries. Only buttonRequested is checked for
-        /// subscribers, yet buttonRequestedWithTag is the event that gets raised.
+        /// expanded. replace needs at least two entries. Nothing happens when
+        /// buttonRequestedWithTag has no subscribers.
         /// </summary>
         internal void RequestMacroButton(string buttonID, string[] replace, int nextState, CommConversation commConversation, object Tag)
         {
-            if (buttonRequested != null)
+            if (buttonRequestedWithTag != null)
             {
                 if (commConversation.macros.ContainsKey(replace[0]))
                 {
