@@ -35,8 +35,8 @@ namespace Common.Helpers
         DelayedDelegateType delayType;
         object[] conditionArgs;
         /// <summary>
-        /// Set only by the switch constructor. Call and Save use it to find the pending delegate of
-        /// a coupled switch.
+        /// Set by the switch constructor and restored by Load. Call and Save use it to find the
+        /// pending delegate of a coupled switch.
         /// </summary>
         public object obj = null; // dirty
         #endregion
@@ -322,6 +322,7 @@ namespace Common.Helpers
             {
                 obj1 = sim.SwitchByName(data.obj.obj);
             }
+            this.obj = obj1;
             
             // obj1 is needed because DelayState is bound to a particular switch instance, while
             // the other names map to Interlocking members.
