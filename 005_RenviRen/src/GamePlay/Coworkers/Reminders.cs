@@ -202,7 +202,7 @@ namespace RenviRen.GamePlay.Coworkers
         }
 
         /// <summary>
-        /// This method is to mark a reminder as notified when its conditions are met on request
+        /// This method is to notify the user of a reminder, and mark it as notified, when its conditions are met on request
         /// </summary>
         public void TryNotify(Track track, Signal signal, string FilterString)
         {
@@ -216,8 +216,12 @@ namespace RenviRen.GamePlay.Coworkers
                 {
                     if (set.TimeUserNotified.AddMinutes(2) < DateTime.Now)
                     {
-                        set.TimeUserNotified = DateTime.Now;
-                        set.GetItem(FilterString);
+                        ReminderItem item = set.GetItem(FilterString);
+                        if (item != null)
+                        {
+                            set.TimeUserNotified = DateTime.Now;
+                            NotifyUser(item);
+                        }
                     }
                 }
             }
