@@ -619,6 +619,7 @@ namespace RenviRen.GamePlay
                 {
                     // With no clear answer the request is made again at once, as a new
                     // conversation.
+                    Calling = true;
                     InitiateCall();
                 }
             }
@@ -653,6 +654,7 @@ namespace RenviRen.GamePlay
                 }
                 if (result == CommConversation.CommResult.Indeterminate)
                 {
+                    Calling = true;
                     InitiateCall();
                 }
             }
