@@ -202,6 +202,7 @@ namespace RenviRen.GamePlay.FreeShunting {
         public void Run() {
             if (!Started && HasNext) {
                 DoneNotified = false;
+                timer.OnTick -= new SimTimerTick(timer_OnTick);
                 timer.OnTick += new SimTimerTick(timer_OnTick);
                 ComputeTimeTargets();
                 MoveNext();
