@@ -130,6 +130,7 @@ namespace RenviRen.GamePlay
                         if (tour.StartTime < simulation.timer.Now)
                         {
                             tour.Active = true;
+                            tour.Index = 0;
 
                             // The first walk uses the exact minute offset of the first switch.
                             // Later walks get up to 15 seconds of jitter in the switch-change
@@ -184,6 +185,7 @@ namespace RenviRen.GamePlay
                 GreasingTour tour = tours[i];
                 if (tour.Current.Sw == (sender as Switch))
                 {
+                    tour.CallTimeTarget = DateTime.MaxValue;
                     if (tour.HasNext())
                     {
                         tour.Next();
