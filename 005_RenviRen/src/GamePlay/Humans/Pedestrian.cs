@@ -148,14 +148,15 @@ namespace RenviRen.GamePlay.Humans
         }
 
         /// <summary>
-        /// Ack plans another request in 3 to 5 minutes, Wait waits for the train, Deny ends the
+        /// Allow marks the first request as done, Wait waits for the train, Deny ends the
         /// pedestrian, and Indeterminate retries in 10 to 15 seconds.
         /// </summary>
         void RequestOpenResult(CommConversation conversation, CommConversation.CommResult result, object Tag)
         {
             Calling = false;
-            if (result == CommConversation.CommResult.Ack)
+            if (result == CommConversation.CommResult.Allow)
             {
+                InitialCallComplete = true;
                 TimeToCallForRequestCrossingOpen = simulation.FutureMinutes(3, 5);
             }
             else if (result == CommConversation.CommResult.Wait)
