@@ -30,10 +30,11 @@ namespace RenviRen.GamePlay.Humans
             // The first call only schedules; the first spawn check is 5 to 14 minutes later.
             if (NextUpdate == DateTime.MaxValue)
             { NextUpdate = Now.AddMinutes(Rand.Next(5, 15)); }
-            // Once NextUpdate has passed, this check runs on every update, since NextUpdate is not
-            // moved on.
+            // Once NextUpdate has passed, a spawn check runs and the next check is scheduled
+            // 5 to 14 minutes later.
             if (Now > NextUpdate)
             {
+                NextUpdate = Now.AddMinutes(Rand.Next(5, 15));
                 double needsPedestrian = Rand.NextDouble();
                 bool create = false;
                 // Hours 9 to 19 give a 50% chance per check, other hours 10%.
