@@ -170,7 +170,6 @@ namespace RenviRen.GamePlay
             simulation = null;
             salaryValueTable.Clear();
             salaryValueTable = null;
-            updates.Clear();
             updates = null;
         }
         
