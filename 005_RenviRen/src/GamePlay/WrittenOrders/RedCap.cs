@@ -279,7 +279,7 @@ namespace RenviRen.GamePlay.WrittenOrders
         {
             var result = Vehicles.Direction.Left;
 
-            if (this.Defined(destination))
+            if (this.Defined(destination) && this.Directions.ContainsKey(destination))
             {
                 result = this.Directions[destination];
             }
