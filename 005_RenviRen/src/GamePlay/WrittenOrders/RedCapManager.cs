@@ -63,8 +63,9 @@ namespace RenviRen.GamePlay.WrittenOrders {
                         this.RedCaps[locationAttName].CallWalkie = callWalkie;
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    System.Diagnostics.Trace.TraceError("Error parsing RedCaps; remaining locations skipped: " + ex.Message);
                 }
             }
         }
