@@ -329,7 +329,6 @@ namespace RenviRen.Infrastructure
                                 if (this.IsStop)
                                 {
                                     foundRouteLockedCrossing = true;
-                                    result = true;
                                 }
                             }
                         }
