@@ -168,6 +168,10 @@ namespace RenviRen.Infrastructure.Catenary
                     {
                         if (Powered)
                         {
+                            foreach (Track track in tracks)
+                            {
+                                track.Earth();
+                            }
                             CatenaryNetwork.ClearVisitedGroups(simulation);
                             CatenaryNetwork.TriggerTripFromGroup(this, simulation);
                             CatenaryNetwork.RecomputePower(simulation);
