@@ -72,6 +72,7 @@ namespace RenviRen.Infrastructure
 
 		void FirstTrack_OnDeoccupy(object sender, EventArgs e)
 		{
+			if (this.ControllingSignal == null) return;
 			//If the train deoccupies the track but does not clear the signal, the state should be reset.
 			if (this.ControllingSignal.IsActivated == false && this.ControllingSignal.IsProceed == false && this.State == MFBState.Occupied)
 			{
