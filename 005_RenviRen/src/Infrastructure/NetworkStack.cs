@@ -413,8 +413,12 @@ namespace RenviRen.Infrastructure
                 
 
                     // try to check if there's an end button
-                    EndButton endButton = simulation.EndButtonByName(
-                        simulation.network.GetFindFirstEndButton("T" + stackTrack.Track, Consist.Veh2Sig(train.CurrentDirection)));
+                    EndButton endButton = null;
+                    if (stackTrack != null)
+                    {
+                        endButton = simulation.EndButtonByName(
+                            simulation.network.GetFindFirstEndButton("T" + stackTrack.Track, Consist.Veh2Sig(train.CurrentDirection)));
+                    }
 
                     // Only virtual signals at stop with no route set are driven from here.
                     if (target != null && 
@@ -840,7 +844,10 @@ namespace RenviRen.Infrastructure
                     // The hops argument has no effect on the search.
                     foreach (StackTrack track in GetConnectedStackTracks(access, 1))
                     {
-                        ranked.Add(new TrackRank( access, track, TrafficType.Receiving, length)); 
+                        if (available.Contains(track.Track))
+                        {
+                            ranked.Add(new TrackRank( access, track, TrafficType.Receiving, length)); 
+                        }
                     }
                 }
 
@@ -1053,7 +1060,7 @@ namespace RenviRen.Infrastructure
             SerializableDictionary<string, string> dict = new SerializableDictionary<string, string>();
             foreach (KeyValuePair<string, Track> item in AcceptedTrains)
             {
-                dict.Add(item.Key, item.Value.Description);
+                dict.Add(item.Key, (item.Value != null) ? item.Value.Description : "");
             }
             return dict;
         }
