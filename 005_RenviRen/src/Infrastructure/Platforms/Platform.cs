@@ -150,7 +150,6 @@ namespace RenviRen.Infrastructure.Platforms
             guid = null;
             if (constituentTracks != null)
             {
-                constituentTracks.Clear();
                 constituentTracks = null;
             }
         }
