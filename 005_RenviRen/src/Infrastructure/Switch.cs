@@ -2304,9 +2304,9 @@ namespace RenviRen.Infrastructure
 			{
 				if (!sw.LinkedTrack.Occupied)
 				{
-					// With the switch chain disabled, a switch that cannot be thrown is still
-					// moved directly.
-					if (CanBeThrown(sw) || simulation.SwitchChain.Disabled)
+					// With the switch chain disabled, a switch that can be thrown is moved
+					// directly. Otherwise it is queued in the chain.
+					if (CanBeThrown(sw) && simulation.SwitchChain.Disabled)
 					{
 						sw.CommandedState = Switch.State.Reverse;
 						sw.SwitchStateRealLife = Switch.State.GoingToReverse;
@@ -2325,7 +2325,7 @@ namespace RenviRen.Infrastructure
 			{
 				if (!sw.LinkedTrack.Occupied)
 				{
-					if (CanBeThrown(sw) || simulation.SwitchChain.Disabled)
+					if (CanBeThrown(sw) && simulation.SwitchChain.Disabled)
 					{
 						sw.CommandedState = Switch.State.Normal;
 						sw.SwitchStateRealLife = Switch.State.GoingToNormal;
