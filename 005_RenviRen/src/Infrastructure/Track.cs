@@ -430,7 +430,7 @@ namespace RenviRen.Infrastructure
                 {
                     RouteCount = 0;
                     routePrep = null;
-                    if (HasStack && Stack(Direction.Right).RestrictIncoming == true)
+                    if (Stack(Direction.Right) != null && Stack(Direction.Right).RestrictIncoming == true)
                     {
                         Stack(Direction.Right).RouteSettingAllowed = false;
                         Stack(Direction.Right).Button.ButtonState = CoopButton.State.Off;
