@@ -227,7 +227,7 @@ namespace RenviRen.Interlocking
             int i = 0;
             while (i < list.Count)
             {
-                if (simulation.consistList.Contains(list[i]))
+                if (simulation.consistList.WithTrainID(list[i]) == null)
                     list.RemoveAt(i);
                 else
                     i++;
@@ -547,6 +547,10 @@ namespace RenviRen.Interlocking
                 else if (result == CommConversation.CommResult.Indeterminate)
                     TimeToDoCalls = simulation.FutureSeconds(3, 8);
             }
+            else if (result == CommConversation.CommResult.Ack || result == CommConversation.CommResult.Deny)
+                TimeToDoCalls = DateTime.MinValue;
+            else if (result == CommConversation.CommResult.Indeterminate)
+                TimeToDoCalls = simulation.FutureSeconds(3, 8);
         }
         public DateTime TimeToDoCalls { get; set; }
         #endregion
@@ -897,7 +901,7 @@ namespace RenviRen.Interlocking
                 List<Consist> result = new List<Consist>();
                 foreach (Consist consist in simulation.consistList.ToArray())
                 {
-                    if (consist.CurrentAIDispatcher == this && TrainsToBeStopped.Contains(consist.ID) && consist.IsHeadedForInsideArea)
+                    if (consist.CurrentAIDispatcher == this && !TrainsToBeStopped.Contains(consist.ID) && consist.IsHeadedForInsideArea)
                         result.Add(consist);
                 }
                 return result;
