@@ -686,11 +686,11 @@ namespace RenviRen.Interlocking
             {
                 if (item.AsObject is Track)
                 {
-                    // Here MaxSpeed is compared but RatedSpeed is stored. The result is the lowest
+                    // Here MaxSpeed is both compared and stored. The result is the lowest
                     // value across items, for example tracks 80 and 60 plus a reverse switch at 40
                     // give 40.
                     if (item.AsTrack.MaxSpeed < trackMaxSpeed)
-                        trackMaxSpeed = item.AsTrack.RatedSpeed;
+                        trackMaxSpeed = item.AsTrack.MaxSpeed;
                 }
                 else if (item.AsObject is Switch)
                 {
