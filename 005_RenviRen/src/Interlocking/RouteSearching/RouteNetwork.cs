@@ -207,7 +207,7 @@ namespace RenviRen.Interlocking.RouteSearching
                                         // the group signal. Its routes therefore run from the
                                         // start signal through the group signal.
                                         List<string> midRouteItems = new List<string>(routeItems);
-                                        data += RecursiveNextGermany(mCurrent, midRouteItems, dir, routeList, mLast, TypeOfRoute, false, GroupSignalFound, true);
+                                        data += RecursiveNextGermany(mCurrent, midRouteItems, dir, routeList, mLast, TypeOfRoute, GroupExit, GroupSignalFound, true);
                                         // The route ending at the group signal is closed and added
                                         // after the nested call returns, so it follows the longer
                                         // routes in routeList.
@@ -639,9 +639,9 @@ namespace RenviRen.Interlocking.RouteSearching
                         routeItems.Add(mCurrent);
                         mCurrent = Next(mCurrent, dir);
                         break;
-                    // Items with other prefixes, including terminals, leave mCurrent unchanged, so
-                    // the loop then runs to its 1000-item limit.
+                    // Items with other prefixes, including terminals, end this branch.
                     default:
+                        mCurrent = string.Empty;
                         break;
                 }
             }
@@ -748,7 +748,7 @@ namespace RenviRen.Interlocking.RouteSearching
                         // A switch's linked track is subtracted only when it differs from the last
                         // one subtracted. A pair of switches sharing one linked track therefore
                         // costs its length once.
-                        if (currentTrack != thisSwitchObject.LinkedTrack)
+                        if (thisSwitchObject.LinkedTrack != null && currentTrack != thisSwitchObject.LinkedTrack)
                         {
                             // first check for link
                             currentTrack = thisSwitchObject.LinkedTrack;
@@ -2661,6 +2661,7 @@ namespace RenviRen.Interlocking.RouteSearching
                         mCurrent = Next(mCurrent, dir);
                         break;
                     default:
+                        mCurrent = string.Empty;
                         break;
                 }
             }
