@@ -150,12 +150,13 @@ namespace RenviRen.Pathing
                 int thisPrio = ComputePrio(path, dir);
                 int thisSwitchCount = CountSwitchesInPath(path);
                 int thisLength = path.Count;
-                // bestSwitchCount is never updated, so the switch test compares against
-                // Int32.MaxValue and passes for any path whose switch count is below that.
+                // bestSwitchCount is updated with the other best values, so the switch test
+                // compares against the switch count of the current best path.
                 if (thisPrio > bestPrio || (thisLength < bestLength || thisSwitchCount < bestSwitchCount))
                 {
                     bestPrio = thisPrio;
                     bestLength = thisLength;
+                    bestSwitchCount = thisSwitchCount;
                     bestPath = path;
                 }
             }
