@@ -133,7 +133,9 @@ namespace RenviRen.Plugins
 		private void Disconnect()
 		{
 			// The track, signal, switch, stack, endbutton and announce-button loops assume their
-			// collections are not null; only the route, pay and radio helpers check.
+			// collections are not null; only the route, pay, switch-key and radio helpers check.
+			DisconnectSwitchKeys();
+			DisconnectCommunication();
 			DisconnectSwitches();
 			DisconnectSignals();
 			DisconnectTracks();
@@ -150,8 +152,9 @@ namespace RenviRen.Plugins
 		/// </summary>
 		internal void Connect()
 		{
-			// Switch keys and radio messages are never hooked here, so those handlers log nothing
-			// unless they are connected somewhere else.
+			// Switch keys and radio messages are hooked here along with the other handlers.
+			ConnectSwitchKeys();
+			ConnectCommunication();
 			ConnectSwitches();
 			ConnectSignals();
 			ConnectTracks();
@@ -365,9 +368,8 @@ namespace RenviRen.Plugins
 			sb.Append(trainID);
 			sb.Append(RSB);
 			sb.Append(DELIMETER);
-			// "hh" is a 12-hour clock with no AM/PM, so 13:05:00 and 01:05:00 are both logged as
-			// "01:05:00".
-			sb.Append(stationDepartTime.ToString("hh:mm:ss"));
+			// "HH" is a 24-hour clock, so 13:05:00 and 01:05:00 are logged distinctly.
+			sb.Append(stationDepartTime.ToString("HH:mm:ss"));
 			this.OnLogEvent(sb.ToString());
 		}
 
