@@ -535,10 +535,10 @@ namespace RenviRen.Serialization
 
                 this.automaticBlockData = (List<AutomaticBlockData>)info.GetValue("automaticBlockData", typeof(List<AutomaticBlockData>));
             }
-                // The flag is the inverse of migrateFlag, so after a successful read it is always
-                // true. Code that reads Error as meaning a failed load will see true for every
+                // The flag mirrors migrateFlag, so after a successful read it is always
+                // false. Code that reads Error as meaning a failed load will see false for every
                 // file that loads.
-                this.Error = !migrateFlag;
+                this.Error = migrateFlag;
 
         }
 
