@@ -714,7 +714,7 @@ namespace RenviRen
             this.soundTree = soundTree;
             visualaspect = VisualAspect.Normal;
             maxAllowedSpeedAtSignal = MaxSpeed;
-            this.distanceFromSignalBox = distanceFromSignalBox;
+            DistanceFromSignalBox = distanceFromSignalBox;
             RevokeDurationNormal = revokeNormalTime;
             RevokeDurationROS = revokeROSTime;
             CanRevokeTimeless = canRevokequickly;
@@ -999,6 +999,11 @@ namespace RenviRen
                             if (visualaspect == VisualAspect.Normal)
                             {
                                 visualaspect = value;
+                            }
+                            else if (visualaspect == VisualAspect.TurnedDownActivated)
+                            {
+                                visualaspect = value;
+                                onTurnDownNormal(new EventArgs());
                             }
                             break;
                         case VisualAspect.TurnedUp:
