@@ -433,7 +433,8 @@ namespace RenviRen.Simulation {
                     }
                     NetworkStacks.Add(nstack);
                 }
-            } catch(Exception) {
+            } catch(Exception e) {
+                MessageBox.Show("Network stack load error: \r\n" + e.ToString());
             }
         }
         private void LoadStacks() {
@@ -550,12 +551,13 @@ namespace RenviRen.Simulation {
                     spawnStacks.Add(spawnStack);
                     // Route network generation happens only when a network already exists. Stacks
                     // loaded before it need generating elsewhere.
-                    if(routeList.network != null)
+                    if(routeList != null && routeList.network != null)
                         routeList.
                             network.
                             GenerateStack(spawnStack);
                 }
-            } catch(Exception) {
+            } catch(Exception e) {
+                MessageBox.Show("Stack load error: \r\n" + e.ToString());
                 
             }
         }
