@@ -277,7 +277,7 @@ namespace RenviRen.Simulation {
 				if (!incorrectData && isActive && DateOfWeek_Applies) {
 					// Both comparisons are strict, so a train whose window starts or ends exactly
 					// at the simulation start time is not placed.
-					if (timer.StartTime < EndTime && timer.StartTime > StartTime) {
+					if ((EndTime < StartTime) ? (timer.StartTime < EndTime || timer.StartTime > StartTime) : (timer.StartTime < EndTime && timer.StartTime > StartTime)) {
 						Track t = TrackByDescription(stable.tracks[0]);
 						int distance = (int)Math.Floor(stable.distance);
 
