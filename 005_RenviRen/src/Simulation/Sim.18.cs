@@ -810,11 +810,14 @@ namespace RenviRen.Simulation
 				consistList.StabledInfoToNoteForm(kvp.Key, kvp.Value);
 			}
 			consistList.NotePadData.Clear();
-			foreach (string info in schedule.NotePadData)
+			if (this.schedule != null)
 			{
-				schedule.PushToNoteFormPrespawnInfo(info);
+				foreach (string info in schedule.NotePadData)
+				{
+					schedule.PushToNoteFormPrespawnInfo(info);
+				}
+				schedule.NotePadData.Clear();
 			}
-			schedule.NotePadData.Clear();
 			
 			// Temperature Updates
 			if (nextTemperatureUpdate <= timer.Now)
