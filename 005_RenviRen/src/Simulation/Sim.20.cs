@@ -260,13 +260,16 @@ namespace RenviRen.Simulation
             }
             foreach (Route route in matchingRoutes)
             {
-                route.EndButtonForRoute.HiLight = EndButton.HilightKind.Possible;
-                route.EndButtonForRoute.HiLightCount = 1;
+                if (route.EndButtonForRoute != null)
+                {
+                    route.EndButtonForRoute.HiLight = EndButton.HilightKind.Possible;
+                    route.EndButtonForRoute.HiLightCount = 1;
+                }
             }
             foreach (Route acRoute in accessibleRoutes)
             {
-                // An accessible route without an end button is skipped here, but the Possible loop
-                // above has no such check.
+                // An accessible route without an end button is skipped here, as in the Possible loop
+                // above.
                 if (acRoute.EndButtonForRoute != null)
                 {
                     acRoute.EndButtonForRoute.HiLight = EndButton.HilightKind.Valid;
