@@ -311,7 +311,7 @@ namespace RenviRen.Simulation {
                     && !t.Occupied
                 )
                 {
-                    if (!exclude.Contains(track))
+                    if (!exclude.Contains(t))
                     {
                         found = true;
                         break;
