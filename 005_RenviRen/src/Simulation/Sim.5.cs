@@ -201,7 +201,7 @@ namespace RenviRen.Simulation
                     items.Add(new MPListViewSubItem("-", bg));
                 else
                     if (ActualStop.Visited)
-                        if (ActualStop.Arrive > ScheduledStop.Arrive.AddMinutes(1))
+                        if (ScheduledStop.Arrive != DateTime.MaxValue && ActualStop.Arrive > ScheduledStop.Arrive.AddMinutes(1))
                             items.Add(new MPListViewSubItem(DateUtil.FormatTime(ActualStop.Arrive), bg));
                         else
                             if (isAtStop)
@@ -216,7 +216,7 @@ namespace RenviRen.Simulation
                     items.Add(new MPListViewSubItem(strTimeInverter, Color.White));
                 else
                     if (ActualStop.Visited)
-                        if (ActualStop.Depart > ScheduledStop.Depart.AddMinutes(1))
+                        if (ScheduledStop.Depart != DateTime.MaxValue && ActualStop.Depart > ScheduledStop.Depart.AddMinutes(1))
                             items.Add(new MPListViewSubItem(DateUtil.FormatTime(ActualStop.Depart), Color.Yellow));
                         else
                             if (isAtStop)
