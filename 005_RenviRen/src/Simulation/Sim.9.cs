@@ -759,7 +759,7 @@ namespace RenviRen.Simulation
 			}
 			catch (Exception ex)
 			{
-				new Exception("Track buzzing data loading failed.  Details: \r\n\r\n" + ex.Message);
+				throw new Exception("Track buzzing data loading failed.  Details: \r\n\r\n" + ex.Message, ex);
 			}
 		}
 
