@@ -264,6 +264,7 @@ namespace RenviRen.Simulation {
                 SimLoadSave.SwitchHeaterData data = new SimLoadSave.SwitchHeaterData();
                 data.name = sh.Name;
                 data.position = sh.State;
+                saveObj.coreSimData.switchheaters.Add(data);
             }
             SwitchChain.Save(saveObj);
 
