@@ -464,8 +464,8 @@ namespace RenviRen.Simulation
             Signal otherStartSignal = null;
 
             // The first selector holding the start signal, as a normal or auto signal, decides the
-            // pairing. Its first auto signal is taken as the opposing start, so that selector
-            // needs at least one auto signal.
+            // pairing. For a normal start signal its first auto signal is taken as the opposing
+            // start, and for an auto start signal its first normal signal.
             foreach (VCVLSmallSignalSelector vs in this.vcvlSmallSignalSelectors)
             {
                 if (vs.Signals.Contains(route.StartSignal))
@@ -475,7 +475,7 @@ namespace RenviRen.Simulation
                 }
                 if (vs.AutoSignals.Contains(route.StartSignal))
                 {
-                    otherStartSignal = vs.AutoSignals[0];
+                    otherStartSignal = vs.Signals[0];
                     break;
                 }
             }
