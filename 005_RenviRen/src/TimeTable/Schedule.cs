@@ -304,7 +304,7 @@ namespace RenviRen.TimeTable
 			string dayString = day.ToString();
 			
 			// The timetable is read when there is no scenario, or when the scenario asks for it.
-			// Scenario consists are added afterwards in either case.
+			// Scenario consists are added afterwards in either case, on the first load only.
 			if( scenario != null && scenario.LoadFromTimetable || scenario == null)
 			{
                 // load from database
@@ -620,8 +620,8 @@ namespace RenviRen.TimeTable
             }
 
             // Scenario consists go into table only, not into reference. A Train_ID already in
-            // table is reported and skipped.
-            if (scenario != null)
+            // table is reported and skipped. The 23:00 load (now ahead of the clock) skips them.
+            if (scenario != null && now <= simulation.timer.Now)
             {
                 foreach (Scenarios.ScenarioSpawnConsist c in scenario.SpawningConsists)
                 {
@@ -2007,7 +2007,7 @@ namespace RenviRen.TimeTable
                     if (simulation.NeighbourName(previousTTO.EntryPoint) == thisNeighbour && !previousTTO.Extra)
                     {
                         foundSame = true;
-                        Track track = simulation.TrackByDescription(previousTTO.EntryPoint);
+                        Track track = simulation.TrackByDescription(item.EntryPoint);
                         SpawnStack stack = track.Stack(track.SpawnDirection);
                         string stackDispatcher = stack.ManagerTitle + " " + thisNeighbour.TitleCase();
 
@@ -2769,9 +2769,8 @@ namespace RenviRen.TimeTable
 	                    conversation.OnResultSenderTag += new CommConversation.CommConversationResultWithSenderAndTag(authorizationResult);
 	                break;
 					case CommConversation.ConversationType.NeighbourCallsForSpawnAuthorizationCrossingFirst:
-	                    // The crossing-first type is given authorizationResult here, not
-	                    // authorizationResultCrossingFirst.
-	                    conversation.OnResultSenderTag += new CommConversation.CommConversationResultWithSenderAndTag(authorizationResult);
+	                    // The crossing-first type is given authorizationResultCrossingFirst here.
+	                    conversation.OnResultSenderTag += new CommConversation.CommConversationResultWithSenderAndTag(authorizationResultCrossingFirst);
 	                break;
 					case CommConversation.ConversationType.StackNotifiesDelayNoPrev:
 						conversation.OnResultSenderTag += new CommConversation.CommConversationResultWithSenderAndTag(stackAnnounceDelayed);
@@ -2989,11 +2988,11 @@ namespace RenviRen.TimeTable
 					            spawning.On.Last.UI_Train_ID = spawning.GetUI_TrainID();
 					            
 					            // Above 999 means the delay was marked as not yet known. It is
-					            // replaced with ExpectedTime − EntryPoint_time, which is negative
+					            // replaced with EntryPoint_time − ExpectedTime, which is positive
 					            // for a late train.
 					            if (item.MinutesDelayed > 999)
 					            {
-					            	TimeSpan delayAdded = item.ExpectedTime - item.EntryPoint_time;
+					            	TimeSpan delayAdded = item.EntryPoint_time - item.ExpectedTime;
 					            	
 					            	item.MinutesDelayed = delayAdded.TotalMinutes;
 					            }
@@ -3129,7 +3128,7 @@ namespace RenviRen.TimeTable
 											// the next section.
 											if (spawnTrack.IsWrongLine && !spawnTrack.WrongLineWorkingIsActive)
 											{
-												if (dx.IsRouteSetIntoSection || dx.IsSectionOccupied)
+												if (dx != null && (dx.IsRouteSetIntoSection || dx.IsSectionOccupied))
 												{
                                                 	simulation.EndSevere(simulation.Loc.Get(19, "Oh No!"), simulation.Loc.Get(17, "OK"), simulation.Loc.Get(69, "You have sent a train on a collision course via a wrong line track.  You are FIRED!"));
 													trainCollision = true;
