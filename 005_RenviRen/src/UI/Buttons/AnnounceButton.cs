@@ -95,10 +95,10 @@ namespace RenviRen.UI.Buttons
                             // If the trigger already shows a proceed aspect, the countdown starts
                             // at once: 2 seconds later the tick handler acknowledges the
                             // announcement.
-                            if (trigger.SignalAspect == Signal.VisualAspect.Proceed ||
+                            if (trigger != null && (trigger.SignalAspect == Signal.VisualAspect.Proceed ||
                                 trigger.SignalAspect == Signal.VisualAspect.TurnedUpProceed ||
                                 trigger.SignalAspect == Signal.VisualAspect.TurnedDownProceed
-                                )
+                                ))
                             {
                                 targetTime = simulation.timer.Now.AddSeconds(2.0);
                                 State = AnnounceButtonState.Announce;
@@ -213,7 +213,7 @@ namespace RenviRen.UI.Buttons
         /// </summary>
         void trackTrigger_OnDeoccupy(object sender, EventArgs e)
         {
-            if (!this.trigger.IsProceed)
+            if (this.trigger == null || !this.trigger.IsProceed)
             {
                 OnStop();
             }
