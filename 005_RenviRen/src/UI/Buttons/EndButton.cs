@@ -156,6 +156,7 @@ namespace RenviRen.UI.Buttons
                 bool blackEBType =
                     ButtonType == Type.Black || ButtonType == Type.BlackDown ||
                     ButtonType == Type.BlackUp ||
+                    ButtonType == Type.Black45Down || ButtonType == Type.Black45Up ||
                     ButtonType == Type.BlackVertDown ||
                     ButtonType == Type.BlackVertUp ||
                     ButtonType == Type.BlueDown60 ||
