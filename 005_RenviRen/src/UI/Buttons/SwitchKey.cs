@@ -676,9 +676,17 @@ namespace RenviRen.UI.Buttons
                 {
                     this.LinkedSwitch.SetImmediate(Switch.State.Normal, true);
                 }
-                else
+                else if (switchKeyState == SwitchKeyState.Reverse)
                 {
                     this.LinkedSwitch.SetImmediate(Switch.State.Reverse, true);
+                }
+                else if (switchKeyState == SwitchKeyState.Neutral)
+                {
+                    this.LinkedSwitch.Locked = false;
+                    if (this.LinkedSwitch.CoupledWith != null)
+                    {
+                        this.LinkedSwitch.CoupledWith.Locked = false;
+                    }
                 }
             }
             this.OnStateChange(new EventArgs());
