@@ -57,7 +57,7 @@ namespace RenviRen.UI.Buttons
         public string ID
         {
             get { return id; }
-            set { id = value; }
+            set { id = value; base.ID = value; }
         }
 
         /// <summary>
