@@ -193,8 +193,7 @@ namespace RenviRen.UI.Buttons
         }
 
         /// <summary>
-        /// Only the linked points are unlocked here; coupled points locked by MoveSwitch stay
-        /// locked.
+        /// The linked points and any coupled points are unlocked here.
         /// </summary>
         private void ToNeutral()
         {
@@ -205,6 +204,10 @@ namespace RenviRen.UI.Buttons
             if (LinkedSwitch != null)
             {
                 LinkedSwitch.Locked = false;
+                if (LinkedSwitch.CoupledWith != null)
+                {
+                    LinkedSwitch.CoupledWith.Locked = false;
+                }
             }
         }
 
@@ -218,7 +221,7 @@ namespace RenviRen.UI.Buttons
         /// <summary>
         /// Starts the physical throw only when the points carry no route, are unoccupied and are
         /// not already in the target position; coupled points are checked separately by the same
-        /// rules.
+        /// rules and must also be unlocked.
         /// </summary>
         private void MoveSwitchRealLife()
         {
@@ -230,7 +233,7 @@ namespace RenviRen.UI.Buttons
                 }
                 if (LinkedSwitch.CoupledWith != null)
                 {
-                if (LinkedSwitch.CoupledWith.Route == 0 && LinkedSwitch.CoupledWith.Occupancy == 0 && LinkedSwitch.CoupledWith.SwitchStateRealLife != RenviRen.Infrastructure.Switch.State.Normal)
+                if (!LinkedSwitch.CoupledWith.Locked && LinkedSwitch.CoupledWith.Route == 0 && LinkedSwitch.CoupledWith.Occupancy == 0 && LinkedSwitch.CoupledWith.SwitchStateRealLife != RenviRen.Infrastructure.Switch.State.Normal)
                 {
                     LinkedSwitch.CoupledWith.SwitchStateRealLife = RenviRen.Infrastructure.Switch.State.GoingToNormal;
                 }
@@ -245,7 +248,7 @@ namespace RenviRen.UI.Buttons
                 }
                 if (LinkedSwitch.CoupledWith != null)
                 {
-                if (LinkedSwitch.CoupledWith.Route == 0 && LinkedSwitch.CoupledWith.Occupancy == 0 && LinkedSwitch.CoupledWith.SwitchStateRealLife != RenviRen.Infrastructure.Switch.State.Reverse)
+                if (!LinkedSwitch.CoupledWith.Locked && LinkedSwitch.CoupledWith.Route == 0 && LinkedSwitch.CoupledWith.Occupancy == 0 && LinkedSwitch.CoupledWith.SwitchStateRealLife != RenviRen.Infrastructure.Switch.State.Reverse)
                 {
                     LinkedSwitch.CoupledWith.SwitchStateRealLife = RenviRen.Infrastructure.Switch.State.GoingToReverse;
                 }
