@@ -981,7 +981,8 @@ namespace RenviRen.UI.Enhancements
             Rectangle r = new Rectangle();
             if (BloomTextBoxes.ContainsKey(name))
             {
-                r = BloomTextBoxes[name].Erase(foreground, background);
+                if (foreground != null && background != null)
+                    r = BloomTextBoxes[name].Erase(foreground, background);
                 BloomTextBoxes.Remove(name);
             }
             return r;
