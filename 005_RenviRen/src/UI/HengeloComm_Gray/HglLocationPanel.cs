@@ -720,9 +720,9 @@ namespace RenviRen.UI.HengeloComm_Gray
             this.Name = "HglLocationPanel";
             this.StartPosition = FormStartPosition.Manual;
             this.Text = " ";
-            this.Enter += new EventHandler(this.HglLocationPanel_Enter);
+            this.Activated += new EventHandler(this.HglLocationPanel_Enter);
             this.FormClosed += new FormClosedEventHandler(this.HglLocationPanel_FormClosed);
-            this.Leave += new EventHandler(this.HglLocationPanel_Leave);
+            this.Deactivate += new EventHandler(this.HglLocationPanel_Leave);
             this.KeyPress += new KeyPressEventHandler(this.HglLocationPanel_KeyPress);
             ((ISupportInitialize)this.canvas).EndInit();
             this.ResumeLayout(false);
