@@ -231,7 +231,7 @@ namespace RenviRen.UI.TileDrawing.Controls
                         }
                         else
                         {
-                            this.tileControl.Grid.Tiles[i, j].WithinView = true;
+                            this.tileControl.Grid.Tiles[i, j].WithinView = false;
                         }
                     }
                 }
@@ -763,6 +763,7 @@ namespace RenviRen.UI.TileDrawing.Controls
             // Maps 0 to 1 onto the full scale range. A percent of 0 gives 0.1, 1 gives 1.6, and
             // 0.5 gives 0.85. Values outside 0 to 1 are clamped by ZoomTo.
             Single zoom = (1.5f * percent) + 0.1f;
+            this.IsZooming = true;
             ZoomTo(zoom);
         }
 
