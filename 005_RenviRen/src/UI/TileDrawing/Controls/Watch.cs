@@ -145,13 +145,13 @@ namespace RenviRen.UI.TileDrawing.Controls
                 }
                 label.Text = n;
                 label.Font = GetSmallFont();
-                label.Height = (int)(OriginalLabelHeight * 0.75f);
+                if (label.Height != 0) label.Height = (int)(OriginalLabelHeight * 0.75f);
             }
             else
             {
                 label.Text = Grid.Tiles[Area.X, Area.Y].TileInfo;
                 label.Font = NormalLabelFont;
-                label.Height = OriginalLabelHeight;
+                if (label.Height != 0) label.Height = OriginalLabelHeight;
             }
         }
 
