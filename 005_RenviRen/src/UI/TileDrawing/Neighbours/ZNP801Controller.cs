@@ -865,12 +865,12 @@ namespace RenviRen.UI.TileDrawing.Neighbours
             // Confirm receiving train
             else if (commands.Length == 5)
             {
-                if (UserIsAboutToAccept(commands))
+                // The track and block are null-checked here, like the other branches.
+                // UserIsAboutToAccept only checks the code prefixes, not that the track
+                // exists.
+                Track t = UserIsAboutToAccept(commands) ? simulation.TrackByBox(commands[3].Substring(2)) : null;
+                if (t != null && t.AutomaticBlock != null)
                 {
-                    // The track and block are not null-checked here, unlike the other branches.
-                    // UserIsAboutToAccept only checks the code prefixes, not that the track
-                    // exists.
-                    Track t = simulation.TrackByBox(commands[3].Substring(2));
                     t.AutomaticBlock.TrainToReceiveFromNeighbour = t.AutomaticBlock.TrainBeingOfferedByNeighbour;
                     t.AutomaticBlock.TrainBeingOfferedByNeighbour = string.Empty;
 
