@@ -215,7 +215,7 @@ namespace RenviRen.UI.TileDrawing.NumberEntry
             }
 
             // With no memory module in the graphic, highestIndex stays -1 and the list is empty;
-            // MoveNumberToMemory guards this, MoveNumberFromMemory does not.
+            // MoveNumberToMemory and MoveNumberFromMemory guard this.
             for (int i = 0; i <= highestIndex; i++)
             {
                 NumberRegisters.Add(String.Empty);
@@ -257,6 +257,7 @@ namespace RenviRen.UI.TileDrawing.NumberEntry
                     // The collar is drawn after the group, slightly larger, so it covers the
                     // button face.
                     bounds.Inflate(2, 2);
+                    bounds = Common.VectorUI.Math.Scale(Graphic, bounds, scale);
                     using (SolidBrush brush = new SolidBrush(GroupButton.CollarColor(item.Collar)))
                     {
                         g.FillEllipse(brush, bounds);
@@ -1264,6 +1265,7 @@ namespace RenviRen.UI.TileDrawing.NumberEntry
 
         private void MoveNumberFromMemory(int index)
         {
+            if (index >= NumberRegisters.Count || String.IsNullOrEmpty(NumberRegisters[index])) return;
             string tempNumber = NumberRegisters[index];
             NumberRegisters[index] = string.Empty;
             number = tempNumber;
