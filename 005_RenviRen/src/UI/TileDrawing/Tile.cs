@@ -3459,11 +3459,17 @@ namespace RenviRen.UI.TileDrawing
             result.TrainNumBounds = GetTrainNumberBounds();
             result.BlockNumBounds = GetBlockNumberBounds();
 
-            result.IsTrainDescriptor = IsSmallTrainDescriptor;
-            result.IsBlockDescriptor = IsSmallBlockDescriptor;
+            result.IsTrainDescriptor = IsTrainDescriptor || IsSmallTrainDescriptor;
+            result.IsBlockDescriptor = IsBlockDescriptor || IsSmallBlockDescriptor;
 
-            result.TrainNumBounds = GetSmallTrainNumberBounds();
-            result.BlockNumBounds = GetSmallBlockNumberBounds();
+            if (IsSmallTrainDescriptor)
+            {
+                result.TrainNumBounds = GetSmallTrainNumberBounds();
+            }
+            if (IsSmallBlockDescriptor)
+            {
+                result.BlockNumBounds = GetSmallBlockNumberBounds();
+            }
 
             result.IsBaseOnly = IsBaseOnly;
             result.HasBleedingStatics = HasBleedingStatics;
