@@ -1088,7 +1088,7 @@ namespace RenviRen.UI.TileDrawing
         // type.
         writerSettings.ConformanceLevel = System.Xml.ConformanceLevel.Fragment;
         writerSettings.Indent = true;
-        writerSettings.Encoding = Encoding.UTF8;
+        writerSettings.Encoding = new UTF8Encoding(false);
         System.Xml.XmlWriter writer = System.Xml.XmlWriter.Create(memStream, writerSettings);
 
         writer.WriteStartElement("Buttons");
@@ -1123,7 +1123,7 @@ namespace RenviRen.UI.TileDrawing
         System.Xml.XmlWriterSettings writerSettings = new System.Xml.XmlWriterSettings();
         writerSettings.ConformanceLevel = System.Xml.ConformanceLevel.Fragment;
         writerSettings.Indent = true;
-        writerSettings.Encoding = Encoding.UTF8;
+        writerSettings.Encoding = new UTF8Encoding(false);
         System.Xml.XmlWriter writer = System.Xml.XmlWriter.Create(memStream, writerSettings);
         writer.WriteStartElement("LockedItems");
 
