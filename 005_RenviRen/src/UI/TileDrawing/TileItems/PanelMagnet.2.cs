@@ -269,7 +269,7 @@ namespace RenviRen.UI.TileDrawing.TileItems
 			List<MPMagnet> add = new List<MPMagnet>();
 			foreach ( PanelMagnet magnet in this.CurrentMagnets )
 			{
-				if ( !list.Exists( delegate( MPMagnet m ) { return this.Exists( magnet, m ); } ) )
+				if ( !list.Exists( delegate( MPMagnet m ) { return m != null && this.Exists( magnet, m ); } ) )
 					remove.Add( magnet );
 			}
 			foreach ( MPMagnet m in list )
