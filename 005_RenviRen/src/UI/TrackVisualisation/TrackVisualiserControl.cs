@@ -1012,11 +1012,13 @@ namespace RenviRen.UI.TrackVisualisation
         /// <param name="consists">Consist objects</param>
         void ComputeConsists(List<Vehicles.Consist> consists)
         {
+            // TrainBounds is rebuilt on every call, so a consist that left the platform loses its
+            // earlier entry.
+            TrainBounds.Clear();
             foreach (Vehicles.Consist train in consists)
             {
                 // Only live consists with at least one of their end tracks among the platform
-                // tracks get bounds. Consists that left keep any earlier entry in TrainBounds,
-                // because entries are never removed here.
+                // tracks get bounds.
                 if (!train.Terminated && train.On.Count > 0 &&
                     (TrackBounds.ContainsKey(train.On.Last) ||
                     TrackBounds.ContainsKey(train.On.First)))
