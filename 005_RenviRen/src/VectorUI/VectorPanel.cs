@@ -464,13 +464,12 @@ namespace RenviRen.VectorUI
         }
 
         /// <summary>
-        /// MouseClick fires after MouseUp, so a click leaves Dragging set until the next MouseUp or
-        /// MouseLeave on the canvas.
+        /// MouseClick fires after MouseUp, so a click leaves Dragging cleared.
         /// </summary>
         private void canvas_MouseClick(object sender, MouseEventArgs e)
         {
 
-            Dragging = true;
+            Dragging = false;
             DragPoint = e.Location;
             panel.Cursor = Cursors.Default;
         }
@@ -1617,12 +1616,12 @@ namespace RenviRen.VectorUI
         }
 
         /// <summary>
-        /// This is a plain prefix test with no '_' check, so "ABS_1" also collects groups whose IDs
-        /// start with "ABS_12".
+        /// Matches an ID equal to the section's ID or continuing with '_', so "ABS_1" does not
+        /// collect groups whose IDs start with "ABS_12".
         /// </summary>
         private IEnumerable<Group> SectionDescriptors(Section section)
         {
-            return DescriptorsGroup.SubGroups.FindAll((vg) => vg.ID.StartsWith("ABS_" + section.Description));
+            return DescriptorsGroup.SubGroups.FindAll((vg) => vg.ID == "ABS_" + section.Description || vg.ID.StartsWith("ABS_" + section.Description + "_"));
         }
 
         private void SectionDescriptorChange(Section section)
@@ -1687,7 +1686,7 @@ namespace RenviRen.VectorUI
                     }
                     var graphicsGroups = new List<Group>(sectionIndex[section].GraphicsGroups);
                     int index = graphicsGroups.IndexOf(sender);
-                    if (index >= 0)
+                    if (index >= 0 && index < occupyingtrains.Count)
                     {
                         Group graphicGroup = sectionIndex[section].GraphicsGroups[index];
                         RectangleF bounds = BoundingBox.Bounds(ComputeBounds(graphicGroup));
