@@ -80,11 +80,11 @@ namespace RenviRen.Vehicles
                         {
                             if (c.CurrentDirection == Direction.Right)
                             {
-                                start = track.Length;
+                                end = 0;
                             }
                             else
                             {
-                                end = track.Length - track.Length;
+                                start = track.Length;
                             }
 
                         }
