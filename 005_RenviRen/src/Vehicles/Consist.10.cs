@@ -22,7 +22,10 @@ namespace RenviRen.Vehicles
 		{
 			// Without any signal or boundary, the default is the line speed of the last track in
 			// the queue.
-			overNextSignalTargetSpeed = temp[temp.Count - 1].MaxSpeed;
+			if (temp != null && temp.Count > 0)
+			{
+				overNextSignalTargetSpeed = temp[temp.Count - 1].MaxSpeed;
+			}
 			if (temp != null && temp.Count > 1)
 			{
 				int num = 0;
