@@ -522,7 +522,7 @@ namespace RenviRen.Vehicles
                     }
                     else
                     {
-                        AddPlatformMarker(t, lengthStop + d1 + 10, t.Platform);
+                        AddPlatformMarker(t, lengthStop + d1 - 10, t.Platform);
                     }
                 }
             }
