@@ -358,19 +358,19 @@ namespace RenviRen.Vehicles {
 						var CurrentSignalSpeedLimit = CurrentSignalPerceived.TargetSpeed / 3.6;
 						StopIfGoingWrongWay(ref CurrentSignalSpeedLimit);
 						CurrentTargetSpeedPerceived = CurrentSignalPerceived.IsProceed ? CurrentSignalSpeedLimit : 0;
-						ObservedSignalIncVisibility = aSignal.Description + " showing " + CurrentTargetSpeedPerceived.ToString() + " km/h";
+						ObservedSignalIncVisibility = aSignal.Description + " showing " + (CurrentTargetSpeedPerceived * 3.6).ToString("0.#") + " km/h";
 					} else if (CurrentSignalSpeed > (CurrentSignalPerceived.IsProceed ? CurrentSignalPerceived.TargetSpeed / 3.6 : 0)) {
 						CurrentSignalPerceived = aSignal;
 						var CurrentSignalSpeedLimit = CurrentSignalPerceived.TargetSpeed / 3.6;
 						StopIfGoingWrongWay(ref CurrentSignalSpeedLimit);
 						CurrentTargetSpeedPerceived = CurrentSignalPerceived.IsProceed ? CurrentSignalSpeedLimit : 0;
-						ObservedSignalIncVisibility = aSignal.Description + " showing " + CurrentTargetSpeedPerceived.ToString() + " km/h";
+						ObservedSignalIncVisibility = aSignal.Description + " showing " + (CurrentTargetSpeedPerceived * 3.6).ToString("0.#") + " km/h";
 					} else if (apparentSignalDistance < Math.Min(CurrentSignalPerceived.VisibleAt, On.Last.VisibilityGroup.Visibility)) {
 						CurrentSignalPerceived = aSignal;
 						var CurrentSignalSpeedLimit = CurrentSignalPerceived.TargetSpeed / 3.6;
 						StopIfGoingWrongWay(ref CurrentSignalSpeedLimit);
 						CurrentTargetSpeedPerceived = CurrentSignalPerceived.IsProceed ? CurrentSignalSpeedLimit : 0;
-						ObservedSignalIncVisibility = aSignal.Description + " showing " + CurrentTargetSpeedPerceived.ToString() + " km/h";
+						ObservedSignalIncVisibility = aSignal.Description + " showing " + (CurrentTargetSpeedPerceived * 3.6).ToString("0.#") + " km/h";
 					}
 				} else {
 					ObservedSignalIncVisibility = "-- none -- ";
