@@ -113,7 +113,7 @@ namespace RenviRen.Vehicles
 						on.Last.SetNext(null, CurrentDirection);
 					}
 
-					Section nextSection = on.First.Section(CurrentDirection);
+					Section nextSection = nextTrack.Section(CurrentDirection);
 					if (nextSection != null)
 					{
 						// Set after the signal block, so a section speed limit replaces the speed
@@ -387,7 +387,7 @@ namespace RenviRen.Vehicles
 					else
 					{
 						AuthorizedTargetDistance = profileDistance;
-						AuthorizedTargetSpeed = nextS.TargetSpeed;
+						AuthorizedTargetSpeed = nextS.TargetSpeed / 3.6;
 					}
 				}
 				else if (nextTrack != null)
@@ -1023,7 +1023,8 @@ namespace RenviRen.Vehicles
 					{
 						if (train.CurrentOrders.First.Value.MovementKind == MovementOrder.Kind.Couple)
 						{
-							value = (train.CurrentOrders.AsList[1] as CoupleOrder).ID_Partner;
+							var partnerOrder = train.CurrentOrders.AsList[1] as CoupleOrder;
+							value = partnerOrder != null ? partnerOrder.ID_Partner : null;
 						}
 					}
 
