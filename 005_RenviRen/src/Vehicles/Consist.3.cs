@@ -120,7 +120,7 @@ namespace RenviRen.Vehicles
                         // Depart, placed on today's game date. For example, a Depart of 14:05 on
                         // any date becomes today at 14:05.
                         DateTime now = this.simulation.timer.Now;
-                        datetime = now.Date + platformItem.Depart.TimeOfDay;
+                        if (platform.Station == platformItem.Platform.Station) datetime = now.Date + platformItem.Depart.TimeOfDay;
                         if (platform.Station == platformItem.Platform.Station)
                         {
                             if (platformItem.StopType == PlatformItem.PlatformStopType.ArriveDepart)
