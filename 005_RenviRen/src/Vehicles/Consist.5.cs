@@ -35,7 +35,7 @@ namespace RenviRen.Vehicles
                 if (value != this.backValueOfnextSignalTargetSpeed || PreviousNextSignalTargetSpeed == -1)
                 {
                     this.PreviousNextSignalTargetSpeed = this.nextSignalTargetSpeed;
-                    this.backValueOfnextSignalTargetSpeed = this.nextSignalTargetSpeed;
+                    this.backValueOfnextSignalTargetSpeed = value;
                 }
                 this.nextSignalTargetSpeed = value;
             }
@@ -502,6 +502,7 @@ namespace RenviRen.Vehicles
                             Infrastructure.Track last = null;
                             Infrastructure.Track t;
                             double totalSpace = 0;
+                            bool found = false;
                             for (int i = index; i < q.Count; i++)
                             {
                                 t = q[i];
@@ -544,6 +545,7 @@ namespace RenviRen.Vehicles
                                         // moves on.
                                         if (last.TrackType == Infrastructure.Track.Type.Exterior || (last.TrackType == Infrastructure.Track.Type.Interior && last.IsRealPlatform))
                                         {
+                                            found = true;
                                             break;
                                         }
                                     }
@@ -552,7 +554,7 @@ namespace RenviRen.Vehicles
 
                             }
 
-                            if (first != null && last != null)
+                            if (found && first != null && last != null)
                             {
                                 if (!computeAdd)
                                 {
@@ -1678,7 +1680,7 @@ namespace RenviRen.Vehicles
                 // within the spare track length, using v = sqrt(2·a·d), and at 40 km/h. For
                 // example, a deceleration of 0.5 with 200 spare gives about 14.1 m/s, which the 40
                 // km/h cap reduces to 11.1.
-                this.Speed = Math.Min(Math.Min(Math.Min(this.MaxTechAllowed / 3.6d, this.SpawnTrack.MaxSpeed / 3.6d), Math.Sqrt(2 * this.BrakeDecel * (SpawnTrack.Length - Length))), 11.111111111111111d);
+                this.Speed = Math.Min(Math.Min(Math.Min(this.MaxTechAllowed / 3.6d, this.SpawnTrack.MaxSpeed / 3.6d), Math.Sqrt(Math.Max(0d, 2 * this.BrakeDecel * (SpawnTrack.Length - Length)))), 11.111111111111111d);
                 return;
             }
             else
