@@ -716,7 +716,15 @@ namespace RenviRen.Vehicles
         {
             DriverCommunication = true;
             Signal s = FirstSignalAhead();
-            // FirstSignalAhead can return null. s is dereferenced here without a check.
+            // FirstSignalAhead can return null. Then no call is made and a later attempt is
+            // scheduled, as after an Indeterminate result.
+            if (s == null)
+            {
+                DriverCommunication = false;
+                DoingCallOrder = false;
+                SetTimeOut(simulation.RandomProvider.Next(5000, 15000));
+                return;
+            }
             CommConversation cm = new CommConversation(this, CommConversation.ConversationType.TrainCallsDispatcherForOrder, ID, Loc.Get(70, "Signal") + " " + s.Description, simulation);
             cm.ID = ID;
             cm.macros = new Dictionary<string, string>();
