@@ -601,9 +601,9 @@ namespace RenviRen.Vehicles
                     break;
                 #endregion
                 #region Exit And Enter Stack
-                // Only the enter-stack type is mapped here. The exit-stack type falls through with
-                // no handler, even though both are sent to ExitStack_Result when placed from this
-                // class.
+                // Both the enter-stack and exit-stack types are sent to ExitStack_Result, as when
+                // placed from this class.
+                case CommConversation.ConversationType.NetworkStackDriverCallsToExit:
                 case CommConversation.ConversationType.NetworkStackDriverCallsToEnter:
                     conversation.OnResultSenderTag += this.ExitStack_Result;
                     break;
