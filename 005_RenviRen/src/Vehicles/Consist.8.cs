@@ -73,6 +73,10 @@ namespace RenviRen.Vehicles
                         }
 
                     }
+                    if (closest == null)
+                    {
+                        break;
+                    }
                     rs.Add(closest);
                     trainsClone.Remove(closest);
                 }
@@ -386,13 +390,19 @@ namespace RenviRen.Vehicles
                 }
                 Path newRoutingPath = new Path(RoutingPath);
                 int idx = -1;
+                bool frontFound = false;
                 foreach (PathItem item in newRoutingPath)
                 {
                     idx++;
                     if (item.track == On.Last)
                     {
+                        frontFound = true;
                         break;
                     }
+                }
+                if (!frontFound)
+                {
+                    idx = -1;
                 }
                 if (idx >= 0 && idx < newRoutingPath.Count)
                 {
