@@ -778,7 +778,7 @@ namespace RenviRen.Vehicles {
                             if(sig.IsProceed) {
                                 CurrentSignalSpeed = sig.TargetSpeed / 3.6; //Initial signal speed is kph. Need it in m/s.
                             } else if(HasSignalWO && FirstSignalWO == sig.Description && sig.StartTrack == On.Last) {
-                                CurrentSignalSpeed = 40;
+                                CurrentSignalSpeed = 40 / 3.6; //Written order speed is kph. Need it in m/s.
                             } else {
                                 CurrentSignalSpeed = 0;
                             }
@@ -897,6 +897,7 @@ namespace RenviRen.Vehicles {
                                 Track t = traversal[i];
                                 if(t == realTrack) {
                                     trackDistance += dis;
+                                    break;
                                 } else {
                                     trackDistance += t.Length;
                                 }
