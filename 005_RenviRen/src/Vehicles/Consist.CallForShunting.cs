@@ -625,7 +625,7 @@ namespace RenviRen.Vehicles
                 // MaxValue only when the condition goes away.
                 if (TimeToCallAboutBeingStoppedAtVirtualSignal != DateTime.MaxValue)
                 {
-                    CanCallAboutBeingStopped = false;
+                    return;
                 }
             }
             if (CanCallAboutBeingStopped)
