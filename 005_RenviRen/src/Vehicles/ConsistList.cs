@@ -296,18 +296,18 @@ namespace RenviRen.Vehicles
         }
 
         /// <summary>
-        /// Both coupling-site methods pick the same end from the consist's own direction: Last when
-        /// it faces Right, First otherwise.
+        /// The coupling-site methods pick opposite ends from the consist's own direction: the left
+        /// site is First when it faces Right, Last otherwise, and the right site is the reverse.
         /// </summary>
         private RollingStock CoupleSiteLeft(Consist consist)
         {
             if (consist.CurrentDirection == Direction.Right)
             {
-                return consist.Vehicles.Last;
+                return consist.Vehicles.First;
             }
             else
             {
-                return consist.Vehicles.First;
+                return consist.Vehicles.Last;
             }
         }
 
