@@ -438,7 +438,7 @@ namespace RenviRen.Vehicles
 						reqQueue.Enqueue(queue[pos]);
 
 				else if (queue.First == last)
-					for (int pos = queue.IndexOf(last); pos >= queue.IndexOf(first); pos--)
+					for (int pos = queue.IndexOf(first); pos >= queue.IndexOf(last); pos--)
 						reqQueue.Enqueue(queue[pos]);
 
 				else if (queue.Last == last)
