@@ -168,7 +168,8 @@ namespace RenviRen.Vehicles
             get
             {
                 // Zero doubles as the not-computed marker, so an empty train recomputes every
-                // time, and changing Loaded after the first read leaves a stale value.
+                // time, and changing Loaded on a vehicle directly after the first read leaves a
+                // stale value.
                 if (weight == 0)
                 {
                     weight = CalculateWeight();
@@ -271,6 +272,7 @@ namespace RenviRen.Vehicles
                     rS.Loaded = true;
                 }
             }
+            weight = 0;
         }
 
         public void UnLoadPassengers()
@@ -282,6 +284,7 @@ namespace RenviRen.Vehicles
                     rS.Loaded = false;
                 }
             }
+            weight = 0;
         }
 
         private Int32 CalculateWeight()
