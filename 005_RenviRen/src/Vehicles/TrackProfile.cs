@@ -158,7 +158,7 @@ namespace RenviRen.Vehicles
                     else //no match, add to the end
                     { profile.Insert(profile.Count, new ProfileItem(distance, speed, name)); }
                 }
-                else if (Math.Abs(profile[index].Distance.CompareTo(distance)) < 1 && profile[index].Speed >= speed)
+                else if (index >= 0 && Math.Abs(profile[index].Distance.CompareTo(distance)) < 1 && profile[index].Speed >= speed)
                 {
                     profile.RemoveAt(index);
                     profile.Insert(index, new ProfileItem(distance, speed, name));
