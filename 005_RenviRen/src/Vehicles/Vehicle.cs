@@ -503,10 +503,9 @@ namespace RenviRen.Vehicles {
                         CallDispatcherForExternalEmergency();
                     }
                     if (TimeToCallCompleteExternalEmergency < simulation.timer.Now) {
-                        // This is set to the wall-clock time, not simulation time. Either way the
-                        // time is no longer in the future, so this call does not fire again on the
+                        // This is set to the maximum time, so this call does not fire again on the
                         // next tick.
-                        TimeToCallCompleteExternalEmergency = DateTime.Now; // Stops this being called again.
+                        TimeToCallCompleteExternalEmergency = DateTime.MaxValue; // Stops this being called again.
                         CallForExternalEmergencyComplete();
                     }
                 }
@@ -547,8 +546,10 @@ namespace RenviRen.Vehicles {
                     if (!ISeeATrainAheadBeforeFirstSignal) {
                         // When shunting needs a call, the call is put off by a random 0 to 19
                         // seconds. It is only scheduled once, while the time is still unset.
-                        if (CheckIfCallIsNecessaryForShunting() && TimeToCallForShunting == DateTime.MaxValue) {
-                            TimeToCallForShunting = simulation.timer.Now.AddSeconds(simulation.RandomProvider.Next(20));
+                        if (CheckIfCallIsNecessaryForShunting()) {
+                            if (TimeToCallForShunting == DateTime.MaxValue) {
+                                TimeToCallForShunting = simulation.timer.Now.AddSeconds(simulation.RandomProvider.Next(20));
+                            }
                         }
                         else {
                             CallDispatcherReadyForDeparture();
