@@ -91,8 +91,9 @@ namespace RenviRen.Vehicles
         }
 
         /// <summary>
-        /// Combines two vehicles. The weaker acceleration and service deceleration are taken from
-        /// the pair, but every other value comes from a alone. The name is a new GUID.
+        /// Combines two vehicles. The weaker acceleration, service deceleration and emergency
+        /// deceleration are taken from the pair, but every other value comes from a alone. The
+        /// name is a new GUID.
         /// </summary>
         public VehiclePhysics(VehiclePhysics a, VehiclePhysics b)
         {
@@ -101,7 +102,7 @@ namespace RenviRen.Vehicles
             ID = -1;                                    // No unique ID.
             MaxAcceleration = Math.Min(a.MaxAcceleration, b.MaxAcceleration);
             NormalDeceleration = Math.Min(a.NormalDeceleration, b.NormalDeceleration);
-            MaxDeceleration = a.MaxDeceleration;
+            MaxDeceleration = Math.Min(a.MaxDeceleration, b.MaxDeceleration);
             accelerationCorner = a.AccelerationCorner;
             TimeReleaseBrakes = a.TimeReleaseBrakes;
             TimeReleaseEmergencyBrake = a.TimeReleaseEmergencyBrake;
