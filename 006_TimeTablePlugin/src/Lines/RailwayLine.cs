@@ -183,8 +183,8 @@ namespace Lines
             // example, 660 pixels over 60 minutes gives 11 pixels per minute.
             float pixelsPerMinute = ((float)totalLength / (float)this.numberOfMinutes);
 
-            this.startMinute = this.StartTime.Minute;
-            this.startHour = this.StartTime.Hour;
+            this.startMinute = StartTime.Minute;
+            this.startHour = StartTime.Hour;
 
             PixelsPerMinute = pixelsPerMinute;
 
@@ -280,9 +280,9 @@ namespace Lines
                         {
                             if (item.Site == block.Track)
                             {
-                                // Works whose start or end falls strictly inside the window are
-                                // shown. The && binds tighter than ||.
-                                if (item.StartTime > this.StartTime && item.StartTime < this.EndTime || item.EndTime > this.StartTime && item.EndTime < this.EndTime)
+                                // Works that overlap the window are shown, including works that
+                                // cover all of it.
+                                if (item.StartTime < EndTime && item.EndTime > StartTime)
                                 {
                                     using (var solidBrush = new SolidBrush(Color.FromArgb(75, 0, 0)))
                                     {
@@ -309,13 +309,13 @@ namespace Lines
                                         // the end time is higher on the page.
                                         if (this.DrawSettings.NormalTimeDirection)
                                         {
-                                            box.Y = FindMinute(sz, item.EndTime, this.StartTime);
-                                            box.Height = FindMinute(sz, item.StartTime, this.StartTime) - box.Y;
+                                            box.Y = FindMinute(sz, item.EndTime, StartTime);
+                                            box.Height = FindMinute(sz, item.StartTime, StartTime) - box.Y;
                                         }
                                         else
                                         {
-                                            box.Y = FindMinute(sz, item.StartTime, this.StartTime);
-                                            box.Height = FindMinute(sz, item.EndTime, this.StartTime) - box.Y;
+                                            box.Y = FindMinute(sz, item.StartTime, StartTime);
+                                            box.Height = FindMinute(sz, item.EndTime, StartTime) - box.Y;
                                         }
                                         g.FillRectangle(solidBrush, box);
                                         var section = block.Track.LinkedToSection();
@@ -350,8 +350,8 @@ namespace Lines
                     System.Drawing.Point p2 = new Point();
                     p1.X = l.x;
                     p2.X = l.x;
-                    p1.Y = FindMinute(sz, conf.Start, this.StartTime);
-                    p2.Y = FindMinute(sz, conf.End, this.StartTime);
+                    p1.Y = FindMinute(sz, conf.Start, StartTime);
+                    p2.Y = FindMinute(sz, conf.End, StartTime);
                     using (Pen pTick = new Pen(Color.FromArgb(150, 255, 0, 0), 5))
                     {
                         g.DrawLine(pTick, p1, p2);
@@ -975,7 +975,7 @@ namespace Lines
                     {
                         // Stops up to 30 minutes outside the window are kept, so the path can run
                         // off the top and bottom edges instead of ending at the border.
-                        if ((stop.Arrive > this.StartTime.AddMinutes(-30) && stop.Arrive < this.EndTime.AddMinutes(30)) || (stop.Depart > this.StartTime.AddMinutes(-30) && stop.Depart < this.EndTime.AddMinutes(30)))
+                        if ((stop.Arrive > StartTime.AddMinutes(-30) && stop.Arrive < EndTime.AddMinutes(30)) || (stop.Depart > StartTime.AddMinutes(-30) && stop.Depart < EndTime.AddMinutes(30)))
                         {
                             switch (stop.StopType)
                             {
@@ -988,10 +988,10 @@ namespace Lines
                                     // or separate arrival and departure markers.
                                     TimeSpan delayOfStop = stop.Depart - stop.Arrive;
                                     fullArrive.X = loc.x;
-                                    fullArrive.Y = this.FindMinute(sz, stop.Arrive, this.StartTime);
+                                    fullArrive.Y = this.FindMinute(sz, stop.Arrive, StartTime);
                                     Points.Add(fullArrive);
                                     fullDepart.X = loc.x;
-                                    fullDepart.Y = this.FindMinute(sz, stop.Depart, this.StartTime);
+                                    fullDepart.Y = this.FindMinute(sz, stop.Depart, StartTime);
                                     Points.Add(fullDepart);
                                     fullStart.StationType = loc.StationType;
                                     fullStart.ArrivalString = stop.Arrive.ToString("HH:mm");
@@ -1023,7 +1023,7 @@ namespace Lines
                                         fullEnd.TrackUIInfo = stop.UIInfo;
                                         fullEnd.PlatformItem = stop;
                                         fullEnd.X = loc.x;
-                                        fullEnd.Y = this.FindMinute(sz, stop.Depart, this.StartTime) + 5;
+                                        fullEnd.Y = this.FindMinute(sz, stop.Depart, StartTime) + 5;
                                         ttPoints.Add(fullEnd);
                                     }
                                     else
@@ -1035,7 +1035,7 @@ namespace Lines
                                         fullEnd.TrackUIInfo = stop.UIInfo;
                                         fullEnd.PlatformItem = stop;
                                         fullEnd.X = loc.x;
-                                        fullEnd.Y = this.FindMinute(sz, stop.Depart, this.StartTime) + 5;
+                                        fullEnd.Y = this.FindMinute(sz, stop.Depart, StartTime) + 5;
                                         ttPoints.Add(fullEnd);
                                     }
                                     
@@ -1046,7 +1046,7 @@ namespace Lines
                                     Point arriveOnly = new Point();
                                     TimeTablePlugin.ttPoint start = new TimeTablePlugin.ttPoint();
                                     arriveOnly.X = loc.x;
-                                    arriveOnly.Y = this.FindMinute(sz, stop.Arrive, this.StartTime);
+                                    arriveOnly.Y = this.FindMinute(sz, stop.Arrive, StartTime);
                                     Points.Add(arriveOnly);
                                     start.ArrivalString = stop.Arrive.ToString("HH:mm");
                                     start.Arrive = stop.Arrive;
@@ -1072,7 +1072,7 @@ namespace Lines
                                     Point departOnly = new Point();
                                     TimeTablePlugin.ttPoint startDep = new TimeTablePlugin.ttPoint();
                                     departOnly.X = loc.x;
-                                    departOnly.Y = this.FindMinute(sz, stop.Depart, this.StartTime);
+                                    departOnly.Y = this.FindMinute(sz, stop.Depart, StartTime);
                                     Points.Add(departOnly);
                                     // A departure-only stop that is the first stop overall is
                                     // where the train starts. Otherwise it is shown as passing
@@ -1090,7 +1090,7 @@ namespace Lines
                                     startDep.Depart = stop.Depart;
                                     startDep.TrackUIInfo = stop.UIInfo;
                                     startDep.PlatformItem = stop;
-                                    startDep.Y = this.FindMinute(sz, stop.Depart, this.StartTime) + 5;
+                                    startDep.Y = this.FindMinute(sz, stop.Depart, StartTime) + 5;
                                     ttPoints.Add(startDep);
                                     drawnPoints++;
                                     break;
@@ -1147,7 +1147,7 @@ namespace Lines
                     {
                         Point normPoint = new Point();
                         TimeTablePlugin.ttPoint normStart = new TimeTablePlugin.ttPoint();
-                        normPoint.Y = this.FindMinute(sz, addedPointTime, this.StartTime);
+                        normPoint.Y = this.FindMinute(sz, addedPointTime, StartTime);
                         normPoint.X = this.TimeTableLocations[addedPoint].x;
                         Points.Insert(0, normPoint);
                         normStart.X = normPoint.X;
@@ -1170,7 +1170,7 @@ namespace Lines
                         if (leftMost.Tracks[0].TrackType == Track.Type.Boundary && train.HeadedTowards == leftMost.Abbrev)
                         {
                             normPoint.X = leftMost.x;
-                            normPoint.Y = this.FindMinute(sz, lastStop.Depart.AddMinutesSafe(3), this.StartTime);
+                            normPoint.Y = this.FindMinute(sz, lastStop.Depart.AddMinutesSafe(3), StartTime);
                             Points.Add(normPoint);
                             normTT.X = normPoint.X;
                             normTT.Y = normPoint.Y;
@@ -1182,7 +1182,7 @@ namespace Lines
                         if(rightMost.Tracks[0].TrackType == Track.Type.Boundary && train.HeadedTowards == rightMost.Abbrev)
                         {
                             normPoint.X = rightMost.x;
-                            normPoint.Y = this.FindMinute(sz, lastStop.Depart.AddMinutesSafe(3), this.StartTime);
+                            normPoint.Y = this.FindMinute(sz, lastStop.Depart.AddMinutesSafe(3), StartTime);
                             Points.Add(normPoint);
                             normTT.X = normPoint.X;
                             normTT.Y = normPoint.Y;
@@ -1540,7 +1540,7 @@ namespace Lines
                                 departPoint = new Point(intPoint.X + intStringW, y);
                                 break;
                             case 4:
-                                arrivePoint = new Point(x + somethingInMiddle, y);
+                                departPoint = new Point(x + somethingInMiddle, y);
                                 break;
                             case 5:
                                 arrivePoint = new Point(x + somethingInMiddle, y);
