@@ -452,7 +452,11 @@ namespace Signals_Basic.Forms
 				// For a target, the path restarts with only the newly chosen track.
 				Button pathbutton = orderSentence.Controls["PATH"] as Button;
 				List<string> path = new List<string>();
-				path.Add(GetTrackFromTrackInfo(trackCombo).Description);
+				Track targetTrack = GetTrackFromTrackInfo(trackCombo);
+				if (targetTrack != null)
+				{
+					path.Add(targetTrack.Description);
+				}
 				pathbutton.Tag = path;
 				SetPathButtonText(pathbutton, path);
 			}
@@ -708,7 +712,15 @@ namespace Signals_Basic.Forms
 		{
 			if (orderList.Enabled)
 			{
-				ListViewItem item = orderList.FindItemWithText(consist.ID);
+				ListViewItem item = null;
+				foreach (ListViewItem candidate in orderList.Items)
+				{
+					if (((Consist)candidate.Tag).Guid == consist.Guid)
+					{
+						item = candidate;
+						break;
+					}
+				}
 				if (item!=null)
 				{
 					orderList.Items.Remove(item);
