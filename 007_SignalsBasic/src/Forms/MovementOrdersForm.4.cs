@@ -649,7 +649,7 @@ namespace Signals_Basic.Forms
                 if (this.preparedList.SelectedItems[0].Index == 0)
                     ((Consist)this.preparedList.Tag).PreparedOrders.RemoveFirst();
                 else
-                    ((Consist)this.preparedList.Tag).PreparedOrders.RemoveLast();
+                    ((Consist)this.preparedList.Tag).PreparedOrders.Remove((MovementOrder)this.preparedList.SelectedItems[0].Tag);
 
                 // The list is rebuilt from the consist stored in the list's Tag, and the buttons
                 // go back to allowing a new order.
