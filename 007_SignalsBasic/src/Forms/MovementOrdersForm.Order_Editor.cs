@@ -576,7 +576,7 @@ namespace Signals_Basic.Forms {
 					if (theTrack.RightSignal != null) {
 						signals.Add(new SignalsInfo(theTrack.RightSignal));
 						if (s == theTrack.RightSignal) {
-							select = 2;
+							select = signals.Count - 1;
 						}
 					}
 					signalCombo.Items.AddRange(signals.ToArray());
