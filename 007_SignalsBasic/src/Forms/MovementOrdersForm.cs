@@ -344,7 +344,8 @@ namespace Signals_Basic.Forms
                     }
 
                     List<string> occupiedTrackNames = new List<string>();
-                    var stationTracks = stationNetworkStack.Tracks;
+                    var stationTracks = stationNetworkStack?.Tracks;
+                    if (stationTracks != null)
                     foreach (var stationTrack in stationTracks)
                     {
                         if (stationTrack.Track.Occupied)
@@ -372,6 +373,7 @@ namespace Signals_Basic.Forms
                     }
                     // Occupied access tracks of the station are listed the same way as its inner
                     // tracks.
+                    if (stationNetworkStack != null)
                     foreach (var accessTrack in stationNetworkStack.Access)
                     {
                         if (accessTrack.Track.Occupied)
