@@ -133,6 +133,8 @@ namespace Signals_Basic.Forms
                 }
             }
 
+            if (action.Train != null)
+            {
             // train has not to be stopped
             if (!action.Dispatcher.TrainsToBeStopped.Contains(action.Train.ID))
             {
@@ -154,6 +156,7 @@ namespace Signals_Basic.Forms
             {
                 RemoveHeldBackTrainMenuItem(action);
                 result = true;
+            }
             }
             // Cancel is offered for every job.
             AddCancelMenuItem(action);
