@@ -98,6 +98,7 @@ namespace Signals_Basic.Forms
                         break;
                     }
             }
+            this.CheckButtonEnables();
         }
         #endregion
 
@@ -267,6 +268,7 @@ namespace Signals_Basic.Forms
             else
             {
                 this.serverCode.BackColor = Color.Yellow;
+                this.PortalProperties.TargetServerCodes.Clear();
             }
             this.CheckButtonEnables();
         }
