@@ -1015,10 +1015,10 @@ namespace Signals_Basic
 
                     printDialog.PrinterSettings.FromPage = 0;
                     // Page numbers run from 0 to reference.Count - 1, so each schedule reference
-                    // is one page. With an empty schedule, ToPage and MaximumPage become -1.
-                    printDialog.PrinterSettings.ToPage = this.sim.schedule.reference.Count - 1;
+                    // is one page. With an empty schedule, ToPage and MaximumPage stay at 0.
+                    printDialog.PrinterSettings.ToPage = Math.Max(0, this.sim.schedule.reference.Count - 1);
                     printDialog.PrinterSettings.MinimumPage = 0;
-                    printDialog.PrinterSettings.MaximumPage = this.sim.schedule.reference.Count - 1;
+                    printDialog.PrinterSettings.MaximumPage = Math.Max(0, this.sim.schedule.reference.Count - 1);
                     printDialog.PrinterSettings.PrintRange = PrintRange.AllPages;
                     // PrintTimetablesForm is not disposed after it is shown.
                     PrintTimetablesForm ptf = new PrintTimetablesForm();
