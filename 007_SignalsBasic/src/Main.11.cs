@@ -46,7 +46,8 @@ namespace Signals_Basic
             if (MessageBox.Show(String.Format("There are {0} tracks with missing friendly names. Dump to clipboard?",
                 no_name_tracks), "", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
             {
-                Clipboard.SetText(sb.ToString());
+                if (sb.Length > 0)
+                    Clipboard.SetText(sb.ToString());
             }
         }
 
