@@ -175,7 +175,7 @@ namespace Signals_Basic
 
         internal static void SerializeToXML(SimLoadSave obj, string filename)
         {
-            XmlSerializer serializer = new XmlSerializer(typeof(object));
+            XmlSerializer serializer = new XmlSerializer(typeof(SimLoadSave));
             using (TextWriter writer = new StreamWriter(filename))
             {
                 serializer.Serialize(writer, obj);
