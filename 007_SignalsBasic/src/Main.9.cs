@@ -899,9 +899,9 @@ namespace Signals_Basic
         {
             if (sim != null)
             {
-                // The window opens when CROSSINGWINDOWEXPERT is false. When it is true, the
+                // The window opens when CROSSINGWINDOWEXPERT is true. When it is false, the
                 // message is shown instead.
-                if (!(bool)sim.Settings["CROSSINGWINDOWEXPERT"])
+                if ((bool)sim.Settings["CROSSINGWINDOWEXPERT"])
                 {
                     CrossingWindow.Show();
                     CrossingWindow.BringToFront();
