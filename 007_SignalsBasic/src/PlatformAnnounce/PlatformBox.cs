@@ -77,7 +77,7 @@ namespace Signals_Basic.PlatformAnnounce
 
         public bool Paused
         {
-            get { return timer.Enabled; }
+            get { return !timer.Enabled; }
         }
 
         private void timer_Tick(object sender, EventArgs e)
