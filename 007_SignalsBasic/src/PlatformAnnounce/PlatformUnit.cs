@@ -52,6 +52,7 @@ namespace Signals_Basic.PlatformAnnounce
 
                     // The display is set up from the track before subscribing, so events only
                     // arrive once the boxes hold the bound time.
+                    this.time = track.PlatformTime;
                     ConfigureTime(track.PlatformTime);
 
                     this.platformScroller.Description = this.track.Description;
