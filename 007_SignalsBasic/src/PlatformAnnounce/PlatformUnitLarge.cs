@@ -198,6 +198,8 @@ namespace Signals_Basic.PlatformAnnounce
 
             this.track.onPlatformTimeChange -= new OnPlatformTimeChange(track_onPlatformTimeChange);
             this.track.onPlatformTargetIndexTimeChange -= new OnPlatformTargetIndexChange(track_onPlatformTargetIndexTimeChange);
+            this.track.onPlatformTargetTrainTypeChange -= new OnPlatformTargetTrainTypeChange(track_onPlatformTargetTrainTypeChange);
+            this.track.onPlatformTrainTypeChange -= new OnPlatformTrainTypeChange(track_onPlatformTrainTypeChange);
 
             this.platformScroller.onScrollTick -= new OnScrollTick(platformScroller_onScrollTick);
             this.trainTypeplatformScroller.onScrollTick -= new OnScrollTick(trainTypeplatformScroller_onScrollTick);
