@@ -81,6 +81,8 @@ namespace Signals_Basic.Portals.IO
         public bool BeginConnect(string Address, ushort Port)
         {
             bool success = false;
+            if (Clients.ContainsKey("TEMP"))
+                return success;
             var client = new Common.Network.NetworkManagerClient(parent, Common.Network.ClientTypes.SimCS);
             client.Connected += (client_Connected);
             client.ConnectingFailed += (client_ConnectingFailed);
