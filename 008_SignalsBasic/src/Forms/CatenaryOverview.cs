@@ -543,7 +543,9 @@ namespace Signals_Basic.Forms
         private void panel_MouseDown(object sender, MouseEventArgs e)
         {
             Group hitGroup = null;
-            if (IsHitPoint(e.Location, out hitGroup))
+            Point canvasPoint = e.Location;
+            canvasPoint.Offset(-canvas.Location.X, -canvas.Location.Y);
+            if (IsHitPoint(canvasPoint, out hitGroup))
             {
                 if (ConnectorIndex.ContainsKey(hitGroup))
                 {
