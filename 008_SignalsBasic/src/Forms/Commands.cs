@@ -85,6 +85,7 @@ namespace Signals_Basic.Forms {
 			if( e.KeyValue == (int) 13 )
 			{
 				ProcessLine();
+				e.SuppressKeyPress = true;
 			}
 		}
 
