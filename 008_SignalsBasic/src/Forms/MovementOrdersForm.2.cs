@@ -291,6 +291,7 @@ namespace Signals_Basic.Forms
 					// both the stack's tracks and its access tracks.
 					List<string> OccupiedOtherConsists = new List<string>();
 
+					if (routeSuggestionStack != null)
 					foreach (NetworkStack.StackTrack track in routeSuggestionStack.Tracks)
 					{
 						if (track.Track.Occupied && !OccupiedRouteSuggestions.Contains(track.Track.Description))
@@ -312,6 +313,7 @@ namespace Signals_Basic.Forms
 							}
 						}
 					}
+					if (routeSuggestionStack != null)
 					foreach (NetworkStack.AccessTrack track in routeSuggestionStack.Access)
 					{
 						if (track.Track.Occupied && !OccupiedRouteSuggestions.Contains(track.Track.Description))
