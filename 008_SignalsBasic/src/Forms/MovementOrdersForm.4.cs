@@ -683,7 +683,11 @@ namespace Signals_Basic.Forms
             if (orderList.Enabled)
 			{
                 //get train item from list...
-                ListViewItem itemToRemove = orderList.FindItemWithText(consist.ID);
+                ListViewItem itemToRemove = null;
+                foreach (ListViewItem item in orderList.Items)
+                {
+                    if (item.Tag == (object)consist) { itemToRemove = item; break; }
+                }
 				
                 if (itemToRemove != null)
                 {
