@@ -568,14 +568,14 @@ namespace Signals_Basic.Forms
 			{
 
 				// Only the first prepared order is removed from the front; any other selected
-				// index removes the last order, not the selected one.
+				// index removes the order tagged on the selected row.
 				if (preparedList.SelectedItems[0].Index == 0)
 				{
 					(preparedList.Tag as Consist).PreparedOrders.RemoveFirst();
 				}
 				else
 				{
-					(preparedList.Tag as Consist).PreparedOrders.RemoveLast();
+					(preparedList.Tag as Consist).PreparedOrders.Remove(preparedList.SelectedItems[0].Tag as MovementOrder);
 				}
 
 
