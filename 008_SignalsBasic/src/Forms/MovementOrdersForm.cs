@@ -606,9 +606,7 @@ namespace Signals_Basic.Forms
 				if (tr != null && tr.TrackType == Track.Type.Interior)
 				{
 					// Item 0 is always the unspecified entry. The left signal, when present, sits
-					// at 1. The right signal is hard-coded to 2, so a track with only a right
-					// signal holds it at index 1, and matching it would select past the end of the
-					// list.
+					// at 1. The right signal takes the next position after it.
 					int selectIndex = 0;
 					Signal currentSignal = null;
 					if (!string.IsNullOrEmpty(signal))
@@ -633,7 +631,7 @@ namespace Signals_Basic.Forms
 
 						if (currentSignal == tr.RightSignal)
 						{
-							selectIndex = 2;
+							selectIndex = infoList.Count - 1;
 						}
 					}
 					signalCombo.Items.AddRange(infoList.ToArray());
