@@ -79,6 +79,7 @@ namespace Signals_Basic.Forms {
                 }
             }
 
+            if (action.Train != null) {
             if (!action.Dispatcher.TrainsToBeStopped.Contains(action.Train.ID)) {
                 AddHoldTrainMenuItem(action);
             }
@@ -91,6 +92,7 @@ namespace Signals_Basic.Forms {
             }
             else {
                 RemoveHeldBackTrainMenuItem(action);
+            }
             }
             AddCancelMenuItem(action);
             return added;
