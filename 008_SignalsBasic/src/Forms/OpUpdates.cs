@@ -520,6 +520,10 @@ namespace Signals_Basic.Forms {
                 UpdateLargeProgressBar((int)fvp);
                 RunInstaller(toInstallUpdates[0]);
             }
+            else if (toInstallUpdates.Count == 0)
+            {
+                ShowComplete();
+            }
 
         }
 
@@ -620,7 +624,14 @@ namespace Signals_Basic.Forms {
         {
             isDownloading = false;
             SelectedUpdates.Remove(e.UserState as OptionalUpdate);
-            toInstallUpdates.Add(e.UserState as OptionalUpdate);
+            if ((e.Error == null) && (e.Cancelled == false))
+            {
+                toInstallUpdates.Add(e.UserState as OptionalUpdate);
+            }
+            else
+            {
+                RemoveInstaller(e.UserState as OptionalUpdate);
+            }
             GetUpdates();
 
         }
