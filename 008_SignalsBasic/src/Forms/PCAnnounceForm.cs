@@ -117,6 +117,10 @@ namespace Signals_Basic.Forms
         public void Load()
         {
             CreateConsoleControls();
+            for (int i = 0; i < buttonsPanel.Controls.Count; i++)
+            {
+                HidePanel(i);
+            }
             ShowPanel(0);
         }
 
