@@ -39,8 +39,15 @@ namespace Signals_Basic.Forms {
             simulation.schedule.OnSpawn += new OnSpawn(schedule_OnSpawn);
             simulation.OnDeSpawn += new OnDespawn(simulation_OnDeSpawn);
             simulation.timer.onTimeChange += new TimeChange(timer_onTimeChange);
+            this.Disposed += new EventHandler(Profiles_Disposed);
 
             GenerateList();
+        }
+
+        private void Profiles_Disposed(object sender, EventArgs e) {
+            simulation.schedule.OnSpawn -= new OnSpawn(schedule_OnSpawn);
+            simulation.OnDeSpawn -= new OnDespawn(simulation_OnDeSpawn);
+            simulation.timer.onTimeChange -= new TimeChange(timer_onTimeChange);
         }
 
         void timer_onTimeChange(object sender, TimeChangeEventArgs e) {
@@ -53,10 +60,12 @@ namespace Signals_Basic.Forms {
 
         private void GenerateList() {
             // The whole list is rebuilt on every spawn and despawn.
+            Consist shown = CurrentlyShown;
             consists.Items.Clear();
             foreach(Consist consist in simulation.consistList.ToArray()) {
                 consists.Items.Add(consist);
             }
+            if(shown != null && consists.Items.Contains(shown)) consists.SelectedItem = shown;
         }
         void simulation_OnDeSpawn(Consist consist) {
             GenerateList();
