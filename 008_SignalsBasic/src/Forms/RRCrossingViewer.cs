@@ -40,17 +40,23 @@ namespace Signals_Basic.Forms
 
 			set
 			{
+				if (this.currentCrossing != null)
+				{
+					this.currentCrossing.modeChange -= this.currentCrossing_modeChange;
+				}
+
 				this.currentCrossing = value;
 
 				// Setting null, as on close, stops redrawing and keeps the last picture.
 				if (this.currentCrossing != null)
 				{
+					this.currentCrossing.modeChange += this.currentCrossing_modeChange;
 					this.ShowCrossing(this.CurrentCrossing);
 				}
 			}
 		}
 
-		private void currentCrossing_modeChange(RRCrossing crossing)
+		private void currentCrossing_modeChange(RRCrossingGroup crossingGroup)
 		{
 			this.ShowCrossing(this.CurrentCrossing);
 		}

@@ -211,6 +211,11 @@ namespace RenviRen.Infrastructure.Crossings
             set { group = value; }
         }
 
+        public event RRCrossingGroupModeChange modeChange {
+            add { Group.modeChange += value; }
+            remove { Group.modeChange -= value; }
+        }
+
         public RRCrossingGroup.RRCrossingMode Status
         {
             get { return Group.Status; }
