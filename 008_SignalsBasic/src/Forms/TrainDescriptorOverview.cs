@@ -152,7 +152,7 @@ namespace Signals_Basic.Forms {
             }
             set {
                 // Only a change from locked to unlocked takes the first branch, which renders any
-                // update held back while locked. Every other assignment leaves the window locked.
+                // update held back while locked. Every other assignment just stores the value.
                 if (Locked && !value) {
                     locked = value;
                     if (UpdateRequired) {
@@ -161,7 +161,7 @@ namespace Signals_Basic.Forms {
                     }
                 }
                 else {
-                    locked = true;
+                    locked = value;
                 }
             }
         }
@@ -686,7 +686,9 @@ namespace Signals_Basic.Forms {
                 try {
                     // Removing a handler that was never added does nothing; the catch only guards
                     // errors from the track itself.
-                    simulation.tracks[i].onTrainDescriptorChange -= new OnTrainDescriptorChange(TrainDescriptorOverview_onTrainDescriptorChange);
+                    for (int n = 0; n < NUM_UI_SCREENS; ++n) {
+                        simulation.tracks[i].onTrainDescriptorChange -= new OnTrainDescriptorChange(TrainDescriptorOverview_onTrainDescriptorChange);
+                    }
                 }
                 catch { }
             }
