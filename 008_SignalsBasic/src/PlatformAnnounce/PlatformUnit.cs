@@ -203,12 +203,19 @@ namespace Signals_Basic.PlatformAnnounce
             get { return track; }
             set
             {
+                if (track != null && value != null)
+                {
+                    track.onPlatformTimeChange -= new OnPlatformTimeChange(track_onPlatformTimeChange);
+                    track.onPlatformTargetIndexTimeChange -= new OnPlatformTargetIndexChange(track_onPlatformTargetIndexTimeChange);
+                }
+
                 track = value;
 
                 // A null track leaves the display and subscriptions as they were.
                 if (track != null)
                 {
-                    ConfigureTime(track.PlatformTime);
+                    time = track.PlatformTime;
+                    if (!ShowBlank) ConfigureTime(time);
                     platformScroller.Description = track.Description;
                     platformScroller.Configure(track.TargetPlatformCode);
 
