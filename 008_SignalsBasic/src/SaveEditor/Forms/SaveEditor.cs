@@ -257,7 +257,7 @@ namespace Signals_Basic.SaveEditor.Forms
 															// This tag is provisional. The recursive call
 															// replaces it with an owner-based tag when the field
 															// is a leaf type.
-															tNode.Tag = new ObjectInfo(tobj, tInfoItem);
+															tNode.Tag = new ObjectInfo(obj, tInfoItem);
 															this.CreateNode(tInfoItem, tNode, obj);
 															node.Nodes.Add(tNode);
 														}
@@ -280,7 +280,7 @@ namespace Signals_Basic.SaveEditor.Forms
 																{
 																	TreeNode tNode2 = new TreeNode(field.Name);
 																	object fieldValue = field.GetValue(blahObj);
-																	tNode2.Tag = new ObjectInfo(fieldValue, field);
+																	tNode2.Tag = new ObjectInfo(blahObj, field);
 																	this.CreateNode(field, tNode2, blahObj);
 																	tNode.Nodes.Add(tNode2);
 																}
@@ -302,7 +302,7 @@ namespace Signals_Basic.SaveEditor.Forms
 																	{
 																		TreeNode tNode2 = new TreeNode(field.Name);
 																		object fieldValue = field.GetValue(blahObj);
-																		tNode2.Tag = new ObjectInfo(fieldValue, field);
+																		tNode2.Tag = new ObjectInfo(blahObj, field);
 																		this.CreateNode(field, tNode2, blahObj);
 																		tNode.Nodes.Add(tNode2);
 																	}
@@ -323,7 +323,7 @@ namespace Signals_Basic.SaveEditor.Forms
 																		{
 																			TreeNode tNode2 = new TreeNode(field.Name);
 																			object fieldValue = field.GetValue(blahObj);
-																			tNode2.Tag = new ObjectInfo(fieldValue, field);
+																			tNode2.Tag = new ObjectInfo(blahObj, field);
 																			this.CreateNode(field, tNode2, blahObj);
 																			tNode.Nodes.Add(tNode2);
 																		}
