@@ -23,7 +23,7 @@ namespace Signals_Basic
             InitializeComponent();
             Simulation = simulation;
             ShownTrain = shownTrain;
-            // The title takes the ID of whichever consist the event reports.
+            // The title takes the ID of the shown consist when the event reports it.
             simulation.consistList.onMovementOrdersChange += new OnMovementOrdersChange(consistList_onMovementOrdersChange);
 
             // Gauge layers are loaded once and reused on every tick.
@@ -39,7 +39,8 @@ namespace Signals_Basic
 
         void consistList_onMovementOrdersChange(Consist train)
         {
-            Text = train.ID;
+            if (train == ShownTrain)
+                Text = train.ID;
         }
 
         public double PrevLimit
@@ -87,9 +88,10 @@ namespace Signals_Basic
                     }
                     else
                     {
-                        if (needleBitmap != null)
-                            needleBitmap.Dispose();
+                        if (previousNeedleBitmap != null)
+                            previousNeedleBitmap.Dispose();
                         needleBitmap = GetNeedle(ShownTrain.SpeedKmh);
+                        previousNeedleBitmap = needleBitmap;
                     }
                     if (permittedInKMH == PrevLimit && previousPermittedBitmap != null)
                     {
@@ -98,9 +100,10 @@ namespace Signals_Basic
                     }
                     else
                     {
-                        if (permittedBitmap != null)
-                            permittedBitmap.Dispose();
+                        if (previousPermittedBitmap != null)
+                            previousPermittedBitmap.Dispose();
                         permittedBitmap = GetPermitted(permittedInKMH);
+                        previousPermittedBitmap = permittedBitmap;
                     }
                     
 
