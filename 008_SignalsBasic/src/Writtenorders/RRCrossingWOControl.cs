@@ -285,15 +285,23 @@ namespace Signals_Basic.Writtenorders {
                 crossing1Combo.DisplayMember = "displayName";
                 crossing2Combo.DisplayMember = "displayName";
                 crossing3Combo.DisplayMember = "displayName";
-                if (order.Crossings.Count > 0 && crossing1Combo.Items.Contains(order.Crossings[0].group))
-                    crossing1Combo.SelectedIndex = crossing1Combo.Items.IndexOf(order.Crossings[0].group);
-                if (order.Crossings.Count > 1 && crossing2Combo.Items.Contains(order.Crossings[1].group))
-                    crossing2Combo.SelectedIndex = crossing2Combo.Items.IndexOf(order.Crossings[1].group);
-                if (order.Crossings.Count > 2 && crossing3Combo.Items.Contains(order.Crossings[2].group))
-                    crossing3Combo.SelectedIndex = crossing3Combo.Items.IndexOf(order.Crossings[2].group);
+                if (order.Crossings.Count > 0 && IndexOfGroup(crossing1Combo, order.Crossings[0]) >= 0)
+                    crossing1Combo.SelectedIndex = IndexOfGroup(crossing1Combo, order.Crossings[0]);
+                if (order.Crossings.Count > 1 && IndexOfGroup(crossing2Combo, order.Crossings[1]) >= 0)
+                    crossing2Combo.SelectedIndex = IndexOfGroup(crossing2Combo, order.Crossings[1]);
+                if (order.Crossings.Count > 2 && IndexOfGroup(crossing3Combo, order.Crossings[2]) >= 0)
+                    crossing3Combo.SelectedIndex = IndexOfGroup(crossing3Combo, order.Crossings[2]);
 
                 UpdatingMilePosts = false;
             }
+		}
+
+		private static int IndexOfGroup(ComboBox combo, RRCrossingWrittenOrder.RRCGroupWO crossing) {
+			for(int i = 0; i < combo.Items.Count; i++) {
+				if(object.Equals(((RRCrossingWrittenOrder.RRCGroupWO)combo.Items[i]).group, crossing.group))
+					return i;
+			}
+			return -1;
 		}
 
 		private void crossing1Combo_SelectedIndexChanged(object sender, EventArgs e) {
