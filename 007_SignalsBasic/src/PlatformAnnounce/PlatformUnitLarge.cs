@@ -54,6 +54,7 @@ namespace Signals_Basic.PlatformAnnounce
 
                     // The display is set up from the track before subscribing, so events only
                     // arrive once the panels hold the bound values.
+                    this.time = track.PlatformTime;
                     ConfigureTime(track.PlatformTime);
 
                     this.platformScroller.Description = this.track.Description;
