@@ -462,7 +462,7 @@ namespace RenviRen.Infrastructure
                 {
                     RouteCount = 0;
                     routePrep = null;
-                    if (HasStack && Stack(Direction.Left).RestrictIncoming == true)
+                    if (Stack(Direction.Left) != null && Stack(Direction.Left).RestrictIncoming == true)
                     {
                         Stack(Direction.Left).RouteSettingAllowed = false;
                         Stack(Direction.Left).Button.ButtonState = CoopButton.State.Off;
