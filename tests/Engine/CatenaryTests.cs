@@ -26,5 +26,19 @@ namespace Signals.Tests
             Assert.False(track1.Powered);
             Assert.True(track2.Powered);
         }
+
+        [Fact]
+        public void EarthingAPoweredGroupEarthsItsTracks()
+        {
+            Sim sim = TestStation.LoadHengelo("CATENARYEXPERT");
+            CatenaryGroup track1 = sim.catenaryGroups.Find(g => g.ID == "CAT_1");
+            Assert.True(track1.Powered);
+
+            track1.Earthed = true;
+
+            List<RenviRen.Infrastructure.Track> tracks = sim.tracks.FindAll(t => t.CatenaryGroup == track1 && t.HasCatenary);
+            Assert.NotEmpty(tracks);
+            Assert.All(tracks, t => Assert.True(t.CatenaryEarthed));
+        }
     }
 }
