@@ -103,7 +103,7 @@ namespace Signals_Basic
                         else Properties.Settings.Default.SalaryViewerVisible = false;
 
                         if (descriptorOverview != null) Properties.Settings.Default.TrainDescriptorVisible = this.descriptorOverview.Visible;
-                        else Properties.Settings.Default.RRCBoxesVisible = false;
+                        else Properties.Settings.Default.TrainDescriptorVisible = false;
 
                         if (movementOrders != null) Properties.Settings.Default.MovementOrdersVisible = this.MovementOrders.Visible;
                         else Properties.Settings.Default.MovementOrdersVisible = false;
