@@ -337,7 +337,8 @@ namespace Signals_Basic
                         }
                     }
                     wf.Close();
-                    sim.loadUpdate -= new LoadUpdate(sim_loadUpdate);
+                    if (sim != null)
+                        sim.loadUpdate -= new LoadUpdate(sim_loadUpdate);
                     try
                     {
                         sim.panel.Close();
