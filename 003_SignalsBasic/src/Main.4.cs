@@ -456,7 +456,8 @@ namespace Signals_Basic
 			wf.Close();
 
 			// unhook event
-			sim.loadUpdate -= new RenviRen.Simulation.LoadUpdate(sim_loadUpdate);
+			if (sim != null)
+				sim.loadUpdate -= new RenviRen.Simulation.LoadUpdate(sim_loadUpdate);
 			try { sim.panel.Close(); }
 			catch { }
 
