@@ -809,7 +809,7 @@ namespace Signals_Basic
 
 		private void callRedCapToolStripMenuItem_Click(object sender, EventArgs e)
 		{
-			if (sim.RedCaps.Exists("Hengelo"))
+			if (sim != null && sim.RedCaps.Exists("Hengelo"))
 			{
 				sim.RedCaps["Hengelo"].Call();
 			}
