@@ -538,13 +538,13 @@ namespace Signals_Basic
                 }
 
                 this.PortForwardProblem = false;
-                // The previous port check is unhooked and disposed but not set to null. If
-                // publishing is off, portcheck keeps pointing at that disposed object, and the
-                // Query call further down would still run on it.
+                // The previous port check is unhooked, disposed and set to null, so the Query
+                // call further down only runs on a port check made for this start.
                 if (portcheck != null)
                 {
                     portcheck.PortCheckResult -= portcheck_PortCheckResult;
                     portcheck.Dispose();
+                    portcheck = null;
                 }
 
                 if (Settings.Default.MPPublishToCentralServer)
