@@ -134,7 +134,7 @@ namespace Signals_Basic
 
         private void callRedCapToolStripMenuItem_Click(object sender, System.EventArgs e)
         {
-            if (this.sim.RedCaps.Exists("Hengelo"))
+            if (this.sim != null && this.sim.RedCaps.Exists("Hengelo"))
                 this.sim.RedCaps["Hengelo"].Call();
         }
 
@@ -245,6 +245,7 @@ namespace Signals_Basic
 
         private void timeToolStripMenuItem_Click(object sender, EventArgs e)
         {
+            if (this.sim == null) { MessageBox.Show(localization.Get(60u), localization.Get(62u), MessageBoxButtons.OK, MessageBoxIcon.Asterisk); return; }
             this.sim.timePanel.Show();
             this.sim.timePanel.BringToFront();
         }
