@@ -1147,9 +1147,9 @@ namespace Signals_Basic
             }
             wf.Close();
 
-            // sim is accessed without a null check from here on. Only the later form closes are
-            // each wrapped in their own try.
-            sim.loadUpdate -= sim_loadUpdate;
+            // Each form close below checks sim and is wrapped in its own try.
+            if (sim != null)
+                sim.loadUpdate -= sim_loadUpdate;
 
             try
             {
