@@ -102,6 +102,7 @@ namespace Signals_Basic
                     // Detached first for the same reason as the central server handlers above.
                     portcheck.PortCheckResult -= this.portcheck_PortCheckResult;
                     portcheck.Dispose();
+                    portcheck = null;
                 }
 
                 // The central server listing and the port check exist only when publishing is
