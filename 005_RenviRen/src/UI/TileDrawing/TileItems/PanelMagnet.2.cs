@@ -339,7 +339,7 @@ namespace RenviRen.UI.TileDrawing.TileItems
 				XmlWriterSettings settings = new XmlWriterSettings();
 				settings.ConformanceLevel = ConformanceLevel.Fragment;
 				settings.Indent = true;
-				settings.Encoding = Encoding.UTF8;
+				settings.Encoding = new UTF8Encoding( false );
 				XmlWriter writer = XmlWriter.Create( stream, settings );
 				writer.WriteStartElement("Magnets");
 				foreach (PanelMagnet magnet in CurrentMagnets)
