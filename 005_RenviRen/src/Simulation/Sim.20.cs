@@ -982,7 +982,7 @@ namespace RenviRen.Simulation
                 // the TrackDescriptors element alone.
                 settings.ConformanceLevel = ConformanceLevel.Fragment;
                 settings.Indent = true;
-                settings.Encoding = System.Text.Encoding.UTF8;
+                settings.Encoding = new System.Text.UTF8Encoding(false);
                 XmlWriter xmlWriter = XmlWriter.Create(ms, settings);
                 xmlWriter.WriteStartElement("TrackDescriptors");
                 foreach (Track track in this.tracks)
@@ -999,8 +999,8 @@ namespace RenviRen.Simulation
                 xmlWriter.WriteEndElement();
                 xmlWriter.Flush();
 
-                // XmlWriterSettings.Encoding set to UTF8 writes a byte-order mark, which GetString
-                // keeps as a leading U+FEFF character in the returned string.
+                // The encoding writes no byte-order mark, so the returned string starts with the
+                // element.
                 payload = System.Text.Encoding.UTF8.GetString(ms.ToArray());
             }
             return payload;
