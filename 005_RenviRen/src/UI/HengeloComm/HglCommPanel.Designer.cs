@@ -59,9 +59,9 @@ namespace RenviRen.UI.HengeloComm
             this.Name = "HglCommPanel";
             this.StartPosition = System.Windows.Forms.FormStartPosition.Manual;
             this.Text = " ";
-            this.Enter += new System.EventHandler(this.HglCommPanel_Enter);
+            this.Activated += new System.EventHandler(this.HglCommPanel_Enter);
             this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.HglCommPanel_FormClosed);
-            this.Leave += new System.EventHandler(this.HglCommPanel_Leave);
+            this.Deactivate += new System.EventHandler(this.HglCommPanel_Leave);
             ((System.ComponentModel.ISupportInitialize)(this.canvas)).EndInit();
             this.ResumeLayout(false);
             this.PerformLayout();
