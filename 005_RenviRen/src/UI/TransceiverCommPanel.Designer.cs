@@ -147,9 +147,9 @@ namespace RenviRen.UI
             this.ShowInTaskbar = false;
             this.SizeGripStyle = System.Windows.Forms.SizeGripStyle.Hide;
             this.Load += new System.EventHandler(this.TransceiverCommPanel_Load);
-            this.Enter += new System.EventHandler(this.Panel_Enter);
+            this.Activated += new System.EventHandler(this.Panel_Enter);
             this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.TransceiverCommPanel_FormClosed);
-            this.Leave += new System.EventHandler(this.Panel_Leave);
+            this.Deactivate += new System.EventHandler(this.Panel_Leave);
             this.splitContainer1.Panel1.ResumeLayout(false);
             this.splitContainer1.Panel2.ResumeLayout(false);
             this.splitContainer1.ResumeLayout(false);
