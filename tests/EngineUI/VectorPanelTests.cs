@@ -44,5 +44,29 @@ namespace Signals.Tests
             // The route's track is locked westbound, which the panel draws as ROUTE_LEFT.
             Assert.Equal(Direction.Left, sim.TrackByDescription("HGL_2").CascadeDirection);
         }
+
+        [Fact]
+        public void AClickOnASignalOfTheVectorPanelLeavesTheDiagramInPlaceWhenTheMouseMovesOn()
+        {
+            Sim sim = TestStation.LoadHengelo();
+            VectorPanel panel = new VectorPanel(sim, false);
+            XmlDocument document = new XmlDocument();
+            document.Load(new MemoryStream((byte[])hengelo_data.Hengelo.ResourceManager.GetObject("PCL_SGRA")));
+            RectangleF r = new VectorGraphic(document, 1f)["SIGNAL_102"].Bounds;
+            int x = (int)(r.X + r.Width / 2), y = (int)(r.Y + r.Height / 2);
+            Action<string, MouseButtons, int, int> raise = (name, button, px, py) =>
+                typeof(Control).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic)
+                    .Invoke(panel.canvas, new object[] { new MouseEventArgs(button, 1, px, py, 0) });
+            Point before = panel.canvas.Location;
+
+            // A click: press, release, then the click event, as Windows Forms raises them.
+            raise("OnMouseDown", MouseButtons.Left, x, y);
+            raise("OnMouseUp", MouseButtons.Left, x, y);
+            raise("OnMouseClick", MouseButtons.Left, x, y);
+            // The mouse moves on with no button held.
+            raise("OnMouseMove", MouseButtons.None, x + 100, y + 60);
+
+            Assert.Equal(before, panel.canvas.Location);
+        }
     }
 }
