@@ -96,6 +96,35 @@ namespace Signals.Tests
         }
 
         [Fact]
+        public void TheAIDispatcherOffersToHoldATrainNotYetHeldAndKeepsItHeld()
+        {
+            Sim sim = LoadHengelo();
+
+            // 7914 (08:10 from Almelo) runs onto AML_0, in Almelo's area, as above.
+            DateTime end = sim.timer.Now.AddMinutes(10);
+            sim.timer.SpeedMultiplier = 100;
+            sim.timer.Start();
+            while (sim.TrackByDescription("AML_0").Consists.Count == 0 && sim.timer.Now < end) Pump();
+            sim.timer.Pause();
+            RenviRen.Vehicles.Consist train = sim.TrackByDescription("AML_0").Consists[0];
+            RenviRen.Interlocking.AIDispatcher almelo = train.CurrentAIDispatcher;
+
+            // Not held yet: the player may hold it, not let it go again; held, the other way round.
+            Assert.Contains(train, almelo.HoldableTrains);
+            Assert.DoesNotContain(train, almelo.ResumableTrains);
+            almelo.AddStoppedTrain(train.ID);
+            Assert.DoesNotContain(train, almelo.HoldableTrains);
+            Assert.Contains(train, almelo.ResumableTrains);
+
+            // The cleanup of gone trains, 5 to 10 minutes after the start at 08:05:24, keeps it.
+            sim.timer.Start();
+            while (sim.timer.Now < new DateTime(1974, 11, 15, 8, 15, 30)) Pump();
+            sim.timer.Pause();
+            Assert.Contains(train, sim.consistList.Consists.Values.Cast<RenviRen.Vehicles.Consist>());
+            Assert.Contains(train.ID, almelo.TrainsToBeStopped);
+        }
+
+        [Fact]
         public void TheDriverOf7914WaitingAtSignal102CallsAndPressingHisButtonAnswersTheCall()
         {
             Sim sim = LoadHengelo();
