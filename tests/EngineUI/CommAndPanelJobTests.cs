@@ -50,6 +50,21 @@ namespace Signals.Tests
         }
 
         [Fact]
+        public void ACallOnTheLocationPanelIsWrittenToTheLog()
+        {
+            Sim sim = LoadHengelo();
+            List<string> log = new List<string>();
+            sim.Log.onLogEvent += delegate (DateTime time, string text) { log.Add(text); };
+
+            // AML (Almelo's dispatcher), then CALL: the radio messages are logged with the code "M".
+            sim.hglLocationForm.Press("AML", false, "");
+            sim.hglLocationForm.Press("CALL", false, "");
+            RunClock(sim, 6);
+
+            Assert.Contains(log, line => line.StartsWith("M"));
+        }
+
+        [Fact]
         public void CallingTheDispatcherOfAlmeloAsksForTheRunningDirectionOfItsLine()
         {
             Sim sim = LoadHengelo();
