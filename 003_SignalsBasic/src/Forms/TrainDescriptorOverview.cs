@@ -440,7 +440,9 @@ namespace Signals_Basic.Forms {
 		public void Disconnect() {
 			for (int i = 0; i < simulation.tracks.Count; i++) {
 				try {
-					simulation.tracks[i].onTrainDescriptorChange -= new OnTrainDescriptorChange(TrainDescriptorOverview_onTrainDescriptorChange);
+					for (int n = 0; n < NUM_UI_SCREENS; n++) {
+						simulation.tracks[i].onTrainDescriptorChange -= new OnTrainDescriptorChange(TrainDescriptorOverview_onTrainDescriptorChange);
+					}
 				}
 				catch {
 				}// ignore
