@@ -43,6 +43,12 @@ namespace Signals_Basic.PlatformAnnounce
             get { return track; }
             set
             {
+                if (track != null && value != null)
+                {
+                    this.track.onPlatformTimeChange -= new OnPlatformTimeChange(track_onPlatformTimeChange);
+                    this.track.onPlatformTargetIndexTimeChange -= new OnPlatformTargetIndexChange(track_onPlatformTargetIndexTimeChange);
+                }
+
                 track = value;
 
                 // A null track is stored without touching the display or events. Start, Unload and
@@ -53,7 +59,7 @@ namespace Signals_Basic.PlatformAnnounce
                     // The display is set up from the track before subscribing, so events only
                     // arrive once the boxes hold the bound time.
                     this.time = track.PlatformTime;
-                    ConfigureTime(track.PlatformTime);
+                    if (!ShowBlank) ConfigureTime(track.PlatformTime);
 
                     this.platformScroller.Description = this.track.Description;
 
