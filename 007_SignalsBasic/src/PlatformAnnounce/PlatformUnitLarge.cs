@@ -45,6 +45,14 @@ namespace Signals_Basic.PlatformAnnounce
             get { return track; }
             set
             {
+                if (track != null && value != null)
+                {
+                    this.track.onPlatformTimeChange -= new OnPlatformTimeChange(track_onPlatformTimeChange);
+                    this.track.onPlatformTargetIndexTimeChange -= new OnPlatformTargetIndexChange(track_onPlatformTargetIndexTimeChange);
+                    this.track.onPlatformTargetTrainTypeChange -= new OnPlatformTargetTrainTypeChange(track_onPlatformTargetTrainTypeChange);
+                    this.track.onPlatformTrainTypeChange -= new OnPlatformTrainTypeChange(track_onPlatformTrainTypeChange);
+                }
+
                 track = value;
 
                 // A null track is stored without touching the display or events. Start, Unload and
@@ -55,7 +63,7 @@ namespace Signals_Basic.PlatformAnnounce
                     // The display is set up from the track before subscribing, so events only
                     // arrive once the panels hold the bound values.
                     this.time = track.PlatformTime;
-                    ConfigureTime(track.PlatformTime);
+                    if (!ShowBlank) ConfigureTime(track.PlatformTime);
 
                     this.platformScroller.Description = this.track.Description;
 
