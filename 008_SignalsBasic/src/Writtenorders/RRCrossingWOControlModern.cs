@@ -309,17 +309,17 @@ namespace Signals_Basic.Writtenorders
                 crossing3Combo.DisplayMember = "displayName";
                 // A saved crossing is only reselected if its group is among the current station's
                 // items. Otherwise the combo is left on the empty text.
-                if (order.Crossings.Count > 0 && crossing1Combo.Items.Contains(order.Crossings[0].group))
+                if (order.Crossings.Count > 0 && crossing1Combo.Items.Contains(order.Crossings[0]))
                 {
-                    crossing1Combo.SelectedIndex = crossing1Combo.Items.IndexOf(order.Crossings[0].group);
+                    crossing1Combo.SelectedIndex = crossing1Combo.Items.IndexOf(order.Crossings[0]);
                 }
-                if (order.Crossings.Count > 1 && crossing2Combo.Items.Contains(order.Crossings[1].group))
+                if (order.Crossings.Count > 1 && crossing2Combo.Items.Contains(order.Crossings[1]))
                 {
-                    crossing2Combo.SelectedIndex = crossing2Combo.Items.IndexOf(order.Crossings[1].group);
+                    crossing2Combo.SelectedIndex = crossing2Combo.Items.IndexOf(order.Crossings[1]);
                 }
-                if (order.Crossings.Count > 2 && crossing3Combo.Items.Contains(order.Crossings[2].group))
+                if (order.Crossings.Count > 2 && crossing3Combo.Items.Contains(order.Crossings[2]))
                 {
-                    crossing3Combo.SelectedIndex = crossing3Combo.Items.IndexOf(order.Crossings[2].group);
+                    crossing3Combo.SelectedIndex = crossing3Combo.Items.IndexOf(order.Crossings[2]);
                 }
                 UpdatingMilePosts = false;
             }
