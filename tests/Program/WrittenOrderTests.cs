@@ -55,5 +55,24 @@ namespace Signals.Tests
                 Assert.Equal(sim.SignalByName("102"), redSignal.SignalsToPassAtRed.Single());
             }
         }
+
+        /// <summary>An order that already names the station's crossing shows that crossing when opened again, on both forms.</summary>
+        [Fact]
+        public void CrossingOrderOpenedAgainShowsItsCrossing()
+        {
+            Sim sim = TestStation.LoadHengelo();
+            foreach (WrittenOrderWindow.VisualType type in new[] { WrittenOrderWindow.VisualType.Classic, WrittenOrderWindow.VisualType.Modern })
+            {
+                RRCrossingWrittenOrder order = new RRCrossingWrittenOrder("7914", "Enschede", sim.ThisBox, sim.timer.Now);
+                order.Crossings.Add(sim.CrossingGroupsByStation("Enschede")[0]);
+                using (WrittenOrderWindow window = new WrittenOrderWindow(sim, Direction.Right, type))
+                {
+                    window.Order = order;
+                    ComboBox crossing = (ComboBox)window.Controls.Find("crossing1Combo", true)[0];
+                    Assert.Equal(1, crossing.SelectedIndex);
+                    Assert.Single(order.Crossings);
+                }
+            }
+        }
     }
 }
