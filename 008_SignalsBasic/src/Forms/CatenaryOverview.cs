@@ -108,7 +108,7 @@ namespace Signals_Basic.Forms
                     }
                 }
                 else
-                    locked = true;
+                    locked = value;
             }
         }
 
