@@ -774,18 +774,22 @@ namespace Signals_Basic.Forms {
         }
 
         /// <summary>
-        /// Draws synchronously into the existing canvas image. It always draws the current screen
-        /// but pushes it under the given index.
+        /// Draws the given screen synchronously, the current one into the existing canvas image,
+        /// and pushes it under the given index.
         /// </summary>
         void RenderImmediate(int index) {
             if (canvas.Image != null) {
-                using (Graphics gr = Graphics.FromImage(canvas.Image)) {
+                Image target = index == CurrentIndex ? canvas.Image : new Bitmap(canvas.Image.Width, canvas.Image.Height);
+                using (Graphics gr = Graphics.FromImage(target)) {
                     gr.Clear(global::System.Drawing.Color.Black);
-                    Common.svgops.Render.ToGraphics(graphic[CurrentIndex], gr, scale);
+                    Common.svgops.Render.ToGraphics(graphic[index], gr, scale);
                 }
                 canvas.Invalidate();
 
-                PushImageToNetwork(canvas.Image, index);
+                PushImageToNetwork(target, index);
+                if (target != canvas.Image) {
+                    target.Dispose();
+                }
             }
         }
 
@@ -869,7 +873,7 @@ namespace Signals_Basic.Forms {
             else {
                 Group subGroup;
                 TNVSection tnvSection = SectionAt(e.Location, out subGroup);
-                if (tnvSection != null && subGroup != null) {
+                if (tnvSection != null && subGroup != null && !trainNumberEdit.Enabled) {
                     List<Group> orderedGroups = tnvSection.OrderedGroups;
                     List<string> text = new List<string>(tnvSection.ABS.OccupyingTrains);
 
