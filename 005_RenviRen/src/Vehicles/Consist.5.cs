@@ -1692,7 +1692,7 @@ namespace RenviRen.Vehicles
                     {
                         // On an automatic block, the spawn signal's target speed adds a further
                         // cap alongside the braking limit.
-                        this.Speed = Math.Min(Math.Min(Math.Min(this.MaxTechAllowed / 3.6d, this.SpawnTrack.MaxSpeed / 3.6d), Math.Sqrt(2 * this.BrakeDecel * (SpawnTrack.Length - Length))), signal.TargetSpeed / 3.6d);
+                        this.Speed = Math.Min(Math.Min(Math.Min(this.MaxTechAllowed / 3.6d, this.SpawnTrack.MaxSpeed / 3.6d), Math.Sqrt(Math.Max(0d, 2 * this.BrakeDecel * (SpawnTrack.Length - Length)))), signal.TargetSpeed / 3.6d);
                         return;
                     }
                     this.Speed = Math.Min(this.MaxTechAllowed / 3.6d, this.SpawnTrack.MaxSpeed / 3.6d);
