@@ -720,7 +720,7 @@ namespace RenviRen.Vehicles {
                             // Starting from rest, a stop signal that a written order lets this
                             // train pass from its own track gives a starting speed of 40. Every
                             // other stop gives 0.
-                            CurrentSignalSpeed = 40;
+                            CurrentSignalSpeed = 40 / 3.6;
                         } else {
                             CurrentSignalSpeed = 0;
                         }
