@@ -456,7 +456,8 @@ namespace Signals_Basic
 			wf.Close();
 
 			// unhook event
-			sim.loadUpdate -= new RenviRen.Simulation.LoadUpdate(sim_loadUpdate);
+			if (sim != null)
+				sim.loadUpdate -= new RenviRen.Simulation.LoadUpdate(sim_loadUpdate);
 			try { sim.panel.Close(); }
 			catch { }
 
@@ -709,7 +710,7 @@ namespace Signals_Basic
 		internal static void SerializeToXML(SimLoadSave obj, string filename)
 		{
 			System.Xml.Serialization.XmlSerializer xmlFormatter
-				= new System.Xml.Serialization.XmlSerializer(typeof(Object));
+				= new System.Xml.Serialization.XmlSerializer(typeof(SimLoadSave));
 
 			using (TextWriter writeFileStream = new StreamWriter(filename))
 			{

@@ -134,7 +134,7 @@ namespace Signals_Basic
 
         private void callRedCapToolStripMenuItem_Click(object sender, System.EventArgs e)
         {
-            if (this.sim.RedCaps.Exists("Hengelo"))
+            if (this.sim != null && this.sim.RedCaps.Exists("Hengelo"))
                 this.sim.RedCaps["Hengelo"].Call();
         }
 
@@ -245,6 +245,7 @@ namespace Signals_Basic
 
         private void timeToolStripMenuItem_Click(object sender, EventArgs e)
         {
+            if (this.sim == null) { MessageBox.Show(localization.Get(60u), localization.Get(62u), MessageBoxButtons.OK, MessageBoxIcon.Asterisk); return; }
             this.sim.timePanel.Show();
             this.sim.timePanel.BringToFront();
         }
@@ -1015,10 +1016,10 @@ namespace Signals_Basic
 
                     printDialog.PrinterSettings.FromPage = 0;
                     // Page numbers run from 0 to reference.Count - 1, so each schedule reference
-                    // is one page. With an empty schedule, ToPage and MaximumPage become -1.
-                    printDialog.PrinterSettings.ToPage = this.sim.schedule.reference.Count - 1;
+                    // is one page. With an empty schedule, ToPage and MaximumPage stay at 0.
+                    printDialog.PrinterSettings.ToPage = Math.Max(0, this.sim.schedule.reference.Count - 1);
                     printDialog.PrinterSettings.MinimumPage = 0;
-                    printDialog.PrinterSettings.MaximumPage = this.sim.schedule.reference.Count - 1;
+                    printDialog.PrinterSettings.MaximumPage = Math.Max(0, this.sim.schedule.reference.Count - 1);
                     printDialog.PrinterSettings.PrintRange = PrintRange.AllPages;
                     // PrintTimetablesForm is not disposed after it is shown.
                     PrintTimetablesForm ptf = new PrintTimetablesForm();

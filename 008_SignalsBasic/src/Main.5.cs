@@ -103,7 +103,7 @@ namespace Signals_Basic
                         else Properties.Settings.Default.SalaryViewerVisible = false;
 
                         if (descriptorOverview != null) Properties.Settings.Default.TrainDescriptorVisible = this.descriptorOverview.Visible;
-                        else Properties.Settings.Default.RRCBoxesVisible = false;
+                        else Properties.Settings.Default.TrainDescriptorVisible = false;
 
                         if (movementOrders != null) Properties.Settings.Default.MovementOrdersVisible = this.MovementOrders.Visible;
                         else Properties.Settings.Default.MovementOrdersVisible = false;
@@ -337,7 +337,8 @@ namespace Signals_Basic
                         }
                     }
                     wf.Close();
-                    sim.loadUpdate -= new LoadUpdate(sim_loadUpdate);
+                    if (sim != null)
+                        sim.loadUpdate -= new LoadUpdate(sim_loadUpdate);
                     try
                     {
                         sim.panel.Close();

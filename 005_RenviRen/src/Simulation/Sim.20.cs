@@ -260,13 +260,16 @@ namespace RenviRen.Simulation
             }
             foreach (Route route in matchingRoutes)
             {
-                route.EndButtonForRoute.HiLight = EndButton.HilightKind.Possible;
-                route.EndButtonForRoute.HiLightCount = 1;
+                if (route.EndButtonForRoute != null)
+                {
+                    route.EndButtonForRoute.HiLight = EndButton.HilightKind.Possible;
+                    route.EndButtonForRoute.HiLightCount = 1;
+                }
             }
             foreach (Route acRoute in accessibleRoutes)
             {
-                // An accessible route without an end button is skipped here, but the Possible loop
-                // above has no such check.
+                // An accessible route without an end button is skipped here, as in the Possible loop
+                // above.
                 if (acRoute.EndButtonForRoute != null)
                 {
                     acRoute.EndButtonForRoute.HiLight = EndButton.HilightKind.Valid;
@@ -979,7 +982,7 @@ namespace RenviRen.Simulation
                 // the TrackDescriptors element alone.
                 settings.ConformanceLevel = ConformanceLevel.Fragment;
                 settings.Indent = true;
-                settings.Encoding = System.Text.Encoding.UTF8;
+                settings.Encoding = new System.Text.UTF8Encoding(false);
                 XmlWriter xmlWriter = XmlWriter.Create(ms, settings);
                 xmlWriter.WriteStartElement("TrackDescriptors");
                 foreach (Track track in this.tracks)
@@ -996,8 +999,8 @@ namespace RenviRen.Simulation
                 xmlWriter.WriteEndElement();
                 xmlWriter.Flush();
 
-                // XmlWriterSettings.Encoding set to UTF8 writes a byte-order mark, which GetString
-                // keeps as a leading U+FEFF character in the returned string.
+                // The encoding writes no byte-order mark, so the returned string starts with the
+                // element.
                 payload = System.Text.Encoding.UTF8.GetString(ms.ToArray());
             }
             return payload;

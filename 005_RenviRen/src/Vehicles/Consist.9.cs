@@ -720,7 +720,7 @@ namespace RenviRen.Vehicles {
                             // Starting from rest, a stop signal that a written order lets this
                             // train pass from its own track gives a starting speed of 40. Every
                             // other stop gives 0.
-                            CurrentSignalSpeed = 40;
+                            CurrentSignalSpeed = 40 / 3.6;
                         } else {
                             CurrentSignalSpeed = 0;
                         }
@@ -778,7 +778,7 @@ namespace RenviRen.Vehicles {
                             if(sig.IsProceed) {
                                 CurrentSignalSpeed = sig.TargetSpeed / 3.6; //Initial signal speed is kph. Need it in m/s.
                             } else if(HasSignalWO && FirstSignalWO == sig.Description && sig.StartTrack == On.Last) {
-                                CurrentSignalSpeed = 40;
+                                CurrentSignalSpeed = 40 / 3.6; //Written order speed is kph. Need it in m/s.
                             } else {
                                 CurrentSignalSpeed = 0;
                             }
@@ -897,6 +897,7 @@ namespace RenviRen.Vehicles {
                                 Track t = traversal[i];
                                 if(t == realTrack) {
                                     trackDistance += dis;
+                                    break;
                                 } else {
                                     trackDistance += t.Length;
                                 }

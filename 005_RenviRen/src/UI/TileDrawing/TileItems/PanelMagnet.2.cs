@@ -269,7 +269,7 @@ namespace RenviRen.UI.TileDrawing.TileItems
 			List<MPMagnet> add = new List<MPMagnet>();
 			foreach ( PanelMagnet magnet in this.CurrentMagnets )
 			{
-				if ( !list.Exists( delegate( MPMagnet m ) { return this.Exists( magnet, m ); } ) )
+				if ( !list.Exists( delegate( MPMagnet m ) { return m != null && this.Exists( magnet, m ); } ) )
 					remove.Add( magnet );
 			}
 			foreach ( MPMagnet m in list )
@@ -339,7 +339,7 @@ namespace RenviRen.UI.TileDrawing.TileItems
 				XmlWriterSettings settings = new XmlWriterSettings();
 				settings.ConformanceLevel = ConformanceLevel.Fragment;
 				settings.Indent = true;
-				settings.Encoding = Encoding.UTF8;
+				settings.Encoding = new UTF8Encoding( false );
 				XmlWriter writer = XmlWriter.Create( stream, settings );
 				writer.WriteStartElement("Magnets");
 				foreach (PanelMagnet magnet in CurrentMagnets)
