@@ -1,4 +1,0 @@
-using RenviRen.Infrastructure;
-using RenviRen.UI.HengeloComm;
-
-namespace RenviRen.UI.Buttons;
