@@ -735,7 +735,7 @@ namespace RenviRen.Simulation
 
         #region variables for public access and safeguarding
         #region one use delegates
-        // Backing fields of the designer events (Sim.5.cs) and of the weather events (Simulation.cs).
+        // Backing fields of the designer events (Sim.DesignerAndDebugging.cs) and of the weather events (Simulation.cs).
         private OnSimTimeChange ii;
 
         private OnHoverText ij;
