@@ -555,8 +555,8 @@ namespace Signals_Basic
             }
             catch (Exception ex)
             {
-                string message = Loc.Get(2019, "Unable to Save Simulation:") + "\r\n\r\n" + ex.ToString();
-                string caption = Loc.Get(2018, "Simulation Saving Error");
+                string message = Loc.Get(LocKey.header_UnableToSaveSim, "Unable to Save Simulation:") + "\r\n\r\n" + ex.ToString();
+                string caption = Loc.Get(LocKey.header_SimSavingError, "Simulation Saving Error");
                 MessageBox.Show(message, caption, MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
             if (!wasPaused)

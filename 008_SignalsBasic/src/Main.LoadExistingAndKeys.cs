@@ -435,7 +435,7 @@ namespace Signals_Basic
             }
             else
             {
-                MessageBox.Show(localization.Get(60), localization.Get(62), MessageBoxButtons.OK,
+                MessageBox.Show(localization.Get(LocKey.msgnoSim_LoadSimFirst), localization.Get(LocKey.msgTitleInfo_JustALittleHeadsUp), MessageBoxButtons.OK,
                     MessageBoxIcon.Information);
             }
 
@@ -619,7 +619,7 @@ namespace Signals_Basic
             }
             else
             {
-                MessageBox.Show(localization.Get(60), localization.Get(62), MessageBoxButtons.OK,
+                MessageBox.Show(localization.Get(LocKey.msgnoSim_LoadSimFirst), localization.Get(LocKey.msgTitleInfo_JustALittleHeadsUp), MessageBoxButtons.OK,
                     MessageBoxIcon.Asterisk);
             }
         }
@@ -640,7 +640,7 @@ namespace Signals_Basic
             }
             else
             {
-                MessageBox.Show(localization.Get(60), localization.Get(62), MessageBoxButtons.OK,
+                MessageBox.Show(localization.Get(LocKey.msgnoSim_LoadSimFirst), localization.Get(LocKey.msgTitleInfo_JustALittleHeadsUp), MessageBoxButtons.OK,
                     MessageBoxIcon.Asterisk);
             }
         }
@@ -1063,7 +1063,7 @@ namespace Signals_Basic
             }
             else
             {
-                MessageBox.Show(localization.Get(60), localization.Get(62), MessageBoxButtons.OK,
+                MessageBox.Show(localization.Get(LocKey.msgnoSim_LoadSimFirst), localization.Get(LocKey.msgTitleInfo_JustALittleHeadsUp), MessageBoxButtons.OK,
                     MessageBoxIcon.Asterisk);
             }
         }

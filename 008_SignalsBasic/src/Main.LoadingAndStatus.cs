@@ -676,7 +676,7 @@ namespace Signals_Basic
 				ShowSettings(false);
 				return;
 			}
-			MessageBox.Show(localization.Get(61), localization.Get(62), MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+			MessageBox.Show(localization.Get(61), localization.Get(LocKey.msgTitleInfo_JustALittleHeadsUp), MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
 		}
 
         /// <summary>
