@@ -182,7 +182,7 @@ namespace RenviRen.UI.TileDrawing
 
             // The graphic's origin is placed one tile up and one tile left, which matches the 3x3
             // invalidation block Draw uses around this tile.
-            Graphic = new VectorGraphic((X - 1) * 96.886665f, (Y - 1) * 61f);
+            Graphic = new VectorGraphic((X - 1) * TileGrid.CellWidth, (Y - 1) * TileGrid.CellHeight);
 
             WithinView = true;
         }
@@ -383,8 +383,8 @@ namespace RenviRen.UI.TileDrawing
         {
             // One tile is 96.886665 by 61 graphic units; both are multiplied by the scale to get
             // pixel sizes for this pass.
-            float tw = scale * 96.886665f;
-            float th = scale * 61f;
+            float tw = scale * TileGrid.CellWidth;
+            float th = scale * TileGrid.CellHeight;
 
             // The invalidated area is the 3x3 block of tiles centred on this one, because tile
             // graphics may reach into their neighbours. Example at scale 1 for tile (5,2): left
@@ -1048,15 +1048,15 @@ namespace RenviRen.UI.TileDrawing
         private void NetworkRender(Graphics g, RectangleF invRect)
         {
             g.FillRectangle(Brushes.Transparent,
-                X * 96.886665f * Grid.Scale,
-                Y * 61f * Grid.Scale,
-                96.886665f * Grid.Scale,
-                61f * Grid.Scale);
+                X * TileGrid.CellWidth * Grid.Scale,
+                Y * TileGrid.CellHeight * Grid.Scale,
+                TileGrid.CellWidth * Grid.Scale,
+                TileGrid.CellHeight * Grid.Scale);
 
             using (var pen = new System.Drawing.Pen(Brushes.Black))
             {
-                var unitX = 96.886665f / 6;
-                var unitY = 61f / 6;
+                var unitX = TileGrid.CellWidth / 6;
+                var unitY = TileGrid.CellHeight / 6;
 
                 pen.Width = 2.0f  * Grid.Scale;
 
@@ -1692,7 +1692,7 @@ namespace RenviRen.UI.TileDrawing
         {
             if (!DrawOverCache.ContainsKey(tile))
             {
-                var bounds = new RectangleF(tile.X * 96.886665f + 4.8443336f, tile.Y * 61f + 3.05f, 87.198f, 54.899998f);
+                var bounds = new RectangleF(tile.X * TileGrid.CellWidth + 4.8443336f, tile.Y * TileGrid.CellHeight + 3.05f, 87.198f, 54.899998f);
                 var src = this.BoundsStaticAndAbove;
 
                 // A source whose static bounds start left of x = -1 is always recorded as not
@@ -1792,7 +1792,7 @@ namespace RenviRen.UI.TileDrawing
         {
             bool hasNonBase = false;
 
-            var tileBounds = new RectangleF(X * 96.886665f, Y * 61f, 96.886665f, 61f);
+            var tileBounds = new RectangleF(X * TileGrid.CellWidth, Y * TileGrid.CellHeight, TileGrid.CellWidth, TileGrid.CellHeight);
 
             // The tolerance is 1% of tile height, which is 0.61 units. Groups that overhang by
             // less than that still count as inside the tile.
@@ -2985,8 +2985,8 @@ namespace RenviRen.UI.TileDrawing
             {
                 var tileItem = GroupIndex[sender] as TileButton;
 
-                var tileWidth = AuxiliaryScale * 96.886665f;
-                var tileHeight = AuxiliaryScale * 61f;
+                var tileWidth = AuxiliaryScale * TileGrid.CellWidth;
+                var tileHeight = AuxiliaryScale * TileGrid.CellHeight;
                 RectangleF tileBounds = new RectangleF(X * tileWidth, Y* tileHeight, tileWidth, tileHeight);
 
                 var oldClip = g.Clip;

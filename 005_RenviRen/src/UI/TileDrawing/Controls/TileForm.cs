@@ -105,8 +105,8 @@ namespace RenviRen.UI.TileDrawing.Controls
             // 96.886665 by 61 is used here and in SetTileVisibility as one tile's width and height
             // at scale 1. The image is sized for the maximum scale of 1.6.
             this.tileControl.ImageSize = new Size(
-                (int)Math.Ceiling(Grid.TileCountHorz * 1.6f * 96.886665f),
-                (int)Math.Ceiling(Grid.TileCountVert * 1.6f * 61f));
+                (int)Math.Ceiling(Grid.TileCountHorz * 1.6f * TileGrid.CellWidth),
+                (int)Math.Ceiling(Grid.TileCountVert * 1.6f * TileGrid.CellHeight));
 
             this.tileControl.InitImages();
             this.tileControl.SizeControl(this.tileControl.Grid.Width * Grid.Scale, this.tileControl.Grid.Height * Grid.Scale, true);
@@ -205,7 +205,7 @@ namespace RenviRen.UI.TileDrawing.Controls
 
             // Tiles within two and a half tile sizes outside the visible area also count as in
             // view. This lets them be ready before they scroll in.
-            Size TileSize = Size.Ceiling( new SizeF(96.886665f * tileControl.Grid.Scale, 61f * tileControl.Grid.Scale));
+            Size TileSize = Size.Ceiling( new SizeF(TileGrid.CellWidth * tileControl.Grid.Scale, TileGrid.CellHeight * tileControl.Grid.Scale));
             Viewing.Inflate((Int32)Math.Ceiling(TileSize.Width * 2.5f), (Int32)Math.Ceiling(TileSize.Height * 2.5f));
 
             for (Int32 i = 0; i < tileControl.Grid.TileCountHorz; i++)
