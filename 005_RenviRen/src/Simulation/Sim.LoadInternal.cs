@@ -37,14 +37,14 @@ namespace RenviRen.Simulation
             // UpdateLoadValue call reports loadPosition / numProgBarUpdates, so adding or removing
             // a step without changing this number leaves the bar short of the end or running past
             // it.
-            numProgBarUpdates = 79;
+            numProgBarUpdates = NUM_PROGRESSBAR;
             // When Loading is set, 26 more notches are allowed for, so the bar is scaled against
             // 105 instead of 79.
             if (Loading)
             {
                 // For example, after 21 updates the bar shows 21 / 105 = 0.2 instead of 21 / 79,
                 // which is about 0.27.
-                numProgBarUpdates += 26;
+                numProgBarUpdates += NUM_PROGRESSBAR_LOADING;
             }
 
             // Stored before any step runs, because several steps below also receive the scenario
