@@ -583,10 +583,10 @@ namespace RenviRen.Vehicles
 
 			// 8.3333 m/s is 30 km/h. Propelled trains, shunt moves and pull-forward turn-arounds
 			// stop taking power at or above it.
-			if (this.Vehicles.IsPropelled && Speed >= 8.3333)
+			if (this.Vehicles.IsPropelled && Speed >= PROPELLED_SPEED_LIMIT)
 				acceleration = 0;
 
-			if (this.DriverType == Driver.Type.Shunt && Speed >= 8.3333)
+			if (this.DriverType == Driver.Type.Shunt && Speed >= SHUNT_SPEED_LIMIT)
 				acceleration = 0;
 
 			if (SpecialPullForwardTurnAround)
