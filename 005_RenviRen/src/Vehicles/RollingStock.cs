@@ -11,8 +11,8 @@ namespace RenviRen.Vehicles
         /// <summary>
         /// Both weights default to the same values as DEFAULT_UNLOADED and DEFAULT_LOADED.
         /// </summary>
-        private int weightUnloaded = 5000;
-        private int weightLoaded = 15000;
+        private int weightUnloaded = DEFAULT_UNLOADED;
+        private int weightLoaded = DEFAULT_LOADED;
 
         public const int DEFAULT_LOADED = 15000;
         public const int DEFAULT_UNLOADED = 5000;
