@@ -17,8 +17,8 @@ namespace RenviRen.UI
         {
             this.scrollableControl = new System.Windows.Forms.ScrollableControl();
             this.container = new System.Windows.Forms.Panel();
-            this.canvas = new System.Windows.Forms.CanvasBox();
-            this.haloBox = new System.Windows.Forms.CanvasBox();
+            this.canvas = new System.Windows.Forms.PictureBox();
+            this.haloBox = new System.Windows.Forms.PictureBox();
             this.scrollableControl.SuspendLayout();
             this.container.SuspendLayout();
             ((System.ComponentModel.ISupportInitialize)(this.canvas)).BeginInit();
@@ -84,9 +84,9 @@ namespace RenviRen.UI
             this.ResumeLayout(false);
         }
 
-        public System.Windows.Forms.CanvasBox canvas;
+        public System.Windows.Forms.PictureBox canvas;
         internal System.Windows.Forms.ScrollableControl scrollableControl;
-        public System.Windows.Forms.CanvasBox haloBox;
+        public System.Windows.Forms.PictureBox haloBox;
         private System.Windows.Forms.Panel container;
     }
 }
