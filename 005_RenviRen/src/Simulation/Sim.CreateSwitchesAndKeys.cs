@@ -827,19 +827,19 @@ namespace RenviRen.Simulation
                 var newdist = new DistantSignal(name, asocTrack, dir, offset);
 
                 int offsetBack;
-                bool isFixed;
-                bool incomplete;
+                bool switchesFound;
+                bool foundSignalAtStop;
 
                 // The next main signal is found by searching the route network from the associated
                 // track in the signal's direction.
                 newdist.NextMainSignal = RouteList
-                    .FindNextSignal(network, trackName, dir, this, out offsetBack, out isFixed, out incomplete);
+                    .FindNextSignal(network, trackName, dir, this, out offsetBack, out switchesFound, out foundSignalAtStop);
 
                 newdist.AssociatedTrack.DistantSignals.Add(newdist);
 
-                // The distant signal subscribes only when the search reports neither isFixed nor
-                // incomplete.
-                if (!isFixed && !incomplete)
+                // The distant signal is fixed and subscribes only when the search found neither switches
+                // nor a shunt signal between it and its main signal.
+                if (!switchesFound && !foundSignalAtStop)
                 {
                     newdist.IsFixed = true;
                     newdist.Subscribe();
