@@ -3625,8 +3625,8 @@ namespace RenviRen.Interlocking
 				}
 			}
 			int searchLength = int.MaxValue;
-			bool fromTrains = false;
-			bool idkWhat = false;
+			bool switchesFound = false;
+			bool foundSignalAtStop = false;
 			if (route.StartSignal != null)
 			{
 
@@ -3634,7 +3634,7 @@ namespace RenviRen.Interlocking
 				{
 					if (route.TypeOfRoute == Route.RouteType.Train)
 					{
-						Signal s = FindNextSignal(simulation.network, route.StartSignal.FirstTrack.Description, route.StartSignal.SignalDirection, simulation, out searchLength, out fromTrains, out idkWhat);
+						Signal s = FindNextSignal(simulation.network, route.StartSignal.FirstTrack.Description, route.StartSignal.SignalDirection, simulation, out searchLength, out switchesFound, out foundSignalAtStop);
 						if (route.EndSignalForRoute != null)
 						{
 							// The end signal of the route takes precedence over the signal found
