@@ -350,9 +350,9 @@ namespace RenviRen.Vehicles
             }
         }
 
-        public bool Contains(string ID)
+        public bool Contains(string guid)
         {
-            return consists.ContainsKey(ID);
+            return consists.ContainsKey(guid);
         }
 
         /// <summary>
