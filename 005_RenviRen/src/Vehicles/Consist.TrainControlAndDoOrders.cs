@@ -39,16 +39,13 @@ namespace RenviRen.Vehicles
 						num++;
 						// Only the second signal counted gives the over-next target; the first
 						// signal is left to the first-signal look-ahead.
-						bool flag = num == 2;
-						if (flag)
+						if (num == 2)
 						{
-							bool isProceed = signal.IsProceed;
-							if (isProceed)
+							if (signal.IsProceed)
 							{
 								// A turned-down proceed aspect caps the speed at 30 no matter what
 								// target speed the signal reports.
-								bool flag2 = signal.SignalAspect == Signal.VisualAspect.TurnedDownProceed;
-								if (flag2)
+								if (signal.SignalAspect == Signal.VisualAspect.TurnedDownProceed)
 								{
 									overNextSignalTargetSpeed = 30;
 								}
@@ -66,16 +63,13 @@ namespace RenviRen.Vehicles
 					}
 					else
 					{
-						bool flag3 = i + 1 < temp.Count;
-						if (flag3)
+						if (i + 1 < temp.Count)
 						{
 							Track track = temp[i];
 							Track track2 = temp[i + 1];
-							bool flag4 = track.IsBlockSection && track2.IsBlockSection;
-							if (flag4)
+							if (track.IsBlockSection && track2.IsBlockSection)
 							{
-								bool occupied = track2.Occupied;
-								if (occupied)
+								if (track2.Occupied)
 								{
 									overNextSignalTargetSpeed = 0;
 									break;
@@ -85,11 +79,9 @@ namespace RenviRen.Vehicles
 							}
 							else
 							{
-								bool flag5 = track.IsBlockSection && !track2.IsBlockSection;
-								if (flag5)
+								if (track.IsBlockSection && !track2.IsBlockSection)
 								{
-									bool occupied2 = track2.Occupied;
-									if (occupied2)
+									if (track2.Occupied)
 									{
 										overNextSignalTargetSpeed = 0;
 										break;
@@ -99,11 +91,9 @@ namespace RenviRen.Vehicles
 								}
 								else
 								{
-									bool flag6 = track2.IsBlockSection;
-									if (flag6)
+									if (track2.IsBlockSection)
 									{
-										bool occupied3 = track2.Occupied;
-										if (occupied3)
+										if (track2.Occupied)
 										{
 											overNextSignalTargetSpeed = 0;
 											break;
@@ -126,8 +116,7 @@ namespace RenviRen.Vehicles
 		/// </summary>
 		private void DoTrainControlLookAheadForFirstSignal(ConsistQueue temp, ref double tempDistanceToSignalOrBlockBoundary, ref int nextSignalTargetSpeed)
 		{
-			bool flag = temp != null;
-			if (flag)
+			if (temp != null)
 			{
 				// Distance from the consist's front to the far end of the last occupied track:
 				// occupied length minus the offset from the rear minus the train length. For
@@ -137,21 +126,17 @@ namespace RenviRen.Vehicles
 				for (int i = 0; i < temp.Count; i++)
 				{
 					Signal signal = temp[i].Signal(CurrentDirection);
-					bool flag2 = signal != null;
-					if (flag2)
+					if (signal != null)
 					{
 						// The one-unit tolerance lets a signal at almost the same distance as the
 						// current candidate still replace it, so tiny rounding differences between
 						// tracks do not keep an older value.
-						bool flag3 = num <= tempDistanceToSignalOrBlockBoundary + 1.0;
-						if (flag3)
+						if (num <= tempDistanceToSignalOrBlockBoundary + 1.0)
 						{
 							tempDistanceToSignalOrBlockBoundary = num;
-							bool isProceed = signal.IsProceed;
-							if (isProceed)
+							if (signal.IsProceed)
 							{
-								bool flag4 = signal.SignalAspect == Signal.VisualAspect.TurnedDownProceed;
-								if (flag4)
+								if (signal.SignalAspect == Signal.VisualAspect.TurnedDownProceed)
 								{
 									nextSignalTargetSpeed = 30;
 								}
@@ -165,8 +150,7 @@ namespace RenviRen.Vehicles
 								// A stop aspect only forces a target of zero within 1500 of the
 								// signal; farther away the train keeps the line speed of its front
 								// track until it closes in.
-								bool flag5 = this.DistanceToNextSignal < 1500.0;
-								if (flag5)
+								if (this.DistanceToNextSignal < 1500.0)
 								{
 									nextSignalTargetSpeed = 0;
 								}
@@ -180,20 +164,16 @@ namespace RenviRen.Vehicles
 					}
 					else
 					{
-						bool flag6 = i + 1 < temp.Count;
-						if (flag6)
+						if (i + 1 < temp.Count)
 						{
 							Track track = temp[i];
 							Track track2 = temp[i + 1];
-							bool flag7 = track.IsBlockSection && track2.IsBlockSection;
-							if (flag7)
+							if (track.IsBlockSection && track2.IsBlockSection)
 							{
-								bool flag8 = num <= tempDistanceToSignalOrBlockBoundary + 1.0;
-								if (flag8)
+								if (num <= tempDistanceToSignalOrBlockBoundary + 1.0)
 								{
 									tempDistanceToSignalOrBlockBoundary = num;
-									bool occupied = track2.Occupied;
-									if (occupied)
+									if (track2.Occupied)
 									{
 										nextSignalTargetSpeed = 0;
 									}
@@ -205,15 +185,12 @@ namespace RenviRen.Vehicles
 							}
 							else
 							{
-								bool flag9 = track.IsBlockSection && !track2.IsBlockSection;
-								if (flag9)
+								if (track.IsBlockSection && !track2.IsBlockSection)
 								{
-									bool flag10 = num <= tempDistanceToSignalOrBlockBoundary + 1.0;
-									if (flag10)
+									if (num <= tempDistanceToSignalOrBlockBoundary + 1.0)
 									{
 										tempDistanceToSignalOrBlockBoundary = num;
-										bool occupied2 = track2.Occupied;
-										if (occupied2)
+										if (track2.Occupied)
 										{
 											nextSignalTargetSpeed = 0;
 										}
@@ -225,15 +202,12 @@ namespace RenviRen.Vehicles
 								}
 								else
 								{
-									bool flag11 = track2.IsBlockSection;
-									if (flag11)
+									if (track2.IsBlockSection)
 									{
-										bool flag12 = num <= tempDistanceToSignalOrBlockBoundary + 1.0;
-										if (flag12)
+										if (num <= tempDistanceToSignalOrBlockBoundary + 1.0)
 										{
 											tempDistanceToSignalOrBlockBoundary = num;
-											bool occupied3 = track2.Occupied;
-											if (occupied3)
+											if (track2.Occupied)
 											{
 												nextSignalTargetSpeed = 0;
 											}
@@ -249,11 +223,9 @@ namespace RenviRen.Vehicles
 										// automatic block under the front track still hands over
 										// the signal already known ahead, using the same 1500 rule
 										// as a stop aspect.
-										bool flag13 = this.On.Last.AutomaticBlock != null && this.signalAhead != null;
-										if (flag13)
+										if (this.On.Last.AutomaticBlock != null && this.signalAhead != null)
 										{
-											bool flag14 = this.DistanceToNextSignal < 1500.0;
-											if (flag14)
+											if (this.DistanceToNextSignal < 1500.0)
 											{
 												nextSignalTargetSpeed = this.signalAhead.TargetSpeed;
 											}
@@ -278,12 +250,10 @@ namespace RenviRen.Vehicles
 							// track's own line speed applies.
 							Track track3 = temp[i];
 							Section section = track3.Section(this.direction);
-							bool flag15 = section != null;
-							if (flag15)
+							if (section != null)
 							{
 								Track track4 = section.FirstTrack(this.direction);
-								bool occupied4 = track4.Occupied;
-								if (occupied4)
+								if (track4.Occupied)
 								{
 									nextSignalTargetSpeed = 40;
 								}
