@@ -28,7 +28,7 @@ namespace RenviRen.Vehicles
 			}
 			if (temp != null && temp.Count > 1)
 			{
-				int num = 0;
+				int signalCount = 0;
 				// The search starts at index 1, because index 0 is the track the consist is
 				// already dealing with for the first signal.
 				for (int i = 1; i < temp.Count; i++)
@@ -36,10 +36,10 @@ namespace RenviRen.Vehicles
 					Signal signal = temp[i].Signal(CurrentDirection);
 					if (signal != null)
 					{
-						num++;
+						signalCount++;
 						// Only the second signal counted gives the over-next target; the first
 						// signal is left to the first-signal look-ahead.
-						if (num == 2)
+						if (signalCount == 2)
 						{
 							if (signal.IsProceed)
 							{
@@ -66,39 +66,39 @@ namespace RenviRen.Vehicles
 						if (i + 1 < temp.Count)
 						{
 							Track track = temp[i];
-							Track track2 = temp[i + 1];
-							if (track.IsBlockSection && track2.IsBlockSection)
+							Track nextTrack = temp[i + 1];
+							if (track.IsBlockSection && nextTrack.IsBlockSection)
 							{
-								if (track2.Occupied)
+								if (nextTrack.Occupied)
 								{
 									overNextSignalTargetSpeed = 0;
 									break;
 								}
-								overNextSignalTargetSpeed = track2.MaxSpeed;
+								overNextSignalTargetSpeed = nextTrack.MaxSpeed;
 								break;
 							}
 							else
 							{
-								if (track.IsBlockSection && !track2.IsBlockSection)
+								if (track.IsBlockSection && !nextTrack.IsBlockSection)
 								{
-									if (track2.Occupied)
+									if (nextTrack.Occupied)
 									{
 										overNextSignalTargetSpeed = 0;
 										break;
 									}
-									overNextSignalTargetSpeed = track2.MaxSpeed;
+									overNextSignalTargetSpeed = nextTrack.MaxSpeed;
 									break;
 								}
 								else
 								{
-									if (track2.IsBlockSection)
+									if (nextTrack.IsBlockSection)
 									{
-										if (track2.Occupied)
+										if (nextTrack.Occupied)
 										{
 											overNextSignalTargetSpeed = 0;
 											break;
 										}
-										overNextSignalTargetSpeed = track2.MaxSpeed;
+										overNextSignalTargetSpeed = nextTrack.MaxSpeed;
 										break;
 									}
 								}
@@ -122,7 +122,7 @@ namespace RenviRen.Vehicles
 				// occupied length minus the offset from the rear minus the train length. For
 				// example, 800 on tracks, 100 offset and 250 train length leave 450 to the
 				// boundary ahead.
-				double num = this.On.Length - this.distance - this.Length;
+				double distanceFromFront = this.On.Length - this.distance - this.Length;
 				for (int i = 0; i < temp.Count; i++)
 				{
 					Signal signal = temp[i].Signal(CurrentDirection);
@@ -131,9 +131,9 @@ namespace RenviRen.Vehicles
 						// The one-unit tolerance lets a signal at almost the same distance as the
 						// current candidate still replace it, so tiny rounding differences between
 						// tracks do not keep an older value.
-						if (num <= tempDistanceToSignalOrBlockBoundary + 1.0)
+						if (distanceFromFront <= tempDistanceToSignalOrBlockBoundary + 1.0)
 						{
-							tempDistanceToSignalOrBlockBoundary = num;
+							tempDistanceToSignalOrBlockBoundary = distanceFromFront;
 							if (signal.IsProceed)
 							{
 								if (signal.SignalAspect == Signal.VisualAspect.TurnedDownProceed)
@@ -167,53 +167,53 @@ namespace RenviRen.Vehicles
 						if (i + 1 < temp.Count)
 						{
 							Track track = temp[i];
-							Track track2 = temp[i + 1];
-							if (track.IsBlockSection && track2.IsBlockSection)
+							Track nextTrack = temp[i + 1];
+							if (track.IsBlockSection && nextTrack.IsBlockSection)
 							{
-								if (num <= tempDistanceToSignalOrBlockBoundary + 1.0)
+								if (distanceFromFront <= tempDistanceToSignalOrBlockBoundary + 1.0)
 								{
-									tempDistanceToSignalOrBlockBoundary = num;
-									if (track2.Occupied)
+									tempDistanceToSignalOrBlockBoundary = distanceFromFront;
+									if (nextTrack.Occupied)
 									{
 										nextSignalTargetSpeed = 0;
 									}
 									else
 									{
-										nextSignalTargetSpeed = track2.MaxSpeed;
+										nextSignalTargetSpeed = nextTrack.MaxSpeed;
 									}
 								}
 							}
 							else
 							{
-								if (track.IsBlockSection && !track2.IsBlockSection)
+								if (track.IsBlockSection && !nextTrack.IsBlockSection)
 								{
-									if (num <= tempDistanceToSignalOrBlockBoundary + 1.0)
+									if (distanceFromFront <= tempDistanceToSignalOrBlockBoundary + 1.0)
 									{
-										tempDistanceToSignalOrBlockBoundary = num;
-										if (track2.Occupied)
+										tempDistanceToSignalOrBlockBoundary = distanceFromFront;
+										if (nextTrack.Occupied)
 										{
 											nextSignalTargetSpeed = 0;
 										}
 										else
 										{
-											nextSignalTargetSpeed = track2.MaxSpeed;
+											nextSignalTargetSpeed = nextTrack.MaxSpeed;
 										}
 									}
 								}
 								else
 								{
-									if (track2.IsBlockSection)
+									if (nextTrack.IsBlockSection)
 									{
-										if (num <= tempDistanceToSignalOrBlockBoundary + 1.0)
+										if (distanceFromFront <= tempDistanceToSignalOrBlockBoundary + 1.0)
 										{
-											tempDistanceToSignalOrBlockBoundary = num;
-											if (track2.Occupied)
+											tempDistanceToSignalOrBlockBoundary = distanceFromFront;
+											if (nextTrack.Occupied)
 											{
 												nextSignalTargetSpeed = 0;
 											}
 											else
 											{
-												nextSignalTargetSpeed = track2.MaxSpeed;
+												nextSignalTargetSpeed = nextTrack.MaxSpeed;
 											}
 										}
 									}
@@ -248,25 +248,25 @@ namespace RenviRen.Vehicles
 							// paired with it. The section in the running direction decides
 							// instead: an occupied first track gives a cautious 40, otherwise the
 							// track's own line speed applies.
-							Track track3 = temp[i];
-							Section section = track3.Section(this.direction);
+							Track lastTrack = temp[i];
+							Section section = lastTrack.Section(this.direction);
 							if (section != null)
 							{
-								Track track4 = section.FirstTrack(this.direction);
-								if (track4.Occupied)
+								Track sectionFirstTrack = section.FirstTrack(this.direction);
+								if (sectionFirstTrack.Occupied)
 								{
 									nextSignalTargetSpeed = 40;
 								}
 								else
 								{
-									nextSignalTargetSpeed = track3.MaxSpeed;
+									nextSignalTargetSpeed = lastTrack.MaxSpeed;
 								}
 							}
 						}
 					}
 					// The running distance grows by each scanned track's length, so every signal
 					// or block boundary found later is measured from the front of the train.
-					num += (double)temp[i].Length;
+					distanceFromFront += (double)temp[i].Length;
 				}
 			}
 		}
