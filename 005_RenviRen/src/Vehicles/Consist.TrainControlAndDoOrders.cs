@@ -310,8 +310,7 @@ namespace RenviRen.Vehicles
 		private bool HasMovementOrders()
 		{
 			bool result = false;
-			bool flag = this.CurrentOrders != null && this.CurrentOrders.Count > 0;
-			if (flag)
+			if (this.CurrentOrders != null && this.CurrentOrders.Count > 0)
 			{
 				result = true;
 			}
@@ -321,8 +320,7 @@ namespace RenviRen.Vehicles
 		private bool TurnAroundFittingError()
 		{
 			bool result = false;
-			bool flag = this.HasMovementOrders() && this.CurrentOrders.First.Value.MovementKind == MovementOrder.Kind.Turnaround && this.IsProblemExecutingTurnAroundOrder((TurnaroundOrder)this.CurrentOrders.First.Value);
-			if (flag)
+			if (this.HasMovementOrders() && this.CurrentOrders.First.Value.MovementKind == MovementOrder.Kind.Turnaround && this.IsProblemExecutingTurnAroundOrder((TurnaroundOrder)this.CurrentOrders.First.Value))
 			{
 				result = true;
 			}
@@ -338,8 +336,7 @@ namespace RenviRen.Vehicles
 			bool result = false;
 			bool flag = this.TurnAroundOccursOn(this.On.Last);
 			bool flag2 = this.CheckTurnAroundOrder(order);
-			bool flag3 = flag && !flag2;
-			if (flag3)
+			if (flag && !flag2)
 			{
 				result = true;
 			}
@@ -353,28 +350,22 @@ namespace RenviRen.Vehicles
 		private bool TurnAroundOccursOn(Track track)
 		{
 			bool result = false;
-			bool flag = this.HasMovementOrders();
-			if (flag)
+			if (this.HasMovementOrders())
 			{
-				bool flag2 = this.CurrentOrders.First.Value.MovementKind == MovementOrder.Kind.Turnaround;
-				if (flag2)
+				if (this.CurrentOrders.First.Value.MovementKind == MovementOrder.Kind.Turnaround)
 				{
 					bool flag3 = true;
 					TurnaroundOrder turnaroundOrder = (TurnaroundOrder)this.CurrentOrders.First.Value;
-					bool flag4 = !string.IsNullOrEmpty(turnaroundOrder.Track);
-					if (flag4)
+					if (!string.IsNullOrEmpty(turnaroundOrder.Track))
 					{
-						bool flag5 = this.simulation.TrackByDescription(turnaroundOrder.Track) != track;
-						if (flag5)
+						if (this.simulation.TrackByDescription(turnaroundOrder.Track) != track)
 						{
 							flag3 = false;
 						}
 					}
-					bool flag6 = !this.simulation.IsMemberOfStation(turnaroundOrder.Station, track);
-					if (flag6)
+					if (!this.simulation.IsMemberOfStation(turnaroundOrder.Station, track))
 					{
-						bool flag7 = !turnaroundOrder.DriverCreated;
-						if (flag7)
+						if (!turnaroundOrder.DriverCreated)
 						{
 							flag3 = false;
 						}
@@ -398,13 +389,11 @@ namespace RenviRen.Vehicles
 			// holds back every order behind it.
 			while (this.CurrentOrders.Count > 0 && !flag)
 			{
-				bool flag2 = this.CheckOrder(this.CurrentOrders.First.Value);
-				if (!flag2)
+				if (!this.CheckOrder(this.CurrentOrders.First.Value))
 				{
 					break;
 				}
-				MovementOrder.Kind movementKind = this.CurrentOrders.First.Value.MovementKind;
-				switch (movementKind)
+				switch (this.CurrentOrders.First.Value.MovementKind)
 				{
 				case MovementOrder.Kind.Spur:
 					this.DoSpurOrder();
@@ -485,23 +474,20 @@ namespace RenviRen.Vehicles
 			bool result = false;
 			foreach (MovementOrder movementOrder in this.CurrentOrders)
 			{
-				bool flag2 = movementOrder.MovementKind != MovementOrder.Kind.Turnaround && movementOrder.MovementKind != MovementOrder.Kind.Couple;
-				if (flag2)
+				if (movementOrder.MovementKind != MovementOrder.Kind.Turnaround && movementOrder.MovementKind != MovementOrder.Kind.Couple)
 				{
 					flag = false;
 					break;
 				}
-				bool flag3 = movementOrder.MovementKind == MovementOrder.Kind.Couple;
-				if (flag3)
+				if (movementOrder.MovementKind == MovementOrder.Kind.Couple)
 				{
 					result = true;
 					mo = movementOrder;
 					break;
 				}
 			}
-			bool flag4 = flag;
 			bool result2;
-			if (flag4)
+			if (flag)
 			{
 				result2 = result;
 			}
@@ -553,17 +539,14 @@ namespace RenviRen.Vehicles
 			this.CurrentOrders.RemoveFirst();
 			Driver.Type type = this.DriverType;
 			this.DriverType = changeDriverOrder.DriverType;
-			bool flag = this.DriverType != Driver.Type.None;
-			if (flag)
+			if (this.DriverType != Driver.Type.None)
 			{
 				this.HasDriver = true;
 				// A call for shunting is only scheduled when the consist had no driver before,
 				// with a random delay of 0 to 29 seconds after the timeout.
-				bool flag2 = type == default(Driver.Type) || type == Driver.Type.None;
-				if (flag2)
+				if (type == default(Driver.Type) || type == Driver.Type.None)
 				{
-					bool flag3 = this.CheckIfCallIsNecessaryForShunting();
-					if (flag3)
+					if (this.CheckIfCallIsNecessaryForShunting())
 					{
 						this.TimeToCallForShunting = this.TimeOut.AddSeconds((double)this.simulation.RandomProvider.Next(30));
 					}
@@ -583,8 +566,7 @@ namespace RenviRen.Vehicles
 		/// </summary>
 		private void DoCallOrder()
 		{
-			bool flag = this.DoingCallOrder;
-			if (!flag)
+			if (!this.DoingCallOrder)
 			{
 				this.DoingCallOrder = true;
 				this.CallInForOrder();
@@ -593,8 +575,7 @@ namespace RenviRen.Vehicles
 
 		internal void TurnAround()
 		{
-			bool flag = this.CurrentDirection == Direction.Right;
-			if (flag)
+			if (this.CurrentDirection == Direction.Right)
 			{
 				this.CurrentDirection = Direction.Left;
 			}
@@ -605,8 +586,7 @@ namespace RenviRen.Vehicles
 			// The offset is measured from the other end once the direction flips, so the new
 			// offset is the occupied length minus the train length minus the old offset. For
 			// example, 800 - 250 - 100 = 450.
-			double num = this.On.Length - this.Length - this.distance;
-			this.Distance = num;
+			this.Distance = this.On.Length - this.Length - this.distance;
 			// The track lists are reversed after the offset is computed, so the offset and the
 			// track order describe the same new direction.
 			this.On.Reverse();
@@ -615,8 +595,7 @@ namespace RenviRen.Vehicles
 			// rebuilt.
 			this.Ahead.Flush();
 			this.ClearTurnAroundMarkers();
-			bool isLocoHauled = this.vehicles.IsLocoHauled;
-			if (isLocoHauled)
+			if (this.vehicles.IsLocoHauled)
 			{
 				this.ConsistMode = Mode.ChangingDirection;
 			}
@@ -636,8 +615,7 @@ namespace RenviRen.Vehicles
 		/// </summary>
 		private void DoTurnAroundOrder()
 		{
-			bool flag = this.CurrentDirection == Direction.Right;
-			if (flag)
+			if (this.CurrentDirection == Direction.Right)
 			{
 				this.CurrentDirection = Direction.Left;
 			}
@@ -645,30 +623,25 @@ namespace RenviRen.Vehicles
 			{
 				this.CurrentDirection = Direction.Right;
 			}
-			double num = this.On.Length - this.Length - this.distance;
-			this.Distance = num;
+			this.Distance = this.On.Length - this.Length - this.distance;
 			this.On.Reverse();
 			this.OnNetwork.Reverse();
 			this.Ahead.Flush();
 			TurnaroundOrder turnaroundOrder = (TurnaroundOrder)this.CurrentOrders.First.Value;
-			bool stackTurnAround = turnaroundOrder.StackTurnAround;
-			if (stackTurnAround)
+			if (turnaroundOrder.StackTurnAround)
 			{
 				this.WaitingOnStack = true;
 				SpawnStack memberOfStack = this.On.Last.MemberOfStack;
-				bool waitForSignal = memberOfStack.WaitForSignal;
-				if (waitForSignal)
+				if (memberOfStack.WaitForSignal)
 				{
 					this.StackWaitForSignal = memberOfStack.Access.Signal(this.CurrentDirection);
 				}
 				Track access = memberOfStack.Access;
 				// If the stack's access track is not reserved, its link toward the spawn side is
 				// cut, opposite to the spawn direction.
-				bool flag2 = access.Reserved == null;
-				if (flag2)
+				if (access.Reserved == null)
 				{
-					bool flag3 = memberOfStack.Spawn.SpawnDirection == RenviRen.Direction.Left;
-					if (flag3)
+					if (memberOfStack.Spawn.SpawnDirection == RenviRen.Direction.Left)
 					{
 						access.Right = null;
 					}
@@ -682,8 +655,7 @@ namespace RenviRen.Vehicles
 			// from the front order.
 			this.CurrentOrders.RemoveFirst();
 			this.ClearTurnAroundMarkers();
-			bool isLocoHauled = this.vehicles.IsLocoHauled;
-			if (isLocoHauled)
+			if (this.vehicles.IsLocoHauled)
 			{
 				this.ConsistMode = Mode.ChangingDirection;
 			}
@@ -695,8 +667,7 @@ namespace RenviRen.Vehicles
 			this.UpdateOrders();
 			this.SetTimeOut(this.vehicles.TurnAroundTime * 1000);
 			this.NeedsToExecuteDepartureProcedure = true;
-			bool specialPullForwardTurnAround = this.SpecialPullForwardTurnAround;
-			if (specialPullForwardTurnAround)
+			if (this.SpecialPullForwardTurnAround)
 			{
 				this.SpecialPullForwardTurnAround = false;
 			}
