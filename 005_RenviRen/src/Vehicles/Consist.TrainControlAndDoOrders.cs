@@ -334,9 +334,9 @@ namespace RenviRen.Vehicles
 		private bool IsProblemExecutingTurnAroundOrder(TurnaroundOrder order)
 		{
 			bool result = false;
-			bool flag = this.TurnAroundOccursOn(this.On.Last);
-			bool flag2 = this.CheckTurnAroundOrder(order);
-			if (flag && !flag2)
+			bool occursOnFrontTrack = this.TurnAroundOccursOn(this.On.Last);
+			bool orderCheckPasses = this.CheckTurnAroundOrder(order);
+			if (occursOnFrontTrack && !orderCheckPasses)
 			{
 				result = true;
 			}
@@ -354,23 +354,23 @@ namespace RenviRen.Vehicles
 			{
 				if (this.CurrentOrders.First.Value.MovementKind == MovementOrder.Kind.Turnaround)
 				{
-					bool flag3 = true;
+					bool occurs = true;
 					TurnaroundOrder turnaroundOrder = (TurnaroundOrder)this.CurrentOrders.First.Value;
 					if (!string.IsNullOrEmpty(turnaroundOrder.Track))
 					{
 						if (this.simulation.TrackByDescription(turnaroundOrder.Track) != track)
 						{
-							flag3 = false;
+							occurs = false;
 						}
 					}
 					if (!this.simulation.IsMemberOfStation(turnaroundOrder.Station, track))
 					{
 						if (!turnaroundOrder.DriverCreated)
 						{
-							flag3 = false;
+							occurs = false;
 						}
 					}
-					result = flag3;
+					result = occurs;
 				}
 			}
 			return result;
@@ -384,10 +384,10 @@ namespace RenviRen.Vehicles
 		/// </summary>
 		private void DoMovementOrders()
 		{
-			bool flag = false;
+			bool passEnded = false;
 			// An empty list or a failed check stops the loop, so an order that does not yet apply
 			// holds back every order behind it.
-			while (this.CurrentOrders.Count > 0 && !flag)
+			while (this.CurrentOrders.Count > 0 && !passEnded)
 			{
 				if (!this.CheckOrder(this.CurrentOrders.First.Value))
 				{
@@ -397,11 +397,11 @@ namespace RenviRen.Vehicles
 				{
 				case MovementOrder.Kind.Spur:
 					this.DoSpurOrder();
-					flag = true;
+					passEnded = true;
 					break;
 				case MovementOrder.Kind.Couple:
 					this.DoCoupleOrder();
-					flag = true;
+					passEnded = true;
 					break;
 				case MovementOrder.Kind.Renumber:
 					this.DoRenumberOrder();
@@ -414,15 +414,15 @@ namespace RenviRen.Vehicles
 					break;
 				case MovementOrder.Kind.Call:
 					this.DoCallOrder();
-					flag = true;
+					passEnded = true;
 					break;
 				case MovementOrder.Kind.Uncouple:
 					this.DoUnCoupleOrder();
-					flag = true;
+					passEnded = true;
 					break;
 				case MovementOrder.Kind.ChangeDriver:
 					this.DoChangeDriverOrder();
-					flag = true;
+					passEnded = true;
 					break;
 				case MovementOrder.Kind.SpotCars:
 					this.DoSpotCarsOrder();
@@ -435,19 +435,19 @@ namespace RenviRen.Vehicles
 					break;
 				case MovementOrder.Kind.PullUp:
 					this.DoPullUpOrder();
-					flag = true;
+					passEnded = true;
 					break;
 				case MovementOrder.Kind.StopShort:
 					this.DoStopShortOrder();
-					flag = true;
+					passEnded = true;
 					break;
 				case MovementOrder.Kind.StopAhead:
 					this.DoStopAheadOrder();
-                    flag = true;
+                    passEnded = true;
                     break;
 				case MovementOrder.Kind.SwitchLock:
 					this.DoSwitchLockOrder();
-					flag = true;
+					passEnded = true;
 					break;
 				case MovementOrder.Kind.ChangePassengers:
 					this.DoChangePassengersOrder();
@@ -470,32 +470,32 @@ namespace RenviRen.Vehicles
 		/// </summary>
 		private bool CoupleExistsAfterTurnArounds(ref MovementOrder mo)
 		{
-			bool flag = true;
-			bool result = false;
+			bool onlyTurnaroundsOrCouples = true;
+			bool coupleFound = false;
 			foreach (MovementOrder movementOrder in this.CurrentOrders)
 			{
 				if (movementOrder.MovementKind != MovementOrder.Kind.Turnaround && movementOrder.MovementKind != MovementOrder.Kind.Couple)
 				{
-					flag = false;
+					onlyTurnaroundsOrCouples = false;
 					break;
 				}
 				if (movementOrder.MovementKind == MovementOrder.Kind.Couple)
 				{
-					result = true;
+					coupleFound = true;
 					mo = movementOrder;
 					break;
 				}
 			}
-			bool result2;
-			if (flag)
+			bool result;
+			if (onlyTurnaroundsOrCouples)
 			{
-				result2 = result;
+				result = coupleFound;
 			}
 			else
 			{
-				result2 = false;
+				result = false;
 			}
-			return result2;
+			return result;
 		}
 
 		private void DoUnCoupleOrder()
@@ -537,14 +537,14 @@ namespace RenviRen.Vehicles
 		{
 			ChangeDriverOrder changeDriverOrder = this.CurrentOrders.First.Value as ChangeDriverOrder;
 			this.CurrentOrders.RemoveFirst();
-			Driver.Type type = this.DriverType;
+			Driver.Type previousDriverType = this.DriverType;
 			this.DriverType = changeDriverOrder.DriverType;
 			if (this.DriverType != Driver.Type.None)
 			{
 				this.HasDriver = true;
 				// A call for shunting is only scheduled when the consist had no driver before,
 				// with a random delay of 0 to 29 seconds after the timeout.
-				if (type == default(Driver.Type) || type == Driver.Type.None)
+				if (previousDriverType == default(Driver.Type) || previousDriverType == Driver.Type.None)
 				{
 					if (this.CheckIfCallIsNecessaryForShunting())
 					{
