@@ -687,16 +687,14 @@ namespace RenviRen.Vehicles
 			RenumberOrder renumberOrder = this.CurrentOrders.First.Value as RenumberOrder;
 			Consist.NotifyDeoccupation(this);
 			this.ID = renumberOrder.RenumberID;
-			bool flag2 = renumberOrder.TNVUpdate || !(bool)this.simulation.Settings["TNVEXPERT"];
-			if (flag2)
+			if (renumberOrder.TNVUpdate || !(bool)this.simulation.Settings["TNVEXPERT"])
 			{
 				Consist.UpdateDescriptor(this);
 			}
 			this.CurrentOrders.RemoveFirst();
 			// A driver change to no driver right after the renumbering removes the driver only at
 			// the end, after the new orders have been loaded.
-			bool flag3 = this.CurrentOrders.Count > 0 && this.CurrentOrders.First.Value.MovementKind == MovementOrder.Kind.ChangeDriver && (this.CurrentOrders.First.Value as ChangeDriverOrder).DriverType == Driver.Type.None;
-			if (flag3)
+			if (this.CurrentOrders.Count > 0 && this.CurrentOrders.First.Value.MovementKind == MovementOrder.Kind.ChangeDriver && (this.CurrentOrders.First.Value as ChangeDriverOrder).DriverType == Driver.Type.None)
 			{
 				flag = true;
 			}
@@ -706,12 +704,10 @@ namespace RenviRen.Vehicles
 			bool flag4 = this.simulation.schedule.IsExtra(this.ID, out text);
 			DateHelper.Day dayOfWeek = DateHelper.GetDayOfWeek(this.simulation.timer.Now);
 			TimeTableItem timeTableItem = this.simulation.schedule.FindItem(text, dayOfWeek);
-			bool flag5 = timeTableItem != null;
-			if (flag5)
+			if (timeTableItem != null)
 			{
 				this.TrainInstructions = timeTableItem.TrainInstructions;
-				bool flag6 = flag4;
-				if (flag6)
+				if (flag4)
 				{
 					this.CurrentOrders = new MovementOrderList();
 				}
@@ -719,11 +715,9 @@ namespace RenviRen.Vehicles
 				{
 					// Orders are not replaced when the entry forbids it or when the number did not
 					// really change, so a renumber to the same service keeps its current orders.
-					bool flag7 = !timeTableItem.DoNotTakeMOOnRenumber && this.PreviousID != text;
-					if (flag7)
+					if (!timeTableItem.DoNotTakeMOOnRenumber && this.PreviousID != text)
 					{
-						bool flag8 = timeTableItem.Orders != null;
-						if (flag8)
+						if (timeTableItem.Orders != null)
 						{
 							this.CurrentOrders = new MovementOrderList(timeTableItem.Orders);
 						}
@@ -750,14 +744,12 @@ namespace RenviRen.Vehicles
 				PlatformItem[] platformStops = timeTableItem.GetPlatformStops();
 				// A spawn time already in the past is moved to now, so the new stops are dated
 				// from the current time.
-				bool flag10 = this.SpawnTime < this.simulation.timer.Now;
-				if (flag10)
+				if (this.SpawnTime < this.simulation.timer.Now)
 				{
 					this.ExpectedTime = this.simulation.timer.Now;
 					this.SpawnTime = this.ExpectedTime;
 				}
-				bool flag9 = flag4;
-				if (flag9)
+				if (flag4)
 				{
 					foreach (PlatformItem platformItem in platformStops)
 					{
@@ -782,8 +774,7 @@ namespace RenviRen.Vehicles
 					this.PlatformStops.AddRange(platformStops);
 					this.SyncPlatformStops();
 				}
-				bool flag11 = !flag4;
-				if (flag11)
+				if (!flag4)
 				{
 					ConsistList.HandoverPlatformStops(this, previousPlatformItemList, renumberOrder.UserCreated);
 					ConsistList.DoPlatformChecks(this, this.simulation);
@@ -794,8 +785,7 @@ namespace RenviRen.Vehicles
 			{
 				// Without a timetable entry, soft orders stored under the new number are used if
 				// there are any; otherwise the current orders stay.
-				bool flag12 = this.simulation.SoftOrders.ContainsKey(this.ID);
-				if (flag12)
+				if (this.simulation.SoftOrders.ContainsKey(this.ID))
 				{
 					this.CurrentOrders = new MovementOrderList(this.simulation.SoftOrders[this.ID]);
 				}
@@ -804,8 +794,7 @@ namespace RenviRen.Vehicles
 			this.PlatformStopsHistory.Clear();
 			this.RescindWOCrossings();
 			this.PreparedOrders = new MovementOrderList();
-			bool flag13 = flag;
-			if (flag13)
+			if (flag)
 			{
 				this.HasDriver = false;
 				this.DriverType = Driver.Type.None;
@@ -840,8 +829,7 @@ namespace RenviRen.Vehicles
 
 		internal static void AcquirePath(TimeTableItem item, Consist consist)
 		{
-			bool flag = item != null && item.Path != null;
-			if (flag)
+			if (item != null && item.Path != null)
 			{
 				DetailedPath detailedPath = new DetailedPath(item.Path, consist.simulation);
 				consist.RoutingPath = new Path(detailedPath);
@@ -858,14 +846,12 @@ namespace RenviRen.Vehicles
 			TimeTableAssignmentOrder timeTableAssignmentOrder = this.CurrentOrders.First.Value as TimeTableAssignmentOrder;
 			Consist.NotifyDeoccupation(this);
 			this.ID = timeTableAssignmentOrder.RenumberID;
-			bool flag = timeTableAssignmentOrder.TNVUpdate || !(bool)this.simulation.Settings["TNVEXPERT"];
-			if (flag)
+			if (timeTableAssignmentOrder.TNVUpdate || !(bool)this.simulation.Settings["TNVEXPERT"])
 			{
 				Consist.UpdateDescriptor(this);
 			}
 			this.CurrentOrders.RemoveFirst();
-			bool flag2 = this.simulation.PlatformItemListTemplates.Contains(timeTableAssignmentOrder.TemplateID);
-			if (flag2)
+			if (this.simulation.PlatformItemListTemplates.Contains(timeTableAssignmentOrder.TemplateID))
 			{
 				PlatformItemList platformItemList = this.simulation.PlatformItemListTemplates[timeTableAssignmentOrder.TemplateID].Generate(timeTableAssignmentOrder.ReferenceTime);
 				this.PlatformStops.Clear();
@@ -874,8 +860,7 @@ namespace RenviRen.Vehicles
 			this.PlatformStopsHistory.Clear();
 			this.SyncPlatformStops();
 			this.Train_Type = this.simulation.PlatformItemListTemplates[timeTableAssignmentOrder.TemplateID].TrainType;
-			bool flag3 = this.PlatformStopsActual.Count > 1;
-			if (flag3)
+			if (this.PlatformStopsActual.Count > 1)
 			{
 				this.StartNX = this.PlatformStopsActual[0].Platform.Station;
 				this.EndNX = this.PlatformStopsActual[this.PlatformStops.Count - 1].Platform.Station;
@@ -898,16 +883,13 @@ namespace RenviRen.Vehicles
 		{
 			bool flag = true;
 			string ui_Train_ID = consist.GetUI_TrainID();
-			bool flag2 = !Consist.TrainIDDisplayableOn7Seg(ui_Train_ID);
-			if (flag2)
+			if (!Consist.TrainIDDisplayableOn7Seg(ui_Train_ID))
 			{
 				flag = false;
 			}
-			bool flag3 = flag;
-			if (flag3)
+			if (flag)
 			{
-				bool flag4 = consist.On.Last.TrackType != default(Track.Type);
-				if (flag4)
+				if (consist.On.Last.TrackType != default(Track.Type))
 				{
 					ConsistQueue consistQueue = new ConsistQueue();
 					consistQueue.Enqueue(consist.On.Last);
@@ -915,8 +897,7 @@ namespace RenviRen.Vehicles
 					for (int i = 0; i < consistQueue.Count; i++)
 					{
 						Track track = consistQueue[i];
-						bool flag5 = track.TrackType == default(Track.Type) && !track.Occupied;
-						if (flag5)
+						if (track.TrackType == default(Track.Type) && !track.Occupied)
 						{
 							track.UI_Train_ID = consist.GetUI_TrainID();
 							break;
@@ -937,8 +918,7 @@ namespace RenviRen.Vehicles
 		private static bool TrainIDDisplayableOn7Seg(string value)
 		{
 			bool flag = true;
-			bool flag2 = value == null;
-			if (flag2)
+			if (value == null)
 			{
 				value = string.Empty;
 			}
@@ -946,11 +926,9 @@ namespace RenviRen.Vehicles
 			foreach (char c in value)
 			{
 				int num = (int)c;
-				bool flag3 = num >= 48;
-				if (flag3)
+				if (num >= 48)
 				{
-					bool flag4 = num > 57 && num != 70;
-					if (flag4)
+					if (num > 57 && num != 70)
 					{
 						flag = false;
 						break;
