@@ -952,8 +952,7 @@ namespace RenviRen.Vehicles
 		{
 			MovementOrder value = this.CurrentOrders.First.Value;
 			this.CurrentOrders.RemoveFirst();
-			bool flag = this.CurrentDirection == Direction.Left;
-			if (flag)
+			if (this.CurrentDirection == Direction.Left)
 			{
 				this.On.Last.Left = this.On.Last.SpurForDirection(this.CurrentDirection).AccessTrack;
 			}
@@ -996,8 +995,7 @@ namespace RenviRen.Vehicles
 		private bool CheckOrder(MovementOrder order)
 		{
 			bool result = false;
-			MovementOrder.Kind movementKind = order.MovementKind;
-			switch (movementKind)
+			switch (order.MovementKind)
 			{
 			case MovementOrder.Kind.Couple:
 				result = this.CheckCoupleOrder(order as CoupleOrder);
@@ -1069,26 +1067,22 @@ namespace RenviRen.Vehicles
 			get
 			{
 				bool result = true;
-				bool flag = this.CurrentOrders.Count > 0;
-				if (flag)
+				if (this.CurrentOrders.Count > 0)
 				{
-					bool flag2 = this.CurrentOrders.First.Value.MovementKind != MovementOrder.Kind.Spur;
-					if (flag2)
+					if (this.CurrentOrders.First.Value.MovementKind != MovementOrder.Kind.Spur)
 					{
 						result = false;
 					}
 					else
 					{
 						Spur spur = this.On.Last.SpurForDirection(this.CurrentDirection);
-						bool flag3 = spur == null;
-						if (flag3)
+						if (spur == null)
 						{
 							result = false;
 						}
 						else
 						{
-							bool flag4 = spur.Name != (this.CurrentOrders.First.Value as SpurOrder).Spur;
-							if (flag4)
+							if (spur.Name != (this.CurrentOrders.First.Value as SpurOrder).Spur)
 							{
 								result = false;
 							}
@@ -1099,13 +1093,11 @@ namespace RenviRen.Vehicles
 				{
 					result = false;
 				}
-				bool flag5 = this.Speed > 0.0;
-				if (flag5)
+				if (this.Speed > 0.0)
 				{
 					result = false;
 				}
-				bool flag6 = this.DistanceInFront > Consist.DEPARTUREDELAY_NON_PASSENGERS;
-				if (flag6)
+				if (this.DistanceInFront > Consist.DEPARTUREDELAY_NON_PASSENGERS)
 				{
 					result = false;
 				}
@@ -1116,13 +1108,11 @@ namespace RenviRen.Vehicles
 		private bool CheckSpurOrder(SpurOrder spurOrder)
 		{
 			bool result = true;
-			bool flag = !this.IsStoppedAtCorrectSpur;
-			if (flag)
+			if (!this.IsStoppedAtCorrectSpur)
 			{
 				result = false;
 			}
-			bool flag2 = this.TimeToExecuteSpurOrder > this.simulation.timer.Now;
-			if (flag2)
+			if (this.TimeToExecuteSpurOrder > this.simulation.timer.Now)
 			{
 				result = false;
 			}
@@ -1132,11 +1122,9 @@ namespace RenviRen.Vehicles
 		private bool CheckSwitchLockOrder(SwitchLockOrder order)
 		{
 			bool result = true;
-			bool flag = !string.IsNullOrEmpty(order.Track);
-			if (flag)
+			if (!string.IsNullOrEmpty(order.Track))
 			{
-				bool flag2 = order.Track != this.On.Last.Description;
-				if (flag2)
+				if (order.Track != this.On.Last.Description)
 				{
 					result = false;
 				}
@@ -1156,18 +1144,15 @@ namespace RenviRen.Vehicles
 		private bool CheckStopShortOrder(StopShortOrder stopShortOrder, Track track, Direction direction)
 		{
 			bool result = true;
-			bool flag = !string.IsNullOrEmpty(stopShortOrder.Track);
-			if (flag)
+			if (!string.IsNullOrEmpty(stopShortOrder.Track))
 			{
-				bool flag2 = stopShortOrder.Track != track.Description;
-				if (flag2)
+				if (stopShortOrder.Track != track.Description)
 				{
 					result = false;
 				}
 				else
 				{
-					bool flag3 = !this.SignalExists(track, direction);
-					if (flag3)
+					if (!this.SignalExists(track, direction))
 					{
 						result = false;
 					}
@@ -1175,15 +1160,13 @@ namespace RenviRen.Vehicles
 			}
 			else
 			{
-				bool flag4 = !this.simulation.IsMemberOfStation(stopShortOrder.Station, track);
-				if (flag4)
+				if (!this.simulation.IsMemberOfStation(stopShortOrder.Station, track))
 				{
 					result = false;
 				}
 				else
 				{
-					bool flag5 = !this.SignalExists(track, direction);
-					if (flag5)
+					if (!this.SignalExists(track, direction))
 					{
 						result = false;
 					}
@@ -1199,18 +1182,15 @@ namespace RenviRen.Vehicles
 		private bool CheckPullUpOrder(PullUpOrder order, Track track, Direction direction)
 		{
 			bool result = true;
-			bool flag = !string.IsNullOrEmpty(order.Track);
-			if (flag)
+			if (!string.IsNullOrEmpty(order.Track))
 			{
-				bool flag2 = order.Track != track.Description;
-				if (flag2)
+				if (order.Track != track.Description)
 				{
 					result = false;
 				}
 				else
 				{
-					bool flag3 = !this.SignalExists(track, direction);
-					if (flag3)
+					if (!this.SignalExists(track, direction))
 					{
 						result = false;
 					}
@@ -1218,8 +1198,7 @@ namespace RenviRen.Vehicles
 					{
 						// The signal lookup is only reached after SignalExists has confirmed that
 						// a signal faces this direction.
-						bool flag4 = !string.IsNullOrEmpty(order.Signal) && track.Signal(direction).Description != order.Signal;
-						if (flag4)
+						if (!string.IsNullOrEmpty(order.Signal) && track.Signal(direction).Description != order.Signal)
 						{
 							result = false;
 						}
@@ -1228,22 +1207,19 @@ namespace RenviRen.Vehicles
 			}
 			else
 			{
-				bool flag5 = !this.simulation.IsMemberOfStation(order.Station, track);
-				if (flag5)
+				if (!this.simulation.IsMemberOfStation(order.Station, track))
 				{
 					result = false;
 				}
 				else
 				{
-					bool flag6 = !this.SignalExists(track, direction);
-					if (flag6)
+					if (!this.SignalExists(track, direction))
 					{
 						result = false;
 					}
 					else
 					{
-						bool flag7 = !string.IsNullOrEmpty(order.Signal) && track.Signal(direction).Description != order.Signal;
-						if (flag7)
+						if (!string.IsNullOrEmpty(order.Signal) && track.Signal(direction).Description != order.Signal)
 						{
 							result = false;
 						}
@@ -1256,8 +1232,7 @@ namespace RenviRen.Vehicles
 		private bool SignalExists(Track track, Direction direction)
 		{
 			bool result = false;
-			bool flag = track.Signal(direction) != null;
-			if (flag)
+			if (track.Signal(direction) != null)
 			{
 				result = true;
 			}
