@@ -682,7 +682,7 @@ namespace RenviRen.Vehicles
 		/// </summary>
 		private void DoRenumberOrder()
 		{
-			bool flag = false;
+			bool removeDriverAtEnd = false;
 			this.PreviousID = this.ID;
 			RenumberOrder renumberOrder = this.CurrentOrders.First.Value as RenumberOrder;
 			Consist.NotifyDeoccupation(this);
@@ -696,18 +696,18 @@ namespace RenviRen.Vehicles
 			// the end, after the new orders have been loaded.
 			if (this.CurrentOrders.Count > 0 && this.CurrentOrders.First.Value.MovementKind == MovementOrder.Kind.ChangeDriver && (this.CurrentOrders.First.Value as ChangeDriverOrder).DriverType == Driver.Type.None)
 			{
-				flag = true;
+				removeDriverAtEnd = true;
 			}
-			string text;
+			string nonExtraID;
 			// The lookup may change the number, and the entry is found by the returned text, not
 			// by the ID directly.
-			bool flag4 = this.simulation.schedule.IsExtra(this.ID, out text);
+			bool isExtra = this.simulation.schedule.IsExtra(this.ID, out nonExtraID);
 			DateHelper.Day dayOfWeek = DateHelper.GetDayOfWeek(this.simulation.timer.Now);
-			TimeTableItem timeTableItem = this.simulation.schedule.FindItem(text, dayOfWeek);
+			TimeTableItem timeTableItem = this.simulation.schedule.FindItem(nonExtraID, dayOfWeek);
 			if (timeTableItem != null)
 			{
 				this.TrainInstructions = timeTableItem.TrainInstructions;
-				if (flag4)
+				if (isExtra)
 				{
 					this.CurrentOrders = new MovementOrderList();
 				}
@@ -715,7 +715,7 @@ namespace RenviRen.Vehicles
 				{
 					// Orders are not replaced when the entry forbids it or when the number did not
 					// really change, so a renumber to the same service keeps its current orders.
-					if (!timeTableItem.DoNotTakeMOOnRenumber && this.PreviousID != text)
+					if (!timeTableItem.DoNotTakeMOOnRenumber && this.PreviousID != nonExtraID)
 					{
 						if (timeTableItem.Orders != null)
 						{
@@ -749,7 +749,7 @@ namespace RenviRen.Vehicles
 					this.ExpectedTime = this.simulation.timer.Now;
 					this.SpawnTime = this.ExpectedTime;
 				}
-				if (flag4)
+				if (isExtra)
 				{
 					foreach (PlatformItem platformItem in platformStops)
 					{
@@ -774,7 +774,7 @@ namespace RenviRen.Vehicles
 					this.PlatformStops.AddRange(platformStops);
 					this.SyncPlatformStops();
 				}
-				if (!flag4)
+				if (!isExtra)
 				{
 					ConsistList.HandoverPlatformStops(this, previousPlatformItemList, renumberOrder.UserCreated);
 					ConsistList.DoPlatformChecks(this, this.simulation);
@@ -794,7 +794,7 @@ namespace RenviRen.Vehicles
 			this.PlatformStopsHistory.Clear();
 			this.RescindWOCrossings();
 			this.PreparedOrders = new MovementOrderList();
-			if (flag)
+			if (removeDriverAtEnd)
 			{
 				this.HasDriver = false;
 				this.DriverType = Driver.Type.None;
@@ -881,13 +881,13 @@ namespace RenviRen.Vehicles
 		/// </summary>
 		internal static void UpdateDescriptor(Consist consist)
 		{
-			bool flag = true;
+			bool displayable = true;
 			string ui_Train_ID = consist.GetUI_TrainID();
 			if (!Consist.TrainIDDisplayableOn7Seg(ui_Train_ID))
 			{
-				flag = false;
+				displayable = false;
 			}
-			if (flag)
+			if (displayable)
 			{
 				if (consist.On.Last.TrackType != default(Track.Type))
 				{
@@ -917,7 +917,7 @@ namespace RenviRen.Vehicles
 		/// </summary>
 		private static bool TrainIDDisplayableOn7Seg(string value)
 		{
-			bool flag = true;
+			bool displayable = true;
 			if (value == null)
 			{
 				value = string.Empty;
@@ -925,23 +925,23 @@ namespace RenviRen.Vehicles
 			value = value.Replace(" ", "");
 			foreach (char c in value)
 			{
-				int num = (int)c;
-				if (num >= 48)
+				int charCode = (int)c;
+				if (charCode >= 48)
 				{
-					if (num > 57 && num != 70)
+					if (charCode > 57 && charCode != 70)
 					{
-						flag = false;
+						displayable = false;
 						break;
 					}
 					continue;
 				}
 				else
 				{
-					flag = false;
+					displayable = false;
 					break;
 				}
 			}
-			return flag;
+			return displayable;
 		}
 
 		/// <summary>
