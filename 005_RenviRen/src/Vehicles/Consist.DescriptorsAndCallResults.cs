@@ -55,8 +55,8 @@ namespace RenviRen.Vehicles
                     // cut back from the end of candidateTrack. Example: tracks of 80, 100 and 120
                     // m with Length 250 give 300 - 260 = 40, so the marker goes at 120 - 40 = 80
                     // m.
-                    double xxx = theOtherPointOfOrigin - (Length + 10.0);
-                    double meter2   = candidateTrack.Length - xxx;
+                    double excess = theOtherPointOfOrigin - (Length + 10.0);
+                    double meter2   = candidateTrack.Length - excess;
                     // The cast truncates toward zero, so a fractional metre position is rounded
                     // down.
                     meter = (int)meter2;
