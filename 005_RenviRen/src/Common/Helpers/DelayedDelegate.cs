@@ -348,53 +348,53 @@ namespace Common.Helpers
                 if (dataCallSite == "ActivateFlank")
                 {
                     Interlocking.ActivateFl act = Interlocking.ActivateFlank;
-                    callSite = (Delegate)act;
+                    callSite = act;
                 }
                 else if (dataCallSite == "IncrRouteSwitch")
                 {
                     Interlocking.IncrRouteSw act = Interlocking.IncrRouteSwitch;
-                    callSite = (Delegate)act;
+                    callSite = act;
                 }
                 else if (dataCallSite == "FinalRouteCheckSet")
                 {
                     Interlocking.FinalRouteChkSt act = Interlocking.FinalRouteCheckSet;
-                    callSite = (Delegate)act;
+                    callSite = act;
                 }
                 else if (dataCallSite == "LockOppositeMovement")
                 {
                     Interlocking.LockOppMovement act = Interlocking.LockOppositeMovement;
-                    callSite = (Delegate)act;
+                    callSite = act;
                 }
                 else if (dataCallSite == "FinalLinkedSwitchesLocking")
                 {
                     Interlocking.FinalLinkedSwitches act = Interlocking.FinalLinkedSwitchesLocking;
-                    callSite = (Delegate)act;
+                    callSite = act;
                 }
                 else if (dataCallSite == "RevokeDelay")
                 {
                     Interlocking.RevokeWithDelay act = Interlocking.RevokeDelay;
-                    callSite = (Delegate)act;
+                    callSite = act;
                 }
                 else if (dataCallSite == "ThrowRouteSwitch")
                 {
                     Interlocking.ThrowSw act = Interlocking.ThrowRouteSwitch;
-                    callSite = (Delegate)act;
+                    callSite = act;
                 }
                 else if (dataCallSite == "RouteRevokeTimeUp")
                 {
                     Interlocking.RouteTimeUp act = Interlocking.RouteRevokeTimeUp;
-                    callSite = (Delegate)act;
+                    callSite = act;
                 }
                 else if (dataCallSite == "FinalSet")
                 {
                     Interlocking.FinalSt act = Interlocking.FinalSet;
-                    callSite = (Delegate)act;
+                    callSite = act;
                 }
                 else if (dataCallSite == "DelayState" && obj is Switch)
                 {
                     Switch sw = obj as Switch;
                     SwitchDelay act = sw.DelayState;
-                    callSite = (Delegate)act;
+                    callSite = act;
                     return;
                 }
                 else
