@@ -289,7 +289,7 @@ namespace RenviRen.GamePlay
             bool result = false;
             foreach (EngineeringWorkItem item in works)
             {
-                if ((object)item.Site == (object)track)
+                if (item.Site == track)
                 {
                     // Strict comparisons: an item that starts or ends exactly on a boundary is not
                     // counted. An existing item that wholly contains the new span is not counted

@@ -125,7 +125,7 @@ namespace RenviRen.GamePlay.FreeShunting
 			if (cascadeReference == null)
 				if (!AnySwitchesLinkedTracksCascadeReferences)
 					if (TimeToUnlock == System.DateTime.MinValue)
-						TimeToUnlock = simulation.timer.Now.AddSeconds((double)this.RevokeDelay);
+						TimeToUnlock = simulation.timer.Now.AddSeconds(this.RevokeDelay);
 		}
 		public DateTime TimeToFinishFreeShunting
 		{
@@ -559,7 +559,7 @@ namespace RenviRen.GamePlay.FreeShunting
 			RenviRen.TimeTable.TimeTableItem i = simulation.schedule.FindItem(ID, today);
 			if (i != null)
 			{
-				scenario.orders = new MovementOrderList((System.Collections.Generic.LinkedList<RenviRen.MovementOrders.MovementOrder>)i.Orders);
+				scenario.orders = new MovementOrderList(i.Orders);
 				scenario.rawUnvisitedPlatformData = i.RawPlatformDataString;
 				scenario.StartNX = i.Start_NX;
 				scenario.EndNX = i.End_NX;

@@ -386,7 +386,7 @@ namespace RenviRen.Gameplay.PunchCards {
                     if (!string.IsNullOrEmpty(text[i])) {
                         // Line y = index × (int)(FONT_LARGE.Height × 0.8) + 122. Empty lines still
                         // advance the index, so they leave a blank row.
-                        g.DrawString(text[i], FONT_MEDIUM, TEXTBRUSH, new PointF((float)20, (float)(start * (int)(FONT_LARGE.Height * 0.8) + 122 + startExtra)));
+                        g.DrawString(text[i], FONT_MEDIUM, TEXTBRUSH, new PointF(20, start * (int)(FONT_LARGE.Height * 0.8) + 122 + startExtra));
                     }
                     start++;
                 }
