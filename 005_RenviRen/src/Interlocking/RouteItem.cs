@@ -317,12 +317,12 @@ namespace RenviRen.Interlocking
               RouteItemData itemData = new RouteItemData();
               if (element is Track)
               {
-                  itemData.element = (this.AsTrack as Track).Description;
+                  itemData.element = this.AsTrack.Description;
                   itemData.type = RouteItemDataType.Track;
               }
               else if (element is Switch)
               {
-                  itemData.element = (this.AsSwitch as Switch).Description;
+                  itemData.element = this.AsSwitch.Description;
                   itemData.type = RouteItemDataType.Switch;
                   // The required state is saved only for switches, because on other elements it is
                   // always the OutOfCorrespondence placeholder.
@@ -330,7 +330,7 @@ namespace RenviRen.Interlocking
               }
               else if (element is Signal)
               {
-                  itemData.element = (this.AsSignal as Signal).Description;
+                  itemData.element = this.AsSignal.Description;
                   itemData.type = RouteItemDataType.Signal;
               }
               return itemData;

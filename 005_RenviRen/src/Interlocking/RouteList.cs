@@ -2848,7 +2848,7 @@ namespace RenviRen.Interlocking
 				if (r.NumberOfNormalSwitches > priority)
 				{
 					result = r;
-					priority = (int)r.NumberOfNormalSwitches;
+					priority = r.NumberOfNormalSwitches;
 				}
 			}
 			return result;
