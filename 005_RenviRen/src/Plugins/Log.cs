@@ -390,7 +390,7 @@ namespace RenviRen.Plugins
 			// Name"; a value with no enum member prints the number twice.
 			sb.Append( ((int)consistMode).ToString());
 			sb.Append(DELIMETER);
-			sb.Append(((Mode)consistMode).ToString());
+			sb.Append(consistMode.ToString());
 			this.OnLogEvent(sb.ToString());
 		}
 
