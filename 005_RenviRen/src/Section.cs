@@ -620,11 +620,11 @@ namespace RenviRen
         {
             if (CurrentDirection == Vehicles.Direction.Right)
             {
-                return ((Track)tracks[0]);
+                return tracks[0];
             }
             else
             {
-                return (Track)tracks[tracks.Count - 1];
+                return tracks[tracks.Count - 1];
             }
 
         }
@@ -649,7 +649,7 @@ namespace RenviRen
                 else
                 {
                     if (Tracks.IndexOf(track) - 1 >= 0)
-                        thisTrack = (Track)Tracks[Tracks.IndexOf(track) - 1];
+                        thisTrack = Tracks[Tracks.IndexOf(track) - 1];
                     else
                         thisTrack = Left;
                 }
@@ -663,7 +663,7 @@ namespace RenviRen
                 else
                 {
                     if ((Tracks.IndexOf(track) + 1) < Tracks.Count)
-                        thisTrack = (Track)Tracks[Tracks.IndexOf(track) + 1];
+                        thisTrack = Tracks[Tracks.IndexOf(track) + 1];
                     else
                         thisTrack = Right;
                 }
