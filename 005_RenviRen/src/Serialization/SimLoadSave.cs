@@ -441,7 +441,7 @@ namespace RenviRen.Serialization
 
                 // GetString is used here rather than GetValue. A null value stored by
                 // GetObjectData comes back as null.
-                this.timeTableFileName = (string)info.GetString("timeTableFileName");
+                this.timeTableFileName = info.GetString("timeTableFileName");
                 this.timeTableMetaData = (Sim.TimeTableMetaData)info.GetValue("timeTableMetaData", typeof(Sim.TimeTableMetaData));
 
                 this.visibilityGroupData = (List<VisibilityGroupData>)info.GetValue("VisibilityGroupData", typeof(List<VisibilityGroupData>));
