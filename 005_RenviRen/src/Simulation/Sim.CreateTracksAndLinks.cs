@@ -518,16 +518,16 @@ namespace RenviRen.Simulation {
                 if (devId.IsGuid())
                 {
                     id = new Guid(devId);
-                    soundManager = new SoundManager((IntPtr)HWND, id);
+                    soundManager = new SoundManager(HWND, id);
                 }
                 else
                 {
-                    soundManager = new SoundManager((IntPtr)HWND);
+                    soundManager = new SoundManager(HWND);
                 }
             }
             catch
             {
-                soundManager = new SoundManager((IntPtr)HWND);
+                soundManager = new SoundManager(HWND);
             }
             // These casts assume Settings holds an int VOLUME and a bool SOUNDS. A missing key or
             // other type throws out of LoadSounds.

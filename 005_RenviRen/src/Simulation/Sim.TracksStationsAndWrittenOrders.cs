@@ -409,7 +409,7 @@ namespace RenviRen.Simulation {
             for (int i = 0; i < this.delayedDelegates.Count; i++)
             {
                 // This is a reference comparison against the stored object.
-                if ((object)p == this.delayedDelegates[i].obj)
+                if (p == this.delayedDelegates[i].obj)
                 {
                     ret = true;
                     break;
@@ -425,7 +425,7 @@ namespace RenviRen.Simulation {
             // other and refer to the same switch are all removed.
             while (i < this.delayedDelegates.Count)
             {
-                if ((object)p == this.delayedDelegates[i].obj)
+                if (p == this.delayedDelegates[i].obj)
                 {
                     this.delayedDelegates.RemoveAt(i);
                 }

@@ -522,7 +522,7 @@ namespace RenviRen.Simulation
             // starting at -1.00.
             CurrentTemperature = temperature.GetCurrentTemp(this.timer.Now) + (double)RandomProvider.Next(-100, POORVISIBILITYMAXAT100) / 100;
             //new temp check over 30 ~ 90 mins
-            nextTemperatureUpdate = this.timer.Now.AddMinutes((double)randomProvider.Next(30, 90));
+            nextTemperatureUpdate = this.timer.Now.AddMinutes(randomProvider.Next(30, 90));
             if (ie != null)
             {
                 ie();
@@ -625,7 +625,7 @@ namespace RenviRen.Simulation
             if (WeatherUpdate < timer.Now)
             {
                 // The next weather change comes 600 to 1199 simulated seconds later.
-                WeatherUpdate = timer.Now.AddSeconds((double)RandomProvider.Next(600, 1200));
+                WeatherUpdate = timer.Now.AddSeconds(RandomProvider.Next(600, 1200));
                 //random weather changes
 
                 int prWeather = (int)Settings["POORWEATHER"];
@@ -654,7 +654,7 @@ namespace RenviRen.Simulation
         {
             // The next failure is set 300 to 899 simulated seconds ahead, and listeners are told
             // when.
-            NextFailureTime = timer.Now.AddSeconds((double)RandomProvider.Next(300, 900));
+            NextFailureTime = timer.Now.AddSeconds(RandomProvider.Next(300, 900));
             if (failureScheduled != null)
             {
                 failureScheduled(NextFailureTime);
