@@ -1015,7 +1015,7 @@ namespace RenviRen.TimeTable
 		/// </summary>
 		private double RangeDelay(int min, int max)
 		{
-			return (((double)Rand.Next(min * 1000, max * 1000)) / 1000.0d);
+			return (Rand.Next(min * 1000, max * 1000) / 1000.0d);
 		}
 
 		/// <summary>
@@ -4704,7 +4704,7 @@ namespace RenviRen.TimeTable
 
                             temp.FindProperPlaceOnPath(prevIndex, entryDirection);
 
-					        int neededLength = (int)this.GetVehicles(item, Vehicles.Direction.Left).Length;
+					        int neededLength = this.GetVehicles(item, Vehicles.Direction.Left).Length;
 					        List<Track> occupiedTracks = null;
 					        float remainder = 0.0f;
 					
@@ -4767,7 +4767,7 @@ namespace RenviRen.TimeTable
 		                    {
 		                        Signal prev = this.GetFirstPrevTrackWithSignal(temp, j, temp.PathDirection);
 		                        
-		                        int neededLength = (int)this.GetVehicles(item, Vehicles.Direction.Left).Length;
+		                        int neededLength = this.GetVehicles(item, Vehicles.Direction.Left).Length;
 						        List<Track> occupiedTracks = null;
 						        float remainder = 0.0f;
 						

@@ -204,7 +204,7 @@ namespace RenviRen.TimeTable
 			// Each train is laid out twice: a measuring pass with print false, then a drawing
 			// pass. If the measured bottom would run into the footer band, the train is deferred
 			// to the next page without drawing anything, unless it is the first on the page.
-			while ((float)bottomold / scale <= (e.PageBounds.Height - footer) && CurrentPage < maximumPages)
+			while (bottomold / scale <= (e.PageBounds.Height - footer) && CurrentPage < maximumPages)
 			{
 				TimeTableItem item = TrainsBeingPrinted[CurrentPage];
 
@@ -212,7 +212,7 @@ namespace RenviRen.TimeTable
 
 				// A single train taller than the usable page area is still drawn when it is the
 				// first on the page, so the job always moves on to the next train.
-				if (!((float)bottomold / scale <= (e.PageBounds.Height - footer)) && nrtrains > 0) { break; }
+				if (!(bottomold / scale <= (e.PageBounds.Height - footer)) && nrtrains > 0) { break; }
 
 				// The divider goes only between trains, never above the first one on a page.
 				if (nrtrains > 0)
