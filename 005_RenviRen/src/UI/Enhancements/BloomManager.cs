@@ -1030,8 +1030,8 @@ namespace RenviRen.UI.Enhancements
             Size size = BloomManager.Size(type);
             this.Type = type;
             this.Rect = new RectangleF(
-                center.X - (((float)size.Width) / 2f),
-                center.Y - (((float)size.Height) / 2f),
+                center.X - (size.Width / 2f),
+                center.Y - (size.Height / 2f),
                 size.Width, size.Height);
         }
     }

@@ -1138,7 +1138,7 @@ namespace RenviRen.UI.HengeloComm_Gray
             {
                 // Keeps the Pressed bit if it is already set and always adds Lit, so lighting a
                 // button while it is held down never makes it look released.
-                buttons[p].state = (ButtonState)((Test(buttons[p].state, ButtonState.Pressed) ? ButtonState.Pressed : ButtonState.Normal) | ButtonState.Lit);
+                buttons[p].state = (Test(buttons[p].state, ButtonState.Pressed) ? ButtonState.Pressed : ButtonState.Normal) | ButtonState.Lit;
                 Panel.ButtonChanged(buttons[p]);
             }
         }

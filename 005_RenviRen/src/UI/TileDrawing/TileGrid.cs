@@ -672,7 +672,7 @@ namespace RenviRen.UI.TileDrawing
       {
         // Element bounds are in unscaled grid coordinates, so only the scale is removed here and
         // the tile offset is not subtracted. An empty clicked string means nothing was hit.
-        this.TestHit(tile, (float)p.X / this.Scale, (float)p.Y / this.Scale, out clicked, forceExpert);
+        this.TestHit(tile, p.X / this.Scale, p.Y / this.Scale, out clicked, forceExpert);
       }
       return clicked != string.Empty;
     }

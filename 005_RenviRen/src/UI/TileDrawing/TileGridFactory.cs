@@ -117,7 +117,7 @@ namespace RenviRen.UI.TileDrawing {
 
                     // Tiles are placed on a 1-based grid at 96.886665 x 61 units per cell; tile
                     // (3,2) starts at (193.77, 61).
-                    VectorGraphic g = new VectorGraphic((float)(xpos - 1) * TileGrid.CellWidth, (float)(ypos - 1) * TileGrid.CellHeight);
+                    VectorGraphic g = new VectorGraphic((xpos - 1) * TileGrid.CellWidth, (ypos - 1) * TileGrid.CellHeight);
 					g.Append(vgCache[vectorFile], 1);
 					tile.Graphic.Append(g);
 

@@ -661,15 +661,15 @@ namespace RenviRen.UI.TrackVisualisation
                             // Compute here, to simplify
                             RectangleF bounds = TrackBounds[track];
                             Color trackColour = System.Drawing.Color.White;
-                            if ((track as RenviRen.Infrastructure.Track).linksToSwitches != null
-                                && (track as RenviRen.Infrastructure.Track).linksToSwitches.Length > 0)
+                            if (track.linksToSwitches != null
+                                && track.linksToSwitches.Length > 0)
                             {
                                 trackColour = ColourSwitchTrack;
                             }
 
                             // Cascade colouring is checked after switch colouring, so it wins when
                             // a track has both.
-                            if ((track as RenviRen.Infrastructure.Track).CascadeDirection != Direction.Neutral)
+                            if (track.CascadeDirection != Direction.Neutral)
                             {
                                 trackColour = ColourCascadeTrack;
                             }
@@ -689,7 +689,7 @@ namespace RenviRen.UI.TrackVisualisation
                                     RightPoint = temp;
                                 }
 
-                                if ((track as RenviRen.Infrastructure.Track).CascadeDirection != Direction.Neutral)
+                                if (track.CascadeDirection != Direction.Neutral)
                                 {
                                     trackPen.CustomEndCap = new AdjustableArrowCap(6, 8);
                                 }
