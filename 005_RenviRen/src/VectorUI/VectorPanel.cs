@@ -384,9 +384,9 @@ namespace RenviRen.VectorUI
                 }
                 graphic.ZoomPoint = new PointF(-(bounds.X + (bounds.Width / 2f)), -(bounds.Y + (bounds.Height / 2f)));
                 float ratio = bounds.Width / bounds.Height;
-                float width = (float) this.ClientSize.Height * ratio;
+                float width = this.ClientSize.Height * ratio;
                 ClientSize = new Size((int) System.Math.Round(width, 0), ClientSize.Height);
-                Scale = (float) ClientSize.Height / bounds.Height;
+                Scale = ClientSize.Height / bounds.Height;
                 UpdateRequired = true;
             }
         }
