@@ -453,7 +453,7 @@ namespace RenviRen.Vehicles
                     {
                         if (r.AsObject is RenviRen.Infrastructure.Track)
                         {
-                            this.Ahead.Enqueue((RenviRen.Infrastructure.Track)r.AsTrack);
+                            this.Ahead.Enqueue(r.AsTrack);
                         }
                     }
                     if (route.AutomaticBlockSection != null)

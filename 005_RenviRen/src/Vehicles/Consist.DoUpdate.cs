@@ -190,7 +190,7 @@ namespace RenviRen.Vehicles {
 							// The train plus a 10 m margin must fit. Otherwise the stop goes near
 							// the far end of the last track.
 							if (Length + 10 <= platformStopLength) {
-								var track = PlatformTrackStops.TrackOfDistance(distanceRight, (int)(Length + 10));
+								var track = PlatformTrackStops.TrackOfDistance(distanceRight, Length + 10);
 								if (track != null) {
 									var length = 0;
 									var trackEndDistance = 0;
@@ -215,16 +215,16 @@ namespace RenviRen.Vehicles {
 								} else {
 									distance = distanceRight;
 								}
-								AddPlatformMarker(PlatformTrackStops.Last, (int)(PlatformTrackStops.Last.Length - 10 - distance), TrackConsistPlatform);
+								AddPlatformMarker(PlatformTrackStops.Last, PlatformTrackStops.Last.Length - 10 - distance, TrackConsistPlatform);
 							}
 						}
 					}
 					if (StopsAt == PreferredPlatformStop.Left) {
 						if (CurrentDirection == Direction.Left) {
-							AddPlatformMarker(PlatformTrackStops.Last, (int)(PlatformTrackStops.Last.Length - distanceLeft - 10), TrackConsistPlatform);
+							AddPlatformMarker(PlatformTrackStops.Last, PlatformTrackStops.Last.Length - distanceLeft - 10, TrackConsistPlatform);
 						} else {
 							if (Length + 10 <= platformStopLength) {
-								var track = PlatformTrackStops.TrackOfDistance(distanceLeft, (int)(Length + 10));
+								var track = PlatformTrackStops.TrackOfDistance(distanceLeft, Length + 10);
 								if (track != null) {
 									var length = 0;
 									var trackEndDistance = 0;
@@ -239,7 +239,7 @@ namespace RenviRen.Vehicles {
 									AddPlatformMarker(track, position, TrackConsistPlatform);
 								}
 							} else {
-								AddPlatformMarker(PlatformTrackStops.Last, (int)(PlatformTrackStops.Last.Length - 10 - distanceRight), TrackConsistPlatform);
+								AddPlatformMarker(PlatformTrackStops.Last, PlatformTrackStops.Last.Length - 10 - distanceRight, TrackConsistPlatform);
 							}
 						}
 					}
@@ -248,7 +248,7 @@ namespace RenviRen.Vehicles {
 							// Centres the train in the usable length. For example, with
 							// platformStopLength 200 and Length 120 this gives (200 - 10 - 120) /
 							// 2 = 35 on each side, and integer division drops a half metre.
-							var closestPossibleCenter = (int)((platformStopLength - 10 - Length) / 2);
+							var closestPossibleCenter = (platformStopLength - 10 - Length) / 2;
 							var trackEndDistance = closestPossibleCenter + distanceRight + Length;
 							var track = PlatformTrackStops.TrackOfDistance(0, trackEndDistance);
 							if (track != null) {
@@ -267,7 +267,7 @@ namespace RenviRen.Vehicles {
 								AddPlatformMarker(track, position, TrackConsistPlatform);
 							}
 						} else {
-							var closestPossibleCenter = (int)((platformStopLength - 10 - Length) / 2);
+							var closestPossibleCenter = (platformStopLength - 10 - Length) / 2;
 							var trackEndDistance = closestPossibleCenter + distanceLeft + Length;
 							var track = PlatformTrackStops.TrackOfDistance(0, trackEndDistance);
 							if (track != null) {

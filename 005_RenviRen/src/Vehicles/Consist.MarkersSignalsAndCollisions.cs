@@ -62,7 +62,7 @@ namespace RenviRen.Vehicles
                 if (profile[i].Observed != null && profile[i].Observed is Signal)
                 {
                     // The signal is matched by reference, not by value.
-                    if ((object)(profile[i].Observed as Signal) == (object)signal)
+                    if ((profile[i].Observed as Signal) == signal)
                     {
                         break;
                     }
@@ -135,7 +135,7 @@ namespace RenviRen.Vehicles
             if (HasSignalOrderFor(platform)) return;
 
             MovementMarker m = default(MovementMarker);
-            m.track = markerTrack as RenviRen.Infrastructure.Track;
+            m.track = markerTrack;
             m.distance = distance;
             m.platform = platform;
             m.reason = MovementMarkerReason.Platform;
@@ -233,7 +233,7 @@ namespace RenviRen.Vehicles
         private void AddTurnAroundMarker(Infrastructure.Track markerTrack, int distance, TurnaroundOrder order)
         {
             MovementMarker m = default(MovementMarker);
-            m.track = markerTrack as RenviRen.Infrastructure.Track;
+            m.track = markerTrack;
             m.distance = distance;
             m.order = order;
             m.reason = MovementMarkerReason.Reversal;
@@ -875,7 +875,7 @@ namespace RenviRen.Vehicles
                     {
                         if (full[i] != item.track)
                         {
-                            currDistance += (int)full[i].Length;
+                            currDistance += full[i].Length;
                         }
                         else
                         {

@@ -320,7 +320,7 @@ namespace RenviRen.Vehicles
 							}
 							else if (network.IsSignal(nextItem))
 							{
-								OnNetwork.Enqueue(AheadNetwork.Dequeue() as string);
+								OnNetwork.Enqueue(AheadNetwork.Dequeue());
 							}
 							else if (nextItem.StartsWith("X"))
 							{

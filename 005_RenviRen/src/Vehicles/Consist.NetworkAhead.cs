@@ -122,7 +122,7 @@ namespace RenviRen.Vehicles
                     minSpeed = trk.MaxSpeed;
                 }
 
-                routeDistance = routeDistance + (double)trk.Length;
+                routeDistance = routeDistance + trk.Length;
                 eta += GetETA(trk, trk.Length, MaxTechAllowed);
                 currentTime = simulation.timer.Now.AddSeconds(eta);
 
@@ -218,7 +218,7 @@ namespace RenviRen.Vehicles
         {
             // Speeds are in km/h and dividing by 3.6 gives m/s. For example, the lower of 120 and
             // 100 is 100 km/h, about 27.8 m/s, so 500 m takes about 18 s.
-            double trSpeed = Math.Min(MaxTechAllowed, (double)t.MaxSpeed) / 3.6;
+            double trSpeed = Math.Min(MaxTechAllowed, t.MaxSpeed) / 3.6;
             // A zero limit would make the time infinite, so 40 km/h (about 11.1 m/s) is assumed
             // instead.
             if (trSpeed == 0)
@@ -483,7 +483,7 @@ namespace RenviRen.Vehicles
 
                         // Centres the train in the space left after the margin. For example,
                         // lengthStop 250, Length 100 and d2 30 give (240-100)/2+100+30 = 200.
-                        int position = (int)(((lengthStop - 10) - this.Length) / 2 + this.Length + d2);
+                        int position = ((lengthStop - 10) - this.Length) / 2 + this.Length + d2;
                         AddPlatformMarker(t, position, t.Platform);
                     }
                     else
@@ -497,7 +497,7 @@ namespace RenviRen.Vehicles
 
                     if ((this.Length + 10) <= lengthStop)
                     {
-                        int position = (int)(((lengthStop - 10) - this.Length) / 2 + this.Length + d1);
+                        int position = ((lengthStop - 10) - this.Length) / 2 + this.Length + d1;
                         AddPlatformMarker(t, position, t.Platform);
                     }
                     else

@@ -685,7 +685,7 @@ namespace RenviRen.Vehicles
 		/// </summary>
 		public static void ModifyPhysics(VehiclePhysics Physics, RollingStockList Vehicles)
 		{
-			double powerRatio = (double)Vehicles.FindAllPowerInTrain() / (double)Vehicles.Weight;
+			double powerRatio = (double)Vehicles.FindAllPowerInTrain() / Vehicles.Weight;
 			if (powerRatio < 1.0)
 			{
 				Physics.MaxAcceleration *= powerRatio;
@@ -826,11 +826,11 @@ namespace RenviRen.Vehicles
 				}
 				else if (lockLength <= 50.0)
 				{
-					lockLength = (double)((int)Math.Ceiling(lockLength / 5.0) * 5);
+					lockLength = (int)Math.Ceiling(lockLength / 5.0) * 5;
 				}
 				else
 				{
-					lockLength = (double)((int)Math.Ceiling(lockLength / 10.0) * 10);
+					lockLength = (int)Math.Ceiling(lockLength / 10.0) * 10;
 				}
 				return (int)lockLength;
 			}
@@ -1190,7 +1190,7 @@ namespace RenviRen.Vehicles
 				this.emergencyBrakeTriggered = value;
 				if (!this.emergencyBrakeTriggered)
 				{
-                    this.TimeBrakesWillBeReleased = this.simulation.timer.Now.AddSeconds((double)(this.Physics.TimeReleaseEmergencyBrake + this.simulation.RandomProvider.Next(10, 20)));
+                    this.TimeBrakesWillBeReleased = this.simulation.timer.Now.AddSeconds(this.Physics.TimeReleaseEmergencyBrake + this.simulation.RandomProvider.Next(10, 20));
 				}
 			}
 		}
@@ -1628,7 +1628,7 @@ namespace RenviRen.Vehicles
             {
                 double baseV = averageVisibility;
                 Random random = new Random();
-                baseV += (double)random.Next(-50, 50);
+                baseV += random.Next(-50, 50);
                 DateTime now = this.simulation.timer.Now;
                 if (now.Hour < 8 && this.simulation.timer.Now.Hour < 20)
                 {

@@ -427,7 +427,7 @@ namespace RenviRen.Vehicles
 
         public System.Collections.IEnumerator GetEnumerator()
         {
-            return (System.Collections.IEnumerator)consists.Values.GetEnumerator();
+            return consists.Values.GetEnumerator();
         }
         /// <summary>
         /// A consist is in the region when its front track belongs to any of the given groups. A
@@ -1115,11 +1115,11 @@ namespace RenviRen.Vehicles
                     {
                         if (resultant.CheckIfCallIsNecessaryForShunting())
                         {
-                            resultant.TimeToCallForShunting = resultant.TimeOut.AddSeconds((double)simulation.RandomProvider.Next(30));
+                            resultant.TimeToCallForShunting = resultant.TimeOut.AddSeconds(simulation.RandomProvider.Next(30));
                         }
                         else
                         {
-                            resultant.TimeToCallReadyForDeparture = resultant.TimeOut.AddSeconds((double)simulation.RandomProvider.Next(10));
+                            resultant.TimeToCallReadyForDeparture = resultant.TimeOut.AddSeconds(simulation.RandomProvider.Next(10));
                         }
                         resultant.DepartureApprovedAfterMO = false;
                     }
@@ -1785,12 +1785,12 @@ namespace RenviRen.Vehicles
                 {
                     if (Right.CheckIfCallIsNecessaryForShunting())
                     {
-                        Right.TimeToCallForShunting = Right.TimeOut.AddSeconds((double)simulation.RandomProvider.Next(10));
+                        Right.TimeToCallForShunting = Right.TimeOut.AddSeconds(simulation.RandomProvider.Next(10));
                     }
                     else if (order.RightCallsIn == true)
                     {
                         Right.TimeToCallForShunting = DateTime.MaxValue;
-                        Right.TimeToCallReadyForDeparture = Right.TimeOut.AddSeconds((double)simulation.RandomProvider.Next(10));
+                        Right.TimeToCallReadyForDeparture = Right.TimeOut.AddSeconds(simulation.RandomProvider.Next(10));
                         Right.DepartureApprovedAfterMO = false;
                     }
                 }
@@ -1799,12 +1799,12 @@ namespace RenviRen.Vehicles
                 {
                     if (Left.CheckIfCallIsNecessaryForShunting())
                     {
-                        Left.TimeToCallForShunting = Left.TimeOut.AddSeconds((double)simulation.RandomProvider.Next(10));
+                        Left.TimeToCallForShunting = Left.TimeOut.AddSeconds(simulation.RandomProvider.Next(10));
                     }
                     else if (order.LeftCallsIn == true)
                     {
                         Left.TimeToCallForShunting = DateTime.MaxValue;
-                        Left.TimeToCallReadyForDeparture = Left.TimeOut.AddSeconds((double)simulation.RandomProvider.Next(10));
+                        Left.TimeToCallReadyForDeparture = Left.TimeOut.AddSeconds(simulation.RandomProvider.Next(10));
                         Left.DepartureApprovedAfterMO = false;
                     }
                 }
@@ -1868,7 +1868,7 @@ namespace RenviRen.Vehicles
 
                         if (newTrain.CheckIfCallIsNecessaryForShunting())
                         {
-                            newTrain.TimeToCallForShunting = newTrain.TimeOut.AddSeconds((double)newTrain.simulation.RandomProvider.Next(30));
+                            newTrain.TimeToCallForShunting = newTrain.TimeOut.AddSeconds(newTrain.simulation.RandomProvider.Next(30));
                         }
                     }
                     else
@@ -1888,7 +1888,7 @@ namespace RenviRen.Vehicles
 
                         if (newTrain.CheckIfCallIsNecessaryForShunting())
                         {
-                            newTrain.TimeToCallForShunting = newTrain.TimeOut.AddSeconds((double)newTrain.simulation.RandomProvider.Next(30));
+                            newTrain.TimeToCallForShunting = newTrain.TimeOut.AddSeconds(newTrain.simulation.RandomProvider.Next(30));
                         }
                     }
                 }
