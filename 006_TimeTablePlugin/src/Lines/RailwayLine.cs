@@ -181,7 +181,7 @@ namespace Lines
 
             // Floating point, so windows longer than the plot height in pixels still scale. For
             // example, 660 pixels over 60 minutes gives 11 pixels per minute.
-            float pixelsPerMinute = ((float)totalLength / (float)this.numberOfMinutes);
+            float pixelsPerMinute = ((float)totalLength / this.numberOfMinutes);
 
             this.startMinute = StartTime.Minute;
             this.startHour = StartTime.Hour;

@@ -270,7 +270,7 @@ namespace TimeTablePlugin
             // Get the horizontal offset, so that the tooltip appears beside the scroll bar
             int xOffset = scrollBar.Right - scrollBar.Left;                 
             // Calculate the ratio of the draggable tab relative to total scroll bar size
-            float multiplier = (float)(y1 - y0) / 1440f;            
+            float multiplier = (y1 - y0) / 1440f;            
             multiplier = multiplier * scrollBar.Value;
             // Calculate the tooltip location
             Point toolTipLocation = new Point(xOffset, (int)(Math.Round(multiplier)));
