@@ -338,7 +338,7 @@ namespace Signals_Basic
             // Keeps at least one column when the window is narrower than a switch, so the division
             // below never divides by zero.
             switchesPerRow = Math.Max(1, switchesPerRow);
-            switchesPerColumn = (int)Math.Ceiling((Double)catenaryPanel.Controls.Count / (Double)switchesPerRow);
+            switchesPerColumn = (int)Math.Ceiling((Double)catenaryPanel.Controls.Count / switchesPerRow);
             catenaryPanel.Size = new Size(ClientSize.Width, switchesPerColumn * (switchSize.Height + SWITCH_PADDING * 2));
         }
 

@@ -434,7 +434,7 @@ namespace Signals_Basic
 
                         //update the config file
                         Properties.Settings.Default.MPUsername = form.Username;
-                        Properties.Settings.Default.MPPort = (int)form.Port;
+                        Properties.Settings.Default.MPPort = form.Port;
                         Properties.Settings.Default.MPPassword = form.Password;
                         Properties.Settings.Default.MPMaxClients = form.MaxClients;
                         Properties.Settings.Default.MPCompression = form.Compression;

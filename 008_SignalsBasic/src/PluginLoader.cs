@@ -54,7 +54,7 @@ public class PluginLoader : IPluginHost
                 // null.
                 pluginObj = (IPlugin)(Activator.CreateInstance(objectType));
                 // Host is set right after creation, before any Connect call.
-                pluginObj.Host = (IPluginHost)this;
+                pluginObj.Host = this;
             }
         }
         catch (Exception ex)

@@ -59,7 +59,7 @@ namespace Signals_Basic.PlatformAnnounce
             set 
             { 
                 speed = value;
-                timer.Interval = (int)Math.Ceiling((double)1000 / (double)this.Speed);
+                timer.Interval = (int)Math.Ceiling((double)1000 / this.Speed);
             }
         }
 

@@ -124,7 +124,7 @@ namespace Signals_Basic.Forms
             }
 
             // With a 1000 ms interval this adds exactly 1 per tick, counting whole seconds.
-            currentWaitTime += (int)(timer.Interval / 1000);
+            currentWaitTime += timer.Interval / 1000;
             SetTimeLabel();
             SetFormState();
         }

@@ -306,8 +306,8 @@ namespace Signals_Basic.Forms
             // Operate on the groups to make them look distinct.
             SetSpecificGraphicProperties(graphic.Groups);
 
-            graphic.CanvasHalfHeight = (int)(canvas.Height / 2);
-            graphic.CanvasHalfWidth = (int)(canvas.Width / 2);
+            graphic.CanvasHalfHeight = canvas.Height / 2;
+            graphic.CanvasHalfWidth = canvas.Width / 2;
 
             graphic.ZoomPoint = CENTER_POINT;
         }

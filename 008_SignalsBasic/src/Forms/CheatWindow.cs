@@ -921,7 +921,7 @@ namespace Signals_Basic.Forms
 			// starts at MinValue, so the first call always draws.
 			DateTime now = DateTime.Now;
 			// Ensure we haven't done any other drawing that was too recent.
-			if (((TimeSpan)(now - lastDrawTime)).TotalSeconds > MIN_TIME_BETWEEN_DRAWS)
+			if ((now - lastDrawTime).TotalSeconds > MIN_TIME_BETWEEN_DRAWS)
 			{
 				lastDrawTime = DateTime.Now;
 				return false;

@@ -82,7 +82,7 @@ namespace Signals_Basic.Forms {
 		private void textBox1_KeyDown(object sender, KeyEventArgs e)
 		{
 			// Key value 13 is Enter.
-			if( e.KeyValue == (int) 13 )
+			if( e.KeyValue == 13 )
 			{
 				ProcessLine();
 				e.SuppressKeyPress = true;

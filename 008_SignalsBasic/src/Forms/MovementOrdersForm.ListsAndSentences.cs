@@ -686,7 +686,7 @@ namespace Signals_Basic.Forms
                 ListViewItem itemToRemove = null;
                 foreach (ListViewItem item in orderList.Items)
                 {
-                    if (item.Tag == (object)consist) { itemToRemove = item; break; }
+                    if (item.Tag == consist) { itemToRemove = item; break; }
                 }
 				
                 if (itemToRemove != null)

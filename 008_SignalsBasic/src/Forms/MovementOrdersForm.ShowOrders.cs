@@ -701,8 +701,8 @@ namespace Signals_Basic.Forms
 				ConvertControl(GetTextBox(order.RenumberID, "NEWID", "Train ID"), "NEWID", item, ref converted);
 				// Hours are limited to 0..23 and minutes to 0..59, taken from the order's
 				// reference time.
-				ConvertControl(GetUpDown((decimal)order.ReferenceTime.Hour, 23, 0, "HOURS", "Hour"), "HOURS", item, ref converted);
-				ConvertControl(GetUpDown((decimal)order.ReferenceTime.Minute, 59, 0, "MINUTES", "Minute"), "MINUTES", item, ref converted);
+				ConvertControl(GetUpDown(order.ReferenceTime.Hour, 23, 0, "HOURS", "Hour"), "HOURS", item, ref converted);
+				ConvertControl(GetUpDown(order.ReferenceTime.Minute, 59, 0, "MINUTES", "Minute"), "MINUTES", item, ref converted);
 				ConvertControl(filterCombo, "FILTER", item, ref converted);
 				ConvertControl(templateCombo, "TEMPLATE", item, ref converted);
 				//--- Label

@@ -494,7 +494,7 @@ namespace Signals_Basic.Forms {
                 }
 
                 UpdateSmallProgressLabelDownloading(totalInstalls - SelectedUpdates.Count + 1, totalInstalls);
-                double fvp = ((double)(totalInstalls - SelectedUpdates.Count) * 100d / ((double)totalInstalls * 2d));
+                double fvp = ((totalInstalls - SelectedUpdates.Count) * 100d / (totalInstalls * 2d));
                 UpdateLargeProgressBar((int)fvp);
 
                 string temppath = Path.Combine(targetDir, Path.GetFileName(SelectedUpdates[0].Address));
@@ -516,7 +516,7 @@ namespace Signals_Basic.Forms {
         {
             if ((toInstallUpdates.Count > 0) && (!isInstalling))
             {
-                double fvp = ((double)(totalInstalls + totalInstalls-toInstallUpdates.Count + 1) * 100d / ((double)totalInstalls * 2d));
+                double fvp = ((totalInstalls + totalInstalls-toInstallUpdates.Count + 1) * 100d / (totalInstalls * 2d));
                 UpdateLargeProgressBar((int)fvp);
                 RunInstaller(toInstallUpdates[0]);
             }

@@ -1291,7 +1291,7 @@ namespace Signals_Basic.Forms {
                 for (int i = 0; i < NUM_UI_SCREENS; ++i) {
                     RenderImmediate(i);
                     // Progress is reported before each screen completes: 0, 25, 50 and 75 percent.
-                    w.SetPosition((double)(((i) * 100) / NUM_UI_SCREENS));
+                    w.SetPosition(((i) * 100) / NUM_UI_SCREENS);
                 }
             }
         }

@@ -385,7 +385,7 @@ namespace Signals_Basic.Forms {
 			// ending at 100 and A starting at 102, x = 101 - 8 = 93.
 			float x = rectangleB.Right + ((float)(rectangleA.Left - rectangleB.Right) / 2) - ORIGINAL_ARROW_WIDTH / 2;
 
-			return new PointF(x, (float)rectangleA.Bottom);
+			return new PointF(x, rectangleA.Bottom);
 		}
 
 		private PointF OriginalPoint(int hovered) {

@@ -140,9 +140,9 @@ namespace Signals_Basic.PlatformAnnounce
             // once a section boundary is reached in the direction of travel. In the 184 example,
             // 100/142 gives section 0.
             if (scrollPosition > 0)
-                currentIndex = (float)Math.Floor((float)scroll.Position / (float)this.Size.Height);
+                currentIndex = (float)Math.Floor((float)scroll.Position / this.Size.Height);
             else
-                currentIndex = (float)Math.Ceiling((float)scroll.Position / (float)this.Size.Height);
+                currentIndex = (float)Math.Ceiling((float)scroll.Position / this.Size.Height);
 
             if (PreviousIndex != currentIndex && onScrollTick != null)
                 onScrollTick(this, (int)currentIndex);

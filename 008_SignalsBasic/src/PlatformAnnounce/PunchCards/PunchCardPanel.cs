@@ -59,7 +59,7 @@ namespace Signals_Basic.PlatformAnnounce.PunchCards {
             Bitmap b = PCResources.numbers;
             NUMBERS = new Bitmap(b.Width, b.Height, PixelFormat.Format24bppRgb); //Regenerate using the desired PixelFormat type
             using (Graphics g = Graphics.FromImage(NUMBERS))
-                g.DrawImage((Image)b, new System.Drawing.Point(0,0)); //draw the bitmap onto the one which is desired
+                g.DrawImage(b, new System.Drawing.Point(0,0)); //draw the bitmap onto the one which is desired
             b.Dispose();  //destroy the old one
         }
 

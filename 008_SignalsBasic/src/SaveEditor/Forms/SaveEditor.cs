@@ -488,7 +488,7 @@ namespace Signals_Basic.SaveEditor.Forms
 				if (ob.obj != null)
 				{
 					Type blah = ob.obj.GetType();
-					FieldInfo field = (FieldInfo)ob.fieldInfo;
+					FieldInfo field = ob.fieldInfo;
 					ValueEditor ed = new ValueEditor(field, ob.obj, "Commit", field.Name, blah.Name);
 					this.editPanel.Controls.Add(ed);
 				}
