@@ -266,7 +266,7 @@ namespace RenviRen.Vehicles
 					}
 					// The running distance grows by each scanned track's length, so every signal
 					// or block boundary found later is measured from the front of the train.
-					distanceFromFront += (double)temp[i].Length;
+					distanceFromFront += temp[i].Length;
 				}
 			}
 		}
@@ -548,7 +548,7 @@ namespace RenviRen.Vehicles
 				{
 					if (this.CheckIfCallIsNecessaryForShunting())
 					{
-						this.TimeToCallForShunting = this.TimeOut.AddSeconds((double)this.simulation.RandomProvider.Next(30));
+						this.TimeToCallForShunting = this.TimeOut.AddSeconds(this.simulation.RandomProvider.Next(30));
 					}
 				}
 				Consist.TryPlaceDescriptor(this);
@@ -925,7 +925,7 @@ namespace RenviRen.Vehicles
 			value = value.Replace(" ", "");
 			foreach (char c in value)
 			{
-				int charCode = (int)c;
+				int charCode = c;
 				if (charCode >= 48)
 				{
 					if (charCode > 57 && charCode != 70)
