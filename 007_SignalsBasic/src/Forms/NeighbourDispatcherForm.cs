@@ -214,7 +214,7 @@ namespace Signals_Basic.Forms
             ToolStripMenuItem menuItem = sender as ToolStripMenuItem;
 
             AI_RouteAction action = menuItem.Tag as AI_RouteAction;
-            action.Dispatcher.AddStoppedTrain(action.Train.ID);
+            action.Dispatcher.AddHeldBackTrain(action.Train.ID);
         }
 
         private void AddHoldTrainMenuItem(AI_RouteAction action)
