@@ -1,9 +1,11 @@
+using System;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using RenviRen;
 using RenviRen.Interlocking;
 using RenviRen.Simulation;
+using RenviRen.Vehicles;
 using Signals_Basic.Forms;
 using Xunit;
 
@@ -31,6 +33,55 @@ namespace Signals.Tests
 
                 jobs.ContextMenuStrip.Show(jobs, Point.Empty);
                 Assert.Contains(jobs.ContextMenuStrip.Items.Cast<ToolStripItem>(), item => item.Text == "Cancel");
+                jobs.ContextMenuStrip.Close();
+                form.Disconnect();
+            }
+        }
+
+        /// <summary>Hold Back holds an entered train back at the gateway without stopping it.</summary>
+        [Fact]
+        public void HoldBackHoldsTheTrainBackWithoutStoppingIt()
+        {
+            OnTrainJobMenu((neighbour, train) => { }, (neighbour, train, entries) =>
+            {
+                entries.Single(item => item.Text == "Hold Back").PerformClick();
+                Assert.Contains(train.ID, neighbour.TrainsToBeHeldBack);
+                Assert.DoesNotContain(train.ID, neighbour.TrainsToBeStopped);
+            });
+        }
+
+        /// <summary>
+        /// Runs the shipped station until train 7914 has entered, gives the first neighbour a job
+        /// for it, readies the train with prepare, and hands the entries of that job's menu to check.
+        /// </summary>
+        private static void OnTrainJobMenu(Action<AIDispatcher, Consist> prepare, Action<AIDispatcher, Consist, ToolStripItem[]> check)
+        {
+            Sim sim = TestStation.LoadHengelo();
+            Consist train = null;
+            DateTime end = sim.timer.Now.AddMinutes(10);
+            while (train == null && sim.timer.Now < end)
+            {
+                sim.timer.Sync(sim.timer.Now.AddMilliseconds(500));
+                sim.Update();
+                train = sim.consistList.Consists.Values.Cast<Consist>().FirstOrDefault(c => c.ID == "7914");
+            }
+            Assert.NotNull(train);
+            AIDispatcher neighbour = sim.Neighbours[0];
+            Route route = sim.routeList.AsArray().Cast<Route>().First();
+            AI_RouteAction job = new AI_RouteAction(neighbour, route.StartSignal, route.EndButtonForRoute, route.LastTrack,
+                train.Guid, 0, Signal.AutoHandler.HandleType.NoCall);
+            neighbour.ToDoList.Add(job);
+            prepare(neighbour, train);
+
+            using (NeighbourDispatcherForm form = new NeighbourDispatcherForm(sim))
+            {
+                form.Show();
+                ListView jobs = (ListView)form.Controls.Find("dispatcherList", true)[0];
+                ((Button)form.Controls.Find(neighbour.Name, true)[0]).PerformClick();
+                jobs.Items.Cast<ListViewItem>().Single(item => item.Tag == job).Selected = true;
+
+                jobs.ContextMenuStrip.Show(jobs, Point.Empty);
+                check(neighbour, train, jobs.ContextMenuStrip.Items.Cast<ToolStripItem>().ToArray());
                 jobs.ContextMenuStrip.Close();
                 form.Disconnect();
             }

@@ -140,7 +140,7 @@ namespace Signals_Basic.Forms {
             ToolStripMenuItem item = sender as ToolStripMenuItem;
             AI_RouteAction action = item.Tag as AI_RouteAction;
 
-            action.Dispatcher.AddStoppedTrain(action.Train.ID);
+            action.Dispatcher.AddHeldBackTrain(action.Train.ID);
         }
 
         private void AddHoldTrainMenuItem(AI_RouteAction action) {
