@@ -50,6 +50,19 @@ namespace Signals.Tests
             });
         }
 
+        /// <summary>A train already held back is offered Continue, not Hold Back, and can still be held.</summary>
+        [Fact]
+        public void HeldBackTrainIsOfferedContinue()
+        {
+            OnTrainJobMenu((neighbour, train) => neighbour.AddHeldBackTrain(train.ID), (neighbour, train, entries) =>
+            {
+                string[] texts = entries.Select(item => item.Text).ToArray();
+                Assert.Contains("Continue", texts);
+                Assert.Contains("Hold", texts);
+                Assert.DoesNotContain("Hold Back", texts);
+            });
+        }
+
         /// <summary>
         /// Runs the shipped station until train 7914 has entered, gives the first neighbour a job
         /// for it, readies the train with prepare, and hands the entries of that job's menu to check.

@@ -87,7 +87,7 @@ namespace Signals_Basic.Forms {
                 RemoveHoldTrainMenuItem(action);
             }
 
-            if (!action.Dispatcher.TrainsToBeStopped.Contains(action.Train.ID)) {
+            if (!action.Dispatcher.TrainsToBeHeldBack.Contains(action.Train.ID)) {
                 AddHoldBackTrainMenuItem(action);
             }
             else {
