@@ -147,7 +147,7 @@ namespace Signals_Basic.Forms
                 result = true;
             }
 
-            if (!action.Dispatcher.TrainsToBeStopped.Contains(action.Train.ID))
+            if (!action.Dispatcher.TrainsToBeHeldBack.Contains(action.Train.ID))
             {
                 AddHoldBackTrainMenuItem(action);
                 result = true;
