@@ -424,13 +424,13 @@ namespace Signals_Basic.Forms
         case RRCrossingGroup.RRCrossingMode.ClosedAlarm:
           return 4;
         case RRCrossingGroup.RRCrossingMode.Opening:
-          return 3;
+          return 2;
         case RRCrossingGroup.RRCrossingMode.ClosedUnsafe:
           return 4;
         case RRCrossingGroup.RRCrossingMode.Open:
           return 0;
         case RRCrossingGroup.RRCrossingMode.Closing:
-          return 2;
+          return 3;
       }
 
       return 0;
