@@ -527,6 +527,7 @@ namespace Signals_Basic
         internal static SimLoadSave DeserializeFromFile(string filename)
         {
             System.Runtime.Serialization.IFormatter formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+            formatter.Binder = new SaveGameBinder();
             SimLoadSave result = null;
             using (System.IO.FileStream fs = new System.IO.FileStream(filename, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.None))
             using (Ionic.Zip.ZipInputStream s = new Ionic.Zip.ZipInputStream(fs))

@@ -1,8 +1,13 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Xml.Serialization;
 using RenviRen;
 using RenviRen.Serialization;
+using RenviRen.Simulation;
 using Xunit;
 
 namespace Signals.Tests
@@ -31,6 +36,39 @@ namespace Signals.Tests
             Assert.Equal("9f1c", loaded.routeData["S12-E4"].hash);
             Assert.Empty(loaded.consists);
             Assert.Equal("BOOM_1", loaded.sharedLightData[0].id);
+        }
+
+        [Fact]
+        public void TheGameLoadsItsOwnSaveAndRefusesOneNamingAForeignType()
+        {
+            // Hengelo saved with train 7914 on the line, as the Simulation menu's Save writes it.
+            Sim sim = TestStation.LoadHengelo();
+            sim.requestNotepadData += delegate(List<string> lines) { lines.Add("7914 late"); };
+            DateTime end = sim.timer.Now.AddMinutes(6);
+            while (sim.timer.Now < end)
+            {
+                sim.timer.Sync(sim.timer.Now.AddMilliseconds(500));
+                sim.Update();
+            }
+            SimLoadSave save = new SimLoadSave();
+            sim.Save(save);
+            string path = Path.GetTempFileName();
+            try
+            {
+                Signals_Basic.Main.SerializeToFile(save, path);
+                SimLoadSave loaded = Signals_Basic.Main.DeserializeFromFile(path);
+                Assert.Contains(loaded.consists.Values, c => c.id == "7914");
+                Assert.Equal("7914 late", loaded.coreSimData.notepadData.Single());
+
+                // The same save with a framework type that no save holds is refused as it is read.
+                save.delegateObjs.Add(new SimLoadSave.DelegateObj { obj = new SimLoadSave.ObjMetaData { value = new Version(1, 0) } });
+                Signals_Basic.Main.SerializeToFile(save, path);
+                Assert.Throws<SerializationException>(() => Signals_Basic.Main.DeserializeFromFile(path));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
         }
 
         [Fact]
