@@ -678,6 +678,7 @@ namespace Signals_Basic
 		internal static SimLoadSave DeserializeFromFile(string filename)
 		{
 			IFormatter formatter = new BinaryFormatter();
+			formatter.Binder = new SaveGameBinder();
 
 			SimLoadSave gettoshet = null;
 
