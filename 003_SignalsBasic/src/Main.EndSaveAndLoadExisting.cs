@@ -728,6 +728,7 @@ namespace Signals_Basic
 		internal static SimLoadSave DeserializeFromFile(string filename)
 		{
 			IFormatter formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+			formatter.Binder = new SaveGameBinder();
 			SimLoadSave ss = null;
 
 			using (FileStream originalFileStream = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.None))
