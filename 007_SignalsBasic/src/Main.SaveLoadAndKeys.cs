@@ -186,6 +186,7 @@ namespace Signals_Basic
         internal static SimLoadSave DeserializeFromFile(string filename)
         {
             IFormatter formatter = new BinaryFormatter();
+            formatter.Binder = new SaveGameBinder();
             SimLoadSave obj = null;
 
             using (FileStream fs = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.None))
