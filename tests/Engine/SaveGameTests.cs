@@ -5,7 +5,10 @@ using System.Linq;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Xml.Serialization;
+using Common.Helpers;
 using RenviRen;
+using RenviRen.GamePlay;
+using RenviRen.Interlocking;
 using RenviRen.Serialization;
 using RenviRen.Simulation;
 using Xunit;
@@ -93,6 +96,51 @@ namespace Signals.Tests
             Assert.Equal(2, read.Count);
             Assert.Equal(3, read["T101"]);
             Assert.Equal(0, read["T102"]);
+        }
+
+        [Fact]
+        public void ARouteActionOfAlmeloThatNeedsPermissionStillWaitsForItAfterLoading()
+        {
+            Sim sim = TestStation.LoadHengelo();
+            AIDispatcher almelo = sim.Neighbours.Find(n => n.ID == "AML");
+            almelo.ToDoList.Add(new AI_RouteAction(almelo, sim.SignalByName("AML1"), sim.EndButtonByName("102"),
+                sim.TrackByDescription("AML_1"), "", 1, Signal.AutoHandler.HandleType.Permission));
+
+            Sim loaded = SaveAndLoad(sim);
+
+            Assert.True(loaded.Neighbours.Find(n => n.ID == "AML").ToDoList[0].MustWaitOnPermission);
+        }
+
+        /// <summary>
+        /// Saves the simulation as Main.SaveSimulation does, through the binary file form, and loads it
+        /// into a new Hengelo as Main.LoadExisting does.
+        /// </summary>
+        private static Sim SaveAndLoad(Sim sim)
+        {
+            SimLoadSave save = new SimLoadSave();
+            sim.requestNotepadData += delegate (List<string> lines) { };
+            sim.Save(save);
+            BinaryFormatter formatter = new BinaryFormatter();
+            using (MemoryStream stream = new MemoryStream())
+            {
+                formatter.Serialize(stream, save);
+                stream.Position = 0;
+                save = (SimLoadSave)formatter.Deserialize(stream);
+            }
+
+            Sim loaded = new Sim(null, hengelo_data.Hengelo.ResourceManager, hengelo_data.NX_Hengelo.ResourceManager,
+                new DateTime(1974, 11, 15, 8, 5, 24), new LocalizationAgent("", "en"));
+            loaded.TempLoadData = save;
+            loaded.DPIScale = 1f;
+            Signals_Basic.SettingsAlt.SettingsOverride settings = new Signals_Basic.SettingsAlt.SettingsOverride(Signals_Basic.Properties.Settings.Default);
+            settings.Load(save);
+            loaded.Settings = settings;
+            loaded.Loading = true;
+            loaded.timeTableMetaData = save.timeTableMetaData;
+            loaded.timeTableFileName = save.timeTableFileName;
+            loaded.Load(false);
+            loaded.Load(save);
+            return loaded;
         }
     }
 }

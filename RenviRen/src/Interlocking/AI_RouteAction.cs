@@ -293,8 +293,7 @@ namespace RenviRen.Interlocking
 			TimeToCallCourtesy = data.TimeToCallCourtesy;
 			TimeToCallForPermission = data.TimeToCallForPermission;
 			TrainGUID = data.TrainGUID;
-			// HandleType is not part of the saved data and is left at its default value after
-			// restore.
+			HandleType = data.HandleType;
 			UniqueID = data.UniqueID;
 		}
 
@@ -336,6 +335,7 @@ namespace RenviRen.Interlocking
 				TimeToCallCourtesy = TimeToCallCourtesy,
 				TimeToCallForPermission = TimeToCallForPermission,
 				TrainGUID = TrainGUID,
+				HandleType = HandleType,
 				UniqueID = UniqueID
 			};
 		}

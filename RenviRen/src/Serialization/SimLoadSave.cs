@@ -635,6 +635,7 @@ namespace RenviRen.Serialization
             public DateTime TimeToCallCourtesy;
             public DateTime TimeToCallForPermission;
             public string TrainGUID;
+            public Signal.AutoHandler.HandleType HandleType;
             public string UniqueID;
         }
 
