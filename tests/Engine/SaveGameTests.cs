@@ -99,6 +99,25 @@ namespace Signals.Tests
         }
 
         [Fact]
+        public void AnEngineeringWorkerOnTheLineWhenSavedIsAnsweredAfterLoading()
+        {
+            // The first engineering work asks for its track now; the worker's call waits on BASA.
+            Sim sim = TestStation.LoadHengelo();
+            TestStation.Run(sim, 2);
+            sim.works.ToList()[0].StartTime = sim.timer.Now;
+            TestStation.Run(sim, 2);
+
+            Sim loaded = SaveAndLoad(sim);
+            EngineeringWorkItem work = loaded.works.ToList()[0];
+            Assert.True(work.Calling);
+
+            // The dispatcher refuses: the call ends and the worker asks again 2 to 4 minutes later.
+            loaded.commSystem.DynamicIncoming["BASA"].Peek().State = 6;
+            Assert.False(work.Calling);
+            Assert.True(work.StartTime > loaded.timer.Now.AddMinutes(1));
+        }
+
+        [Fact]
         public void ARouteActionOfAlmeloThatNeedsPermissionStillWaitsForItAfterLoading()
         {
             Sim sim = TestStation.LoadHengelo();

@@ -320,6 +320,7 @@ namespace RenviRen.GamePlay
                 data.type = (int)item.Type;
                 data.timeToComplainAboutElectrocution = item.TimeToComplainAboutElectrocution;
                 data.timeToEarth = item.TimeToEarth;
+                data.id = item.ID;
                 saveObj.engineeringWorks.Add(data);
             }
         }
@@ -332,8 +333,8 @@ namespace RenviRen.GamePlay
             EngineeringWorkItem.simulation = simulation;
             foreach (SimLoadSave.EngWorkData data in saveObj.engineeringWorks)
             {
-                // A loaded item gets no new ID, so its ID is whatever the parameterless
-                // constructor leaves.
+                // A loaded item gets no new ID: Load restores the saved one, which restored
+                // conversations name.
                 EngineeringWorkItem item = new EngineeringWorkItem();
                 item.Load(data, simulation);
                 works.Add(item);
@@ -782,6 +783,7 @@ namespace RenviRen.GamePlay
             timeToComplainAboutElectrocution = data.timeToComplainAboutElectrocution;
             timeToEarth = data.timeToEarth;
             type = (EngineeringWorkType)data.type;
+            id = data.id;
         }
 
         /// <summary>

@@ -1258,6 +1258,7 @@ namespace RenviRen.Serialization
             public bool complete;
             public DateTime timeToEarth;
             public DateTime timeToComplainAboutElectrocution;
+            public Guid id;
         }
 
         [Serializable]
