@@ -300,6 +300,14 @@ namespace Common.Helpers
                     {
                         parameters[i] = simulation;
                     }
+                    else if (toLoad[i].objType == "Consist")
+                    {
+                        parameters[i] = simulation.consistList.WithID(toLoad[i].obj);
+                    }
+                    else if (toLoad[i].objType == "MovementOrder")
+                    {
+                        parameters[i] = (MovementOrder)toLoad[i].value;
+                    }
                     else if (toLoad[i].objType == "Switch.State")
                     {
                         parameters[i] = (Switch.State)toLoad[i].value;
