@@ -169,6 +169,25 @@ namespace Signals.Tests
         }
 
         [Fact]
+        public void AllowingAnEngineeringWorkersRequestOnTheLocationPanelStartsTheWork()
+        {
+            Sim sim = TestStation.LoadHengelo();
+            TestStation.Run(sim, 2);
+
+            // The first engineering work asks for its track now; the worker's call waits on BASA.
+            RenviRen.GamePlay.EngineeringWorkItem work = sim.works.ToList()[0];
+            work.StartTime = sim.timer.Now;
+            TestStation.Run(sim, 2);
+            Assert.True(work.Calling);
+
+            // The dispatcher allows it and confirms: the work starts and the worker calls no more.
+            sim.commSystem.DynamicIncoming["BASA"].Peek().State = 4;
+            TestStation.Run(sim, 2);
+            Assert.True(work.Active);
+            Assert.False(work.Calling);
+        }
+
+        [Fact]
         public void APunchCardReadOnTrack11SendsItsDestinationToThePlatformDisplay()
         {
             Sim sim = LoadHengelo();

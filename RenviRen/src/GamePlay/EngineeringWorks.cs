@@ -583,7 +583,7 @@ namespace RenviRen.GamePlay
             if (Type == EngineeringWorkType.CatenaryEarthing)
             {
                 // earthing catenary
-                if (result == CommConversation.CommResult.Ack)
+                if (result == CommConversation.CommResult.Allow)
                 {
                     // ready
                     Active = true;
@@ -627,7 +627,7 @@ namespace RenviRen.GamePlay
             else
             {
                 // TrackPossession
-                if (result == CommConversation.CommResult.Ack)
+                if (result == CommConversation.CommResult.Allow)
                 {
                     // ready
                     Active = true;
