@@ -1,6 +1,9 @@
 using System.Collections.Generic;
+using System.Reflection;
 using System.Text;
+using RenviRen.Interlocking;
 using RenviRen.Interlocking.RouteSearching;
+using RenviRen.Simulation;
 using Xunit;
 
 namespace Signals.Tests
@@ -31,6 +34,18 @@ namespace Signals.Tests
             Assert.Equal(1, network.networkItems.Count);
             Assert.Equal("XZ", network.Get("XA").NeL);
             Assert.Equal("XB", network.Get("XA").NeR);
+        }
+
+        [Fact]
+        public void OverlapShorterThanNeededIsNotTakenForItsHigherPriority()
+        {
+            // An overlap of 300 meets the 200 a train route above 60 needs; a later one of 50 ranks higher.
+            Sim sim = TestStation.LoadHengelo();
+            Route longOverlap = new Route { OverlapDistance = 300, Priority = 1 };
+            Route shortOverlap = new Route { OverlapDistance = 50, Priority = 5 };
+            MethodInfo best = typeof(RouteList).GetMethod("FindBestOverlapRoute", BindingFlags.Instance | BindingFlags.NonPublic);
+
+            Assert.Same(longOverlap, best.Invoke(sim.routeList, new object[] { new List<Route> { longOverlap, shortOverlap }, 200 }));
         }
     }
 }

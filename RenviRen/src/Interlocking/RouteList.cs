@@ -4500,8 +4500,7 @@ namespace RenviRen.Interlocking
 
 		/// <summary>
 		/// Among routes at least neededlength long, it prefers higher priority with no more tracks
-		/// than the current pick. A route shorter than needed can still replace the pick here,
-		/// because the length is checked only for the first pick.
+		/// than the current pick. A route shorter than needed is never picked.
 		/// </summary>
 		internal Route FindBestOverlapRoute(List<Route> list, int neededlength)
 		{
@@ -4519,7 +4518,7 @@ namespace RenviRen.Interlocking
 						numberOfTracks = route.NumberOfTracks;
 					}
 				}
-				if (r != null)
+				if (r != null && route.OverlapDistance >= neededlength)
 				{
 					if (route.NumberOfTracks <= numberOfTracks)
 					{
