@@ -9,6 +9,7 @@ using Common.Helpers;
 using Common.VectorUI;
 using RenviRen.Comm;
 using RenviRen.GamePlay.AnnounceSystems;
+using RenviRen.Infrastructure.Crossings;
 using RenviRen.Gameplay.PunchCards;
 using RenviRen.Simulation;
 using RenviRen.UI.HengeloComm;
@@ -239,6 +240,27 @@ namespace Signals.Tests
 
             RenviRen.Infrastructure.Track platform = sim.TrackByDescription("HGL_1");
             Assert.InRange(platform.BuzzingDisabledUntil, sim.timer.Now.AddMinutes(4.5), sim.timer.Now.AddMinutes(5.5));
+        }
+
+        [Fact]
+        public void ACrossingReopenedAfterItsAlarmWaitsAgainBeforeItBecomesUnsafe()
+        {
+            Sim sim = LoadHengelo();
+            sim.Settings["CROSSINGUNSAFEEXPERT"] = true;
+            RRCrossingGroup group = sim.crossingGroups.Find(g => g.Name == "OW1");
+
+            // Kept closed (BUEDET), OW1 closes in 10 s, alarms 30 s later and turns unsafe 5 to 20 s after.
+            group.KeepClosed = true;
+            RunClock(sim, 70, () => group.Status == RRCrossingGroup.RRCrossingMode.ClosedUnsafe);
+            Assert.Equal(RRCrossingGroup.RRCrossingMode.ClosedUnsafe, group.Status);
+
+            // Let go (BUEDELT) it opens; kept closed again, its new alarm waits at least 5 s again.
+            group.KeepClosed = false;
+            RunClock(sim, 20, () => group.Status == RRCrossingGroup.RRCrossingMode.Open);
+            group.KeepClosed = true;
+            RunClock(sim, 60, () => group.Status == RRCrossingGroup.RRCrossingMode.ClosedAlarm);
+            RunClock(sim, 3);
+            Assert.Equal(RRCrossingGroup.RRCrossingMode.ClosedAlarm, group.Status);
         }
 
         /// <summary>The window thread on which the clock ticks, as on the program's window thread.</summary>

@@ -354,9 +354,9 @@ namespace RenviRen.Infrastructure.Crossings {
 
                 this.UpdateUI();
 
-                // Leaving the closed side clears the alarm start time. MaxValue means no alarm is
-                // pending.
-                if ((status == RRCrossingMode.Open) || (status == RRCrossingMode.Opening)) { this.TimeToStartAlarm = System.DateTime.MaxValue; }
+                // Leaving the closed side clears the alarm start time and the unsafe deadline.
+                // MaxValue means no alarm is pending.
+                if ((status == RRCrossingMode.Open) || (status == RRCrossingMode.Opening)) { this.TimeToStartAlarm = System.DateTime.MaxValue; this.TimeToBecomeUnsafe = System.DateTime.MaxValue; }
             }
         }
 
@@ -619,8 +619,8 @@ namespace RenviRen.Infrastructure.Crossings {
                 case RRCrossingMode.ClosedAlarm:
                     // A random unsafe delay is picked the first time an alarm tick runs.
                     // Random.Next excludes the upper bound, so the delay is between UnsafeMinTime
-                    // and UnsafeMaxTime − 1 seconds. Nothing here resets it to MaxValue, so a
-                    // later alarm reuses the old deadline.
+                    // and UnsafeMaxTime − 1 seconds. Opening resets it to MaxValue, so each
+                    // alarm picks its own delay.
                     if (TimeToBecomeUnsafe == System.DateTime.MaxValue) {
                         TimeToBecomeUnsafe = simulation.timer.Now.AddSeconds(simulation.RandomProvider.Next(UnsafeMinTime, UnsafeMaxTime));
                     }
