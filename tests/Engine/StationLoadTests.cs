@@ -1,5 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Windows.Forms;
+using Common.Debug;
 using Common.Helpers;
 using RenviRen;
 using RenviRen.Infrastructure;
@@ -147,6 +151,22 @@ namespace Signals.Tests
             Assert.True(stopped);
             // It still stands there, before the red signal at the platform's east end.
             Assert.Equal(platform, train.On.Last);
+        }
+
+        [Fact]
+        public void AnAutomaticSignalWithASwitchInItsBlockReportsTheFault()
+        {
+            Sim sim = TestStation.LoadHengelo();
+            string log = Path.GetTempFileName();
+            sim.Console = new DebugConsole(new Panel(), DockStyle.Fill, Color.Black, Color.White, Color.Yellow, Color.Red, false, log);
+
+            // An automatic signal at 102 would find switch 1 in its block, which an automatic block can't hold.
+            BlockSignal signal = new BlockSignal(0, Point.Empty, Signal.SignalType.Right, "102", 500, RenviRen.Direction.Right, null, null, 80);
+            signal.simulation = sim;
+
+            Assert.Empty(signal.FindBlockTracks());
+            Assert.Contains("Switch 'W1' encountered after automatic signal (102)", File.ReadAllText(log));
+            File.Delete(log);
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Resources;
+using Common.Debug;
 using Common.Helpers;
 using RenviRen.UI;
 using RenviRen.Interlocking;
@@ -141,8 +142,13 @@ namespace RenviRen.Infrastructure
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                // A configuration error leaves the block empty; it is reported on the debug console.
+                if (simulation.Console != null)
+                {
+                    simulation.Console.Write(e.Message, Severity.SEVERE);
+                }
             }
 
             if (result.Count > 0)
