@@ -168,5 +168,19 @@ namespace Signals.Tests
             Assert.Contains("Switch 'W1' encountered after automatic signal (102)", File.ReadAllText(log));
             File.Delete(log);
         }
+
+        [Fact]
+        public void ATwoCarUnitIsAnEmptyPassengerTrainOnlyWithoutItsPassengers()
+        {
+            Sim sim = TestStation.LoadHengelo();
+            RenviRen.TimeTable.TimeTableItem item = sim.schedule.reference.Find(i => i.Train_ID == "7914");
+
+            // 7914's one two-car unit, its passengers aboard.
+            RollingStockList unit = sim.schedule.GetVehicles(item, RenviRen.Vehicles.Direction.Right);
+
+            Assert.False(unit.IsEmptyPassengerTrain());
+            unit.UnLoadPassengers();
+            Assert.True(unit.IsEmptyPassengerTrain());
+        }
     }
 }

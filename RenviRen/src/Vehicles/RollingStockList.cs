@@ -227,11 +227,11 @@ namespace RenviRen.Vehicles
 
         public bool IsEmptyPassengerTrain()
         {
-            // True only when every vehicle is a loaded passenger car; an empty list gives true.
+            // True only when no vehicle is a loaded passenger car; an empty list gives true.
             bool retval = true;
             foreach (RollingStock rS in vehicles)
             {
-                if (rS.PassengerCar && rS.Loaded)
+                if (!(rS.PassengerCar && rS.Loaded))
                 {
                 }
                 else
