@@ -189,6 +189,43 @@ namespace Signals.Tests
         }
 
         [Fact]
+        public void ADriverWhoseWaitingAtAVirtualSignalCallIsHungUpUnansweredCallsAgainWithinSeconds()
+        {
+            Sim sim = LoadHengelo();
+
+            // Hengelo has no virtual signal: 7914 (08:10 from Almelo) is made to call about waiting
+            // at one by its call time set to now as it runs in; the call waits on a panel button.
+            RenviRen.Vehicles.Consist train = null;
+            string button = null;
+            sim.timer.SpeedMultiplier = 250;
+            sim.timer.Start();
+            while (button == null && sim.timer.Now < new DateTime(1974, 11, 15, 8, 30, 0))
+            {
+                Pump();
+                foreach (RenviRen.Vehicles.Consist c in sim.consistList.Consists.Values)
+                {
+                    if (c.ID == "7914") train = c;
+                }
+                if (train != null && !train.DriverCommunication) train.TimeToCallAboutBeingStoppedAtVirtualSignal = sim.timer.Now;
+                foreach (KeyValuePair<string, CommQueue<CommConversation>> queue in sim.commSystem.DynamicIncoming)
+                {
+                    if (queue.Value.Count > 0 && queue.Value.Peek().Type == CommConversation.ConversationType.TrainWaitingAtVirtualSignal) button = queue.Key;
+                }
+            }
+            sim.timer.Pause();
+            Assert.NotNull(button);
+            CommConversation call = sim.commSystem.DynamicIncoming[button].Peek();
+            DateTime retry = DateTime.MinValue;
+            call.OnResult += delegate { retry = train.TimeToCallAboutBeingStoppedAtVirtualSignal; };
+
+            // Picked up, then hung up with END before the driver's report is acknowledged.
+            sim.hglLocationForm.Press(button, false, "");
+            sim.hglLocationForm.Press("END", false, "");
+
+            Assert.InRange(retry, sim.timer.Now, sim.timer.Now.AddSeconds(20));
+        }
+
+        [Fact]
         public void APunchCardReadOnTrack11SendsItsDestinationToThePlatformDisplay()
         {
             Sim sim = LoadHengelo();

@@ -318,13 +318,12 @@ namespace RenviRen.Vehicles
         }
 
         /// <summary>
-        /// Any real answer brings a call back in 10 seconds up to the departure delay. Silence
-        /// makes the driver wait 8 to 12 minutes, which is the reverse of the other virtual signal
-        /// handlers.
+        /// An unanswered call is retried in 10 seconds up to the departure delay, as in the other
+        /// virtual signal handlers. Any real answer makes the driver wait 8 to 12 minutes.
         /// </summary>
         private void StoppedAtVirtualSignalResult(CommConversation.CommResult result)
         {
-            if (result != CommConversation.CommResult.Indeterminate)
+            if (result == CommConversation.CommResult.Indeterminate)
             {
                 this.TimeToCallAboutBeingStoppedAtVirtualSignal = simulation.FutureSeconds(10, DEPARTUREDELAY_NON_PASSENGERS);
             }
