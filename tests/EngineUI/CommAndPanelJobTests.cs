@@ -243,6 +243,23 @@ namespace Signals.Tests
         }
 
         [Fact]
+        public void StopHaltsThePlatformDisplayAtItsNextCodeAndResetSendsItTo50()
+        {
+            Sim sim = LoadHengelo();
+            PlatformAnnounceSystem console = sim.AnnouncementConsoles.Values.First();
+            console.Command("11");
+            console.Destination = 12;
+
+            console.ReadKeyPad();
+            console.Command("CONTROL_STOP");
+            Assert.Equal(49, console.Tracks[0, 0].TargetPlatformCode);
+
+            console.ReadKeyPad();
+            console.Command("CONTROL_RESET");
+            Assert.Equal(50, console.Tracks[0, 0].TargetPlatformCode);
+        }
+
+        [Fact]
         public void F5PutsADangerLabelOnAGroupButtonWhichThenStaysUnpressedUntilF6TakesItOff()
         {
             Sim sim = LoadHengelo();

@@ -532,15 +532,13 @@ namespace RenviRen.GamePlay.AnnounceSystems
             }
             if (command == "CONTROL_STOP")
             {
-                // The stop command calls Reset and the reset command calls Stop, so each button
-                // runs the other's routine.
                 StopButton = !StopButton;
-                Reset();
+                Stop();
             }
             if (command == "CONTROL_RESET")
             {
                 ResetButton = !ResetButton;
-                Stop();
+                Reset();
             }
             // Any two-character command is treated as a cell key, such as "23" for group 2, sub 3.
             // A non-digit throws.
