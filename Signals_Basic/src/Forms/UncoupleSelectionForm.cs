@@ -404,7 +404,7 @@ namespace Signals_Basic.Forms {
 
 			float x, y;
 
-			if (this.Direction == Direction.Left) {
+			if (this.vehicles.ReferenceDirection == Direction.Left) {
 				x = rectangleA.Right + ((float)(rectangleB.Left - rectangleA.Right) / 2) - ORIGINAL_ARROW_WIDTH / 2;
 			} else {
 				x = rectangleB.Right + ((float)(rectangleA.Left - rectangleB.Right) / 2) - ORIGINAL_ARROW_WIDTH / 2;
