@@ -2,8 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
+using System.Windows.Forms;
 using System.Xml.Serialization;
 using Common.Helpers;
 using RenviRen;
@@ -11,6 +13,7 @@ using RenviRen.GamePlay;
 using RenviRen.Interlocking;
 using RenviRen.Serialization;
 using RenviRen.Simulation;
+using Signals_Basic.SaveEditor.Forms;
 using Xunit;
 
 namespace Signals.Tests
@@ -72,6 +75,54 @@ namespace Signals.Tests
             {
                 File.Delete(path);
             }
+        }
+
+        [Fact]
+        public void TheSaveEditorKeepsEditsToFieldsOfStructsAndOfListedAndQueuedStructs()
+        {
+            string path = Path.GetTempFileName();
+            SimLoadSave save = new SimLoadSave();
+            save.sharedLightData.Add(new SimLoadSave.SharedLightData { id = "BOOM_1" });
+            save.commSystemData.outgoing = new Queue<SimLoadSave.ConversationData>();
+            save.commSystemData.outgoing.Enqueue(new SimLoadSave.ConversationData { id = "7914" });
+            Signals_Basic.Main.SerializeToFile(save, path);
+
+            using (SaveEditor editor = new SaveEditor())
+            {
+                editor.Show();
+                Call(editor, "LoadBinary", path);
+                Call(editor, "MakeTree");
+                Edit(editor, "5", "coreSimData", "revokationCount");
+                Edit(editor, "True", "sharedLightData", "BOOM_1", "previousLit");
+                Edit(editor, "True", "commSystemData", "outgoing", "7914", "answered");
+                Call(editor, "SaveBinary", path);
+            }
+
+            SimLoadSave saved = Signals_Basic.Main.DeserializeFromFile(path);
+            File.Delete(path);
+            Assert.Equal(5, saved.coreSimData.revokationCount);
+            Assert.True(saved.sharedLightData[0].previousLit);
+            Assert.True(saved.commSystemData.outgoing.Peek().answered);
+        }
+
+        private static void Call(SaveEditor editor, string method, params object[] arguments)
+        {
+            typeof(SaveEditor).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(editor, arguments);
+        }
+
+        /// <summary>Selects the node at the given path of names in the editor's tree, types value and commits it.</summary>
+        private static void Edit(SaveEditor editor, string value, params string[] names)
+        {
+            TreeView tree = (TreeView)editor.Controls.Find("tree", true)[0];
+            TreeNodeCollection nodes = tree.Nodes;
+            foreach (string name in names)
+            {
+                tree.SelectedNode = nodes.Cast<TreeNode>().Single(node => node.Text == name);
+                nodes = tree.SelectedNode.Nodes;
+            }
+            Control valueEditor = editor.Controls.Find("editPanel", true)[0].Controls[0];
+            valueEditor.Controls.OfType<TextBox>().Single().Text = value;
+            valueEditor.Controls.OfType<Button>().Single().PerformClick();
         }
 
         [Fact]

@@ -32,6 +32,12 @@ namespace Signals_Basic.SaveEditor.Forms
 
 		private SimLoadSave simData;
 
+		/// <summary>
+		/// The tree's values of struct type are boxed copies, so edits to their fields reach the
+		/// save only when SaveBinary runs these, inner values before the ones holding them.
+		/// </summary>
+		private readonly List<Action> writeBacks = new List<Action>();
+
 		protected override void Dispose(bool disposing)
 		{
 			if (disposing && (components != null))
@@ -166,6 +172,7 @@ namespace Signals_Basic.SaveEditor.Forms
 			if (this.simData != null)
 			{
 				this.tree.Nodes.Clear();
+				this.writeBacks.Clear();
 				Type type = this.simData.GetType();
 				FieldInfo[] types = type.GetFields();
 
@@ -261,6 +268,7 @@ namespace Signals_Basic.SaveEditor.Forms
 															this.CreateNode(tInfoItem, tNode, obj);
 															node.Nodes.Add(tNode);
 														}
+														this.writeBacks.Add(() => f.SetValue(reference, obj));
 													}
 													else
 													{
@@ -270,9 +278,11 @@ namespace Signals_Basic.SaveEditor.Forms
 														if (objType.Name.StartsWith("List"))
 														{
 															myEnumerable = obj as System.Collections.IEnumerable;
+															int index = 0;
 
 															foreach (object blahObj in myEnumerable)
 															{
+																int i = index++;
 																FieldInfo[] fields = blahObj.GetType().GetFields();
 																FieldInfo suitable = this.SuitableName(fields);
 																TreeNode tNode = new TreeNode(FieldName(suitable, blahObj));
@@ -286,6 +296,7 @@ namespace Signals_Basic.SaveEditor.Forms
 																}
 
 																node.Nodes.Add(tNode);
+																this.writeBacks.Add(() => ((System.Collections.IList)obj)[i] = blahObj);
 															}
 														}
 														else
@@ -314,8 +325,10 @@ namespace Signals_Basic.SaveEditor.Forms
 																if (objType.Name.StartsWith("Queue"))
 																{
 																	myEnumerable = obj as System.Collections.IEnumerable;
+																	List<object> items = new List<object>();
 																	foreach (object blahObj in myEnumerable)
 																	{
+																		items.Add(blahObj);
 																		FieldInfo[] fields = blahObj.GetType().GetFields();
 																		FieldInfo suitable = this.SuitableName(fields);
 																		TreeNode tNode = new TreeNode(FieldName(suitable, blahObj));
@@ -329,6 +342,15 @@ namespace Signals_Basic.SaveEditor.Forms
 																		}
 																		node.Nodes.Add(tNode);
 																	}
+																	// A queue has no setter by position, so it is refilled in order.
+																	this.writeBacks.Add(() =>
+																	{
+																		objType.GetMethod("Clear").Invoke(obj, null);
+																		foreach (object item in items)
+																		{
+																			objType.GetMethod("Enqueue").Invoke(obj, new object[] { item });
+																		}
+																	});
 																}
 															}
 														}
@@ -464,6 +486,10 @@ namespace Signals_Basic.SaveEditor.Forms
 			{
 				try
 				{
+					foreach (Action writeBack in this.writeBacks)
+					{
+						writeBack();
+					}
 					Main.SerializeToFile(this.simData, path);
 				}
 				catch (Exception ex)
