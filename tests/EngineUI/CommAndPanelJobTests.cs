@@ -251,8 +251,10 @@ namespace Signals.Tests
             console.Destination = 12;
 
             console.ReadKeyPad();
+            console.Tracks[0, 0].TargetTrainType = 3;
             console.Command("CONTROL_STOP");
             Assert.Equal(49, console.Tracks[0, 0].TargetPlatformCode);
+            Assert.Equal(1, console.Tracks[0, 0].TargetTrainType);
 
             console.ReadKeyPad();
             console.Command("CONTROL_RESET");

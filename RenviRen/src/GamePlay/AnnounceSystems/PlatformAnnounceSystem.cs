@@ -361,7 +361,7 @@ namespace RenviRen.GamePlay.AnnounceSystems
                 }
                 else if (Tracks[p.X, p.Y].TargetTrainType > Tracks[p.X, p.Y].CurrentPlatformTrainType)
                 {
-                    Tracks[p.X, p.Y].CurrentPlatformTrainType++;
+                    Tracks[p.X, p.Y].TargetTrainType = Tracks[p.X, p.Y].CurrentPlatformTrainType + 1;
                 }
             }
             // Completion is checked in a second pass so that every target is updated before any is
