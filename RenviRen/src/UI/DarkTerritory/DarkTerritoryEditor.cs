@@ -74,7 +74,6 @@ namespace RenviRen.UI.DarkTerritory
 
 			timer.Interval = 400;
 			timer.Tick += new EventHandler(timer_Tick);
-			timer.Start();
 			{
 				try {
 					this.Graphic = simulation.GetUIGraphic(areaName);
@@ -96,6 +95,7 @@ namespace RenviRen.UI.DarkTerritory
 				this.RecomputePossibleTracks();
 				this.Render();
 			}
+			timer.Start();
 		}
 		#region IDisposable Members
 
