@@ -61,5 +61,36 @@ namespace Signals.Tests
             Assert.Equal(Direction.Right, behind.CurrentDirection);
             Assert.True(sim.consistList.CouplersMatch(behind, ahead));
         }
+
+        [Fact]
+        public void UncoupledHalvesKeepTheTrainTypeWhileTheyStandAtTheRedSignal()
+        {
+            Sim sim = TestStation.LoadHengelo();
+
+            // 1739 (IC, five cars) comes in from Enschede on 101 to platform 2 and stops before 103 at red.
+            RenviRen.RouteModeGroup group = sim.RouteModeGroups["HGL"];
+            group.SetSignal(sim.SignalByName("101"));
+            group.SetEndButton(sim.EndButtonByName("103"));
+            Consist train = null;
+            while ((train == null || train.Speed > 0 || train.On.Last.Description != "HGL_2") && sim.timer.Now < new DateTime(1974, 11, 15, 8, 40, 0))
+            {
+                sim.timer.Sync(sim.timer.Now.AddMilliseconds(500));
+                sim.Update();
+                train = null;
+                foreach (Consist c in sim.consistList.Consists.Values) if (c.ID == "1739") train = c;
+            }
+            Assert.NotNull(train);
+            // The clock, started again as the trains first moved, stops: only the test moves it, so the uncouple runs once.
+            sim.timer.Pause();
+
+            // Two cars go off as 91739 (not in the timetable), three stay as 1739, both still facing 103.
+            train.CurrentOrders.AddLast(new UncoupleOrder(0, train.ID, -1, "HGL_2", "Hengelo", "1739", "91739", 2,
+                train.CurrentDirection, train.CurrentDirection, 0, 0, false, false, -1));
+            // Past the two minutes after which the coworker reminds of a train waiting at 103.
+            Assert.Null(Record.Exception(() => TestStation.Run(sim, 150)));
+            List<string> types = new List<string>();
+            foreach (Consist c in sim.consistList.Consists.Values) if (c.ID == "1739" || c.ID == "91739") types.Add(c.Train_Type);
+            Assert.Equal(new[] { "IC", "IC" }, types);
+        }
     }
 }

@@ -948,6 +948,11 @@ namespace RenviRen.Vehicles
                 resultant.StartNX = resultTrain.Start_NX;
                 resultant.EndNX = resultTrain.End_NX;
                 resultant.SteeringID = resultTrain.Steering_ID;
+                resultant.Train_Type = resultTrain.Train_Type;
+            }
+            else
+            {
+                resultant.Train_Type = consist.Train_Type;
             }
 
 
@@ -1561,19 +1566,23 @@ namespace RenviRen.Vehicles
                 if (LeftNewTrain != null)
                 {
                     Left.Physics = this.simulation.consistList.ConsistPhysics(LeftNewTrain.TrainModel);
+                    Left.Train_Type = LeftNewTrain.Train_Type;
                 }
                 else
                 {
                     Left.Physics = consist.Physics;
+                    Left.Train_Type = consist.Train_Type;
                 }
                 if (RightNewTrain != null)
                 {
 
                     Right.Physics = this.simulation.consistList.ConsistPhysics(RightNewTrain.TrainModel);
+                    Right.Train_Type = RightNewTrain.Train_Type;
                 }
                 else
                 {
                     Right.Physics = consist.Physics;
+                    Right.Train_Type = consist.Train_Type;
                 }
 
                 //mo's toekennen
