@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Concurrent;
 using System.Globalization;
+using System.Linq;
 using System.Resources;
 using System.Threading;
 using Common.Helpers;
 using RenviRen.Simulation;
+using RenviRen.Vehicles;
 
 // Windows Forms under Mono is not safe with forms made on several threads at once: one test at a time.
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
@@ -56,6 +58,21 @@ namespace Signals.Tests
                 Thread.Sleep(50);
                 System.Windows.Forms.Application.DoEvents();
             }
+        }
+
+        /// <summary>Runs the simulation until train 7914 has entered, at most ten minutes.</summary>
+        internal static Consist Enter7914(Sim sim)
+        {
+            Consist train = null;
+            DateTime end = sim.timer.Now.AddMinutes(10);
+            while (train == null && sim.timer.Now < end)
+            {
+                sim.timer.Sync(sim.timer.Now.AddMilliseconds(500));
+                sim.Update();
+                train = sim.consistList.Consists.Values.Cast<Consist>().FirstOrDefault(c => c.ID == "7914");
+            }
+            Xunit.Assert.NotNull(train);
+            return train;
         }
     }
 

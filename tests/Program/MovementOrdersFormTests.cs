@@ -23,7 +23,7 @@ namespace Signals.Tests
             // The player's "expert" choice: staffing without the confirmation question.
             sim.Settings["STAFFCONFIRMEXPERT"] = true;
 
-            Consist train = Enter7914(sim);
+            Consist train = TestStation.Enter7914(sim);
 
             using (MovementOrdersForm form = new MovementOrdersForm(sim, null))
             {
@@ -48,7 +48,7 @@ namespace Signals.Tests
         public void TheUncoupleArrowPointsAtTheCouplerGapWhenTheFormFacesAgainstTheVehicleList()
         {
             Sim sim = TestStation.LoadHengelo();
-            Consist train = Enter7914(sim);
+            Consist train = TestStation.Enter7914(sim);
             // Two units coupled, listed leftwards, the second of half length; the form faces the train's way.
             RollingStockList vehicles = new RollingStockList(train.Vehicles, train.Vehicles, Direction.Left);
             vehicles[1].Length /= 2;
@@ -60,21 +60,6 @@ namespace Signals.Tests
                 double middle = Enumerable.Range(0, picture.Width).Where(x => picture.GetPixel(x, 5).ToArgb() == Color.FromArgb(246, 191, 191).ToArgb()).Average();
                 Assert.InRange(middle, form.VehicleRectangles[1].Right - 1, form.VehicleRectangles[0].Left + 1);
             }
-        }
-
-        /// <summary>Runs the simulation until train 7914 has entered, at most ten minutes.</summary>
-        private static Consist Enter7914(Sim sim)
-        {
-            Consist train = null;
-            DateTime end = sim.timer.Now.AddMinutes(10);
-            while (train == null && sim.timer.Now < end)
-            {
-                sim.timer.Sync(sim.timer.Now.AddMilliseconds(500));
-                sim.Update();
-                train = sim.consistList.Consists.Values.Cast<Consist>().FirstOrDefault(c => c.ID == "7914");
-            }
-            Assert.NotNull(train);
-            return train;
         }
     }
 }

@@ -70,15 +70,7 @@ namespace Signals.Tests
         private static void OnTrainJobMenu(Action<AIDispatcher, Consist> prepare, Action<AIDispatcher, Consist, ToolStripItem[]> check)
         {
             Sim sim = TestStation.LoadHengelo();
-            Consist train = null;
-            DateTime end = sim.timer.Now.AddMinutes(10);
-            while (train == null && sim.timer.Now < end)
-            {
-                sim.timer.Sync(sim.timer.Now.AddMilliseconds(500));
-                sim.Update();
-                train = sim.consistList.Consists.Values.Cast<Consist>().FirstOrDefault(c => c.ID == "7914");
-            }
-            Assert.NotNull(train);
+            Consist train = TestStation.Enter7914(sim);
             AIDispatcher neighbour = sim.Neighbours[0];
             Route route = sim.routeList.AsArray().Cast<Route>().First();
             AI_RouteAction job = new AI_RouteAction(neighbour, route.StartSignal, route.EndButtonForRoute, route.LastTrack,
