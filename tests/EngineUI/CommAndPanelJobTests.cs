@@ -226,6 +226,23 @@ namespace Signals.Tests
         }
 
         [Fact]
+        public void ADriverAskingForTurnaroundAccessIsOfferedAnAllowAndADenyReplyThatReadApart()
+        {
+            Sim sim = LoadHengelo();
+            List<string> replies = new List<string>();
+            sim.commSystem.buttonRequested += delegate (object sender, string text, int next, CommConversation c) { replies.Add(text); };
+
+            // Hengelo has no virtual signal: 7914's driver is made to ask on HGL_1, past his introduction.
+            CommConversation call = new CommConversation(null, CommConversation.ConversationType.VSignal_RequestTurnaroundAccess, "7914", "HGL_1", sim);
+            call.State = 2;
+            RunClock(sim, 10, () => replies.Count == 2);
+
+            Assert.Equal(2, replies.Count);
+            Assert.NotEqual(replies[0], replies[1]);
+            Assert.DoesNotContain(replies, reply => reply.Contains("not found"));
+        }
+
+        [Fact]
         public void APunchCardReadOnTrack11SendsItsDestinationToThePlatformDisplay()
         {
             Sim sim = LoadHengelo();

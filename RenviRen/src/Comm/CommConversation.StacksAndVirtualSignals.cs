@@ -875,10 +875,8 @@ namespace RenviRen.Comm {
                 case 2: // Request
                     if(Delay(3000, 1000)) {
                         commSystem.FloatBit(thisName, "NetworkStack_RequestTurnaroundAccess_Initial", this);
-                        commSystem.RequestButton("NetworkStack_RequestTurnaroundAccess_Response", 3, this);
-                        // Both buttons use the same label text, so only the target state tells
-                        // them apart. State 3 leads to Allow and state 4 leads to Deny.
-                        commSystem.RequestButton("NetworkStack_RequestTurnaroundAccess_Response", 4, this);
+                        commSystem.RequestButton("NetworkStack_RequestTurnaroundAccess_Allow", 3, this);
+                        commSystem.RequestButton("NetworkStack_RequestTurnaroundAccess_Deny", 4, this);
                     }
                     break;
 
