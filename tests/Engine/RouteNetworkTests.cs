@@ -47,5 +47,20 @@ namespace Signals.Tests
 
             Assert.Same(longOverlap, best.Invoke(sim.routeList, new object[] { new List<Route> { longOverlap, shortOverlap }, 200 }));
         }
+
+        [Fact]
+        public void SuperRoutesOnACircleGoRoundItOnce()
+        {
+            // 102 and 104 on a circle with no end buttons: the shunt route from each ends at the other.
+            Sim sim = TestStation.LoadHengelo();
+            StringBuilder log = new StringBuilder();
+            RouteNetwork circle = new RouteNetwork(sim, "S102,TES_1,THGL_1\r\nTHGL_1,S102,S104\r\nS104,THGL_1,TES_1\r\nTES_1,S104,S102\r\n", ref log);
+
+            RouteList routes = new RouteList(sim, circle);
+
+            SuperRoute round = Assert.Single(routes.SuperRoutes, s => s[0].StartSignal.Description == "102");
+            Assert.Equal(2, round.Count);
+            Assert.Equal("102", round[1].EndSignalForRoute.Description);
+        }
     }
 }

@@ -289,8 +289,8 @@ namespace RenviRen.Interlocking
 
 		/// <summary>
 		/// Depth first over chains of routes, starting at shunt signals. Every chain of two or more
-		/// parts that passes IsValidSuperRouteDE is recorded. The recursion has no depth limit and
-		/// relies on the network having no loops.
+		/// parts that passes IsValidSuperRouteDE is recorded. A chain goes on only from a signal that
+		/// starts none of its parts yet, so a loop of routes ends the search.
 		/// </summary>
 		private void FindSuperRoutesForSignal(Signal s, List<Route> temp)
 		{
@@ -308,7 +308,8 @@ namespace RenviRen.Interlocking
 						this.superRoutes.Add(sr);
 					}
 				}
-				FindSuperRoutesForSignal(end.EndSignalForRoute, toTest);
+				if (!toTest.Exists(delegate(Route r) { return r.StartSignal == end.EndSignalForRoute; }))
+					FindSuperRoutesForSignal(end.EndSignalForRoute, toTest);
 			}
 		}
 
