@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Reflection;
 using System.Text;
 using RenviRen.Interlocking;
@@ -46,6 +47,21 @@ namespace Signals.Tests
             MethodInfo best = typeof(RouteList).GetMethod("FindBestOverlapRoute", BindingFlags.Instance | BindingFlags.NonPublic);
 
             Assert.Same(longOverlap, best.Invoke(sim.routeList, new object[] { new List<Route> { longOverlap, shortOverlap }, 200 }));
+        }
+
+        [Fact]
+        public void SuperRoutesAreFoundPastARouteWithoutAnEndButton()
+        {
+            // A route file whose first route runs from 106 over ES_2 to the panel's edge, with no end button.
+            Sim sim = TestStation.LoadHengelo();
+            sim.routeList.LoadRoutes(new MemoryStream(Encoding.UTF8.GetBytes(
+                "<Routes><Route MD5=\"EDGE\" StartSignalNumber=\"106\" Fleetable=\"False\"><Item Type=\"Track\">ES_2</Item></Route>"
+                + "<Route MD5=\"TO101\" StartSignalNumber=\"106\" EndSignalNumber=\"101\" Fleetable=\"False\" /></Routes>")));
+
+            sim.routeList.LoadSuperRoutes("<SuperRoutes><SuperRoute description=\"106-101\"><Part StartSignal=\"106\" EndSignal=\"101\" /></SuperRoute></SuperRoutes>");
+
+            SuperRoute loaded = sim.routeList.SuperRoutes[sim.routeList.SuperRoutes.Count - 1];
+            Assert.Equal("TO101", Assert.Single(loaded).Hash);
         }
 
         [Fact]

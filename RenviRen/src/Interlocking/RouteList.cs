@@ -1201,7 +1201,7 @@ namespace RenviRen.Interlocking
 					// none matches, null is added.
 					foreach (Route r in this)
 					{
-						if (r.EndButtonForRoute.FriendlyName == endEndButton)
+						if (r.EndButtonForRoute != null && r.EndButtonForRoute.FriendlyName == endEndButton)
 						{
 							if (r.StartSignal.Description == startSignal)
 							{
