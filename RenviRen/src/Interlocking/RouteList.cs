@@ -106,6 +106,9 @@ namespace RenviRen.Interlocking
 			//RouteStart for true cover signals
 			foreach (Signal s in simulation.signals)
 			{
+				if (s.StartTrack == null)
+					s.StartTrack = network.FindSignalStartTrack(s);
+
 				if (s.IsCoverSignal && s.CoverSignalPartner != null)
 				{
 					s.FirstTrack = s.CoverSignalPartner.StartTrack;
@@ -115,9 +118,6 @@ namespace RenviRen.Interlocking
 					s.StartTrack.onCascadeChange += new OnCascadeChange(StartTrack_onCascadeChange);
 					s.StartTrack.onRouteStatusChange += new OnRouteStatusChange(StartTrack_onRouteStatusChange);
 				}
-
-				if (s.StartTrack == null)
-					s.StartTrack = network.FindSignalStartTrack(s);
 			}
 			#endregion
 
