@@ -1,10 +1,13 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Text;
+using RenviRen;
 using RenviRen.Interlocking;
 using RenviRen.Interlocking.RouteSearching;
 using RenviRen.Simulation;
+using RenviRen.UI.Buttons;
 using Xunit;
 
 namespace Signals.Tests
@@ -77,6 +80,29 @@ namespace Signals.Tests
             SuperRoute round = Assert.Single(routes.SuperRoutes, s => s[0].StartSignal.Description == "102");
             Assert.Equal(2, round.Count);
             Assert.Equal("102", round[1].EndSignalForRoute.Description);
+        }
+
+        [Fact]
+        public void SuperRouteRequestedAgainWithinTheRelayDelayIsRefused()
+        {
+            // Shunting from 102 to ES1 as one super route: 102 to 104, then 104 to ES1.
+            Sim sim = TestStation.LoadHengelo();
+            List<Route> shunts = sim.routeList.Cast<Route>().Where(r => r.TypeOfRoute == Route.RouteType.Shunt).ToList();
+            SuperRoute toES1 = new SuperRoute(new List<Route>
+            {
+                shunts.Single(r => r.StartSignal.Description == "102" && r.EndButtonForRoute.FriendlyName == "104"),
+                shunts.Single(r => r.StartSignal.Description == "104" && r.EndButtonForRoute.FriendlyName == "ES1")
+            });
+            sim.routeList.SuperRoutes.Add(toES1);
+            Signal start = sim.SignalByName("102");
+            EndButton es1 = sim.EndButtonByName("ES1");
+
+            RouteList.CallRouteGermany(start, null, es1, Route.RouteType.Shunt, false, false, false, false, false);
+            RouteList.CallRouteGermany(start, null, es1, Route.RouteType.Shunt, false, false, false, false, false);
+
+            Assert.Equal(2, sim.routeList.ToCallShuntRoutes.Count);
+            TestStation.Run(sim, 20);
+            Assert.True(start.IsProceed);
         }
     }
 }

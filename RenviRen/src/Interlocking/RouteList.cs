@@ -2661,9 +2661,18 @@ namespace RenviRen.Interlocking
 					if (aFailed == true)
 					{
 						// The parts are queued from last to first, so the far end is prepared
-						// first.
+						// first. Their tracks are marked as being prepared right away, so a
+						// repeated request is refused while the parts are queued.
 						for (int i = supRoute.Count - 1; i >= 0; i--)
 						{
+							foreach (RouteItem ri in supRoute[i])
+							{
+								if (ri.AsObject is Track)
+								{
+									ri.AsTrack.routePrep = supRoute[i];
+									ri.AsTrack.routePrepTimer = simulation.timer.Now;
+								}
+							}
 							RouteSettingVariables rsv = new RouteSettingVariables();
 							rsv.ViaRouteRequested = ViaRouteRequested;
 							rsv.RouteToCatlessTrackRequested = AllowToCatenaryLessTrack;
