@@ -181,6 +181,20 @@ namespace Signals.Tests
             Assert.True(loaded.Neighbours.Find(n => n.ID == "AML").ToDoList[0].MustWaitOnPermission);
         }
 
+        [Fact]
+        public void ASaveWhoseQueuedRouteTheStationNoLongerHasStillLoads()
+        {
+            // A route waiting on its relay that the station's routes no longer hold: its hash matches none.
+            Sim sim = TestStation.LoadHengelo();
+            Route gone = new Route(sim.routeList.Cast<Route>().First(r => r.StartSignal.Description == "102"));
+            gone.AddTrack(sim.TrackByDescription("ES_1"));
+            sim.routeList.ToCallShuntRoutes.Add(gone, new RouteList.RouteSettingVariables());
+
+            Sim loaded = SaveAndLoad(sim);
+
+            Assert.Empty(loaded.routeList.ToCallShuntRoutes);
+        }
+
         /// <summary>
         /// Saves the simulation as Main.SaveSimulation does, through the binary file form, and loads it
         /// into a new Hengelo as Main.LoadExisting does.

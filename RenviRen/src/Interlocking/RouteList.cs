@@ -1493,11 +1493,14 @@ namespace RenviRen.Interlocking
 			{
 				this.RouteLockTrackChain.Add(simulation.TrackByDescription(s));
 			}
-			// A hash that no longer exists would add a null key and throw.
+			// A hash that no longer exists is skipped, as a null key would throw.
 			foreach (KeyValuePair<string, RouteSettingVariables> s in saveObj.coreSimData.toCallShuntRoutes )
 			{
 				Route r = RouteWithHash(s.Key);
-				ToCallShuntRoutes.Add(r, s.Value);
+				if (r != null)
+				{
+					ToCallShuntRoutes.Add(r, s.Value);
+				}
 			}
 		}
 		void LoadWatchList(string identifier, List<Route> watchList, SimLoadSave saveObj)
