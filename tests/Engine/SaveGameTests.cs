@@ -184,15 +184,18 @@ namespace Signals.Tests
         [Fact]
         public void ASaveWhoseQueuedRouteTheStationNoLongerHasStillLoads()
         {
-            // A route waiting on its relay that the station's routes no longer hold: its hash matches none.
+            // A route waiting on its relay, and prepared, that the station's routes no longer hold: its hash matches none.
             Sim sim = TestStation.LoadHengelo();
             Route gone = new Route(sim.routeList.Cast<Route>().First(r => r.StartSignal.Description == "102"));
             gone.AddTrack(sim.TrackByDescription("ES_1"));
             sim.routeList.ToCallShuntRoutes.Add(gone, new RouteList.RouteSettingVariables());
+            sim.routeList.PreparedShuntRoutes.Add(gone);
 
             Sim loaded = SaveAndLoad(sim);
+            TestStation.Run(loaded, 2);
 
             Assert.Empty(loaded.routeList.ToCallShuntRoutes);
+            Assert.Empty(loaded.routeList.PreparedShuntRoutes);
         }
 
         /// <summary>

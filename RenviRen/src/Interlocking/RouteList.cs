@@ -1511,7 +1511,7 @@ namespace RenviRen.Interlocking
 				foreach (string s in saveObj.coreSimData.routeWatchLists[identifier])
 				{
 					// A hash not found among routes is looked up among the overlaps of routes. If
-					// it is still not found, null is added.
+					// it is still not found, it is skipped.
 					Route r = this.RouteWithHash(s);
 					if (r == null)
 					{
@@ -1527,7 +1527,10 @@ namespace RenviRen.Interlocking
 							}
 						}
 					}
-					watchList.Add(r);
+					if (r != null)
+					{
+						watchList.Add(r);
+					}
 				}
 			}
 		}
