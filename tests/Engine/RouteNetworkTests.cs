@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using RenviRen;
+using RenviRen.Infrastructure;
 using RenviRen.Interlocking;
 using RenviRen.Interlocking.RouteSearching;
 using RenviRen.Simulation;
@@ -103,6 +104,24 @@ namespace Signals.Tests
             Assert.Equal(2, sim.routeList.ToCallShuntRoutes.Count);
             TestStation.Run(sim, 20);
             Assert.True(start.IsProceed);
+        }
+
+        [Fact]
+        public void ViaRouteKeepsTheBestRouteWhoseSwitchesAreAlreadyInPlace()
+        {
+            // 102 to platform 1 with its switch already set, and a lesser route there that also needs switch 2 thrown.
+            Sim sim = TestStation.LoadHengelo();
+            Route best = sim.routeList.Cast<Route>().Single(r => r.TypeOfRoute == Route.RouteType.Train && r.StartSignal.Description == "102" && r.EndButtonForRoute.FriendlyName == "104");
+            foreach (RouteItem ri in best)
+            {
+                if (ri.AsObject is Switch) ri.AsSwitch.CommandedState = ri.RequiredState;
+            }
+            Switch two = sim.SwitchByName("2");
+            Route detour = new Route(best) { Priority = best.Priority - 1, TypeOfRoute = best.TypeOfRoute };
+            detour.AddSwitch(two, two.CommandedState == Switch.State.Normal ? Switch.State.Reverse : Switch.State.Normal);
+            ((List<Route>)typeof(RouteList).GetField("routes", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(sim.routeList)).Add(detour);
+
+            Assert.Same(best, RouteList.FindSwitchPositionMatchingRoute(best.StartSignal, null, best.EndButtonForRoute, Route.RouteType.Train));
         }
     }
 }

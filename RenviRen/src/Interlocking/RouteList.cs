@@ -4054,7 +4054,7 @@ namespace RenviRen.Interlocking
 		}
 		/// <summary>
 		/// Picks the route whose switches differ least from their current positions. The best
-		/// priority route is taken only as the start value and is left out of the count.
+		/// priority route is counted too and is kept unless another needs fewer switch moves.
 		/// </summary>
 		public static Route FindSwitchPositionMatchingRoute(Signal start, Signal end, EndButton endButton, Route.RouteType TypeOfRoute)
 		{
@@ -4080,29 +4080,26 @@ namespace RenviRen.Interlocking
 				{
 					if (r.TypeOfRoute == TypeOfRoute)
 					{
-						if (r != ReturnRoute)
+						int totalSwitches = 0;
+						int totalMatchedSwitches = 0;
+						foreach (RouteItem ri in r)
 						{
-							int totalSwitches = 0;
-							int totalMatchedSwitches = 0;
-							foreach (RouteItem ri in r)
+							if (ri.AsObject is Switch)
 							{
-								if (ri.AsObject is Switch)
+								totalSwitches += 1;
+								if (ri.AsSwitch.CommandedState == ri.RequiredState)
 								{
-									totalSwitches += 1;
-									if (ri.AsSwitch.CommandedState == ri.RequiredState)
-									{
-										totalMatchedSwitches += 1;
-									}
+									totalMatchedSwitches += 1;
 								}
 							}
-							// The score is the number of switches still to move, so 0 means no
-							// switch moves.
-							MatchedRouteIndex.Add(r, totalSwitches - totalMatchedSwitches);
 						}
+						// The score is the number of switches still to move, so 0 means no
+						// switch moves.
+						MatchedRouteIndex.Add(r, totalSwitches - totalMatchedSwitches);
 					}
 				}
 
-				int bestMatch = int.MaxValue;
+				int bestMatch = MatchedRouteIndex[ReturnRoute];
 				foreach (KeyValuePair<Route, int> mri in MatchedRouteIndex)
 				{
 					if (mri.Value < bestMatch)
