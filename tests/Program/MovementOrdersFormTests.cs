@@ -3,6 +3,7 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using Common.Helpers;
+using RenviRen.MovementOrders;
 using RenviRen.Simulation;
 using RenviRen.Vehicles;
 using Signals_Basic.Forms;
@@ -40,6 +41,32 @@ namespace Signals.Tests
                 Button add = (Button)form.Controls.Find("addButton", true)[0];
                 Assert.True(add.Enabled);
                 Assert.Null(Record.Exception(() => add.PerformClick()));
+                form.Disconnect();
+            }
+        }
+
+        [Fact]
+        public void EditingACurrentOrderWithFewerPreparedOrdersOpensThePreparedTab()
+        {
+            Sim sim = TestStation.LoadHengelo();
+            Consist train = TestStation.Enter7914(sim);
+            // Two turnarounds the train is to do, and prepared orders of its own: the first alone.
+            train.CurrentOrders.AddLast(new TurnaroundOrder(1, -1, train.ID, "", "", -1));
+            train.CurrentOrders.AddLast(new TurnaroundOrder(2, 1, train.ID, "", "", -1));
+            train.PreparedOrders = new MovementOrderList(train.CurrentOrders);
+            train.PreparedOrders.RemoveLast();
+
+            using (MovementOrdersForm form = new MovementOrdersForm(sim, null))
+            {
+                form.Show();
+                ListView trains = (ListView)form.Controls.Find("orderList", true)[0];
+                trains.Items.Cast<ListViewItem>().Single(item => item.Tag == train).Selected = true;
+                ListView current = (ListView)form.Controls.Find("currentList", true)[0];
+                current.Items[current.Items.Count - 1].Selected = true;
+
+                Assert.Null(Record.Exception(() => ((Button)form.Controls.Find("editButton", true)[0]).PerformClick()));
+                Assert.Same(form.PreparedTab, ((TabControl)form.Controls.Find("editOrderTabs", true)[0]).SelectedTab);
+                Assert.Equal(train.CurrentOrders.Count - 1, train.PreparedOrders.Count);
                 form.Disconnect();
             }
         }

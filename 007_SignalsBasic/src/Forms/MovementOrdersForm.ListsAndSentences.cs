@@ -975,6 +975,13 @@ namespace Signals_Basic.Forms
 
 		private void EnterEditMode()
 		{
+			// Prepared orders the train already has need not line up with its current orders, so
+			// a current order has no known place among them: the order to edit is picked there.
+			if (editOrderTabs.SelectedTab == CurrentTab && CurrentConsist.PreparedOrders.Count > 0)
+			{
+				editOrderTabs.SelectedTab = PreparedTab;
+				return;
+			}
 			// Layout is suspended while the tabs, lists and sentence change, and resumed once at
 			// the end.
 			SuspendLayout();
