@@ -66,12 +66,12 @@ namespace Signals_Basic.Forms {
 
 		private bool requireUpdate = false;
 
-		private enum EditMode {
+		private enum OrderEditorMode {
 			Add,
 			AddFreeShunting,
 			Edit
 		}
-		private EditMode mode = EditMode.Add;
+		private EditMode mode = EditMode.Off;
 
 		#region Controls
 		private IContainer components;
