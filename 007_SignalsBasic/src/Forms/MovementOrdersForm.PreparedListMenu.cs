@@ -15,7 +15,7 @@ namespace Signals_Basic.Forms
   public partial class MovementOrdersForm : Form
   {
     private enum PreparedListEditMode { EmptyList, AllowAdd, Adding, Editing }
-    private enum EditType { Target, ChangePassengers, Renumber, TimeTableAssignment, NonSet }
+    private enum PreparedListEditType { Target, ChangePassengers, Renumber, TimeTableAssignment, NonSet }
 
     private void reorder_down_Click(object sender, EventArgs e)
     {
