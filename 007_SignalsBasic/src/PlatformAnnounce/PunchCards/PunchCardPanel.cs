@@ -221,7 +221,7 @@ namespace Signals_Basic.PlatformAnnounce.PunchCards
             {
                 for (int j = 0; j < 3; j++)
                 {
-                    if (AnnounceSystem.Definitions[i, j])
+                    if (AnnounceSystem.Definitions[i, j] && AnnounceSystem.Tracks[i, j] != null)
                     {
                         DrawNumber(AnnounceSystem.Tracks[i, j].CurrentPlatformCode, i + 1, j + 1);
                     }

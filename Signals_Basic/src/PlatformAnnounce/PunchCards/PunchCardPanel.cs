@@ -169,7 +169,7 @@ namespace Signals_Basic.PlatformAnnounce.PunchCards {
         private void InitNumbers() {
             for (int index = 0; index < 6; index++)
                 for (int subindex = 0; subindex < 3; subindex++)
-                    if (AnnounceSystem.Definitions[index, subindex]) {
+                    if (AnnounceSystem.Definitions[index, subindex] && AnnounceSystem.Tracks[index, subindex] != null) {
                         DrawNumber(AnnounceSystem.Tracks[index, subindex].CurrentPlatformCode, index + 1, subindex + 1);
                     }
         }
