@@ -279,6 +279,17 @@ namespace Signals.Tests
         }
 
         [Fact]
+        public void APunchCardPanelWhoseGroupNamesATrackTheStationLacksOpensWithItsPlatforms()
+        {
+            Sim sim = LoadHengelo();
+            PlatformAnnounceSystem console = ConsoleNamingHGL9(sim);
+
+            // As the announce window opens the console's panel, then lists its platforms for the card stack.
+            new Signals_Basic.PlatformAnnounce.PunchCards.PunchCardPanel().AnnounceSystem = console;
+            Assert.Equal(new[] { sim.TrackByDescription("HGL_1").Platform }, console.GetPlatforms());
+        }
+
+        [Fact]
         public void F5PutsADangerLabelOnAGroupButtonWhichThenStaysUnpressedUntilF6TakesItOff()
         {
             Sim sim = LoadHengelo();
@@ -356,6 +367,15 @@ namespace Signals.Tests
             {
                 WindowsFormsSynchronizationContext.AutoInstall = true;
             }
+        }
+
+        /// <summary>A platform display console of the station whose first group shows HGL_1 and HGL_9, a track the station lacks.</summary>
+        private static PlatformAnnounceSystem ConsoleNamingHGL9(Sim sim)
+        {
+            XmlDocument data = new XmlDocument();
+            data.LoadXml("<System id=\"HGL\" name=\"Hengelo\" panel=\"0,0,400,200\"><Group index=\"1\">" +
+                "<Platform subindex=\"1\" track=\"HGL_1\" name=\"1\"/><Platform subindex=\"2\" track=\"HGL_9\" name=\"9\"/></Group></System>");
+            return new PlatformAnnounceSystem(data.DocumentElement, sim);
         }
 
         /// <summary>Runs the simulation clock for the given simulated seconds, ten times faster than real time, or until until holds.</summary>

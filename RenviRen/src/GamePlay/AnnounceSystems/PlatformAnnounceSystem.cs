@@ -465,13 +465,13 @@ namespace RenviRen.GamePlay.AnnounceSystems
                         Names[index, subIndex] = node.Attributes["name"].Value;
                     }
 
+                    // A track the lookup did not find is neither subscribed nor listed, so
+                    // LinearTracks holds no null entries.
                     if (Tracks[index, subIndex] != null)
                     {
                         Tracks[index, subIndex].onPlatformCurrentIndexChange += new OnPlatformCurrentIndexChange(PlatformAnnounceSystem_onPlatformCurrentIndexChange);
+                        LinearTracks.Add(Tracks[index, subIndex]);
                     }
-                    // The track is added even when the lookup returned null, so LinearTracks may
-                    // hold null entries.
-                    LinearTracks.Add(Tracks[index, subIndex]);
                 }
             }
         }
