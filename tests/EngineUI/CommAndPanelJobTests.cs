@@ -290,6 +290,20 @@ namespace Signals.Tests
         }
 
         [Fact]
+        public void ACellWhoseTrackTheStationLacksTakesTheKeypadStopAndReset()
+        {
+            Sim sim = LoadHengelo();
+            PlatformAnnounceSystem console = ConsoleNamingHGL9(sim);
+
+            console.Command("12");
+            console.Destination = 12;
+            Assert.Null(Record.Exception(() => console.ReadKeyPad()));
+            Assert.Null(Record.Exception(() => console.Command("CONTROL_STOP")));
+            Assert.Null(Record.Exception(() => console.Command("CONTROL_RESET")));
+            Assert.False(console.ButtonIlluminated("12"));
+        }
+
+        [Fact]
         public void F5PutsADangerLabelOnAGroupButtonWhichThenStaysUnpressedUntilF6TakesItOff()
         {
             Sim sim = LoadHengelo();

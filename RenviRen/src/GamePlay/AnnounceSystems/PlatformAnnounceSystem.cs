@@ -37,8 +37,8 @@ namespace RenviRen.GamePlay.AnnounceSystems
         private string[,] names = new string[6, 3];
         private Track[,] tracks = new Track[6, 3];
         /// <summary>
-        /// Grid cells chosen by the last selection; a cell drops out once its indicator reaches its
-        /// target code.
+        /// Grid cells with a track chosen by the last selection; a cell drops out once its indicator
+        /// reaches its target code.
         /// </summary>
         private List<Point> currentTargets = new List<Point>();
 
@@ -568,6 +568,8 @@ namespace RenviRen.GamePlay.AnnounceSystems
                 currentTargets.Add(new Point(Convert.ToInt32(target.Substring(2, 1)) - 1, Convert.ToInt32(target.Substring(3, 1)) - 1));
                 currentTargets.Add(new Point(Convert.ToInt32(target.Substring(4, 1)) - 1, Convert.ToInt32(target.Substring(5, 1)) - 1));
             }
+            // A cell whose track the simulation does not have shows nothing, so it is no target.
+            currentTargets.RemoveAll(p => Tracks[p.X, p.Y] == null);
             RecheckButtonIllumination();
         }
         private void RecheckButtonIllumination()
