@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Common.Helpers;
 using Common.Parsing;
 using Mono.Data.Sqlite;
@@ -56,6 +57,25 @@ namespace Signals.Tests
                 SqliteConnection.ClearAllPools();
                 File.Delete(path);
             }
+        }
+
+        [Fact]
+        public void PrespawningPlacesATrainThatIsOnItsWayToItsStopAtTheStart()
+        {
+            // As TestStation.LoadHengelo, with prespawning on and the game starting at 08:11:30: 7914 came in
+            // from Almelo at 08:10 and is due at platform 1 at 08:13.
+            Sim sim = new Sim(null, hengelo_data.Hengelo.ResourceManager, hengelo_data.NX_Hengelo.ResourceManager,
+                new DateTime(1974, 11, 15, 8, 11, 30), new LocalizationAgent("", "en"));
+            sim.Settings = new Signals_Basic.SettingsAlt.SettingsOverride(Signals_Basic.Properties.Settings.Default);
+            sim.Settings["PRESPAWNINGEXPERT"] = true;
+            sim.DPIScale = 1f;
+            sim.Load(false);
+
+            // It stands behind the last signal before its stop that the path names, AML1, heading for Enschede.
+            RenviRen.Vehicles.Consist train = Assert.Single(sim.consistList.Consists.Values.Cast<RenviRen.Vehicles.Consist>());
+            Assert.Equal("7914", train.ID);
+            Assert.Equal(new[] { "AML_0" }, train.On.Descriptions);
+            Assert.Equal(RenviRen.Vehicles.Direction.Right, train.CurrentDirection);
         }
     }
 }

@@ -4702,7 +4702,11 @@ namespace RenviRen.TimeTable
 		                    Signal prevSignal = null;
 		                    int prevIndex = this.GetFirstPrevNonPlatformTrack(temp, j);
 
-                            temp.FindProperPlaceOnPath(prevIndex, entryDirection);
+                            PathItem place = temp.FindProperPlaceOnPath(prevIndex, entryDirection);
+                            if (place != null)
+                            {
+                                prevSignal = this.GetFirstPrevTrackWithSignal(temp, temp.IndexOf(place), temp.PathDirection);
+                            }
 
 					        int neededLength = this.GetVehicles(item, Vehicles.Direction.Left).Length;
 					        List<Track> occupiedTracks = null;
