@@ -62,12 +62,14 @@ namespace Signals.Tests
         [Fact]
         public void PrespawningPlacesATrainThatIsOnItsWayToItsStopAtTheStart()
         {
-            // As TestStation.LoadHengelo, with prespawning on and the game starting at 08:11:30: 7914 came in
+            // As TestStation.LoadHengelo, with prespawning on, no delays and the game starting at 08:11:30: 7914 came in
             // from Almelo at 08:10 and is due at platform 1 at 08:13.
             Sim sim = new Sim(null, hengelo_data.Hengelo.ResourceManager, hengelo_data.NX_Hengelo.ResourceManager,
                 new DateTime(1974, 11, 15, 8, 11, 30), new LocalizationAgent("", "en"));
             sim.Settings = new Signals_Basic.SettingsAlt.SettingsOverride(Signals_Basic.Properties.Settings.Default);
             sim.Settings["PRESPAWNINGEXPERT"] = true;
+            sim.Settings["SPAWNEXACTTIME"] = true;
+            sim.Settings["DELAYSUSED"] = false;
             sim.DPIScale = 1f;
             sim.Load(false);
 
